@@ -1,0 +1,57 @@
+using UnityEngine;
+
+using System.Collections.Generic;
+using UnityEngine.UI;
+
+public class PageIndicator : MonoBehaviour
+{
+	public GameObject refImage;
+
+	private Image[] images;
+
+	/// <summary>
+	/// Children are rebuilt and the first dot highlighted.
+	/// </summary>
+	public void UpdateImages(int itemCount)
+	{
+		ClearItems ();
+		for (int i = 0; i < itemCount; i++) {
+			GameObject instance = Instantiate (refImage);
+			instance.transform.SetParent (transform, false);
+		}
+
+		// Destroy is deferred to end of frame, so old children are still found here; those entries
+		// become null later and OnPageChanged skips them.
+		images = GetComponentsInChildren<Image> ();
+		OnPageChanged (0);
+	}
+
+	public void ClearItems()
+	{
+		List<Transform> transform = new List<Transform> ();
+		for (int i = 0; i < this.transform.childCount; i++) {
+			transform.Add (this.transform.GetChild (i));
+		}
+		for (int i = 0; i < transform.Count; i++) {
+			Destroy (transform [i].gameObject);
+		}
+	}
+
+	void OnDisable()
+	{
+		ClearItems ();
+	}
+
+	public void OnPageChanged(int page)
+	{
+		if (Utils.ArrayIsNullOrEmpty (images)) {
+			return;
+		}
+		for (int i = 0; i < images.Length; i++) {
+			if (images [i] != null) {
+				// Only the dot at index page is white; an out-of-range page turns every dot black.
+				images [i].color = page == i ? Color.white : Color.black;
+			}
+		}
+	}
+}
