@@ -5,14 +5,14 @@ using System;
 // 1. Configurated to load from asset files. 
 // 2. Assigned the path of a .json file
 // 3. Used as a local data with no path, and assigned with data manually or through the assetdata generator
-[AttributeUsage(AttributeTargets.Struct)]
+[AttributeUsage(AttributeTargets.Struct | AttributeTargets.Class)]
 public class DataFromJsonAttribute : Attribute 
 {
     public Type assetDataType;
     public string jsonPath;
     public string assetPath;
     /// <summary>
-    /// Only structs may carry this attribute, as AttributeUsage restricts it.
+    /// Structs and classes may carry this attribute.
     /// </summary>
     public DataFromJsonAttribute(Type typeOfAssetData)
     {

@@ -1,0 +1,10 @@
+// Stand-in for TextMeshPro's UI text component: holds its text; nothing is drawn.
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TextMeshProUGUI : Graphic
+    {
+        public string text { get; set; } = string.Empty;
+    }
+}

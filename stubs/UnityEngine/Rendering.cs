@@ -1,0 +1,126 @@
+// Stand-in for the engine's rendering, animation, effects and audio parts and its Android bridge:
+// plain holders of what is set; nothing is drawn, played or called on a device.
+using System;
+
+namespace UnityEngine
+{
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
+    }
+
+    public class Texture : Object
+    {
+    }
+
+    public class RenderTexture : Texture
+    {
+        public int width { get; }
+        public int height { get; }
+
+        public RenderTexture(int width, int height, int depth)
+        {
+            this.width = width;
+            this.height = height;
+        }
+
+        public void Release()
+        {
+        }
+    }
+
+    public class Sprite : Object
+    {
+    }
+
+    public class AudioClip : Object
+    {
+    }
+
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay,
+        ScreenSpaceCamera,
+        WorldSpace
+    }
+
+    public class Camera : Behaviour
+    {
+        public RenderTexture targetTexture { get; set; }
+        public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
+    }
+
+    public class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+
+        /// <summary>
+        /// Lays out the canvases; the stand-in has no layout to run.
+        /// </summary>
+        public static void ForceUpdateCanvases()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Screen points of UI corners. The stand-in's cameras draw nothing and have no projection, so
+    /// a world point's screen point is its x and y.
+    /// </summary>
+    public static class RectTransformUtility
+    {
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => new Vector2(worldPoint.x, worldPoint.y);
+    }
+
+    public class Animator : Behaviour
+    {
+        public float speed { get; set; } = 1f;
+
+        public string currentState { get; private set; }
+
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            currentState = stateName;
+        }
+    }
+
+    public class ParticleSystem : Component
+    {
+        public int particleCount { get; private set; }
+
+        public void Emit(int count)
+        {
+            particleCount += count;
+        }
+    }
+
+    /// <summary>
+    /// The engine's bridge to Java classes on Android. There is no Java side here: calls do nothing
+    /// and return the type's default.
+    /// </summary>
+    public class AndroidJavaObject : IDisposable
+    {
+        public AndroidJavaObject(string className, params object[] args)
+        {
+        }
+
+        public void CallStatic(string methodName, params object[] args)
+        {
+        }
+
+        public T CallStatic<T>(string methodName, params object[] args) => default;
+
+        public T GetStatic<T>(string fieldName) => default;
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className)
+        {
+        }
+    }
+}

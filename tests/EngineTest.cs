@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Base of tests that run the game's behaviours: a fresh engine and data folder for each test.
+/// </summary>
+public abstract class EngineTest : IDisposable
+{
+    protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    protected EngineTest()
+    {
+        EngineHost.Reset();
+        Application.persistentDataPath = dataPath;
+    }
+
+    /// <summary>
+    /// Runs frames of the given length.
+    /// </summary>
+    protected static void Frames(int count, float deltaTime = 1f / 60f)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            EngineHost.Frame(deltaTime);
+        }
+    }
+
+    public virtual void Dispose()
+    {
+        EngineHost.Reset();
+        if (Directory.Exists(dataPath))
+        {
+            Directory.Delete(dataPath, true);
+        }
+    }
+}
