@@ -342,13 +342,14 @@ namespace UnityEngine
 
         /// <summary>
         /// Copies an object with its children and components, pointing references inside the copied
-        /// hierarchy at the copies; the copy wakes as a new object.
+        /// hierarchy at the copies; the copy wakes as a new object once its fields are set.
         /// </summary>
         internal static Object Clone(Object original, Transform parent)
         {
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<Object, Object>();
-            GameObject copy = CopyTree(source, map);
+            var actives = new List<(GameObject copy, bool active)>();
+            GameObject root = CopyTree(source, map, actives);
             foreach (var pair in map.ToArray())
             {
                 if (pair.Key is Component from && !(from is Transform))
@@ -356,21 +357,24 @@ namespace UnityEngine
                     CopyFields(from, (Component)pair.Value, map);
                 }
             }
-            copy.name = source.name + "(Clone)";
-            bool active = copy.activeSelf;
-            copy.SetActive(false);
+            root.name = source.name + "(Clone)";
             if (parent != null)
             {
-                copy.transform.SetParent(parent, false);
+                root.transform.SetParent(parent, false);
             }
-            copy.SetActive(active);
+            // Children take their flags while the root is still inactive; the root wakes them all.
+            for (int i = actives.Count - 1; i >= 0; i--)
+            {
+                actives[i].copy.SetActive(actives[i].active);
+            }
             return map[original];
         }
 
-        static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
+        static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map, List<(GameObject, bool)> actives)
         {
             var copy = new GameObject(source.name);
             copy.SetActive(false);
+            actives.Add((copy, source.activeSelf));
             map[source] = copy;
             copy.tag = source.tag;
             copy.layer = source.layer;
@@ -394,35 +398,51 @@ namespace UnityEngine
             }
             foreach (Transform child in source.transform.children)
             {
-                GameObject childCopy = CopyTree(child.gameObject, map);
-                childCopy.transform.SetParent(t, false);
-                if (child.gameObject.activeSelf)
-                {
-                    childCopy.SetActive(true);
-                }
-            }
-            if (source.activeSelf)
-            {
-                copy.SetActive(true);
-                copy.transform.parent?.gameObject.SetActive(copy.transform.parent.gameObject.activeSelf);
+                CopyTree(child.gameObject, map, actives).transform.SetParent(t, false);
             }
             return copy;
         }
 
+        /// <summary>
+        /// Copies the component's fields; lists and arrays are copied too, their engine objects
+        /// mapped like plain references.
+        /// </summary>
         static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
-            for (Type t = from.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    object value = f.GetValue(from);
-                    if (value is Object o && map.TryGetValue(o, out Object mapped))
-                    {
-                        value = mapped;
-                    }
-                    f.SetValue(to, value);
+                    f.SetValue(to, CopyValue(f.GetValue(from), map));
                 }
             }
+        }
+
+        static object CopyValue(object value, Dictionary<Object, Object> map)
+        {
+            if (value is Object o)
+            {
+                return map.TryGetValue(o, out Object mapped) ? mapped : o;
+            }
+            if (value is Array array)
+            {
+                var copy = (Array)array.Clone();
+                for (int i = 0; i < copy.Length; i++)
+                {
+                    copy.SetValue(CopyValue(copy.GetValue(i), map), i);
+                }
+                return copy;
+            }
+            if (value is IList list && value.GetType().IsGenericType)
+            {
+                var copy = (IList)Activator.CreateInstance(value.GetType());
+                foreach (object item in list)
+                {
+                    copy.Add(CopyValue(item, map));
+                }
+                return copy;
+            }
+            return value;
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
