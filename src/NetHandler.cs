@@ -446,6 +446,7 @@ public class NetHandler : IWsListener, IUdpListener, IStatListener
 	public virtual ISocketRecvData _SplitWsRecieveData(string taskLoopName, byte[] content, int contentLen)
 	{
 		ReceiveSocketData recvData = new ReceiveSocketData();
+		recvData.SetOriginData(taskLoopName, content, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
 		
 		return recvData;
 	}
@@ -602,6 +603,7 @@ public class NetHandler : IWsListener, IUdpListener, IStatListener
     public virtual ISocketRecvData _SplitUdpRecieveData(string taskLoopName, byte[] content, int contentLen)
     {
         ReceiveSocketData recvData = new ReceiveSocketData();
+        recvData.SetOriginData(taskLoopName, content, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
 
         return recvData;
     }
