@@ -55,6 +55,12 @@ namespace UnityEngine
         LinuxPlayer = 13
     }
 
+    public enum NetworkReachability
+    {
+        NotReachable = 0,
+        ReachableViaLocalAreaNetwork = 2
+    }
+
     public static class Application
     {
         static string dataFolder = Path.Combine(Path.GetTempPath(), "game-data");
@@ -78,6 +84,11 @@ namespace UnityEngine
         public static string version { get; set; } = "1.0";
 
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+
+        /// <summary>
+        /// The device's network state: reachable unless the host or a test sets it otherwise.
+        /// </summary>
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 

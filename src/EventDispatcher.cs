@@ -1,0 +1,13 @@
+using UnityEngine;
+
+/// <summary>
+/// Sends named game events to their listeners. No file of the game listens yet, so an event is
+/// only logged.
+/// </summary>
+public class EventDispatcher : Singleton<EventDispatcher>
+{
+    public void InvokeEvent(string eventName, object data)
+    {
+        Debug.Log("Event " + eventName + ": " + data);
+    }
+}
