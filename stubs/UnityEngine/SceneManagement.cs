@@ -148,6 +148,11 @@ namespace UnityEngine.SceneManagement
                 }
             }
             loaded.Remove(scene);
+            if (scene == active && loaded.Count > 0)
+            {
+                // The engine makes another loaded scene active when the active one is unloaded.
+                active = loaded[0];
+            }
             sceneUnloaded?.Invoke(scene);
         }
     }
