@@ -130,11 +130,12 @@ public class U2TcpConnection
 
         if (!BytesUtil.ListIsNullOrEmpty(data))
         {
+            var bytes = data.ToArray();
             UnityThreadDispatcher.RunOnMainThread(() =>
             {
                 if (OnDataReceived != null)
                 {
-                    OnDataReceived(this, data.ToArray());
+                    OnDataReceived(this, bytes);
                 }
             });
         }
