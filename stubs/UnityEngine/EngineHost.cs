@@ -342,10 +342,21 @@ namespace UnityEngine
 
         /// <summary>
         /// Copies an object with its children and components, pointing references inside the copied
-        /// hierarchy at the copies; the copy wakes as a new object.
+        /// hierarchy at the copies; the copy wakes as a new object. A ScriptableObject is copied
+        /// field by field; a null original throws, as in the engine.
         /// </summary>
         internal static Object Clone(Object original, Transform parent)
         {
+            if (original == null)
+            {
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            }
+            if (original is ScriptableObject)
+            {
+                Object asset = original.Copy();
+                asset.name = original.name + "(Clone)";
+                return asset;
+            }
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<Object, Object>();
             GameObject copy = CopyTree(source, map);

@@ -28,6 +28,8 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
+        internal Object Copy() => (Object)MemberwiseClone();
+
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
 
         public static bool operator ==(Object a, Object b)

@@ -1,4 +1,4 @@
-// Stand-in for the engine's rendering, animation, effects and audio parts and its Android bridge:
+// Stand-in for the engine's rendering, UI canvas, animation, effects and audio parts and its Android bridge:
 // plain holders of what is set; nothing is drawn, played or called on a device.
 using System;
 
@@ -37,6 +37,31 @@ namespace UnityEngine
     {
     }
 
+    /// <summary>
+    /// Plays clips; here it keeps the clip, volume and loop set and whether Play was called, and
+    /// one-shot clips are heard by no one.
+    /// </summary>
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool isPlaying { get; private set; }
+
+        public void Play()
+        {
+            isPlaying = clip != null;
+        }
+
+        public void PlayOneShot(AudioClip clip)
+        {
+        }
+    }
+
+    public class AudioListener : Behaviour
+    {
+    }
+
     public enum RenderMode
     {
         ScreenSpaceOverlay,
@@ -48,6 +73,14 @@ namespace UnityEngine
     {
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
+    }
+
+    /// <summary>
+    /// The alpha of a UI subtree.
+    /// </summary>
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
     }
 
     public class Canvas : Behaviour

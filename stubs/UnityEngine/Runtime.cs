@@ -1,6 +1,7 @@
 // Stand-in for the engine's Time, Debug, Application, PlayerPrefs, Resources and TextAsset.
 // Time is advanced by EngineHost.Frame; logs go to the console; PlayerPrefs are kept in a file
-// under Application.persistentDataPath; Resources reads the game's Resources folder.
+// under Application.persistentDataPath; Resources reads the game's Resources folder, giving blank
+// placeholders for the art and prefabs that are not there.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -171,8 +172,9 @@ namespace UnityEngine
     public static class Resources
     {
         /// <summary>
-        /// Loads the data file at this path under the Resources folder, the extension left off; null
-        /// when there is none.
+        /// Loads the data file at this path under the Resources folder, the extension left off. The
+        /// game's art and prefabs are not here: any other path gives a blank GameObject in their
+        /// place, an asset outside the scenes, which a caller asking for a TextAsset sees as null.
         /// </summary>
         public static T Load<T>(string path) where T : Object => Load(path) as T;
 
@@ -182,7 +184,13 @@ namespace UnityEngine
             string file = Directory.Exists(folder)
                 ? Directory.GetFiles(folder, Path.GetFileName(path) + ".*").OrderBy(f => f).FirstOrDefault()
                 : null;
-            return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+            if (file != null)
+            {
+                return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+            }
+            var placeholder = new GameObject(Path.GetFileName(path));
+            EngineHost.objects.Remove(placeholder);
+            return placeholder;
         }
     }
 }

@@ -1,4 +1,6 @@
 // Stand-in for the engine's UI components (UnityEngine.UI): holders of their values; nothing is drawn.
+using UnityEngine.Events;
+
 namespace UnityEngine.UI
 {
     public class Graphic : MonoBehaviour
@@ -27,6 +29,18 @@ namespace UnityEngine.UI
     public class Selectable : MonoBehaviour
     {
         public bool interactable { get; set; } = true;
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        /// <summary>
+        /// Fired on a click; the host or a test invokes it in place of a touch.
+        /// </summary>
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 
     public class Toggle : Selectable

@@ -1,0 +1,25 @@
+// Stand-in for the engine's UnityEvent (UnityEngine.Events): a list of listeners called in order.
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public class UnityEvent
+    {
+        readonly List<UnityAction> listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call) => listeners.Add(call);
+
+        /// <summary>
+        /// Calls the listeners, as the engine does when the event fires (a button click).
+        /// </summary>
+        public void Invoke()
+        {
+            foreach (UnityAction call in listeners.ToArray())
+            {
+                call();
+            }
+        }
+    }
+}
