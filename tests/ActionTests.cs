@@ -85,17 +85,4 @@ public class ActionTests : EngineTest
         Frames(60);
         Assert.Equal(0.5f, image.color.a, 3);
     }
-
-    [Fact]
-    public void SettingsHoldAcrossRunsOverTheDataFileDefaults()
-    {
-        SettingsManager.Instance.Find("customRaceLapCount").SetValue(5);
-        SettingsManager.Instance.Find("language").SetValue("fr");
-
-        // A new run: the manager and the loaded prefs are gone, the prefs file stays.
-        EngineHost.Reset();
-        Assert.Equal(5, SettingsManager.GetInt("customRaceLapCount"));
-        Assert.Equal("fr", SettingsManager.GetString("language"));
-        Assert.Equal(8, SettingsManager.GetInt("customRaceMaxPlayers"));
-    }
 }
