@@ -76,11 +76,12 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// The alpha of a UI subtree.
+    /// The alpha of a UI subtree, and whether it takes input.
     /// </summary>
     public class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
     }
 
     public class Canvas : Behaviour

@@ -43,6 +43,33 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 
+    public class Slider : Selectable
+    {
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        float current;
+
+        /// <summary>
+        /// Setting another value fires onValueChanged, as a drag does.
+        /// </summary>
+        public float value
+        {
+            get => current;
+            set
+            {
+                if (current != value)
+                {
+                    current = value;
+                    onValueChanged.Invoke(value);
+                }
+            }
+        }
+
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+    }
+
     public class Toggle : Selectable
     {
         public bool isOn { get; set; }
