@@ -38,7 +38,7 @@ public class CustomRaceHelper : MonoBehaviour
             RoomCreateController.OnSettingsClosed += OnSettingsClosed;
             GarageController.OnGarageClosed += OnGarageClosed;
             MenuStateController.OnCustomRaceBegin += OnBegin;
-            CustomRaceController.OnCustomRaceEnd += OnEnd;
+            Race.OnCustomRaceEnd += OnEnd;
         }
     }
 
@@ -51,7 +51,7 @@ public class CustomRaceHelper : MonoBehaviour
         RoomCreateController.OnSettingsClosed -= OnSettingsClosed;
         GarageController.OnGarageClosed -= OnGarageClosed;
         MenuStateController.OnCustomRaceBegin -= OnBegin;
-        CustomRaceController.OnCustomRaceEnd -= OnEnd;
+        Race.OnCustomRaceEnd -= OnEnd;
     }
 
     private void OnGarageClosed()
