@@ -188,7 +188,7 @@ public class CarUnlockAE86Controller : MonoBehaviour
             InfocType.FootBallWorldCup,
             InfocActivity.GetPageActionInfocDatas(
             this._footBallWorldCupActivity.id,
-            InfocType.FootBallWorldCupAction.PAGE_ACTION_304));
+            FootBallWorldCupAction.PAGE_ACTION_304));
         }
 
         if (null != inappItem)

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using I2.Loc;
 using System;
-using Backend;
+using static Backend;
 
 /// <summary>
 /// Garage panel for unlocking a car by buying its five parts with currency, or for showing the
@@ -108,7 +108,7 @@ public class CarUnlockMenuController : MonoBehaviour
                             MenuStateController.Instance.OpenMenu(MenuState.REWARDS);
                             Singleton<InfocManager>.Instance.InfocUpLoad(
                               InfocType.Economy,
-                              InfocEconomy.GetEconomyInfocDatas((int)uh.currencyType + 1, uh.cost, car.prefabName, 0, string.Empty, InfocType.EconomyUpgrade.UPGRADE_101));
+                              InfocEconomy.GetEconomyInfocDatas((int)uh.currencyType + 1, uh.cost, car.prefabName, 0, string.Empty, EconomyUpgrade.UPGRADE_101));
                         }
                     });
                 }

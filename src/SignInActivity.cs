@@ -58,7 +58,7 @@ public class SignInActivity : BaseActivity
             for (int i = 0; i < 5; i++)
             {
                 RewardData rd = new RewardData();
-                rd.itemType = (i % 2 == 0) ? ItemType.Diamond : ItemType.Coin;
+                rd.itemType = (i % 2 == 0) ? ItemType.Diamond : ItemType.Gold;
                 rd.itemNum = i * 100;
                 dayRewardList.Add(rd);
             }
