@@ -1,17 +1,14 @@
 using UnityEngine;
 
 /// <summary>
-/// Uploads telemetry rows ("infoc") through the publisher's native reporting library. A row is
-/// the data given, comma-separated, filed under the type's number.
+/// Reports telemetry rows ("infoc"): a row is the data given, comma-separated, filed under the
+/// type. No reporting service is reached; the row is logged.
 /// </summary>
 public class InfocManager : Singleton<InfocManager>
 {
-    readonly AndroidJavaObject reporter = new AndroidJavaObject("com.privifen.infoc.InfocProxy");
-
     public void InfocUpLoad(InfocType type, params object[] datas)
     {
         string row = string.Join(",", datas);
         Debug.Log("[Infoc] " + type + " " + row);
-        reporter.CallStatic("reportData", (int)type, row);
     }
 }
