@@ -50,6 +50,11 @@ public static class MyExtensions
         return TryNumber(json, key, out double number) ? (float)number : defaultValue;
     }
 
+    public static double GetDouble(this JsonObject json, string key, double defaultValue)
+    {
+        return TryNumber(json, key, out double number) ? number : defaultValue;
+    }
+
     /// <summary>
     /// The number at key as a long (whole numbers exactly); the default when it is not a number.
     /// </summary>

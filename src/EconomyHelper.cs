@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using SimpleJson;
+
+/// <summary>
+/// The player's economy as the server last sent it (coins, diamonds, level, the timed boosts
+/// ...), and the purchases that change it. Purchases are decided by the server: a reply that
+/// succeeds carries the new economy, which replaces the old one.
+/// </summary>
+public static partial class EconomyHelper
+{
+    static JsonObject latestResponse = new JsonObject();
+
+    /// <summary>
+    /// The timed values built from the economy, kept so changes made to them hold until the next
+    /// economy arrives.
+    /// </summary>
+    static readonly Dictionary<string, IntervalHelper> intervals = new Dictionary<string, IntervalHelper>();
+
+    /// <summary>
+    /// The economy object of the latest server reply; setting it drops the timed values built from
+    /// the old one.
+    /// </summary>
+    public static JsonObject LatestResponse
+    {
+        get { return latestResponse; }
+        set
+        {
+            latestResponse = value ?? new JsonObject();
+            intervals.Clear();
+        }
+    }
+
+    public static int Coins
+    {
+        get { return LatestResponse.GetInt("coins", 0); }
+    }
+
+    public static int Diamonds
+    {
+        get { return LatestResponse.GetInt("diamonds", 0); }
+    }
+
+    public static int Level
+    {
+        get { return LatestResponse.GetInt("level", 0); }
+    }
+
+    public static IntervalHelper GetChestBoost()
+    {
+        return GetInterval("chestBoost");
+    }
+
+    public static IntervalHelper GetFreeDiamonds()
+    {
+        return GetInterval("freeDiamonds");
+    }
+
+    public static IntervalHelper GetFreeDisconnects()
+    {
+        return GetInterval("freeDisconnects");
+    }
+
+    static IntervalHelper GetInterval(string key)
+    {
+        IntervalHelper interval;
+        if (!intervals.TryGetValue(key, out interval))
+        {
+            interval = new IntervalHelper(LatestResponse.GetJson(key));
+            intervals[key] = interval;
+        }
+        return interval;
+    }
+
+    /// <summary>
+    /// Buys a car's skin.
+    /// </summary>
+    public static void Skin(string car, string skin, Action<Backend.JsonResponse> callback)
+    {
+        var input = new JsonObject();
+        input["type"] = "skin";
+        input["car"] = car;
+        input["skin"] = skin;
+        Purchase(input, callback);
+    }
+
+    /// <summary>
+    /// Buys one part of a locked car (the part's number in CarManager.CarPart).
+    /// </summary>
+    public static void Unlock(string car, int part, Action<Backend.JsonResponse> callback)
+    {
+        var input = new JsonObject();
+        input["type"] = "unlock";
+        input["car"] = car;
+        input["part"] = part;
+        Purchase(input, callback);
+    }
+
+    /// <summary>
+    /// Claims the daily challenge reward for a race time.
+    /// </summary>
+    public static void DailyChallenge(float time, Action<Backend.JsonResponse> callback)
+    {
+        var input = new JsonObject();
+        input["type"] = "dailyChallenge";
+        input["time"] = time;
+        Purchase(input, callback);
+    }
+
+    /// <summary>
+    /// Claims an activity's reward; parameters[0] is the activity ID.
+    /// </summary>
+    public static void GetActivityReward(object[] parameters, Action<Backend.JsonResponse> callback)
+    {
+        Backend.Instance.GetActivityReward((int)parameters[0], response => Apply(response, callback));
+    }
+
+    static void Purchase(JsonObject input, Action<Backend.JsonResponse> callback)
+    {
+        Backend.Instance.BackendPurchase(input, response => Apply(response, callback));
+    }
+
+    /// <summary>
+    /// Takes the economy of a successful reply, then hands the reply on.
+    /// </summary>
+    static void Apply(Backend.JsonResponse response, Action<Backend.JsonResponse> callback)
+    {
+        if (response.success && response.json.GetJson("economy") != null)
+        {
+            LatestResponse = response.json.GetJson("economy");
+        }
+        if (callback != null)
+        {
+            callback(response);
+        }
+    }
+}
