@@ -80,6 +80,8 @@ namespace UnityEngine
             return m > 1e-5f ? v / m : zero;
         }
 
+        public void Normalize() => this = Normalize(this);
+
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 
         public static Vector3 Cross(Vector3 a, Vector3 b) =>
@@ -355,6 +357,18 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Rect r && this == r;
         public override int GetHashCode() => HashCode.Combine(x, y, width, height);
+    }
+
+    /// <summary>
+    /// An axis-aligned box given by its center and size.
+    /// </summary>
+    public struct Bounds
+    {
+        public Vector3 center;
+        public Vector3 size;
+
+        public bool Contains(Vector3 point) =>
+            Math.Abs(point.x - center.x) <= size.x / 2 && Math.Abs(point.y - center.y) <= size.y / 2 && Math.Abs(point.z - center.z) <= size.z / 2;
     }
 
     public static class Mathf

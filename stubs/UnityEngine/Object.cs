@@ -352,4 +352,15 @@ namespace UnityEngine
     public sealed class HideInInspector : Attribute
     {
     }
+
+    /// <summary>
+    /// Limits an inspector number to a range.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class RangeAttribute : Attribute
+    {
+        public RangeAttribute(float min, float max)
+        {
+        }
+    }
 }

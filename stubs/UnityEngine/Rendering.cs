@@ -1,6 +1,7 @@
 // Stand-in for the engine's rendering, UI canvas, animation, effects and audio parts and its Android bridge:
 // plain holders of what is set; nothing is drawn, played or called on a device.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -11,13 +12,12 @@ namespace UnityEngine
 
     public class Texture : Object
     {
+        public int width { get; set; }
+        public int height { get; set; }
     }
 
     public class RenderTexture : Texture
     {
-        public int width { get; }
-        public int height { get; }
-
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
@@ -29,7 +29,65 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>
+    /// A picture cut from a texture: its texture and the rectangle of it, in pixels.
+    /// </summary>
     public class Sprite : Object
+    {
+        public Texture texture { get; set; }
+        public Rect textureRect { get; set; }
+    }
+
+    public class Material : Object
+    {
+        public Texture mainTexture { get; set; }
+        public Color color { get; set; } = Color.white;
+
+        public Material(Material source)
+        {
+            mainTexture = source.mainTexture;
+            color = source.color;
+        }
+    }
+
+    /// <summary>
+    /// Draws an object with a material. Reading material gives the renderer its own copy of the
+    /// shared material, as the engine does.
+    /// </summary>
+    public class Renderer : Component
+    {
+        Material instance;
+
+        public bool enabled { get; set; } = true;
+        public Material sharedMaterial { get; set; }
+
+        public Material material
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    instance = new Material(sharedMaterial);
+                    sharedMaterial = instance;
+                }
+                return instance;
+            }
+            set
+            {
+                instance = value;
+                sharedMaterial = value;
+            }
+        }
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    /// <summary>
+    /// A curve set in the inspector.
+    /// </summary>
+    public class AnimationCurve
     {
     }
 
@@ -47,6 +105,8 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
         public bool isPlaying { get; private set; }
+        public float pitch { get; set; } = 1f;
+        public bool mute { get; set; }
 
         public void Play()
         {
@@ -73,6 +133,13 @@ namespace UnityEngine
     {
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
+        public float fieldOfView { get; set; } = 60f;
+        public float farClipPlane { get; set; } = 1000f;
+
+        /// <summary>
+        /// The first enabled camera whose object is tagged "MainCamera".
+        /// </summary>
+        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
     }
 
     /// <summary>

@@ -1,0 +1,9 @@
+// Stand-in for the engine's Input: the host has no mouse or touch screen, so no button is ever
+// pressed.
+namespace UnityEngine
+{
+    public static class Input
+    {
+        public static bool GetMouseButtonDown(int button) => false;
+    }
+}
