@@ -68,7 +68,7 @@ public class CarUpgradeManager : MonoBehaviour
         // Shared cloud data is parsed again after every load.
         if (prefs.IsShared)
         {
-            ParseSharedJson(string.Empty);
+            this.ParseSharedJson(string.Empty);
         }
     }
 

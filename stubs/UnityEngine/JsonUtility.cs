@@ -1,0 +1,47 @@
+// Stand-in for the engine's JsonUtility: reads JSON into the serialized fields of objects, with
+// System.Text.Json doing the parsing.
+using System.Reflection;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public static class JsonUtility
+    {
+        static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
+
+        /// <summary>
+        /// Overwrites the serialized fields (public, or marked SerializeField) that the JSON object
+        /// names; the others keep their values, inside nested objects too.
+        /// </summary>
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        {
+            using (JsonDocument document = JsonDocument.Parse(json))
+            {
+                Overwrite(document.RootElement, objectToOverwrite);
+            }
+        }
+
+        static void Overwrite(JsonElement json, object target)
+        {
+            foreach (JsonProperty property in json.EnumerateObject())
+            {
+                FieldInfo field = target.GetType().GetField(property.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (field == null || !(field.IsPublic || field.IsDefined(typeof(SerializeField))))
+                {
+                    continue;
+                }
+                object current = field.GetValue(target);
+                if (property.Value.ValueKind == JsonValueKind.Object && current != null)
+                {
+                    // A struct is overwritten in its boxed copy, which is then stored back.
+                    Overwrite(property.Value, current);
+                    field.SetValue(target, current);
+                }
+                else
+                {
+                    field.SetValue(target, property.Value.Deserialize(field.FieldType, Options));
+                }
+            }
+        }
+    }
+}
