@@ -1,6 +1,7 @@
 // Stand-in for the engine's player loop: the host's part. Frame() runs one frame as the engine
-// does (scene loads, Start, Update, coroutines and Invoke timers, LateUpdate, end-of-frame
-// coroutines, destroys); the host and tests call it, build scenes and set the data folders.
+// does (scene loads, answered web requests, Start, Update, coroutines and Invoke timers,
+// LateUpdate, end-of-frame coroutines, destroys); the host and tests call it, build scenes and set
+// the data folders.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -59,6 +60,7 @@ namespace UnityEngine
             Time.unscaledTime += deltaTime;
 
             SceneManager.ProcessPending();
+            Networking.UnityWebRequest.FinishAnswered();
 
             foreach (MonoBehaviour b in Live())
             {
@@ -104,6 +106,7 @@ namespace UnityEngine
             behaviours.Clear();
             coroutines.Clear();
             invokes.Clear();
+            Networking.UnityWebRequest.Forget();
             destroyQueue.Clear();
             SceneBuilders.Clear();
             SceneManager.ResetScenes();

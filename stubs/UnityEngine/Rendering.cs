@@ -13,6 +13,33 @@ namespace UnityEngine
     {
     }
 
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Image decoding for textures.
+    /// </summary>
+    public static class ImageConversion
+    {
+        /// <summary>
+        /// Loads PNG or JPEG bytes into the texture; false for bytes that are neither.
+        /// </summary>
+        public static bool LoadImage(this Texture2D tex, byte[] data)
+        {
+            if (data == null)
+            {
+                throw new ArgumentNullException(nameof(data));
+            }
+            bool png = data.Length > 8 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G';
+            bool jpeg = data.Length > 3 && data[0] == 0xFF && data[1] == 0xD8 && data[2] == 0xFF;
+            return png || jpeg;
+        }
+    }
+
     public class RenderTexture : Texture
     {
         public int width { get; }

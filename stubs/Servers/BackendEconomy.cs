@@ -1,0 +1,295 @@
+// Stands in for the game's HTTP backend: the economy (wallet, refilling counts, price book,
+// purchases), career stars, the daily challenge and the sign-in activity.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace Servers
+{
+    public static partial class BackendServer
+    {
+        const int StarCoins = 100;
+        const int ChallengeCoins = 500;
+        const int FreeDiamondsGift = 5;
+        const int ChallengeLaps = 3;
+
+        /// <summary>
+        /// The sign-in activity's id, its ActivityType value; other activities are closed.
+        /// </summary>
+        const int SignInActivity = 2;
+
+        static string[] catalogueCars;
+        static string[] catalogueTracks;
+
+        /// <summary>
+        /// Each day's challenge target time, fixed on the day's first request.
+        /// </summary>
+        static Dictionary<long, double> challengeTargets;
+
+        /// <summary>
+        /// A count that gains one every interval seconds up to its maximum, sent as
+        /// {value, max, interval, next}, next being the seconds to the next gain.
+        /// </summary>
+        sealed class Refill
+        {
+            int value;
+            long since;
+            readonly int max;
+            readonly int interval;
+
+            public Refill(int max, int interval)
+            {
+                value = this.max = max;
+                this.interval = interval;
+            }
+
+            void Settle(long now)
+            {
+                if (value >= max)
+                {
+                    since = now;
+                    return;
+                }
+                int gained = (int)Math.Min(max - value, (now - since) / interval);
+                value += gained;
+                since = value >= max ? now : since + gained * interval;
+            }
+
+            public JsonObject Json(long now)
+            {
+                Settle(now);
+                return new JsonObject { ["value"] = value, ["max"] = max, ["interval"] = interval, ["next"] = value >= max ? 0 : since + interval - now };
+            }
+
+            public bool Take(long now)
+            {
+                Settle(now);
+                if (value <= 0)
+                {
+                    return false;
+                }
+                value--;
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The wallet and everything the client reads from "economy".
+        /// </summary>
+        static JsonObject Economy(Account a)
+        {
+            var cars = new JsonObject();
+            for (int i = 0; i < catalogueCars.Length; i++)
+            {
+                // Dearer upgrades for cars further down the catalogue, one price per upgrade type.
+                var prices = new JsonArray(Enumerable.Repeat(200 * (i + 1), 5).Select(p => (JsonNode)p).ToArray());
+                cars[catalogueCars[i]] = new JsonObject { ["upgradePrices"] = prices, ["skinPrices"] = new JsonObject() };
+            }
+            return new JsonObject
+            {
+                ["coins"] = a.Coins,
+                ["diamonds"] = a.Diamonds,
+                ["level"] = a.Level,
+                ["xp"] = a.Xp,
+                ["chestBoost"] = a.ChestBoost.Json(Now),
+                ["freeDiamonds"] = a.FreeDiamonds.Json(Now),
+                ["freeDisconnects"] = a.FreeDisconnects.Json(Now),
+                ["cars"] = cars,
+                ["careerLevelInfo"] = new JsonArray(a.Career.Select(s => (JsonNode)s).ToArray()),
+                ["isOnline"] = a.CareerOnline,
+                ["messages"] = a.Messages.DeepClone(),
+            };
+        }
+
+        static JsonObject WithEconomy(Account a, JsonObject fields = null)
+        {
+            JsonObject reply = Ok(fields);
+            reply["economy"] = Economy(a);
+            return reply;
+        }
+
+        /// <summary>
+        /// type "unlock" (car, part), "skin" (car, skin) or "upgrade" (car, upgrade) takes "price"
+        /// in "currency" (coins or diamonds) when the wallet holds it, a part or skin once only;
+        /// "dailychallenge" (time) pays the day's reward for a time within the target, once;
+        /// "freeDiamonds" turns one free-diamond count into diamonds.
+        /// </summary>
+        static object Purchase(Call call)
+        {
+            Account a = call.Player;
+            string type = Str(call.Json, "type");
+            switch (type)
+            {
+                case "unlock":
+                case "skin":
+                case "upgrade":
+                    string item = type + ":" + Str(call.Json, "car") + ":" + Str(call.Json, type == "unlock" ? "part" : type);
+                    int price = Int(call.Json, "price", -1);
+                    bool diamonds = Str(call.Json, "currency") == "diamonds";
+                    if (price < 0)
+                    {
+                        return Error("BAD_PRICE");
+                    }
+                    if (type != "upgrade" && a.Owned.Contains(item))
+                    {
+                        return Error("ALREADY_OWNED");
+                    }
+                    if ((diamonds ? a.Diamonds : a.Coins) < price)
+                    {
+                        return Error(diamonds ? "NOT_ENOUGH_DIAMONDS" : "NOT_ENOUGH_COINS");
+                    }
+                    a.Diamonds -= diamonds ? price : 0;
+                    a.Coins -= diamonds ? 0 : price;
+                    a.Owned.Add(item);
+                    return WithEconomy(a);
+                case "dailychallenge":
+                    long day = Now / 86400;
+                    if (a.ChallengeDone == day)
+                    {
+                        return Error("ALREADY_COMPLETED");
+                    }
+                    if (!challengeTargets.TryGetValue(day, out double target) || Num(call.Json, "time", double.MaxValue) > target)
+                    {
+                        return Error("NOT_COMPLETED");
+                    }
+                    a.ChallengeDone = day;
+                    a.Coins += ChallengeCoins;
+                    return WithEconomy(a, new JsonObject { ["coins"] = ChallengeCoins });
+                case "freeDiamonds":
+                    if (!a.FreeDiamonds.Take(Now))
+                    {
+                        return Error("NONE_LEFT");
+                    }
+                    a.Diamonds += FreeDiamondsGift;
+                    return WithEconomy(a, new JsonObject { ["diamonds"] = FreeDiamondsGift });
+            }
+            return Error("UNKNOWN_TYPE");
+        }
+
+        /// <summary>
+        /// Keeps the best stars (0-6, crowns above 3) of the track and pays for new ones.
+        /// </summary>
+        static object FinishCareer(Call call)
+        {
+            Account a = call.Player;
+            int track = Int(call.Json, "nRealTrackID", -1);
+            int stars = Math.Clamp(Int(call.Json, "stars"), 0, 6);
+            if (track < 0)
+            {
+                return Error("BAD_TRACK");
+            }
+            while (a.Career.Count <= track)
+            {
+                a.Career.Add(0);
+            }
+            int gained = Math.Max(0, stars - a.Career[track]);
+            a.Career[track] += gained;
+            a.Coins += gained * StarCoins;
+            a.Xp += gained * 50;
+            return WithEconomy(a, new JsonObject { ["coins"] = gained * StarCoins });
+        }
+
+        /// <summary>
+        /// Merges the client's career stars, the best of each track kept; from then on the
+        /// server holds the career ("isOnline").
+        /// </summary>
+        static object SyncCareer(Call call)
+        {
+            Account a = call.Player;
+            var info = call.Json["careerLevelInfo"] as JsonArray ?? new JsonArray();
+            for (int i = 0; i < info.Count; i++)
+            {
+                if (a.Career.Count <= i)
+                {
+                    a.Career.Add(0);
+                }
+                a.Career[i] = Math.Max(a.Career[i], Math.Clamp((int)info[i].GetValue<double>(), 0, 6));
+            }
+            a.CareerOnline = true;
+            return WithEconomy(a);
+        }
+
+        /// <summary>
+        /// The day's challenge: car and track taken in turn from the catalogue, the target time
+        /// a tenth over the best time posted on the track before it (else a minute a lap).
+        /// </summary>
+        static object DailyChallenge(Call call)
+        {
+            long day = Now / 86400;
+            if (catalogueCars.Length == 0 || catalogueTracks.Length == 0)
+            {
+                return Error("NO_CHALLENGE");
+            }
+            string track = catalogueTracks[day % catalogueTracks.Length];
+            if (!challengeTargets.TryGetValue(day, out double target))
+            {
+                var best = scores.Where(s => s.Board == track).Select(s => s.Time).DefaultIfEmpty(ChallengeLaps * 60 / 1.1).Min();
+                target = challengeTargets[day] = Math.Round(best * 1.1, 2);
+            }
+            return Ok(new JsonObject
+            {
+                ["challenge"] = new JsonObject
+                {
+                    ["id"] = day,
+                    ["car"] = new JsonObject { ["car"] = catalogueCars[day % catalogueCars.Length], ["upgrades"] = string.Empty },
+                    ["track"] = track,
+                    ["laps"] = ChallengeLaps,
+                    ["timetarget"] = target,
+                    ["isCompleted"] = call.Player.ChallengeDone == day,
+                    ["timeleft"] = (day + 1) * 86400 - Now,
+                },
+            });
+        }
+
+        /// <summary>
+        /// The sign-in calendar: seven days of rewards (ItemType 1 gold, 2 diamonds), the day to
+        /// claim next and whether today's is still open; other activities are closed.
+        /// </summary>
+        static JsonObject ActivityData(Account a, int id)
+        {
+            if (id != SignInActivity)
+            {
+                return new JsonObject { ["id"] = id, ["type"] = id, ["status"] = -1 };
+            }
+            bool open = a.SignInDay != Now / 86400;
+            var rewards = Enumerable.Range(0, 7).Select(d => (JsonNode)(d % 3 == 2
+                ? new JsonObject { ["itemType"] = 2, ["itemNum"] = 10 }
+                : new JsonObject { ["itemType"] = 1, ["itemNum"] = 100 * (d + 1) }));
+            return new JsonObject
+            {
+                ["id"] = id,
+                ["type"] = SignInActivity,
+                ["status"] = open ? 1 : 0,
+                ["reward"] = new JsonArray(rewards.ToArray()),
+                ["index"] = a.SignIns % 7,
+                ["canReaward"] = open ? 1 : 0,
+            };
+        }
+
+        static object Activity(Call call)
+        {
+            return Ok(new JsonObject { ["actdata"] = ActivityData(call.Player, Int(call.Json, "aid")) });
+        }
+
+        /// <summary>
+        /// Claims today's sign-in reward: result 1 with the reward paid, else 0.
+        /// </summary>
+        static object ClaimActivity(Call call)
+        {
+            Account a = call.Player;
+            int id = Int(call.Json, "aid");
+            JsonObject data = ActivityData(a, id);
+            if (Int(data, "canReaward") != 1)
+            {
+                return Ok(new JsonObject { ["result"] = 0, ["actdata"] = data });
+            }
+            var reward = (JsonObject)data["reward"][a.SignIns % 7];
+            a.Coins += Int(reward, "itemType") == 1 ? Int(reward, "itemNum") : 0;
+            a.Diamonds += Int(reward, "itemType") == 2 ? Int(reward, "itemNum") : 0;
+            a.SignIns++;
+            a.SignInDay = Now / 86400;
+            return WithEconomy(a, new JsonObject { ["result"] = 1, ["actdata"] = ActivityData(a, id) });
+        }
+    }
+}
