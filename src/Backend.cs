@@ -1,11 +1,8 @@
-using UIEnum;
 using UnityEngine;
 using System.Linq;
 using DG.Tweening;
 using UnityEngine.UI;
 using UnityEngine.Networking;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using System;
 using System.Collections.Generic;
 
@@ -18,8 +15,6 @@ using CyvaVik;
 using Facebook.Unity;
 using I2.Loc;
 using SimpleJson;
-using MovementEffects;
-using RollbarUnity;
 
 
 public class Backend : MonoBehaviour

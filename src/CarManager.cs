@@ -207,8 +207,10 @@ public class CarManager : MonoBehaviour
         return new CarProperties.Values
         {
             normalMaxSpeed = Upgraded(from.normalMaxSpeed, to.normalMaxSpeed, GetUpgradeCount(name, 0), car.speedCount),
+            boostMaxSpeed = Upgraded(from.boostMaxSpeed, to.boostMaxSpeed, GetUpgradeCount(name, 0), car.speedCount),
             acceleration = Upgraded(from.acceleration, to.acceleration, GetUpgradeCount(name, 1), car.accelerationCount),
             turnSpeed = Upgraded(from.turnSpeed, to.turnSpeed, GetUpgradeCount(name, 2), car.handlingCount),
+            normalfriction = Upgraded(from.normalfriction, to.normalfriction, GetUpgradeCount(name, 2), car.handlingCount),
             boostPerSecond = Upgraded(from.boostPerSecond, to.boostPerSecond, GetUpgradeCount(name, 3), car.nitroCount),
             offroad = Upgraded(from.offroad, to.offroad, GetUpgradeCount(name, 4), car.offroadCount),
         };

@@ -1,6 +1,5 @@
 using UnityEngine;
 using U2;
-using U2.Extensions;
 
 
 /// <summary>

@@ -7,20 +7,22 @@ using System.IO;
 public static class CarProperties
 {
     /// <summary>
-    /// The five driving values of a car: its base or top values, or the values after its
+    /// The seven driving values of a car: its base or top values, or the values after its
     /// upgrades. They travel to the server and other players as bytes.
     /// </summary>
     [Serializable]
     public class Values
     {
         public float normalMaxSpeed;
+        public float boostMaxSpeed;
         public float acceleration;
         public float turnSpeed;
+        public float normalfriction;
         public float boostPerSecond;
         public float offroad;
 
         /// <summary>
-        /// The five values as little-endian floats, in field order.
+        /// The seven values as little-endian floats, in field order.
         /// </summary>
         public byte[] Serialize()
         {
@@ -29,8 +31,10 @@ public static class CarProperties
                 using (var writer = new BinaryWriter(stream))
                 {
                     writer.Write(normalMaxSpeed);
+                    writer.Write(boostMaxSpeed);
                     writer.Write(acceleration);
                     writer.Write(turnSpeed);
+                    writer.Write(normalfriction);
                     writer.Write(boostPerSecond);
                     writer.Write(offroad);
                 }
@@ -39,7 +43,7 @@ public static class CarProperties
         }
 
         /// <summary>
-        /// Reads values written by Serialize; fewer than five floats throws an
+        /// Reads values written by Serialize; fewer than seven floats throws an
         /// EndOfStreamException.
         /// </summary>
         public static Values DeSerialize(byte[] bytes)
@@ -49,8 +53,10 @@ public static class CarProperties
                 return new Values
                 {
                     normalMaxSpeed = reader.ReadSingle(),
+                    boostMaxSpeed = reader.ReadSingle(),
                     acceleration = reader.ReadSingle(),
                     turnSpeed = reader.ReadSingle(),
+                    normalfriction = reader.ReadSingle(),
                     boostPerSecond = reader.ReadSingle(),
                     offroad = reader.ReadSingle(),
                 };

@@ -1,4 +1,3 @@
-using DigitalRubyShared;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using I2.Loc;
-using DigitalRubyShared;
 using DG.Tweening;
 using VallaNex;
 using UnityEngine.UI;

@@ -152,7 +152,7 @@ public class CareerPageMenuController : BaseMenuController
 
         for (int i = 0; i < rewardTexts.Count; ++i)
         {
-            var json = SimpleJson.SimpleJson.DeserializeObject<JsonObject>((string)rewardList[i]);
+            var json = SimpleJson.SimpleJson.DeserializeObject<SimpleJson.JsonObject>((string)rewardList[i]);
             // Shown value is coins plus diamonds, e.g. 100 coins and 5 diamonds shows 105.
             int reward = json.GetInt("coins", 0) + json.GetInt("diamonds", 0);
             rewardTexts[i].text = reward.ToString();

@@ -66,7 +66,7 @@ public static partial class EconomyHelper
         IntervalHelper interval;
         if (!intervals.TryGetValue(key, out interval))
         {
-            interval = new IntervalHelper(LatestResponse.GetJson(key));
+            interval = new IntervalHelper(LatestResponse.GetJson(key), Utils.TimestampInt());
             intervals[key] = interval;
         }
         return interval;

@@ -29,7 +29,7 @@ public partial class EconomyHelper
             interval = json.GetInt("interval", 0);
             next = json.GetInt("next", 0);
             infiniteValue = json.GetBool("infinite", false);
-            isInfiniteTimed = json.ContainsKey("infiniteLeft");
+            isInfiniteTimed = !json.IsNull("infiniteLeft");
             if (isInfiniteTimed)
             {
                 infiniteEnds = DateTimeOffset.FromUnixTimeSeconds(timestamp + json.GetInt("infiniteLeft", 0)).LocalDateTime;

@@ -74,7 +74,7 @@ public class ItemFlayAni : MonoBehaviour
                         // icon to land.
                         if (beginAni)
                         {
-                            Backend.Instance.Refresh();
+                            Backend.Instance.Refresh(null);
                             beginAni = false;
                             if (MenuStateController.Instance.isOpen(MenuState.SIGNIN))
                             {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Utility;
 
 /// <summary>
 /// Login buttons start a social sign-in; a failed sign-in leaves through the race rewards screen

@@ -568,9 +568,9 @@ public class MultiplayerHelper : MonoBehaviour
 					myPlayer.Car.lapCheck.allowNextMissedCheckpoint = true;
 					Debug.Log("Set allow next checkpoint miss to " + myPlayer.Username);
 				}
-				// During READY, bots copy the local player's ready state so the new master does
+				// While WAITING, bots copy the local player's ready state so the new master does
 				// not hold the race back.
-				if (Race.Instance.RaceState == Race.State.READY && MyPlayer.Me.IsReadyToRace)
+				if (Race.Instance.RaceState == Race.State.WAITING && MyPlayer.Me.IsReadyToRace)
 				{
 					myPlayer.IsReadyToRace = true;
 				}

@@ -3,7 +3,6 @@ using UnityEngine;
 using VallaNex;
 using I2.Loc;
 using UnityEngine.UI;
-using Utility;
 using TMPro;
 
 /// <summary>

@@ -5,7 +5,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using I2.Loc;
-using Home.Shop;
 using UnityEngine.Purchasing;
 
 public class ResultsScreenMulti : MonoBehaviour {

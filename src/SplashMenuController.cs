@@ -191,7 +191,7 @@ public class SplashMenuController : BaseMenuController
 
         // The guided first race runs only for a normal account that has not finished the tutorial,
         // is not heading to the account menu, and whose device type is below the cut-off value.
-        if (!AccountHelper.GotoAccountMenu && Backend.AccountStates == Backend.AccountState.NORMAL && !TutorialSceneController.IsTutorialCompleted &&
+        if (!AccountHelper.GotoAccountMenu && Backend.AccountStates == AccountState.Normal && !TutorialSceneController.IsTutorialCompleted &&
            Backend.Instance.deviceType < NetCacheDataManager.NewPlayerAfterDevice.DATE_2017_DECEMBER)
         {
 

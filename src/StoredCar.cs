@@ -21,6 +21,10 @@ public class StoredCar
     public string carDisplayName;
     public Sprite icon;
     /// <summary>
+    /// The car's shadow, a cell of the shared shadow sheet.
+    /// </summary>
+    public Sprite shadowSprite;
+    /// <summary>
     /// The car's paint template, which the skin atlas paints a skin's colours and pattern through.
     /// </summary>
     public Texture carSkin;

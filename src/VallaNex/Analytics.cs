@@ -75,7 +75,7 @@ namespace VallaNex {
 
         public void Event(EventType type, string event_data, JsonObject metadata = null) {
             // Events from devices other than iPhone are dropped and never cached.
-            if (Backend.Instance.deviceType != DeviceType.iPhonePlayer) {
+            if (Application.platform != RuntimePlatform.IPhonePlayer) {
                 return;
             }
             long ts = (long)Utils.TimestampSpan().TotalMilliseconds;

@@ -11,6 +11,13 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             this.value = value;
         }
 
+        /// <summary>
+        /// Sets the key new values are masked with; the stand-in keeps values unmasked.
+        /// </summary>
+        public static void SetNewCryptoKey(int newKey)
+        {
+        }
+
         public static implicit operator ObscuredInt(int value) => new ObscuredInt(value);
         public static implicit operator int(ObscuredInt value) => value.value;
         public static ObscuredInt operator ++(ObscuredInt v) => new ObscuredInt(v.value + 1);
@@ -30,6 +37,10 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             this.value = value;
         }
 
+        public static void SetNewCryptoKey(int newKey)
+        {
+        }
+
         public static implicit operator ObscuredFloat(float value) => new ObscuredFloat(value);
         public static implicit operator float(ObscuredFloat value) => value.value;
 
@@ -45,6 +56,10 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         ObscuredString(string value)
         {
             this.value = value;
+        }
+
+        public static void SetNewCryptoKey(string newKey)
+        {
         }
 
         public static implicit operator ObscuredString(string value) => value == null ? null : new ObscuredString(value);

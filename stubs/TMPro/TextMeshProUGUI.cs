@@ -6,5 +6,7 @@ namespace TMPro
     public class TextMeshProUGUI : Graphic
     {
         public string text { get; set; } = string.Empty;
+
+        public void SetText(string value) => text = value;
     }
 }

@@ -32,6 +32,11 @@ namespace UnityEngine
         public static readonly Dictionary<string, Action> SceneBuilders = new Dictionary<string, Action>();
 
         /// <summary>
+        /// The build's scenes in order, as the build settings list them; the host fills it.
+        /// </summary>
+        public static readonly List<string> BuildScenes = new List<string>();
+
+        /// <summary>
         /// The folder that Resources.Load reads, by default the Resources folder beside the game.
         /// </summary>
         public static string ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");

@@ -13,6 +13,8 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => listeners.Add(call);
 
+        public void RemoveListener(UnityAction call) => listeners.Remove(call);
+
         /// <summary>
         /// Calls the listeners, as the engine does when the event fires (a button click).
         /// </summary>

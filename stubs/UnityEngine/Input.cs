@@ -2,8 +2,15 @@
 // pressed.
 namespace UnityEngine
 {
+    public enum KeyCode
+    {
+        Escape = 27
+    }
+
     public static class Input
     {
         public static bool GetMouseButtonDown(int button) => false;
+
+        public static bool GetKeyDown(KeyCode key) => false;
     }
 }

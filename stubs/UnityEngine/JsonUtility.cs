@@ -1,5 +1,5 @@
-// Stand-in for the engine's JsonUtility: reads JSON into the serialized fields of objects, with
-// System.Text.Json doing the parsing.
+// Stand-in for the engine's JsonUtility: reads JSON into the serialized fields of objects and
+// writes objects' fields as JSON, with System.Text.Json doing the work.
 using System.Reflection;
 using System.Text.Json;
 
@@ -8,6 +8,21 @@ namespace UnityEngine
     public static class JsonUtility
     {
         static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
+
+        /// <summary>
+        /// A new T with the fields the JSON object names.
+        /// </summary>
+        public static T FromJson<T>(string json)
+        {
+            object result = System.Activator.CreateInstance(typeof(T), true);
+            FromJsonOverwrite(json, result);
+            return (T)result;
+        }
+
+        /// <summary>
+        /// The object's public fields as JSON.
+        /// </summary>
+        public static string ToJson(object obj) => JsonSerializer.Serialize(obj, obj.GetType(), Options);
 
         /// <summary>
         /// Overwrites the serialized fields (public, or marked SerializeField) that the JSON object

@@ -180,6 +180,7 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
+        public float scaleFactor { get; set; } = 1f;
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
 
@@ -209,6 +210,35 @@ namespace UnityEngine
         public void Play(string stateName, int layer, float normalizedTime)
         {
             currentState = stateName;
+        }
+    }
+
+    public class Animation : Behaviour
+    {
+        public bool isPlaying { get; private set; }
+
+        public void Play()
+        {
+            isPlaying = true;
+        }
+    }
+
+    /// <summary>
+    /// A line through positions; it keeps its points and draws nothing.
+    /// </summary>
+    public class LineRenderer : Renderer
+    {
+        Vector3[] positions = new Vector3[0];
+
+        public int numPositions
+        {
+            get => positions.Length;
+            set => System.Array.Resize(ref positions, value);
+        }
+
+        public void SetPosition(int index, Vector3 position)
+        {
+            positions[index] = position;
         }
     }
 

@@ -62,6 +62,26 @@ namespace UnityEngine
         ReachableViaLocalAreaNetwork = 2
     }
 
+    /// <summary>
+    /// The machine the game runs on: this machine's processors and an id made from its name.
+    /// </summary>
+    public static class SystemInfo
+    {
+        public static int processorCount => Environment.ProcessorCount;
+
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                using (var md5 = System.Security.Cryptography.MD5.Create())
+                {
+                    byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName));
+                    return BitConverter.ToString(hash).Replace("-", string.Empty).ToLowerInvariant();
+                }
+            }
+        }
+    }
+
     public static class Application
     {
         static string dataFolder = Path.Combine(Path.GetTempPath(), "game-data");
@@ -188,6 +208,12 @@ namespace UnityEngine
         /// place, an asset outside the scenes, which a caller asking for a TextAsset sees as null.
         /// </summary>
         public static T Load<T>(string path) where T : Object => Load(path) as T;
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            Object found = Load(path);
+            return systemTypeInstance.IsInstanceOfType(found) ? found : null;
+        }
 
         public static Object Load(string path)
         {

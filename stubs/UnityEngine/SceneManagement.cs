@@ -20,6 +20,11 @@ namespace UnityEngine.SceneManagement
 
         public bool isLoaded => SceneManager.loaded.Contains(this);
 
+        /// <summary>
+        /// The scene's place in the build's scene list (EngineHost.BuildScenes), or -1.
+        /// </summary>
+        public int buildIndex => EngineHost.BuildScenes.IndexOf(name);
+
         public bool IsValid() => handle != 0;
 
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;

@@ -24,6 +24,12 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text { get; set; } = string.Empty;
+        public int fontSize { get; set; } = 14;
+
+        /// <summary>
+        /// The height the text needs: a line of fontSize for each line it holds.
+        /// </summary>
+        public float preferredHeight => (text.Split('\n').Length) * fontSize;
     }
 
     public class Selectable : MonoBehaviour
@@ -68,6 +74,20 @@ namespace UnityEngine.UI
         }
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+    }
+
+    public class InputField : Selectable
+    {
+        public string text { get; set; } = string.Empty;
+    }
+
+    public class VerticalLayoutGroup : MonoBehaviour
+    {
+    }
+
+    public class LayoutElement : MonoBehaviour
+    {
+        public float preferredHeight { get; set; } = -1f;
     }
 
     public class Toggle : Selectable
