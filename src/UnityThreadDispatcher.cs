@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Runs actions posted from any thread on the game's thread. One behaviour, made on first use and
-/// kept across scene loads, drains the queue in Update, so a posted action runs by the next frame.
+/// Runs actions posted from any thread on the game's thread. One behaviour, placed in the first
+/// scene (else made on first use) and kept across scene loads, drains the queue in Update, so a
+/// posted action runs by the next frame.
 /// </summary>
 public class UnityThreadDispatcher : MonoBehaviour
 {
@@ -19,10 +20,22 @@ public class UnityThreadDispatcher : MonoBehaviour
             queue.Enqueue(action);
             if (instance == null)
             {
-                instance = new GameObject("UnityThreadDispatcher").AddComponent<UnityThreadDispatcher>();
-                DontDestroyOnLoad(instance.gameObject);
+                new GameObject("UnityThreadDispatcher").AddComponent<UnityThreadDispatcher>();
             }
         }
+    }
+
+    /// <summary>
+    /// The dispatcher placed in the first scene, made on the game thread, is the one used, so a
+    /// post from another thread finds it and makes no object there.
+    /// </summary>
+    void Awake()
+    {
+        lock (padlock)
+        {
+            instance = this;
+        }
+        DontDestroyOnLoad(gameObject);
     }
 
     /// <summary>

@@ -232,7 +232,8 @@ namespace Servers
                 ["challenge"] = new JsonObject
                 {
                     ["id"] = day,
-                    ["car"] = new JsonObject { ["car"] = catalogueCars[day % catalogueCars.Length], ["upgrades"] = string.Empty },
+                    // The car's upgrades travel as the client's seven driving values (floats), base64: none bought.
+                    ["car"] = new JsonObject { ["car"] = catalogueCars[day % catalogueCars.Length], ["upgrades"] = Convert.ToBase64String(new byte[7 * sizeof(float)]) },
                     ["track"] = track,
                     ["laps"] = ChallengeLaps,
                     ["timetarget"] = target,
