@@ -6,9 +6,9 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The start of the game, in the engine's place: starts the server stand-ins on 127.0.0.1,
-/// builds the scenes, loads the splash and runs frames of 1/60 s game time, with a short real
-/// sleep each so that network answers arrive, until the game quits or the time is up. It logs to
-/// the console; with --play it presses Play once the splash offers it.
+/// builds the scenes, loads the splash and runs frames of 1/60 s game time, each at its real
+/// time, until the game quits or the time is up, logging to the console. Once the splash's play
+/// button shows and no login is going on, it clicks it (unless --no-play).
 /// </summary>
 public static class Program
 {
@@ -60,15 +60,25 @@ public static class Program
             SceneManager.LoadScene(Scenes.Splash);
             string scene = null;
             bool pressed = false;
+            Race.State raceState = Race.State.WAITING;
             int frames = (int)(seconds / FrameTime);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             for (int frame = 0; frame < frames && !EngineHost.QuitRequested; frame++)
             {
                 EngineHost.Frame(FrameTime);
-                Thread.Sleep(2);
+                // Each frame waits for its real time, so game time keeps step with the real-time
+                // clocks the game reads (the race countdown runs on the server's clock) and the
+                // network answers arrive as they would.
+                Thread.Sleep(Math.Max(1, (int)((frame + 1) * FrameTime * 1000 - clock.ElapsedMilliseconds)));
                 if (SceneManager.GetActiveScene().name != scene)
                 {
                     scene = SceneManager.GetActiveScene().name;
                     Debug.Log("Host: active scene " + scene + " at frame " + frame);
+                }
+                if (Race.Instance != null && Race.Instance.RaceState != raceState)
+                {
+                    raceState = Race.Instance.RaceState;
+                    Debug.Log("Host: race " + raceState + " at frame " + frame);
                 }
                 if (play && !pressed && SplashMenuController.Instance != null && SplashMenuController.Instance.playButton.gameObject.activeInHierarchy && !AccountHelper.IsLoggingIn)
                 {
@@ -80,6 +90,10 @@ public static class Program
             if (MenuStateController.Instance != null)
             {
                 Debug.Log("Host: menu " + MenuStateController.Instance.CurrentMenuState);
+            }
+            if (GameManager.Instance != null)
+            {
+                Debug.Log("Host: player's car at " + GameManager.Instance.PlayerCar.transform.position + ", laps " + GameManager.Instance.PlayerCar.lapCheck.CurrentLap + ", race time " + GameManager.Instance.PlayerCar.lapCheck.TotalTime);
             }
             Debug.Log("Host: stopped in scene " + SceneManager.GetActiveScene().name + ", logged in " + Backend.HasLoggedIn + " as player " + MyPlayer.Me.ID);
         }

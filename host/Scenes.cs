@@ -64,8 +64,7 @@ public static class Scenes
         persistent.AddComponent<Camera>();
         persistent.AddComponent<ActionHandler>();
         Wire(persistent.AddComponent<PopupController>(), persistent);
-        // The popup's canvas: its buttons show a label.
-        new GameObject("PopupCanvas", typeof(RectTransform), typeof(Canvas)).transform.SetParent(persistent.transform, false);
+        UI("PopupCanvas", persistent).AddComponent<Canvas>();
 
         Manager<CloudPlayerPrefs>(persistent);
         // The second store holds the server's shared settings; the inspector marks it shared.
@@ -77,8 +76,10 @@ public static class Scenes
         FillLevels(levels);
         CarManager cars = Manager<CarManager>(persistent);
         FillCars(cars);
-        GameObject multiplayer = new GameObject("MultiplayerHelper", typeof(MultiplayerHelper), typeof(CheetahImplementation));
-        multiplayer.transform.SetParent(persistent.transform, false);
+        // The online transport sits beside the multiplayer helper.
+        GameObject multiplayer = Child("MultiplayerHelper", persistent);
+        multiplayer.AddComponent<MultiplayerHelper>();
+        multiplayer.AddComponent<CheetahImplementation>();
         Manager<DailyChallengeHelper>(persistent);
         Manager<VallaNex.Analytics>(persistent).ServerUrl = servers.Backend + "/event";
         Manager<AnalyticsManager>(persistent);
@@ -94,7 +95,6 @@ public static class Scenes
         Wire(logout.AddComponent<SplashLogoutHelper>(), logout);
         menu.logoutRoot = logout;
         Wire(menu, splash);
-        Transition(menu.contentWindow);
         menu.playButton.onClick.AddListener(menu.OnPlayButton);
         splash.SetActive(true);
 
@@ -103,7 +103,8 @@ public static class Scenes
     }
 
     /// <summary>
-    /// The main menu: the menu states and the menu the splash hands over to.
+    /// The main menu: the menu states and the menu the splash hands over to (the main menu's own
+    /// controller is not among the game's files: a plain menu stands in its place).
     /// </summary>
     static void BuildMainMenu()
     {
@@ -112,21 +113,59 @@ public static class Scenes
         Wire(states, root);
         BaseMenuController main = Menu<BaseMenuController>("MainMenuWindow", root);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MAINMENU, menu = main });
+        // Fetches the server's notice as the menu scene starts.
         root.AddComponent<NewsHelper>();
-        SceneTransitionController transition = root.AddComponent<SceneTransitionController>();
-        GameObject cover = UI("SceneTransition", root);
-        cover.SetActive(false);
-        Transition(cover);
-        transition.transition = cover.GetComponent<BaseTransition>();
         root.SetActive(true);
     }
 
     /// <summary>
-    /// A race track.
+    /// A race track: its race line (a closed loop), start grid and shared references, the race,
+    /// the game manager, the tutorial panels and the grid's cars, which the game manager seats the
+    /// players in.
     /// </summary>
     static void BuildTrack()
     {
-        new GameObject("Track");
+        const int GridPlaces = 4;
+        const float Radius = 60f;
+        GameObject track = Inactive("Track");
+        SceneReferences references = track.AddComponent<SceneReferences>();
+        references.DefaultSpline = Child("RaceLine", track).AddComponent<Spline>();
+        for (int i = 0; i < 64; i++)
+        {
+            float angle = i * Mathf.PI * 2 / 64;
+            references.DefaultSpline.RealPoints.Add(new Vector3(Mathf.Sin(angle) * Radius, 0, Mathf.Cos(angle) * Radius - Radius));
+        }
+        for (int i = 0; i < GridPlaces; i++)
+        {
+            GameObject place = Child("SpawnPoint" + i, track);
+            place.transform.position = new Vector3(i % 2 * 4f - 2f, 0, -4f * (i / 2));
+            references.SpawnPoints.Add(place.transform);
+        }
+        track.AddComponent<Race>();
+        track.AddComponent<GameManager>();
+        TutorialController tutorials = track.AddComponent<TutorialController>();
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject panel = UI("Tutorial" + i, track);
+            panel.SetActive(false);
+            tutorials.tutorials.Add(panel);
+        }
+        track.SetActive(true);
+
+        StoredCar stored = CarManager.Instance.FindCar(GameManager.GlobalSettings.CarName ?? CarManager.startingCar);
+        for (int i = 0; i < GridPlaces; i++)
+        {
+            GameObject car = Inactive("Car" + i);
+            car.transform.position = references.SpawnPoints[i].position;
+            car.transform.rotation = Quaternion.Euler(0, 90, 0);
+            ArcadeCarController controller = car.AddComponent<ArcadeCarController>();
+            controller.storedCar = stored;
+            controller.upgradeLevels = stored.defaultValues;
+            controller.carRigidBody = car.AddComponent<Rigidbody>();
+            controller.carModel = Child("Model", car).transform;
+            Child("LapCheck", car).AddComponent<LapCheck>();
+            car.SetActive(true);
+        }
     }
 
     static void FillLevels(LevelManager levels)
@@ -149,6 +188,7 @@ public static class Scenes
         {
             string shortName = name.Substring(name.IndexOf('.') + 1).ToLower();
             var car = new StoredCar { prefabName = name, carDisplayName = name };
+            car.defaultValues = new CarProperties.Values { normalMaxSpeed = 20, boostMaxSpeed = 28, acceleration = 10, turnSpeed = 90, normalfriction = 1, boostPerSecond = 0.2f, offroad = 0.5f };
             car.Skins.Add(new CarSkinDef { uniqueID = shortName + "_red", friendlyName = "Red", category = CarSkinDef.SkinCategory.FREE, baseColor = Color.red });
             car.Skins.Add(new CarSkinDef { uniqueID = shortName + "_blue2", friendlyName = "Blue", category = CarSkinDef.SkinCategory.COMMON, baseColor = new Color(0f, 0f, 1f, 1f) });
             cars.Cars.Add(car);
@@ -166,13 +206,21 @@ public static class Scenes
     }
 
     /// <summary>
+    /// An object under the parent, so that its behaviours wake with the parent's.
+    /// </summary>
+    static GameObject Child(string name, GameObject parent)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    /// <summary>
     /// A manager on its own object under the parent.
     /// </summary>
     static T Manager<T>(GameObject parent) where T : MonoBehaviour
     {
-        var go = new GameObject(typeof(T).Name);
-        go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
+        return Child(typeof(T).Name, parent).AddComponent<T>();
     }
 
     /// <summary>
