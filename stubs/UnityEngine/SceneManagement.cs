@@ -137,6 +137,7 @@ namespace UnityEngine.SceneManagement
                 building = null;
             }
             sceneLoaded?.Invoke(scene, mode);
+            EngineHost.SendToAll("OnLevelWasLoaded", scene.buildIndex);
         }
 
         static void Unload(Scene scene)
