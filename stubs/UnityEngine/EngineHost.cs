@@ -133,13 +133,17 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Sends a message with one argument, such as OnApplicationPause(true), to every live behaviour.
+        /// Sends a message with one argument, such as OnApplicationPause(true), to every behaviour on
+        /// an active object.
         /// </summary>
         public static void SendToAll(string message, object value)
         {
             foreach (MonoBehaviour b in Live())
             {
-                Call(b, message, value);
+                if (!b.destroyed && b.gameObject.activeInHierarchy)
+                {
+                    Call(b, message, value);
+                }
             }
         }
 
