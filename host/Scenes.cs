@@ -63,7 +63,18 @@ public static class Scenes
         GameObject persistent = Inactive("Persistent");
         persistent.AddComponent<Camera>();
         persistent.AddComponent<ActionHandler>();
-        Wire(persistent.AddComponent<PopupController>(), persistent);
+        PopupController popup = persistent.AddComponent<PopupController>();
+        Wire(popup, persistent);
+        // The contents of the server wait and the input (room password) popups.
+        WaitForServerPopup wait = popup.waitServerRoot.AddComponent<WaitForServerPopup>();
+        wait.rotateImage = UI("rotateImage", popup.waitServerRoot).transform;
+        Wire(wait, popup.waitServerRoot);
+        Wire(popup.inputRoot.AddComponent<InputPopupHelper>(), popup.inputRoot);
+        // The labels of the popup's buttons.
+        foreach (Button button in new[] { popup.YesButton, popup.NoButton })
+        {
+            UI("Text", button.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        }
         UI("PopupCanvas", persistent).AddComponent<Canvas>();
 
         Manager<CloudPlayerPrefs>(persistent);
@@ -80,10 +91,16 @@ public static class Scenes
         GameObject multiplayer = Child("MultiplayerHelper", persistent);
         multiplayer.AddComponent<MultiplayerHelper>();
         multiplayer.AddComponent<CheetahImplementation>();
+        // The custom race lobby's helper outlives the race, whose end it hears.
+        multiplayer.AddComponent<CustomRaceHelper>();
+        // The remote settings (such as the room refresh rate).
+        Manager<PriviFenSDKUtils>(persistent);
         Manager<DailyChallengeHelper>(persistent);
         Manager<VallaNex.Analytics>(persistent).ServerUrl = servers.Backend + "/event";
         Manager<AnalyticsManager>(persistent);
         persistent.SetActive(true);
+        // The receiver of shared room links, which the custom race lobby reports joins to.
+        CMPShareLoginReceive.Initialize();
         // Made here, on the game thread, for the actions that other threads post.
         new GameObject("UnityThreadDispatcher", typeof(UnityThreadDispatcher));
 
@@ -113,6 +130,13 @@ public static class Scenes
         Wire(states, root);
         BaseMenuController main = Menu<BaseMenuController>("MainMenuWindow", root);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MAINMENU, menu = main });
+        // The custom race menus: join or create, and the room's lobby (plain menus in place of
+        // their controllers, which are not among the game's files).
+        foreach (MenuState state in new[] { MenuState.JOIN_CREATE, MenuState.CUSTOMRACE_LOBBY })
+        {
+            states.menus.Add(new MenuStateController.MenuContainer { state = state, menu = Menu<BaseMenuController>(state.ToString(), root) });
+        }
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MATCHMAKING, menu = Menu<MatchMakingController>("MatchMaking", root) });
         // Fetches the server's notice as the menu scene starts.
         root.AddComponent<NewsHelper>();
         root.SetActive(true);

@@ -303,12 +303,12 @@ public class AnalyticsManager : MonoBehaviour
 
         if (MultiplayerHelper.IsInRoom)
         {
-            // Average() throws on an empty list. It is empty when the room race lasted under 5
-            // seconds of sampling, or when GameManager.Instance was null.
-            GameAnalytics.NewDesignEvent("Multiplayer:AveragePing", (float)pings.Average());
+            // An empty list (a room race under 5 seconds of sampling, or GameManager.Instance
+            // null) averages to 0.
+            GameAnalytics.NewDesignEvent("Multiplayer:AveragePing", (float)pings.DefaultIfEmpty().Average());
             GameAnalytics.NewDesignEvent("Multiplayer:PlayerCount", GameRoom.CurrentRoom.TotalPlayerCount);
 
-            data["AveragePing"] = (float)pings.Average();
+            data["AveragePing"] = (float)pings.DefaultIfEmpty().Average();
             data["PlayerCount"] = GameRoom.CurrentRoom.TotalPlayerCount;
             data["waitTime"] = MatchmakingHelper.Instance.SearchTime;
 

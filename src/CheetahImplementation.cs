@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using SimpleJson;
 using UnityEngine;
@@ -9,16 +10,19 @@ using UnityEngine;
 /// (NetHandler), answers MultiplayerHelper's requests (leave, join, room list, send metadata) and
 /// turns the race server's link and messages into MultiplayerHelper's callbacks. It keeps one
 /// MyPlayer per player ID, so a player stays the same object through room updates.
-/// Messages on the room's link are a 2-byte code then the payload: 2 a player's metadata as JSON
+/// Messages on the room's link are a 2-byte code then the payload: 1 the server's answer to the
+/// join (a byte, 1 admitted), 2 a player's metadata as JSON
 /// text {"id", "metadata"} (both ways), 4 the room's metadata as JSON text (both ways), 5 the
-/// server time in milliseconds (8 bytes), 8 and 9 a player (8-byte ID) arriving and leaving.
+/// race's start time then the server's clock (8 bytes each, ms since 1970), 8 and 9 a player
+/// (8-byte ID) arriving and leaving.
 /// </summary>
 public class CheetahImplementation : MonoBehaviour
 {
     const string RoomLink = "WS_Skidstorm_OutSide";
+    const short Admitted = 1;
     const short PlayerData = 2;
     const short RoomData = 4;
-    const short ServerTime = 5;
+    const short StartTime = 5;
     const short PlayerJoined = 8;
     const short PlayerLeft = 9;
 
@@ -35,7 +39,6 @@ public class CheetahImplementation : MonoBehaviour
         MultiplayerHelper.GetRoomListFunc += GetRoomList;
         MultiplayerHelper.UpdatePlayerMetadataFunc += SendPlayerMetadata;
         MultiplayerHelper.UpdateRoomMetadataFunc += SendRoomMetadata;
-        NetHandler.OnConnected += OnConnected;
         NetHandler.OnDisconnected += OnDisconnected;
         NetHandler.OnConnectionDropped += OnConnectionDropped;
         NetHandler.OnConnectionFailed += OnConnectionFailed;
@@ -49,7 +52,6 @@ public class CheetahImplementation : MonoBehaviour
         MultiplayerHelper.GetRoomListFunc -= GetRoomList;
         MultiplayerHelper.UpdatePlayerMetadataFunc -= SendPlayerMetadata;
         MultiplayerHelper.UpdateRoomMetadataFunc -= SendRoomMetadata;
-        NetHandler.OnConnected -= OnConnected;
         NetHandler.OnDisconnected -= OnDisconnected;
         NetHandler.OnConnectionDropped -= OnConnectionDropped;
         NetHandler.OnConnectionFailed -= OnConnectionFailed;
@@ -79,8 +81,8 @@ public class CheetahImplementation : MonoBehaviour
     {
         MyPlayer player = GetPlayer(id);
         player.Username = info.GetString("username", player.UsernameNormal);
-        player.PlayerIsMaster = info.GetInt("isMaster", 0) == 1;
-        player.IsReadyForCustomRace = info.GetInt("state", 0) == 1;
+        player.PlayerIsMaster = info.GetBool("isMaster", false);
+        player.IsReadyForCustomRace = info.GetBool("isReady", false);
         foreach (string key in new[] { "car", "skin", "upgrades", "rank" })
         {
             if (info.ContainsKey(key))
@@ -113,21 +115,25 @@ public class CheetahImplementation : MonoBehaviour
 
     /// <summary>
     /// The local player crossed the line (or, with dnf, is out of the race): the time goes to the
-    /// room, and a ranked race is ended on the server with the bots' times, which brings the rank
-    /// result.
+    /// room, and a ranked race is ended on the server with the bots' times (those the master
+    /// holds when none are given), which brings the rank result.
     /// </summary>
     public void handlePlayerFinish(bool dnf, float time, JsonObject botTimes)
     {
         MyPlayer.Me.UpdateMetadata();
         if (RankSystem.Instance.IsRankedGame)
         {
-            Backend.Instance.EndRankedGame(MatchmakingHelper.Instance.GameId, dnf ? -1f : time, RankSystem.Instance.OnGameEnded, botTimes);
+            Backend.Instance.EndRankedGame(MatchmakingHelper.Instance.GameId, dnf ? -1f : time, RankSystem.Instance.OnGameEnded, botTimes ?? MultiplayerHelper.GetMultiplayerBotScores());
         }
     }
 
+    /// <summary>
+    /// Leaves the room's link and the race's UDP link, so that the next race connects anew.
+    /// </summary>
     void Disconnect()
     {
         NetHandler.Instance.DisconnectWs(RoomLink);
+        NetHandler.Instance.disconnectUdp("Skidstorm_Udp");
     }
 
     void JoinRoom(string room, int keyType)
@@ -189,14 +195,6 @@ public class CheetahImplementation : MonoBehaviour
         NetHandler.Instance.postWsTask(RoomLink, message, message.Length, true);
     }
 
-    void OnConnected(string link, float seconds)
-    {
-        if (link == RoomLink)
-        {
-            MultiplayerHelper._OnJoinedRoom();
-        }
-    }
-
     void OnDisconnected(string link)
     {
         if (link == RoomLink)
@@ -234,6 +232,16 @@ public class CheetahImplementation : MonoBehaviour
         short code = BitConverter.ToInt16(content, 0);
         switch (code)
         {
+            case Admitted:
+                if (content[2] == 1)
+                {
+                    MultiplayerHelper._OnJoinedRoom();
+                }
+                else
+                {
+                    MultiplayerHelper._OnJoinRoomFailed();
+                }
+                break;
             case PlayerData:
                 JsonObject message = Encoding.ASCII.GetString(content, 2, content.Length - 2).ToJson();
                 MyPlayer player = GetPlayer(message.GetInt("id", 0));
@@ -248,8 +256,10 @@ public class CheetahImplementation : MonoBehaviour
             case RoomData:
                 GameRoom.CurrentRoom.SetMetadata(Encoding.ASCII.GetString(content, 2, content.Length - 2).ToJson());
                 break;
-            case ServerTime:
-                MultiplayerHelper.ServerTime = BitConverter.ToInt64(content, 2) / 1000m;
+            case StartTime:
+                // The race waits for the room's start time, counted on the server's clock.
+                MultiplayerHelper.ServerTime = BitConverter.ToInt64(content, 10) / 1000m;
+                GameRoom.CurrentRoom.SetMetadataItem("startAt", BitConverter.ToInt64(content, 2) / 1000d);
                 break;
             case PlayerJoined:
                 MyPlayer joined = GetPlayer((int)BitConverter.ToInt64(content, 2));
@@ -263,7 +273,14 @@ public class CheetahImplementation : MonoBehaviour
                 MyPlayer left = GetPlayer((int)BitConverter.ToInt64(content, 2));
                 if (GameRoom.CurrentRoom.Players.Contains(left))
                 {
+                    bool wasMaster = left.IsMaster;
                     MultiplayerHelper._OnPlayerDisconnected(left);
+                    // Every client hands the master's part (the bots) to the same player: the
+                    // one left with the lowest ID.
+                    if (wasMaster)
+                    {
+                        MultiplayerHelper._OnMasterSwitched(GameRoom.CurrentRoom.Players.Where(player => !player.IsMultiplayerBot).OrderBy(player => player.ID).First());
+                    }
                 }
                 break;
         }

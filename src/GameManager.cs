@@ -232,6 +232,11 @@ public class GameManager : MonoBehaviour
             {
                 players[i].IsReadyToRace = true;
             }
+            // The room's bots drive on the master's device.
+            if (players[i].IsMultiplayerBot && players[i].IsLocal)
+            {
+                cars[i].ActivateBot(players[i].Metadata.GetFloat("difficulty", 0f));
+            }
         }
         PlayerCar = MyPlayer.Me.Car;
         nMyMulPlayIndex = players.IndexOf(MyPlayer.Me);

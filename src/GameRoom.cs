@@ -125,12 +125,12 @@ public class GameRoom
     }
 
     /// <summary>
-    /// The master's first setting of the room: it is marked set up, with no kicks and no start time.
+    /// The master's first setting of the room: it is marked set up, with no kicks. The start time
+    /// comes from the race server.
     /// </summary>
     public void InitRoom()
     {
         SetMetadataItem("kicked", new JsonArray());
-        SetMetadataItem("startAt", 0d);
         SetMetadataItem("inited", true);
     }
 

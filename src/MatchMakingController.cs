@@ -20,4 +20,12 @@ public class MatchMakingController : BaseMenuController
     public Vector3 mapSelectedScaleEnd;
     public float mapSelectedAnimationTime;
     public float mapSelectedLightTime;
+
+    /// <summary>
+    /// Opening the menu starts the search for a match.
+    /// </summary>
+    public override void Init(System.Action<bool> callBack, params object[] args)
+    {
+        MatchmakingHelper.Instance.Search();
+    }
 }

@@ -1,5 +1,9 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using SimpleJson;
+using UnityEngine;
 
 /// <summary>
 /// The state of matchmaking for ranked online races: the match found, its players and game, and
@@ -51,6 +55,43 @@ public class MatchmakingHelper
     /// Seconds the last search took.
     /// </summary>
     public float SearchTime { get; private set; }
+
+    /// <summary>
+    /// Searches for a ranked match, asking the server again each second until it has one; then
+    /// joins the match's race (its players, the host's bots and the race server) and loads its
+    /// track.
+    /// </summary>
+    public void Search()
+    {
+        MatchFound = false;
+        float start = Time.realtimeSinceStartup;
+        Action<Backend.JsonResponse> answer = null;
+        answer = response =>
+        {
+            JsonObject match = response.json.GetJson("match");
+            if (match == null || match.GetString("state", string.Empty) != "found")
+            {
+                MultiplayerHelper.Instance.StartCoroutine(AskAgain(answer));
+                return;
+            }
+            SearchTime = Time.realtimeSinceStartup - start;
+            MatchFound = true;
+            JsonArray players = match.GetArray("players");
+            PlayerList = players.Cast<JsonObject>().ToList();
+            MultiplayerHelper.Instance.InitMarchInfo(match.GetString("server", string.Empty), match.GetString("game_id", string.Empty), match.GetString("key", string.Empty), players, match.GetIntArray("pos"));
+            GameRoom.CurrentRoom.MasterClient = GameRoom.CurrentRoom.Players.Find(player => player.PlayerIsMaster);
+            setUdpServer(match.GetString("udpServer", string.Empty));
+            MultiplayerHelper.CreateRacingLeagueBots(match.GetArray("bots"));
+            GameManager.Multiplayer(GameManager.RaceType.RACINGLEAGUE, match.GetString("track", string.Empty));
+        };
+        Backend.Instance.Matchmaking(answer);
+    }
+
+    static IEnumerator AskAgain(Action<Backend.JsonResponse> answer)
+    {
+        yield return new WaitForSeconds(1f);
+        Backend.Instance.Matchmaking(answer);
+    }
 
     /// <summary>
     /// Called as a room's race starts: notes the room and connects the race's UDP link to the

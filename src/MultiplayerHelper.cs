@@ -1033,7 +1033,7 @@ public class MultiplayerHelper : MonoBehaviour
 			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_STARTED");
 			break;
 		case 4:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_\u0008DISAPPEER");
+			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_DISAPPEER");
 			break;
 		case 5:
 			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_VERSION_FALSE");

@@ -57,9 +57,16 @@ public class MyPlayer
     }
 
     /// <summary>
-    /// The bare name, without a clan tag.
+    /// The bare name, without a clan tag; this device's player is named as it logged in until a
+    /// room names it.
     /// </summary>
-    public string UsernameNormal { get; private set; }
+    public string UsernameNormal
+    {
+        get { return usernameNormal ?? (IsMe && PlayerHelper.LatestResponse != null ? PlayerHelper.Name : null); }
+        private set { usernameNormal = value; }
+    }
+
+    string usernameNormal;
 
     public string DeviceID
     {

@@ -62,11 +62,11 @@ namespace Servers
         }
 
         /// <summary>
-        /// A random order of the starting places 0 to count - 1.
+        /// The racers' player IDs in a random grid order.
         /// </summary>
-        static JsonArray Shuffled(int count)
+        static JsonArray Shuffled(IEnumerable<int> ids)
         {
-            int[] order = Enumerable.Range(0, count).ToArray();
+            int[] order = ids.ToArray();
             RandomNumberGenerator.Shuffle<int>(order);
             return new JsonArray(order.Select(i => (JsonNode)i).ToArray());
         }
@@ -98,10 +98,10 @@ namespace Servers
             return new JsonObject
             {
                 ["id"] = room.Id,
-                ["name"] = room.Name,
+                ["roomName"] = room.Name,
                 ["map"] = room.Map,
                 ["laps"] = room.Laps,
-                ["maxPlayers"] = room.MaxPlayers,
+                ["maxPlayer"] = room.MaxPlayers,
                 ["locked"] = room.Password.Length > 0,
                 ["state"] = room.State,
                 ["master"] = room.Master,
@@ -158,7 +158,7 @@ namespace Servers
         {
             string region = Str(call.Json, "region");
             var list = rooms.Values.Where(r => r.State == 1 && r.Version == Str(call.Json, "version") && (string.IsNullOrEmpty(region) || region == Region))
-                .Select(r => (JsonNode)new JsonObject { ["id"] = r.Id, ["name"] = r.Name, ["players"] = r.Seats.Count, ["maxPlayers"] = r.MaxPlayers, ["locked"] = r.Password.Length > 0, ["map"] = r.Map, ["laps"] = r.Laps });
+                .Select(r => (JsonNode)new JsonObject { ["id"] = r.Id, ["roomName"] = r.Name, ["players"] = r.Seats.Count, ["maxPlayer"] = r.MaxPlayers, ["locked"] = r.Password.Length > 0, ["map"] = r.Map, ["laps"] = r.Laps });
             return Ok(new JsonObject { ["rooms"] = new JsonArray(list.ToArray()) });
         }
 
@@ -287,7 +287,7 @@ namespace Servers
                 }
                 room.State = 3;
                 room.Key = RandomNumberGenerator.GetHexString(16, true);
-                room.Pos = Shuffled(room.Seats.Count);
+                room.Pos = Shuffled(room.Seats.Select(s => s.Player));
                 if (room.Map.Length == 0 && catalogueTracks.Length > 0)
                 {
                     room.Map = catalogueTracks[RandomNumberGenerator.GetInt32(catalogueTracks.Length)];
@@ -338,6 +338,8 @@ namespace Servers
                 p["car"] = s.Car;
                 p["skin"] = s.Skin;
                 p["upgrades"] = s.Upgrades;
+                // The longest waiting player hosts the match: it drives the bots.
+                p["isMaster"] = s == m.Seats[0];
                 return (JsonNode)p;
             });
             return new JsonObject
@@ -386,7 +388,7 @@ namespace Servers
                     ["difficulty"] = Math.Round(0.5 + RandomNumberGenerator.GetInt32(51) / 100.0, 2),
                 });
                 told.Bots = new JsonArray(bots.ToArray());
-                told.Pos = Shuffled(MatchSize);
+                told.Pos = Shuffled(told.Seats.Select(s => s.Player).Concat(told.Bots.Select(b => (int)b["id"])));
                 group.ForEach(q => queue.Remove(q.Key));
                 matches[told.Id] = told;
                 RaceServer.Admit(told.Id, told.Key, told.Seats.Select(s => s.Player));

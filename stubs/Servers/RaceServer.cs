@@ -18,14 +18,18 @@ namespace Servers
     /// order) and a payload. The server sends code 1 with a byte 1 (admitted) or 0 (refused, then
     /// closes), code 8 with a player id (int64) for each player present and each who joins, code 9
     /// with the id of one who leaves, and code 5 with the start time (int64 ms since 1970, three
-    /// seconds on) once all the room's players are in. Code 10000, the heartbeat, is answered in
+    /// seconds on) and the server's clock as it sends (int64 ms) once all the room's players are in. Code 10000, the heartbeat, is answered in
     /// kind; any other message is passed to the room's other players. The UDP peer answers the
     /// heartbeat datagram and passes any other datagram to the peers heard from lately.
     /// </summary>
     public static class RaceServer
     {
         const short Admitted = 1, StartTime = 5, Joined = 8, Left = 9, Heartbeat = 10000;
-        const int StartDelayMs = 3000;
+
+        /// <summary>
+        /// How long after the last player arrives the race starts.
+        /// </summary>
+        public static int StartDelayMs = 3000;
 
         /// <summary>
         /// Seconds a UDP peer stays known after its last datagram.
@@ -185,7 +189,8 @@ namespace Servers
             }
             if (start)
             {
-                byte[] at = BitConverter.GetBytes(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + StartDelayMs);
+                long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                byte[] at = BitConverter.GetBytes(now + StartDelayMs).Concat(BitConverter.GetBytes(now)).ToArray();
                 foreach (Peer p in others.Select(o => o.peer).Append(peer))
                 {
                     await p.Send(StartTime, at).ConfigureAwait(false);

@@ -1,0 +1,403 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Net.WebSockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// Online rooms and races: one game client, built from the host's scenes, against the backend and
+/// race server stand-ins, with a second player played by the test over raw HTTP and WebSocket.
+/// </summary>
+public class MultiplayerTests : EngineTest
+{
+    /// <summary>
+    /// Another player: logs in to the backend with its own device and calls it as the game does.
+    /// </summary>
+    sealed class Peer
+    {
+        static readonly HttpClient http = new HttpClient();
+        readonly string url, device = Guid.NewGuid().ToString("N");
+        string token;
+        public int Id;
+
+        public Peer(string url)
+        {
+            this.url = url;
+            Id = (int)Post("/login", null)["player"]["id"];
+        }
+
+        public JsonObject Post(string path, JsonObject body)
+        {
+            string text = body?.ToJsonString() ?? string.Empty;
+            string version = Application.version;
+            var login = new JsonObject
+            {
+                ["device"] = device, ["platform"] = 1, ["timestamp"] = 1, ["version"] = version,
+                ["hash"] = Md5(device + "1" + "1" + version), ["token"] = token, ["scene"] = "peer",
+            };
+            if (text.Length > 0)
+            {
+                login["request_hash"] = Md5(text);
+            }
+            var request = new HttpRequestMessage(HttpMethod.Post, url + path) { Content = new StringContent(text, Encoding.UTF8, "application/json") };
+            request.Headers.Add("login", login.ToJsonString());
+            var reply = (JsonObject)JsonNode.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
+            token = (string)reply["token"] ?? token;
+            return reply;
+        }
+
+        static string Md5(string text) => Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(text)));
+    }
+
+    readonly string backend;
+    bool udpOpen;
+    readonly Action<string, float> onOpened;
+    readonly Action<string> onClosed;
+
+    public MultiplayerTests()
+    {
+        onOpened = (link, seconds) => udpOpen |= link == "Skidstorm_Udp";
+        onClosed = link => udpOpen &= link != "Skidstorm_Udp";
+        NetHandler.OnConnected += onOpened;
+        NetHandler.OnDisconnected += onClosed;
+        // What an earlier run left in the game's statics.
+        GameRoom.CurrentRoom = null;
+        MyPlayer.Me = new MyPlayer(MyPlayer.Type.LOCAL);
+        MenuStateController.popupType = MenuStateController.MenuPopup.NONE;
+        backend = Servers.BackendServer.Start(Scenes.Cars, Scenes.Tracks);
+        Servers.RaceServer.Start();
+        Servers.RaceServer.StartDelayMs = 300;
+    }
+
+    public override void Dispose()
+    {
+        // Leaves the room's and the race's links while the transport is there to close them.
+        MultiplayerHelper.isKicked = false;
+        if (CheetahImplementation.Instance != null)
+        {
+            MultiplayerHelper.Disconnect();
+            FramesUntil(() => !udpOpen);
+        }
+        MultiplayerHelper.OnResetState();
+        NetHandler.OnConnected -= onOpened;
+        NetHandler.OnDisconnected -= onClosed;
+        Servers.RaceServer.StartDelayMs = 3000;
+        Servers.RaceServer.Stop();
+        Servers.BackendServer.Stop();
+        base.Dispose();
+    }
+
+    static void FramesUntil(Func<bool> done, float deltaTime = 1f / 60f)
+    {
+        for (int i = 0; i < 1000 && !done(); i++)
+        {
+            Frames(1, deltaTime);
+            Thread.Sleep(2);
+        }
+        Assert.True(done());
+    }
+
+    /// <summary>
+    /// Starts the game from the splash to the main menu, logged in as a guest.
+    /// </summary>
+    void StartGame()
+    {
+        Scenes.Register(new ServerUrls { Backend = backend });
+        TutorialSceneController.IsTutorialCompleted = true;
+        SceneManager.LoadScene(Scenes.Splash);
+        FramesUntil(() => SplashMenuController.Instance != null && SplashMenuController.Instance.playButton.gameObject.activeSelf && !AccountHelper.IsLoggingIn);
+        SplashMenuController.Instance.playButton.onClick.Invoke();
+        FramesUntil(() => MenuStateController.Instance != null && MenuStateController.Instance.CurrentMenuState == MenuState.MAINMENU && MenuStateController.Instance.CanOpen(MenuState.JOIN_CREATE));
+    }
+
+    /// <summary>
+    /// Opens the custom race menu, which starts a custom race session.
+    /// </summary>
+    static void OpenJoinCreate()
+    {
+        MenuStateController.Instance.OpenMenu(MenuState.JOIN_CREATE);
+        FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.CUSTOMRACE_LOBBY));
+    }
+
+    /// <summary>
+    /// A room the peer makes and leads.
+    /// </summary>
+    static string PeerRoom(Peer peer, string password = "")
+    {
+        var create = new JsonObject { ["version"] = Application.version, ["password"] = password, ["maxPlayer"] = 4, ["turns"] = 2, ["map"] = Scenes.Tracks[1] };
+        return (string)peer.Post("/room/create", create)["data"]["id"];
+    }
+
+    /// <summary>
+    /// The game joins the room (as the join button does) and waits for its lobby.
+    /// </summary>
+    static void Join(string room, string password = "")
+    {
+        MultiplayerHelper.JoinRoom1(room, password);
+        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY && MenuStateController.Instance.CanOpen(MenuState.JOIN_CREATE));
+    }
+
+    /// <summary>
+    /// The peer's link to the race server, as the game makes it once its race starts.
+    /// </summary>
+    static ClientWebSocket Connect(JsonObject start, int player)
+    {
+        var socket = new ClientWebSocket();
+        socket.ConnectAsync(new Uri(start["server"] + "/" + (start["roomid"] ?? start["game_id"]) + "/" + player + "/" + start["key"] + "/control"), CancellationToken.None).Wait();
+        return socket;
+    }
+
+    /// <summary>
+    /// Sends a message on the race link: the code, then the JSON as text.
+    /// </summary>
+    static void Send(ClientWebSocket socket, short code, JsonObject json)
+    {
+        byte[] text = Encoding.ASCII.GetBytes(json.ToJsonString());
+        socket.SendAsync(BitConverter.GetBytes(code).Concat(text).ToArray(), WebSocketMessageType.Binary, true, CancellationToken.None).Wait();
+    }
+
+    /// <summary>
+    /// Runs frames until the peer gets a message of the code whose JSON matches; returns it.
+    /// </summary>
+    static JsonObject Receive(ClientWebSocket socket, short code, Func<JsonObject, bool> match)
+    {
+        JsonObject found = null;
+        var buffer = new byte[64 * 1024];
+        var reading = socket.ReceiveAsync(buffer, CancellationToken.None);
+        FramesUntil(() =>
+        {
+            while (found == null && reading.IsCompleted)
+            {
+                if (BitConverter.ToInt16(buffer, 0) == code)
+                {
+                    var json = (JsonObject)JsonNode.Parse(Encoding.ASCII.GetString(buffer, 2, reading.Result.Count - 2));
+                    found = match(json) ? json : null;
+                }
+                reading = socket.ReceiveAsync(buffer, CancellationToken.None);
+            }
+            return found != null;
+        });
+        return found;
+    }
+
+    [Fact]
+    public void CustomRoomGoesFromLobbyThroughTheServersStartToTheFinish()
+    {
+        StartGame();
+        var peer = new Peer(backend);
+        OpenJoinCreate();
+        MultiplayerHelper.CreateRoom();
+        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY);
+        Assert.True(MyPlayer.Me.IsMaster);
+        Assert.Equal(PlayerHelper.Name + "'s room", GameRoom.CurrentRoom.FriendlyName);
+        string room = GameRoom.CurrentRoom.ID;
+
+        JsonObject joined = peer.Post("/room/join", new JsonObject { ["version"] = Application.version, ["roomId"] = room, ["car"] = Scenes.Cars[1], ["password"] = "" });
+        Assert.Equal(1, (int)joined["successs"]);
+        peer.Post("/room/prepare", new JsonObject { ["roomId"] = room, ["state"] = 1 });
+
+        // The start brings the players, the race server and the key; the game connects.
+        MultiplayerHelper.startRoomRace(room);
+        FramesUntil(() => MultiplayerHelper.IsInRoom);
+        Assert.Equal(2, GameRoom.CurrentRoom.Players.Count);
+        using ClientWebSocket socket = Connect(peer.Post("/room/state", new JsonObject { ["roomId"] = room }), peer.Id);
+        // The master keeps the room and its player in sync with the others.
+        Assert.True((bool)Receive(socket, 4, json => json["inited"] != null)["inited"]);
+        Assert.Equal(Scenes.Cars[0], (string)Receive(socket, 2, json => (int)json["id"] == MyPlayer.Me.ID)["metadata"]["car"]);
+
+        // Everyone ready for the helper's wait: the room's map loads, and the race counts down
+        // to the start time the race server gave.
+        FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTED, 0.1f);
+        Assert.Equal(GameManager.RaceType.CUSTOMRACE, GameManager.Instance.Settings.raceType);
+        Assert.Equal(2, GameManager.Instance.Cars.Count);
+
+        Race.Instance.LapTime(GameManager.Instance.PlayerCar, 40f, GameManager.Instance.Settings.LapCount);
+        Assert.Equal(Race.State.STARTED, Race.Instance.RaceState);
+        Send(socket, 2, new JsonObject { ["id"] = peer.Id, ["metadata"] = new JsonObject { ["time"] = 41.5 } });
+        FramesUntil(() => Race.Instance.RaceState == Race.State.FINISHED);
+        Assert.False(CustomRaceHelper.Instance.IsCustomRace);
+        Assert.Equal(0, MyPlayer.Me.Placement);
+    }
+
+    [Fact]
+    public void JoiningALockedRoomAsksThePasswordAndTheLobbysPollHandsTheStartOn()
+    {
+        StartGame();
+        var peer = new Peer(backend);
+        string room = PeerRoom(peer, "pw");
+        OpenJoinCreate();
+        MultiplayerHelper.JoinRoom1(room);
+        FramesUntil(() => PopupController.Instance.inputRoot.activeSelf);
+        PopupController.Instance.inputField.text = "pw";
+        PopupController.Instance.OnYesButton();
+        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY);
+        Assert.Equal(peer.Id, GameRoom.CurrentRoom.MasterClient.ID);
+        Assert.Equal(Scenes.Tracks[1], GameRoom.CurrentRoom.Metadata.GetString("map", null));
+
+        MultiplayerHelper.changeReadyState(room, true);
+        FramesUntil(() => MyPlayer.Me.IsReadyForCustomRace);
+        Assert.Equal(1, (int)peer.Post("/room/start", new JsonObject { ["roomId"] = room })["successs"]);
+        FramesUntil(() => MultiplayerHelper.IsInRoom);
+        Assert.Equal(2, GameRoom.CurrentRoom.Players.Count);
+    }
+
+    [Fact]
+    public void RoomFailuresLeaveForTheJoinMenuWithTheirReason()
+    {
+        StartGame();
+        var peer = new Peer(backend);
+        OpenJoinCreate();
+        string Failure(Action act)
+        {
+            act();
+            FramesUntil(() => PopupController.Instance.plainTextRoot.activeSelf && MenuStateController.Instance.CanOpen(MenuState.JOIN_CREATE));
+            Assert.Equal(MenuState.JOIN_CREATE, MenuStateController.Instance.CurrentMenuState);
+            PopupController.Instance.Hide();
+            PopupController.Instance.plainTextRoot.SetActive(false);
+            return PopupController.Instance.plainMessage.text;
+        }
+
+        // Kicked by the room's master: the lobby's poll finds out.
+        string room = PeerRoom(peer);
+        Join(room);
+        peer.Post("/room/kick", new JsonObject { ["roomId"] = room, ["playerId"] = MyPlayer.Me.ID });
+        Assert.Equal("SOCIAL_SHAREING_KICKED_OUT", Failure(() => MultiplayerHelper.refreshRoomState(room)));
+        // A room gone since.
+        room = PeerRoom(peer);
+        Join(room);
+        peer.Post("/room/kick", new JsonObject { ["roomId"] = room, ["playerId"] = MyPlayer.Me.ID });
+        peer.Post("/room/leave", new JsonObject());
+        Assert.Equal("SOCIAL_SHAREING_ROOM_DISAPPEER", Failure(() => MultiplayerHelper.refreshRoomState(room)));
+        // A wrong password given.
+        room = PeerRoom(peer, "pw");
+        Assert.Equal("SOCIAL_PASSWORD_FALSE", Failure(() => MultiplayerHelper.JoinRoom1(room, "nope")));
+    }
+
+    [Fact]
+    public void TheRoomListShowsOpenRoomsAndQuickEnterJoinsOne()
+    {
+        StartGame();
+        var peer = new Peer(backend);
+        string room = PeerRoom(peer);
+        string updated = null;
+        Action<string> onUpdated = region => updated = region;
+        MultiplayerHelper.OnRoomsUpdated += onUpdated;
+        try
+        {
+            MultiplayerHelper.CurrentRegion = "local";
+            MultiplayerHelper.GetRoomList();
+            FramesUntil(() => updated != null);
+        }
+        finally
+        {
+            MultiplayerHelper.OnRoomsUpdated -= onUpdated;
+        }
+        GameRoom listed = Assert.Single(MultiplayerHelper.Rooms);
+        Assert.Equal(room, listed.ID);
+        Assert.Equal("Player" + peer.Id + "'s room", listed.FriendlyName);
+        Assert.Equal(4, listed.MaxPlayers);
+
+        OpenJoinCreate();
+        MultiplayerHelper.quickEnterRoom();
+        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY);
+        Assert.Equal(room, GameRoom.CurrentRoom.ID);
+        Assert.Equal(2, GameRoom.CurrentRoom.Players.Count);
+    }
+
+    [Fact]
+    public void TheRoomsMasterChangesItsSettingsAndKicksAPlayer()
+    {
+        StartGame();
+        var peer = new Peer(backend);
+        OpenJoinCreate();
+        MultiplayerHelper.CreateRoom();
+        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY);
+        string room = GameRoom.CurrentRoom.ID;
+        peer.Post("/room/join", new JsonObject { ["version"] = Application.version, ["roomId"] = room, ["password"] = "" });
+
+        SettingsManager.Instance.Find("customRaceLapCount").SetValue(5);
+        MultiplayerHelper.changeRoomState(room);
+        FramesUntil(() => GameRoom.CurrentRoom.Metadata.GetInt("laps", 0) == 5);
+        Assert.Equal(2, GameRoom.CurrentRoom.Players.Count);
+
+        MultiplayerHelper.roomKickPlayer(room, peer.Id);
+        FramesUntil(() => GameRoom.CurrentRoom.Players.Count == 1);
+        Assert.Equal(1, (int)peer.Post("/room/join", new JsonObject { ["version"] = Application.version, ["roomId"] = room, ["password"] = "" })["reason"]);
+    }
+
+    /// <summary>
+    /// The game searches from the matchmaking menu while the peer waits; the match (the peer, the
+    /// game and two bots that the peer hosts) loads, and the peer joins its race link.
+    /// </summary>
+    ClientWebSocket StartMatch(Peer peer)
+    {
+        var search = new JsonObject { ["version"] = Application.version, ["playerInfo"] = new JsonObject { ["car"] = Scenes.Cars[1] } };
+        Assert.Equal("searching", (string)peer.Post("/matchmaking", search)["match"]["state"]);
+        MenuStateController.Instance.OpenMenu(MenuState.MATCHMAKING);
+        FramesUntil(() => GameManager.Instance != null);
+        return Connect((JsonObject)peer.Post("/matchmaking", search)["match"], peer.Id);
+    }
+
+    [Fact]
+    public void MatchmakingFindsAMatchRacesItAndPostsTheResultForRank()
+    {
+        StartGame();
+        var peer = new Peer(backend);
+        using ClientWebSocket socket = StartMatch(peer);
+        Assert.True(MatchmakingHelper.Instance.MatchFound);
+        Assert.True(RankSystem.Instance.IsRankedGame);
+        Assert.Equal(4, GameRoom.CurrentRoom.Players.Count);
+        Assert.Equal(peer.Id, GameRoom.CurrentRoom.MasterClient.ID);
+        FramesUntil(() => Race.Instance.RaceState == Race.State.STARTED, 0.1f);
+
+        Race.Instance.LapTime(GameManager.Instance.PlayerCar, 40f, GameManager.Instance.Settings.LapCount);
+        FramesUntil(() => RankSystem.Instance.RankReceived);
+        Assert.Equal(30, MyPlayer.Me.Rank);
+        Assert.Equal(30, Profile.GetProfile().root.GetInt("rank", 0));
+        // The rank ends the online session.
+        Assert.False(MultiplayerHelper.IsInRoom);
+    }
+
+    [Fact]
+    public void WhenTheHostLeavesTheRaceTheNextPlayerDrivesTheBots()
+    {
+        StartGame();
+        var peer = new Peer(backend);
+        ClientWebSocket socket = StartMatch(peer);
+        FramesUntil(() => MultiplayerHelper.IsInRoom && Race.Instance.RaceState != Race.State.WAITING);
+        MyPlayer host = GameRoom.CurrentRoom.MasterClient;
+        Assert.False(GameRoom.CurrentRoom.GetMultiplayerBots()[0].IsLocal);
+
+        socket.Abort();
+        FramesUntil(() => GameRoom.CurrentRoom.DisconnectedPlayers.Contains(host));
+        Assert.False(host.Car.gameObject.activeSelf);
+        Assert.True(MyPlayer.Me.IsMaster);
+        Assert.True(GameRoom.CurrentRoom.GetMultiplayerBots().All(bot => bot.IsLocal));
+        Assert.Equal(2, MyPlayer.Me.IncludePlayersInData.Count);
+    }
+
+    [Fact]
+    public void TheMastersKickOnTheRaceLinkSendsTheJoinerBackWithAMessage()
+    {
+        StartGame();
+        var peer = new Peer(backend);
+        string room = PeerRoom(peer);
+        OpenJoinCreate();
+        Join(room);
+        MultiplayerHelper.changeReadyState(room, true);
+        FramesUntil(() => MyPlayer.Me.IsReadyForCustomRace);
+        using ClientWebSocket socket = Connect(peer.Post("/room/start", new JsonObject { ["roomId"] = room }), peer.Id);
+        FramesUntil(() => MultiplayerHelper.IsInRoom);
+
+        Send(socket, 4, new JsonObject { ["kicked"] = new JsonArray(MyPlayer.Me.ID) });
+        FramesUntil(() => !MultiplayerHelper.IsInRoom);
+        Assert.Equal(MenuState.JOIN_CREATE, MenuStateController.Instance.CurrentMenuState);
+        Assert.Equal("CANNOT_JOIN_ROOM_REASON2", PopupController.Instance.plainMessage.text);
+    }
+}
