@@ -176,6 +176,8 @@ public static class Scenes
         }
         track.SetActive(true);
 
+        BuildRaceUI();
+
         StoredCar stored = CarManager.Instance.FindCar(GameManager.GlobalSettings.CarName ?? CarManager.startingCar);
         for (int i = 0; i < GridPlaces; i++)
         {
@@ -190,6 +192,33 @@ public static class Scenes
             Child("LapCheck", car).AddComponent<LapCheck>();
             car.SetActive(true);
         }
+    }
+
+    /// <summary>
+    /// The race's UI with the online results screen: its rows made from a row template, its
+    /// trophy and its continue button's label. The screen is awake from the start, so that it
+    /// hears the result that may come before the race ends.
+    /// </summary>
+    static void BuildRaceUI()
+    {
+        GameObject ui = Inactive("RaceUI");
+        UI raceUI = ui.AddComponent<UI>();
+        ui.AddComponent<ResultsHelper>();
+        GameObject results = UI("ResultsMulti", ui);
+        ResultsScreenMulti screen = results.AddComponent<ResultsScreenMulti>();
+        GameObject row = UI("ResultsItem", ui);
+        row.SetActive(false);
+        Wire(row.AddComponent<ResultsItem>(), row);
+        screen.ResultsItemPrefab = row;
+        screen.itemAnimationRoot = UI("Rows", results).transform;
+        screen.itemAnimationRoot.gameObject.AddComponent<VerticalLayoutGroup>();
+        screen.placementController = UI("Placement", results).AddComponent<PlacementController>();
+        Wire(screen.placementController, screen.placementController.gameObject);
+        screen.placementController.trophies.Add(UI("Trophy", screen.placementController.gameObject).transform);
+        Wire(screen, results);
+        UI("Text", screen.ContinueButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        raceUI.resultsScreenMulti = screen;
+        ui.SetActive(true);
     }
 
     static void FillLevels(LevelManager levels)

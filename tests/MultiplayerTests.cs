@@ -83,8 +83,8 @@ public class MultiplayerTests : EngineTest
         {
             MultiplayerHelper.Disconnect();
             FramesUntil(() => !udpOpen);
+            MultiplayerHelper.OnResetState();
         }
-        MultiplayerHelper.OnResetState();
         NetHandler.OnConnected -= onOpened;
         NetHandler.OnDisconnected -= onClosed;
         Servers.RaceServer.StartDelayMs = 3000;
@@ -223,6 +223,15 @@ public class MultiplayerTests : EngineTest
         FramesUntil(() => Race.Instance.RaceState == Race.State.FINISHED);
         Assert.False(CustomRaceHelper.Instance.IsCustomRace);
         Assert.Equal(0, MyPlayer.Me.Placement);
+
+        // The results play in, rows in finishing order with their final times.
+        ResultsScreenMulti results = UI.Instance.resultsScreenMulti;
+        FramesUntil(() => results.reportEntry.activeSelf);
+        Assert.True(results.ContinueButton.interactable);
+        ResultsItem[] rows = results.itemAnimationRoot.GetComponentsInChildren<ResultsItem>().OrderBy(row => row.placementIndex).ToArray();
+        Assert.Equal(new[] { MyPlayer.Me.ID, peer.Id }, rows.Select(row => row.UserID));
+        Assert.Equal(new[] { "1<size=25>st</size>", "2<size=25>nd</size>" }, rows.Select(row => row.Placement.text));
+        Assert.Equal(41.5f.HumanTime(true, false), rows[1].Time.text);
     }
 
     [Fact]
@@ -240,8 +249,10 @@ public class MultiplayerTests : EngineTest
         Assert.Equal(peer.Id, GameRoom.CurrentRoom.MasterClient.ID);
         Assert.Equal(Scenes.Tracks[1], GameRoom.CurrentRoom.Metadata.GetString("map", null));
 
+        // Short frames: the lobby polls once, 1.5 s after the join (the remote setting for its
+        // rate reads 0 here), and the start must come before.
         MultiplayerHelper.changeReadyState(room, true);
-        FramesUntil(() => MyPlayer.Me.IsReadyForCustomRace);
+        FramesUntil(() => MyPlayer.Me.IsReadyForCustomRace, 0.001f);
         Assert.Equal(1, (int)peer.Post("/room/start", new JsonObject { ["roomId"] = room })["successs"]);
         FramesUntil(() => MultiplayerHelper.IsInRoom);
         Assert.Equal(2, GameRoom.CurrentRoom.Players.Count);
@@ -360,8 +371,13 @@ public class MultiplayerTests : EngineTest
         FramesUntil(() => RankSystem.Instance.RankReceived);
         Assert.Equal(30, MyPlayer.Me.Rank);
         Assert.Equal(30, Profile.GetProfile().root.GetInt("rank", 0));
-        // The rank ends the online session.
+        // The rank ends the online session, and with it the race; the results show the rank won.
         Assert.False(MultiplayerHelper.IsInRoom);
+        ResultsScreenMulti results = UI.Instance.resultsScreenMulti;
+        ResultsItem mine = null;
+        FramesUntil(() => (mine = results.itemAnimationRoot.GetComponentsInChildren<ResultsItem>().FirstOrDefault(row => row.UserID == MyPlayer.Me.ID && row.rankRoot.activeSelf)) != null, 0.1f);
+        Assert.True(results.ContinueButton.interactable);
+        Assert.Equal(("1<size=25>st</size>", "30", "+30"), (mine.Placement.text, mine.Rank.text, mine.RankAdd.text));
     }
 
     [Fact]
@@ -391,7 +407,7 @@ public class MultiplayerTests : EngineTest
         OpenJoinCreate();
         Join(room);
         MultiplayerHelper.changeReadyState(room, true);
-        FramesUntil(() => MyPlayer.Me.IsReadyForCustomRace);
+        FramesUntil(() => MyPlayer.Me.IsReadyForCustomRace, 0.001f);
         using ClientWebSocket socket = Connect(peer.Post("/room/start", new JsonObject { ["roomId"] = room }), peer.Id);
         FramesUntil(() => MultiplayerHelper.IsInRoom);
 
@@ -399,5 +415,64 @@ public class MultiplayerTests : EngineTest
         FramesUntil(() => !MultiplayerHelper.IsInRoom);
         Assert.Equal(MenuState.JOIN_CREATE, MenuStateController.Instance.CurrentMenuState);
         Assert.Equal("CANNOT_JOIN_ROOM_REASON2", PopupController.Instance.plainMessage.text);
+    }
+
+    [Fact]
+    public void ARaceLinkTheServerRefusesFailsTheJoinBackToTheJoinMenu()
+    {
+        StartGame();
+        OpenJoinCreate();
+        MultiplayerHelper.CreateRoom();
+        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY && MenuStateController.Instance.CanOpen(MenuState.JOIN_CREATE));
+
+        // A room whose race the server has not started: the key is not one it gave.
+        MultiplayerHelper.Instance.InitRoomRaceInfo(Servers.RaceServer.Url, GameRoom.CurrentRoom.ID, "0123456789abcdef", null, new int[0]);
+        FramesUntil(() => PopupController.Instance.plainTextRoot.activeSelf);
+        Assert.Equal("JOIN_ROOM_FAILED", PopupController.Instance.plainMessage.text);
+        Assert.Equal(MenuState.JOIN_CREATE, MenuStateController.Instance.CurrentMenuState);
+        Assert.False(MultiplayerHelper.IsInRoom);
+    }
+
+    [Fact]
+    public void AReportFromTheResultsCountsTowardsTheReportedPlayersBan()
+    {
+        StartGame();
+        var reported = new Peer(backend);
+        var complaint = new JsonObject { ["content"] = new JsonObject { ["players"] = new JsonArray(new JsonObject { ["id"] = reported.Id }) } };
+        new Peer(backend).Post("/complaints", complaint);
+        new Peer(backend).Post("/complaints", (JsonObject)complaint.DeepClone());
+        Assert.Equal("ok", (string)reported.Post("/friend/userInfo", null)["status"]);
+
+        RankSystem.Instance.AddComplaint(reported.Id, Scenes.Cars[1], new System.Collections.Generic.List<int> { 1 });
+        FramesUntil(() => (string)reported.Post("/friend/userInfo", null)["message"] == "You are banned");
+    }
+
+    [Fact]
+    public void TheSimulatorHandsTheCarsSamplesOnAfterTheirLag()
+    {
+        var car = new GameObject("car");
+        car.SetActive(false);
+        ArcadeCarController controller = car.AddComponent<ArcadeCarController>();
+        controller.carRigidBody = car.AddComponent<Rigidbody>();
+        car.SetActive(true);
+        car.transform.position = new Vector3(0, 0, 5);
+        controller.carRigidBody.velocity = new Vector3(0, 0, 20);
+        MultiplayerCar remote = new GameObject("remote").AddComponent<MultiplayerCar>();
+        var rig = new GameObject("rig");
+        rig.SetActive(false);
+        MultiplayerSimulator simulator = rig.AddComponent<MultiplayerSimulator>();
+        simulator.targetCar = car.transform;
+        simulator.multiplayerCar = remote;
+        rig.SetActive(true);
+
+        // A sample each 0.1 s of fixed time, each handed on 0.1 s after it was taken.
+        Frames(8, 0.02f);
+        Assert.Single(simulator.messages);
+        Assert.Equal(0d, remote.GetLatestMessage().timeStamp);
+        Frames(5, 0.02f);
+        SyncData sample = remote.GetLatestMessage();
+        Assert.Equal(new Vector3(0, 0, 5), sample.position);
+        Assert.Equal(new Vector3(0, 0, 20), sample.velocity);
+        Assert.True(sample.networkDelay >= 0.1f);
     }
 }
