@@ -63,7 +63,18 @@ public static class Scenes
         GameObject persistent = Inactive("Persistent");
         persistent.AddComponent<Camera>();
         persistent.AddComponent<ActionHandler>();
-        Wire(persistent.AddComponent<PopupController>(), persistent);
+        PopupController popup = persistent.AddComponent<PopupController>();
+        Wire(popup, persistent);
+        // The contents of the server wait and the input (room password) popups.
+        WaitForServerPopup wait = popup.waitServerRoot.AddComponent<WaitForServerPopup>();
+        wait.rotateImage = UI("rotateImage", popup.waitServerRoot).transform;
+        Wire(wait, popup.waitServerRoot);
+        Wire(popup.inputRoot.AddComponent<InputPopupHelper>(), popup.inputRoot);
+        // The labels of the popup's buttons.
+        foreach (Button button in new[] { popup.YesButton, popup.NoButton })
+        {
+            UI("Text", button.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        }
         UI("PopupCanvas", persistent).AddComponent<Canvas>();
 
         Manager<CloudPlayerPrefs>(persistent);
@@ -80,10 +91,16 @@ public static class Scenes
         GameObject multiplayer = Child("MultiplayerHelper", persistent);
         multiplayer.AddComponent<MultiplayerHelper>();
         multiplayer.AddComponent<CheetahImplementation>();
+        // The custom race lobby's helper outlives the race, whose end it hears.
+        multiplayer.AddComponent<CustomRaceHelper>();
+        // The remote settings (such as the room refresh rate).
+        Manager<PriviFenSDKUtils>(persistent);
         Manager<DailyChallengeHelper>(persistent);
         Manager<VallaNex.Analytics>(persistent).ServerUrl = servers.Backend + "/event";
         Manager<AnalyticsManager>(persistent);
         persistent.SetActive(true);
+        // The receiver of shared room links, which the custom race lobby reports joins to.
+        CMPShareLoginReceive.Initialize();
         // Made here, on the game thread, for the actions that other threads post.
         new GameObject("UnityThreadDispatcher", typeof(UnityThreadDispatcher));
 
@@ -113,6 +130,13 @@ public static class Scenes
         Wire(states, root);
         BaseMenuController main = Menu<BaseMenuController>("MainMenuWindow", root);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MAINMENU, menu = main });
+        // The custom race menus: join or create, and the room's lobby (plain menus in place of
+        // their controllers, which are not among the game's files).
+        foreach (MenuState state in new[] { MenuState.JOIN_CREATE, MenuState.CUSTOMRACE_LOBBY })
+        {
+            states.menus.Add(new MenuStateController.MenuContainer { state = state, menu = Menu<BaseMenuController>(state.ToString(), root) });
+        }
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MATCHMAKING, menu = Menu<MatchMakingController>("MatchMaking", root) });
         // Fetches the server's notice as the menu scene starts.
         root.AddComponent<NewsHelper>();
         root.SetActive(true);
@@ -152,6 +176,8 @@ public static class Scenes
         }
         track.SetActive(true);
 
+        BuildRaceUI();
+
         StoredCar stored = CarManager.Instance.FindCar(GameManager.GlobalSettings.CarName ?? CarManager.startingCar);
         for (int i = 0; i < GridPlaces; i++)
         {
@@ -166,6 +192,33 @@ public static class Scenes
             Child("LapCheck", car).AddComponent<LapCheck>();
             car.SetActive(true);
         }
+    }
+
+    /// <summary>
+    /// The race's UI with the online results screen: its rows made from a row template, its
+    /// trophy and its continue button's label. The screen is awake from the start, so that it
+    /// hears the result that may come before the race ends.
+    /// </summary>
+    static void BuildRaceUI()
+    {
+        GameObject ui = Inactive("RaceUI");
+        UI raceUI = ui.AddComponent<UI>();
+        ui.AddComponent<ResultsHelper>();
+        GameObject results = UI("ResultsMulti", ui);
+        ResultsScreenMulti screen = results.AddComponent<ResultsScreenMulti>();
+        GameObject row = UI("ResultsItem", ui);
+        row.SetActive(false);
+        Wire(row.AddComponent<ResultsItem>(), row);
+        screen.ResultsItemPrefab = row;
+        screen.itemAnimationRoot = UI("Rows", results).transform;
+        screen.itemAnimationRoot.gameObject.AddComponent<VerticalLayoutGroup>();
+        screen.placementController = UI("Placement", results).AddComponent<PlacementController>();
+        Wire(screen.placementController, screen.placementController.gameObject);
+        screen.placementController.trophies.Add(UI("Trophy", screen.placementController.gameObject).transform);
+        Wire(screen, results);
+        UI("Text", screen.ContinueButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        raceUI.resultsScreenMulti = screen;
+        ui.SetActive(true);
     }
 
     static void FillLevels(LevelManager levels)
