@@ -253,20 +253,32 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// The engine's bridge to Java classes on Android. There is no Java side here: calls do nothing
-    /// and return the type's default.
+    /// The engine's bridge to Java classes on Android. The only Java side here is the cloud config
+    /// library, which holds no remote values, so each of its getters answers the default it is
+    /// given; other calls do nothing and return the type's default.
     /// </summary>
     public class AndroidJavaObject : IDisposable
     {
+        const string CloudConfig = "com.privifen.internalpush.CloudHeplerProxy";
+
+        readonly string className;
+
         public AndroidJavaObject(string className, params object[] args)
         {
+            this.className = className;
         }
 
         public void CallStatic(string methodName, params object[] args)
         {
         }
 
-        public T CallStatic<T>(string methodName, params object[] args) => default;
+        /// <summary>
+        /// The cloud config's get...Value(funcType, section, key, defValue) gives defValue.
+        /// </summary>
+        public T CallStatic<T>(string methodName, params object[] args) =>
+            className == CloudConfig && args.Length == 4 && args[3] is IConvertible value
+                ? (T)Convert.ChangeType(value, typeof(T))
+                : default;
 
         public T GetStatic<T>(string fieldName) => default;
 
