@@ -46,6 +46,10 @@ public static class Scenes
         EngineHost.BuildScenes.Add(Singleton.mainmenuScene);
         EngineHost.BuildScenes.AddRange(Tracks);
         EngineHost.SceneBuilders[Splash] = () => BuildSplash(servers);
+        foreach (string car in Cars)
+        {
+            EngineHost.Prefabs["Cars_garage/" + car + "_garage"] = () => GarageCar(car);
+        }
         EngineHost.SceneBuilders[Singleton.mainmenuScene] = BuildMainMenu;
         foreach (string track in Tracks)
         {
@@ -63,8 +67,13 @@ public static class Scenes
         GameObject persistent = Inactive("Persistent");
         persistent.AddComponent<Camera>();
         persistent.AddComponent<ActionHandler>();
-        Wire(persistent.AddComponent<PopupController>(), persistent);
+        PopupController popup = persistent.AddComponent<PopupController>();
+        Wire(popup, persistent);
         UI("PopupCanvas", persistent).AddComponent<Canvas>();
+        FillPopup(popup);
+        Manager<CurrencyManager>(persistent);
+        Manager<SkinAtlasRenderer>(persistent);
+        Manager<CarUpgradeManager>(persistent).settings = new CarUpgradeManager.Settings();
 
         Manager<CloudPlayerPrefs>(persistent);
         // The second store holds the server's shared settings; the inspector marks it shared.
@@ -115,7 +124,181 @@ public static class Scenes
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MAINMENU, menu = main });
         // Fetches the server's notice as the menu scene starts.
         root.AddComponent<NewsHelper>();
+        BuildGarage(root, states);
+        BuildOptions(root, states);
+        SubMenuStateController overlays = root.AddComponent<SubMenuStateController>();
+        overlays.subMenus.Add(new SubMenuContainer { state = SubMenuState.TOAST, subMenu = Menu<ToastController>("Toast", root).gameObject });
         root.SetActive(true);
+    }
+
+    /// <summary>
+    /// The popup's contents: each root gets its helper, the previews their cars, and the Yes and
+    /// No buttons their labels and clicks.
+    /// </summary>
+    static void FillPopup(PopupController popup)
+    {
+        Wire(popup.paintRoot.AddComponent<PaintPopupHelper>(), popup.paintRoot);
+        PaintPopupHelper paint = popup.paintRoot.GetComponent<PaintPopupHelper>();
+        paint.skin = Part<SkinItemController>("skin", popup.paintRoot);
+        paint.carPreview = Preview(popup.paintRoot);
+        foreach (GameObject root in new[] { popup.upgradeRoot, popup.partRoot })
+        {
+            UpgradePopupHelper upgrade = root.AddComponent<UpgradePopupHelper>();
+            Wire(upgrade, root);
+            upgrade.carPreview = Preview(root);
+        }
+        TimeTrialPopupHelper timeTrial = popup.timeTrialRoot.AddComponent<TimeTrialPopupHelper>();
+        Wire(timeTrial, popup.timeTrialRoot);
+        timeTrial.carPreview = Preview(popup.timeTrialRoot);
+        Wire(popup.currencyRoot.AddComponent<CurrencyPopupHelper>(), popup.currencyRoot);
+        Wire(popup.bundleRoot.AddComponent<BundlePopupHelper>(), popup.bundleRoot);
+        Wire(popup.inputRoot.AddComponent<InputPopupHelper>(), popup.inputRoot);
+        Wire(popup.loginRoot.AddComponent<LoginPopupHelper>(), popup.loginRoot);
+        Wire(popup.waitServerRoot.AddComponent<WaitForServerPopup>(), popup.waitServerRoot);
+        Wire(popup.shopRoot.AddComponent<ShopPopupContent>(), popup.shopRoot);
+        UI("label", popup.YesButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        UI("label", popup.NoButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        popup.YesButton.onClick.AddListener(popup.OnYesButton);
+        popup.NoButton.onClick.AddListener(popup.OnNoButton);
+    }
+
+    /// <summary>
+    /// A car preview that a popup shows its car in, rendered to an image.
+    /// </summary>
+    static CarPreviewController Preview(GameObject parent)
+    {
+        GameObject go = UI("carPreview", parent);
+        go.SetActive(false);
+        go.AddComponent<Camera>();
+        go.AddComponent<RawImage>();
+        go.AddComponent<RenderImageRaw>();
+        CarPreviewController preview = go.AddComponent<CarPreviewController>();
+        preview.carRoot = go.transform;
+        preview.ShowSelectedCar = false;
+        go.SetActive(true);
+        return preview;
+    }
+
+    /// <summary>
+    /// The garage: the car carousel on the stage and the menus around it (the garage with its lock
+    /// and normal panels, paint, the car built and the car unlocked).
+    /// </summary>
+    static void BuildGarage(GameObject root, MenuStateController states)
+    {
+        GameObject stage = Inactive("CarSelector");
+        stage.transform.SetParent(root.transform, false);
+        CarSelectorSwap selector = stage.AddComponent<CarSelectorSwap>();
+        Wire(selector, stage);
+        foreach (FieldInfo field in typeof(CarSelectorSwap).GetFields().Where(f => f.FieldType == typeof(StatsItem) || f.FieldType == typeof(Material)))
+        {
+            field.SetValue(selector, field.FieldType == typeof(Material) ? new Material(Shader.Find(field.Name)) : Part<StatsItem>(field.Name, stage));
+        }
+        selector.shadowRenderer = Part<DynamicShadowProjector.DrawTargetObject>("shadowRenderer", stage);
+        selector.shadowRenderer.gameObject.AddComponent<DynamicShadowProjector.ShadowTextureRenderer>();
+        selector.shadowRenderer.gameObject.AddComponent<ShadowProjectorFollow>();
+
+        BaseMenuController window = Menu<BaseMenuController>("GarageWindow", root);
+        GarageController garage = window.gameObject.AddComponent<GarageController>();
+        Wire(garage, window.gameObject);
+        garage.carSelector = selector;
+        selector.garage = garage;
+        CarUnlockMenuController unlock = garage.lockMenu.AddComponent<CarUnlockMenuController>();
+        Wire(unlock, garage.lockMenu);
+        unlock.garage = garage;
+        unlock.voidButton = Part<VideoButton>("voidButton", garage.lockMenu);
+        foreach (CarManager.CarPart part in Enum.GetValues(typeof(CarManager.CarPart)))
+        {
+            GameObject button = UI(part.ToString(), unlock.partRoot);
+            button.AddComponent<Button>().onClick.AddListener(() => unlock.OnPartButton(button));
+            UnlockButtonHelper helper = button.AddComponent<UnlockButtonHelper>();
+            Wire(helper, button);
+            helper.partType = part;
+            helper.currencyType = CurrencyManager.CurrencyType.HARD;
+            unlock.partButtons.Add(helper);
+        }
+        selector.carUnlock = unlock;
+
+        CarPaintController paint = Menu<CarPaintController>("PaintWindow", root);
+        paint.carSelector = selector;
+        paint.selectionButton = Part<SelectionButton>("selectionButton", paint.gameObject);
+        GameObject item = UI("PaintItem", root);
+        item.SetActive(false);
+        SkinItemController skin = item.AddComponent<SkinItemController>();
+        Wire(skin, item);
+        Tappable(item);
+        paint.PaintItemPrefab = item;
+
+        CarBuildMenuController build = Menu<CarBuildMenuController>("CarBuildWindow", root);
+        build.carSelector = selector;
+        build.gameObject.AddComponent<ActionHandler>();
+        CarUnlockAnimationMenuController unlocked = Menu<CarUnlockAnimationMenuController>("CarUnlockWindow", root);
+        unlocked.carSelector = selector;
+        unlocked.gameObject.AddComponent<ActionHandler>();
+
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.GARAGE, menu = window });
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.PAINT, menu = paint });
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAR_BUILD, menu = build });
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAR_UNLOCK, menu = unlocked });
+        stage.SetActive(true);
+    }
+
+    /// <summary>
+    /// The options menu: its five tabs, named on the top bar, the language choice and the volume
+    /// sliders.
+    /// </summary>
+    static void BuildOptions(GameObject root, MenuStateController states)
+    {
+        OptionsController options = Menu<OptionsController>("OptionsWindow", root);
+        for (int i = 0; i < 5; i++)
+        {
+            GameObject tab = UI("Tab" + i, options.topBar.gameObject);
+            tab.AddComponent<TMPro.TextMeshProUGUI>();
+            Tappable(tab);
+        }
+        options.languageSelect = Part<SelectionButtonController>("languageSelect", options.gameObject);
+        options.languageSelect.settingsKey = "language";
+        options.soundSlider = Part<SliderSelectionController>("soundSlider", options.gameObject);
+        options.soundSlider.settingsKey = "sound_volume";
+        options.musicSlider = Part<SliderSelectionController>("musicSlider", options.gameObject);
+        options.musicSlider.settingsKey = "music_volume";
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.OPTIONS, menu = options });
+    }
+
+    /// <summary>
+    /// Makes the UI object a button with its pressed and normal looks.
+    /// </summary>
+    static void Tappable(GameObject go)
+    {
+        go.AddComponent<Button>();
+        ButtonHelper helper = go.AddComponent<ButtonHelper>();
+        helper.rootTransform = (RectTransform)go.transform;
+        helper.normalState = ScriptableObject.CreateInstance<ButtonState>();
+    }
+
+    /// <summary>
+    /// The garage model of a car, the prefab under Resources/Cars_garage: a body that takes the
+    /// skin, windows, lights and four wheels of tire and rim.
+    /// </summary>
+    static GameObject GarageCar(string name)
+    {
+        var go = new GameObject(name + "_garage");
+        GarageCar car = go.AddComponent<GarageCar>();
+        car.carMesh = Drawn("Body", go).gameObject;
+        car.carWindows = Drawn("Windows", go).gameObject;
+        car.carLights = Child("Lights", go);
+        for (int i = 0; i < 4; i++)
+        {
+            MeshRenderer tire = Drawn("Tire" + i, go);
+            car.tireControllers.Add(new GarageCar.Tire { tire = tire, rim = Drawn("Rim", tire.gameObject) });
+        }
+        return go;
+    }
+
+    static MeshRenderer Drawn(string name, GameObject parent)
+    {
+        MeshRenderer renderer = Child(name, parent).AddComponent<MeshRenderer>();
+        renderer.sharedMaterial = new Material(Shader.Find("Standard"));
+        return renderer;
     }
 
     /// <summary>
@@ -189,9 +372,18 @@ public static class Scenes
             string shortName = name.Substring(name.IndexOf('.') + 1).ToLower();
             var car = new StoredCar { prefabName = name, carDisplayName = name };
             car.defaultValues = new CarProperties.Values { normalMaxSpeed = 20, boostMaxSpeed = 28, acceleration = 10, turnSpeed = 90, normalfriction = 1, boostPerSecond = 0.2f, offroad = 0.5f };
+            car.maxValues = new CarProperties.Values { normalMaxSpeed = 30, boostMaxSpeed = 40, acceleration = 15, turnSpeed = 120, normalfriction = 1, boostPerSecond = 0.3f, offroad = 0.8f };
+            car.speedCount = car.accelerationCount = car.handlingCount = car.nitroCount = car.offroadCount = 5;
+            car.unlockPartPrice = 4;
+            car.unlockXp = 50;
             car.Skins.Add(new CarSkinDef { uniqueID = shortName + "_red", friendlyName = "Red", category = CarSkinDef.SkinCategory.FREE, baseColor = Color.red });
-            car.Skins.Add(new CarSkinDef { uniqueID = shortName + "_blue2", friendlyName = "Blue", category = CarSkinDef.SkinCategory.COMMON, baseColor = new Color(0f, 0f, 1f, 1f) });
+            car.Skins.Add(new CarSkinDef { uniqueID = shortName + "_blue2", friendlyName = "Blue", category = CarSkinDef.SkinCategory.COMMON, baseColor = new Color(0f, 0f, 1f, 1f), price = 600 });
+            car.Skins.Add(new CarSkinDef { uniqueID = shortName + "_gold", friendlyName = "Gold", category = CarSkinDef.SkinCategory.RARE, baseColor = new Color(1f, 0.8f, 0f, 1f), price = 50 });
             cars.Cars.Add(car);
+        }
+        foreach (CarManager.CarPart part in Enum.GetValues(typeof(CarManager.CarPart)))
+        {
+            cars.partSprites.Add(new Sprite { name = part.ToString() });
         }
     }
 
@@ -213,6 +405,20 @@ public static class Scenes
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform, false);
         return go;
+    }
+
+    /// <summary>
+    /// A behaviour of the game on its own UI object under the parent, wired before it wakes (tests
+    /// build parts of scenes with it too).
+    /// </summary>
+    public static T Part<T>(string name, GameObject parent) where T : MonoBehaviour
+    {
+        GameObject go = UI(name, parent);
+        go.SetActive(false);
+        T part = go.AddComponent<T>();
+        Wire(part, go);
+        go.SetActive(true);
+        return part;
     }
 
     /// <summary>
@@ -257,7 +463,7 @@ public static class Scenes
     /// of a GameObject or an engine component gets a blank UI object named after the field, under
     /// the owner, with that component.
     /// </summary>
-    static void Wire(MonoBehaviour behaviour, GameObject owner)
+    public static void Wire(MonoBehaviour behaviour, GameObject owner)
     {
         for (Type t = behaviour.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
         {

@@ -211,6 +211,7 @@ public class CarPaintController : BaseMenuController
     /// </summary>
     public void OnSelectButton()
     {
+        var preview = this.preview;
         bool isLocked = !CarManager.Instance.IsSkinUnlocked(car, car.GetSkin(preview.skinID).uniqueID);
          
         if (isLocked)

@@ -49,11 +49,13 @@ public class CarUnlockAE86Controller : MonoBehaviour
         // Subscribing before OnInit means a refresh pushed by ActivityManager re-runs the whole
         // setup, which swaps the product id and skin preview when the event starts or ends.
         ActivityManager.OnRefresh += this.OnInit;
+        InappHelper.OnPurchase += OnPurchase;
         OnInit();
     }
     void OnDisable()
     {
         ActivityManager.OnRefresh -= this.OnInit;
+        InappHelper.OnPurchase -= OnPurchase;
         // The countdown repeats through InvokeRepeating, so it has to be cancelled here; otherwise
         // it keeps firing while the screen is hidden.
         CancelInvoke("OnTimerSecond");

@@ -73,19 +73,23 @@ public static partial class EconomyHelper
     }
 
     /// <summary>
-    /// Buys a car's skin.
+    /// Buys a car's skin at its price: diamonds for a rare skin, else coins.
     /// </summary>
     public static void Skin(string car, string skin, Action<Backend.JsonResponse> callback)
     {
+        CarSkinDef def = CarManager.Instance.FindCar(car).Skins.Find(s => s.uniqueID == skin);
         var input = new JsonObject();
         input["type"] = "skin";
         input["car"] = car;
         input["skin"] = skin;
+        input["price"] = def.price;
+        input["currency"] = def.category == CarSkinDef.SkinCategory.RARE ? "diamonds" : "coins";
         Purchase(input, callback);
     }
 
     /// <summary>
-    /// Buys one part of a locked car (the part's number in CarManager.CarPart).
+    /// Buys one part of a locked car (the part's number in CarManager.CarPart) at the car's part
+    /// price in diamonds.
     /// </summary>
     public static void Unlock(string car, int part, Action<Backend.JsonResponse> callback)
     {
@@ -93,6 +97,8 @@ public static partial class EconomyHelper
         input["type"] = "unlock";
         input["car"] = car;
         input["part"] = part;
+        input["price"] = CarManager.Instance.FindCar(car).unlockPartPrice;
+        input["currency"] = "diamonds";
         Purchase(input, callback);
     }
 

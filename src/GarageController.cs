@@ -16,6 +16,15 @@ public class GarageController : MonoBehaviour
     public GameObject lockMenu;
     public GameObject normalMenu;
 
+    /// <summary>
+    /// Shows the carousel's car with its stats and the panel that fits it each time the garage
+    /// opens.
+    /// </summary>
+    void OnEnable()
+    {
+        carSelector.UpdateCurrent();
+    }
+
     void OnDisable()
     {
         if (OnGarageClosed != null)

@@ -8,7 +8,7 @@ using VallaNex;
 /// Opens the main menu's top-level menus (MenuState) one at a time: the menu left animates out,
 /// then the one opened is initialised and animates in. It keeps the way back for the back button
 /// and the full-screen fade and loading cover; when the menu scene starts it opens MenuRoot and
-/// shows the popup a race left in popupType.
+/// shows the popup a race left in popupType, or else the server's messages.
 /// </summary>
 public class MenuStateController : MonoBehaviour
 {
@@ -123,6 +123,11 @@ public class MenuStateController : MonoBehaviour
         {
             PopupController.Instance.ShowPlainText(ScriptLocalization.Get("FRIENDS_INFO"), ScriptLocalization.Get(popupType.ToString()));
             popupType = MenuPopup.NONE;
+        }
+        else
+        {
+            // Else the server's gifts and notes not yet seen.
+            PopupController.Instance.CheckMessages();
         }
     }
 

@@ -1,10 +1,13 @@
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using VallaNex;
 using Xunit;
 
 /// <summary>
-/// The menus' tab bars, run through frames.
+/// Parts of the menus and the race's screen built on their own, run through frames: the tab bars
+/// and the touch buttons.
 /// </summary>
 public class MenuTests : EngineTest
 {
@@ -55,5 +58,217 @@ public class MenuTests : EngineTest
         Assert.Equal(80f, tabBar.selected.sizeDelta.x);
         Assert.Equal(Color.white, tabs[0].text.color);
         Assert.Equal(Color.gray, tabs[1].text.color);
+    }
+
+    [Fact]
+    public void TheRaceButtonsTakeTheirHeightsAndOrderFromTheSettings()
+    {
+        GameObject race = new GameObject("RaceUI", typeof(RectTransform));
+        race.AddComponent<UI>();
+        ButtonSettingsController buttons = Scenes.Part<ButtonSettingsController>("Buttons", race);
+        Assert.Equal(180f, buttons.turnElement.preferredHeight);
+        Assert.Equal(180f, UI.Instance.buttonBorder);
+        Assert.Same(buttons.turnElement.transform, buttons.transform.GetChild(buttons.transform.childCount - 1));
+
+        // Settings changed before the first frame are taken up once more.
+        SettingsManager.Instance.Find("swapButtons").SetValue("On");
+        SettingsManager.Instance.Find("boostButtonHeight").SetValue(120f);
+        buttons.canvas.scaleFactor = 2;
+        Frames(1);
+        Assert.Same(buttons.boostElement.transform, buttons.transform.GetChild(buttons.transform.childCount - 1));
+        Assert.Equal(240f, UI.Instance.buttonBorder);
+    }
+}
+
+/// <summary>
+/// The main menu's menus, popups and overlays as the player reaches them from the start.
+/// </summary>
+public class MainMenuTests : MainMenuTest
+{
+    static PopupController Popup => PopupController.Instance;
+
+    static string YesText => Popup.YesButton.GetComponentInChildren<TextMeshProUGUI>().text;
+
+    /// <summary>
+    /// Presses the device's back button for one frame, then runs frames until the menus settle.
+    /// </summary>
+    static void Back()
+    {
+        MenuStateController.BackButtonPressed = true;
+        Frames(1);
+        FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.MAINMENU));
+    }
+
+    [Fact]
+    public void MenusOpenOneAtATimeAndTheBackButtonRetracesTheWay()
+    {
+        GarageController garage = Open<GarageController>(MenuState.GARAGE);
+        CarPaintController paint = Open<CarPaintController>(MenuState.PAINT);
+        Assert.True(paint.gameObject.activeSelf);
+        Assert.False(garage.gameObject.activeSelf);
+        Assert.True(paint.contentWindow.GetComponent<CanvasGroup>().interactable);
+
+        Back();
+        Assert.Equal(MenuState.GARAGE, MenuStateController.Instance.CurrentMenuState);
+        Assert.True(garage.gameObject.activeSelf);
+        Assert.False(paint.gameObject.activeSelf);
+        Back();
+        Assert.Equal(MenuState.MAINMENU, MenuStateController.Instance.CurrentMenuState);
+        // The way back is used up: back in the main menu stays there.
+        Back();
+        Assert.Equal(MenuState.MAINMENU, MenuStateController.Instance.CurrentMenuState);
+    }
+
+    [Fact]
+    public void OpeningAMenuOnTheWayBackCutsTheWayThereAndNoneOpensWhileOneIsOpening()
+    {
+        Open<GarageController>(MenuState.GARAGE);
+        Open<CarPaintController>(MenuState.PAINT);
+        Open<GarageController>(MenuState.OPTIONS);
+        Open<GarageController>(MenuState.GARAGE);
+        Back();
+        Assert.Equal(MenuState.MAINMENU, MenuStateController.Instance.CurrentMenuState);
+
+        MenuStateController.Instance.OpenMenu(MenuState.GARAGE);
+        MenuStateController.Instance.OpenMenu(MenuState.OPTIONS);
+        Assert.Equal(MenuState.GARAGE, MenuStateController.Instance.CurrentMenuState);
+    }
+
+    [Fact]
+    public void TheServersUnseenGiftShowsOnceWhenTheMenuStartsAndIsCleared()
+    {
+        Assert.True(Popup.enabled);
+        Assert.True(Popup.currencyRoot.activeSelf);
+        Assert.Equal("1000", Popup.currencyRoot.GetComponent<CurrencyPopupHelper>().currencyAmount.text);
+        Assert.Equal("PURCHASE_COMPLETED", Popup.popupHeader.text);
+        Popup.YesButton.onClick.Invoke();
+        Assert.False(Popup.enabled);
+
+        // The server forgets it; seen here, it would not show again anyway.
+        bool refreshed = false;
+        Backend.Instance.Refresh(r => refreshed = true);
+        FramesUntil(() => refreshed);
+        Assert.Empty(EconomyHelper.LatestResponse.GetArray("messages"));
+        Assert.Equal("seen", CloudPlayerPrefs.Instance.GetString("messagewelcome" + MyPlayer.Me.ID, string.Empty));
+    }
+
+    [Fact]
+    public void PopupsAnswerOnlyTheirOwnCallerAndStayWhenKeptOpen()
+    {
+        bool? first = null, second = null;
+        Popup.ConfirmationPopup("EXIT", "SURE", ok => first = ok);
+        Assert.True(Popup.NoButton.gameObject.activeSelf);
+        Popup.ShowInput("NAME", "ENTER_NAME", ok => second = ok, true);
+        Assert.False(Popup.NoButton.gameObject.activeSelf);
+        Popup.inputField.text = "Racer";
+        Popup.YesButton.onClick.Invoke();
+        Assert.Null(first);
+        Assert.True(second);
+        Assert.Equal("Racer", PopupController.LastInput);
+
+        Popup.ConfirmationPopup("EXIT", "SURE", ok => first = ok);
+        Popup.NoButton.onClick.Invoke();
+        Assert.False(first);
+        Assert.False(Popup.enabled);
+
+        PopupController.ForceKeepOpen = true;
+        try
+        {
+            Popup.ShowPlainText("UPDATE", "FORCE_UPDATE_DESC");
+            Assert.False(Popup.enabled);
+        }
+        finally
+        {
+            PopupController.ForceKeepOpen = false;
+        }
+    }
+
+    [Fact]
+    public void ATimeTrialScoreShowsItsTimeAndTheCarInTheSkinItWasDrivenIn()
+    {
+        var entry = new SimpleJson.JsonObject { ["id"] = 7, ["player"] = "Racer", ["score"] = 62.3f, ["filter"] = "5.Mustang", ["skin"] = "mustang_blue2" };
+        bool? answer = null;
+        Popup.ShowTimeTrial(new Highscore(entry, 1), "Racer", "01:02.30", ok => answer = ok);
+        Assert.True(Popup.timeTrialRoot.activeSelf);
+        Assert.Equal("Racer", Popup.popupHeader.text);
+        Assert.Equal("01:02.30", Popup.timeTrialRoot.GetComponent<TimeTrialPopupHelper>().time.text);
+        GarageCar car = Popup.timeTrialRoot.GetComponentInChildren<GarageCar>();
+        Assert.Equal(new Color(0f, 0f, 1f, 1f), car.carMesh.GetComponent<MeshRenderer>().material.color);
+        Assert.False(Popup.YesButton.gameObject.activeSelf);
+        Popup.NoButton.onClick.Invoke();
+        Assert.False(answer);
+    }
+
+    [Fact]
+    public void AToastShowsItsTextInItsColourAndClosesItselfAfterASecondAndAHalf()
+    {
+        ToastController toast = SubMenuStateController.Instance.subMenus[0].subMenu.GetComponent<ToastController>();
+        toast.redColor = Color.red;
+        bool? closed = null;
+        SubMenuStateController.Instance.OpenSubMenu(SubMenuState.TOAST, ok => closed = ok, ToastColor.Red, "NOT_READY");
+        Assert.True(toast.gameObject.activeSelf);
+        Assert.Equal("NOT_READY", toast.toastText.text);
+        Assert.Equal(Color.red, toast.toastText.color);
+        Assert.False(SubMenuStateController.Instance.CanOpen(SubMenuState.TOAST));
+
+        Frames(80);
+        Assert.Null(closed);
+        Frames(20);
+        Assert.True(closed);
+        Frames(30);
+        Assert.False(toast.gameObject.activeSelf);
+        Assert.True(SubMenuStateController.Instance.CanOpen(SubMenuState.TOAST));
+    }
+
+    [Fact]
+    public void OptionsSetTheVolumesAndTheTabsAndBackReturnsToTheMainMenu()
+    {
+        OptionsController options = Open<OptionsController>(MenuState.OPTIONS);
+        Assert.True(options.generalRoot.activeSelf);
+        options.OnAudioButton();
+        Assert.True(options.audioRoot.activeSelf);
+        Assert.False(options.generalRoot.activeSelf);
+        Assert.Equal(new Color(1, 1, 1), options.topBar.GetChild(2).GetComponent<TextMeshProUGUI>().color);
+
+        options.soundSlider.slider.value = 0.25f;
+        options.musicSlider.slider.value = 0.5f;
+        Assert.Equal(0.25f, SoundManager.Instance.GetComponent<AudioSource>().volume);
+        Assert.Equal(0.5f, MusicManager.Instance.GetComponent<AudioSource>().volume);
+        Assert.Equal(0.25f, PlayerPrefs.GetFloat("sound_volume", 1f));
+
+        Back();
+        Assert.Equal(MenuState.MAINMENU, MenuStateController.Instance.CurrentMenuState);
+        Assert.Equal(0.25f, SettingsManager.GetFloat("sound_volume"));
+    }
+
+    [Fact]
+    public void TheLevelUpPanelShowsThePlayersLevelFromTheServer()
+    {
+        LevelUpManager panel = Scenes.Part<LevelUpManager>("LevelUp", new GameObject("Rewards", typeof(RectTransform)));
+        Assert.Equal("1", panel.levelText.text);
+    }
+
+    [Fact]
+    public void TheChestBonusShowsTheServersBoostsAndNoCountdownWhenFull()
+    {
+        GameObject hud = new GameObject("ChestBonus", typeof(RectTransform));
+        hud.SetActive(false);
+        ChestBonusController bonus = hud.AddComponent<ChestBonusController>();
+        Scenes.Wire(bonus, hud);
+        bonus.timeLeft.transform.SetParent(new GameObject("Countdown", typeof(RectTransform)).transform);
+        bonus.timeLeft.transform.parent.SetParent(hud.transform);
+        hud.SetActive(true);
+        Frames(1);
+        Assert.Equal("3/3", bonus.boostCount.text);
+        Assert.False(bonus.timeLeft.transform.parent.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TheBundleTileShowsTheSharedBundleAmounts()
+    {
+        CloudPlayerPrefs.SharedInstance.SetInt("bundlepack1_coins", 5000);
+        BundleItemHelper tile = Scenes.Part<BundleItemHelper>("Bundle", new GameObject("Shop", typeof(RectTransform)));
+        Assert.Equal("5000", tile.coins.text);
+        Assert.Equal("0", tile.diamonds.text);
     }
 }

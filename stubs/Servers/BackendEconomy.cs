@@ -75,7 +75,9 @@ namespace Servers
         }
 
         /// <summary>
-        /// The wallet and everything the client reads from "economy".
+        /// The wallet and everything the client reads from "economy"; per car, its prices and the
+        /// player's parts (all five of the catalogue's first car, every player's from the start)
+        /// and skins.
         /// </summary>
         static JsonObject Economy(Account a)
         {
@@ -84,7 +86,10 @@ namespace Servers
             {
                 // Dearer upgrades for cars further down the catalogue, one price per upgrade type.
                 var prices = new JsonArray(Enumerable.Repeat(200 * (i + 1), 5).Select(p => (JsonNode)p).ToArray());
-                cars[catalogueCars[i]] = new JsonObject { ["upgradePrices"] = prices, ["skinPrices"] = new JsonObject() };
+                var parts = Enumerable.Range(0, 5).Where(p => i == 0 || a.Owned.Contains("unlock:" + catalogueCars[i] + ":" + p));
+                string skin = "skin:" + catalogueCars[i] + ":";
+                var skins = a.Owned.Where(o => o.StartsWith(skin)).Select(o => (JsonNode)o.Substring(skin.Length));
+                cars[catalogueCars[i]] = new JsonObject { ["upgradePrices"] = prices, ["skinPrices"] = new JsonObject(), ["parts"] = new JsonArray(parts.Select(p => (JsonNode)p).ToArray()), ["skins"] = new JsonArray(skins.ToArray()) };
             }
             return new JsonObject
             {

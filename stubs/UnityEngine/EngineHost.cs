@@ -37,6 +37,12 @@ namespace UnityEngine
         public static readonly List<string> BuildScenes = new List<string>();
 
         /// <summary>
+        /// The prefabs under Resources that the host builds in place of the game's art, by path:
+        /// Resources.Load builds one and takes it out of the scenes, as an asset.
+        /// </summary>
+        public static readonly Dictionary<string, Func<GameObject>> Prefabs = new Dictionary<string, Func<GameObject>>();
+
+        /// <summary>
         /// The folder that Resources.Load reads, by default the Resources folder beside the game.
         /// </summary>
         public static string ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -114,6 +120,7 @@ namespace UnityEngine
             Networking.UnityWebRequest.Forget();
             destroyQueue.Clear();
             SceneBuilders.Clear();
+            Prefabs.Clear();
             SceneManager.ResetScenes();
             PlayerPrefs.Unload();
             Time.time = Time.unscaledTime = Time.fixedTime = Time.deltaTime = Time.unscaledDeltaTime = 0;

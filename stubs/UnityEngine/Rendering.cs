@@ -65,10 +65,23 @@ namespace UnityEngine
         public Rect textureRect { get; set; }
     }
 
+    /// <summary>
+    /// A shader, found by name; it draws nothing.
+    /// </summary>
+    public class Shader : Object
+    {
+        public static Shader Find(string name) => new Shader { name = name };
+    }
+
     public class Material : Object
     {
         public Texture mainTexture { get; set; }
         public Color color { get; set; } = Color.white;
+
+        public Material(Shader shader)
+        {
+            name = shader.name;
+        }
 
         public Material(Material source)
         {

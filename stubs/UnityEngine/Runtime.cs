@@ -205,7 +205,8 @@ namespace UnityEngine
         /// <summary>
         /// Loads the data file at this path under the Resources folder, the extension left off. The
         /// game's art and prefabs are not here: any other path gives a blank GameObject in their
-        /// place, an asset outside the scenes, which a caller asking for a TextAsset sees as null.
+        /// place (or the prefab the host builds for the path, EngineHost.Prefabs), an asset outside
+        /// the scenes, which a caller asking for a TextAsset sees as null.
         /// </summary>
         public static T Load<T>(string path) where T : Object => Load(path) as T;
 
@@ -225,9 +226,13 @@ namespace UnityEngine
             {
                 return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
             }
-            var placeholder = new GameObject(Path.GetFileName(path));
-            EngineHost.objects.Remove(placeholder);
-            return placeholder;
+            Func<GameObject> build;
+            GameObject asset = EngineHost.Prefabs.TryGetValue(path, out build) ? build() : new GameObject(Path.GetFileName(path));
+            foreach (Transform t in asset.GetComponentsInChildren<Transform>(true))
+            {
+                EngineHost.objects.Remove(t.gameObject);
+            }
+            return asset;
         }
     }
 }
