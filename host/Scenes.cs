@@ -113,7 +113,8 @@ public static class Scenes
 
     /// <summary>
     /// The main menu: the menu states and the menu the splash hands over to (the main menu's own
-    /// controller is not among the game's files: a plain menu stands in its place).
+    /// controller is not among the game's files: a plain menu stands in its place), the garage,
+    /// the options and the toast overlay.
     /// </summary>
     static void BuildMainMenu()
     {
@@ -137,8 +138,8 @@ public static class Scenes
     /// </summary>
     static void FillPopup(PopupController popup)
     {
-        Wire(popup.paintRoot.AddComponent<PaintPopupHelper>(), popup.paintRoot);
-        PaintPopupHelper paint = popup.paintRoot.GetComponent<PaintPopupHelper>();
+        PaintPopupHelper paint = popup.paintRoot.AddComponent<PaintPopupHelper>();
+        Wire(paint, popup.paintRoot);
         paint.skin = Part<SkinItemController>("skin", popup.paintRoot);
         paint.carPreview = Preview(popup.paintRoot);
         foreach (GameObject root in new[] { popup.upgradeRoot, popup.partRoot })

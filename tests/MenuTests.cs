@@ -271,4 +271,46 @@ public class MainMenuTests : MainMenuTest
         Assert.Equal("5000", tile.coins.text);
         Assert.Equal("0", tile.diamonds.text);
     }
+
+    [Fact]
+    public void OptingOutOfInterestBasedAdsTakesTheConfirmButtonNotCancel()
+    {
+        OptionsController options = Open<OptionsController>(MenuState.OPTIONS);
+        options.OnDontCollectMyData();
+        Assert.Equal("Cancel", YesText);
+        Popup.YesButton.onClick.Invoke();
+        Assert.Equal(0, PlayerPrefs.GetInt(CMPGDPRUtilsHelp.KEY_OUT_PUT_AD, 0));
+
+        options.OnDontCollectMyData();
+        Assert.Equal("Confirm", Popup.NoButton.GetComponentInChildren<TextMeshProUGUI>().text);
+        Popup.NoButton.onClick.Invoke();
+        Assert.Equal(1, PlayerPrefs.GetInt(CMPGDPRUtilsHelp.KEY_OUT_PUT_AD, 0));
+    }
+
+    [Fact]
+    public void TheDeveloperTabKeepsTheServerAddressForTheNextStartAndSetsTheOtherCarsMass()
+    {
+        OptionsController options = Open<OptionsController>(MenuState.OPTIONS);
+        options.OnDevelopButton();
+        Assert.True(options.developRoot.activeSelf);
+        Assert.Equal("127.0.0.1", options.IpInput.text);
+        options.IpInput.text = "10.0.0.2 :8080";
+        options.DevelopSetIP();
+        Assert.Equal("http://10.0.0.2:8080", SystemSafety.GetValue("DIY_SERVER_IP", string.Empty));
+
+        float mass = GameConfig.otherCarMass;
+        try
+        {
+            options.massInput.text = "2.5";
+            options.DevelopSetMass();
+            Assert.Equal(2.5f, GameConfig.otherCarMass);
+            options.massInput.text = "heavy";
+            options.DevelopSetMass();
+            Assert.Equal(2.5f, GameConfig.otherCarMass);
+        }
+        finally
+        {
+            GameConfig.otherCarMass = mass;
+        }
+    }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the engine's Time, Debug, Application, PlayerPrefs, Resources and TextAsset.
 // Time is advanced by EngineHost.Frame; logs go to the console; PlayerPrefs are kept in a file
 // under Application.persistentDataPath; Resources reads the game's Resources folder, giving blank
-// placeholders for the art and prefabs that are not there.
+// placeholders for the art and prefabs that are not there, or the prefabs the host builds.
 using System;
 using System.Collections.Generic;
 using System.IO;
