@@ -384,7 +384,7 @@ namespace UnityEngine
             {
                 if (pair.Key is Component from && !(from is Transform))
                 {
-                    CopyFields(from, (Component)pair.Value, map);
+                    CopyFields(from, pair.Value, map);
                 }
             }
             root.name = source.name + "(Clone)";
@@ -434,42 +434,74 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Copies the component's fields; lists and arrays are copied too, their engine objects
-        /// mapped like plain references.
+        /// Copies the component's serialized fields, as the engine does: public or SerializeField
+        /// fields of serializable types (an engine component's own state is copied whole). Lists,
+        /// arrays and serializable classes are copied deeply; engine objects inside the copied
+        /// hierarchy are mapped to their copies.
         /// </summary>
-        static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
+        static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth = 0)
         {
-            for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+            for (Type t = from.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(object); t = t.BaseType)
             {
+                bool engineType = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    f.SetValue(to, CopyValue(f.GetValue(from), map));
+                    if (engineType || IsSerialized(f))
+                    {
+                        f.SetValue(to, CopyValue(f.GetValue(from), map, depth));
+                    }
                 }
             }
         }
 
-        static object CopyValue(object value, Dictionary<Object, Object> map)
+        static bool IsSerialized(FieldInfo f) =>
+            !f.IsInitOnly && ((f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField))) && IsSerializable(f.FieldType);
+
+        static bool IsSerializable(Type type)
         {
-            if (value is Object o)
+            if (type.IsArray)
             {
-                return map.TryGetValue(o, out Object mapped) ? mapped : o;
+                return IsSerializable(type.GetElementType());
             }
-            if (value is Array array)
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
-                var copy = (Array)array.Clone();
-                for (int i = 0; i < copy.Length; i++)
-                {
-                    copy.SetValue(CopyValue(copy.GetValue(i), map), i);
-                }
-                return copy;
+                return IsSerializable(type.GetGenericArguments()[0]);
             }
-            if (value is IList list && value.GetType().IsGenericType)
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)
+                || (type.IsValueType && type.Assembly == typeof(Object).Assembly) || type.IsDefined(typeof(SerializableAttribute), false);
+        }
+
+        static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
+        {
+            switch (value)
             {
-                var copy = (IList)Activator.CreateInstance(value.GetType());
-                foreach (object item in list)
-                {
-                    copy.Add(CopyValue(item, map));
-                }
+                case null:
+                case string _:
+                    return value;
+                case Object o:
+                    return map.TryGetValue(o, out Object mapped) ? mapped : o;
+                case Array array:
+                    var arrayCopy = (Array)array.Clone();
+                    for (int i = 0; i < arrayCopy.Length; i++)
+                    {
+                        arrayCopy.SetValue(CopyValue(arrayCopy.GetValue(i), map, depth), i);
+                    }
+                    return arrayCopy;
+                case IList list when value.GetType().IsGenericType:
+                    var listCopy = (IList)Activator.CreateInstance(value.GetType());
+                    foreach (object item in list)
+                    {
+                        listCopy.Add(CopyValue(item, map, depth));
+                    }
+                    return listCopy;
+            }
+            Type type = value.GetType();
+            if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && depth < 7)
+            {
+                object copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+                    ? Activator.CreateInstance(type, true)
+                    : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+                CopyFields(value, copy, map, depth + 1);
                 return copy;
             }
             return value;
