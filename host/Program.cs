@@ -60,6 +60,8 @@ public static class Program
             SceneManager.LoadScene(Scenes.Splash);
             string scene = null;
             bool pressed = false;
+            bool driving = false;
+            bool results = false;
             Race.State raceState = Race.State.WAITING;
             int frames = (int)(seconds / FrameTime);
             var clock = System.Diagnostics.Stopwatch.StartNew();
@@ -79,6 +81,23 @@ public static class Program
                 {
                     raceState = Race.Instance.RaceState;
                     Debug.Log("Host: race " + raceState + " at frame " + frame);
+                }
+                // With no touch controls, the player's hands are the game's own race-line driver.
+                if (!driving && GameManager.Instance != null && GameManager.Instance.PlayerCar != null)
+                {
+                    driving = true;
+                    GameManager.Instance.PlayerCar.ActivateBot(0);
+                    Debug.Log("Host: the player's car follows the race line");
+                }
+                // The results screen fills its rows on the frame after it shows.
+                if (!results && UI.Instance != null && UI.Instance.resultsScreen.Root.childCount > 0)
+                {
+                    results = true;
+                    Debug.Log("Host: results shown at frame " + frame);
+                    foreach (ResultsItem row in UI.Instance.resultsScreen.Root.GetComponentsInChildren<ResultsItem>())
+                    {
+                        Debug.Log("Host: results row " + row.Placement.text + " " + row.Username.text + " " + row.Time.text);
+                    }
                 }
                 if (play && !pressed && SplashMenuController.Instance != null && SplashMenuController.Instance.playButton.gameObject.activeInHierarchy && !AccountHelper.IsLoggingIn)
                 {

@@ -63,7 +63,11 @@ public static class Scenes
         GameObject persistent = Inactive("Persistent");
         persistent.AddComponent<Camera>();
         persistent.AddComponent<ActionHandler>();
-        Wire(persistent.AddComponent<PopupController>(), persistent);
+        PopupController popup = persistent.AddComponent<PopupController>();
+        Wire(popup, persistent);
+        // The answer buttons' labels.
+        UI("Text", popup.YesButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        UI("Text", popup.NoButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
         UI("PopupCanvas", persistent).AddComponent<Canvas>();
 
         Manager<CloudPlayerPrefs>(persistent);
@@ -81,6 +85,10 @@ public static class Scenes
         multiplayer.AddComponent<MultiplayerHelper>();
         multiplayer.AddComponent<CheetahImplementation>();
         Manager<DailyChallengeHelper>(persistent);
+        // The race's helpers: the AI drivers' difficulty, custom races and the remote settings.
+        Manager<AdaptiveDifficulty>(persistent);
+        Manager<CustomRaceHelper>(persistent);
+        Manager<PriviFenSDKUtils>(persistent);
         Manager<VallaNex.Analytics>(persistent).ServerUrl = servers.Backend + "/event";
         Manager<AnalyticsManager>(persistent);
         persistent.SetActive(true);
@@ -115,13 +123,72 @@ public static class Scenes
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MAINMENU, menu = main });
         // Fetches the server's notice as the menu scene starts.
         root.AddComponent<NewsHelper>();
+        BuildSinglePlayerMenus(root, states);
         root.SetActive(true);
     }
 
     /// <summary>
-    /// A race track: its race line (a closed loop), start grid and shared references, the race,
-    /// the game manager, the tutorial panels and the grid's cars, which the game manager seats the
-    /// players in.
+    /// The single-player races: the career's list of seasons and tracks, a track's page with the
+    /// race button, the rewards a track's chest opens, the parts the tracks unlock, the time
+    /// trial, and the cover drawn over the menus while a race loads.
+    /// </summary>
+    static void BuildSinglePlayerMenus(GameObject root, MenuStateController states)
+    {
+        // The list's prefabs wait under a hidden holder; their copies are shown.
+        GameObject prefabs = UI("CareerPrefabs", root);
+        prefabs.SetActive(false);
+        CareerMenuController career = Menu<CareerMenuController>("CareerMenu", root);
+        foreach (GameObject prefab in new[] { career.levelPrefab, career.comingSoonPrefab, career.seaonBarPrefab, career.seaonPrefab, career.multiplayerPromptPrefab })
+        {
+            prefab.transform.SetParent(prefabs.transform, false);
+        }
+        CareerButton(career.levelPrefab);
+        CareerButton(career.comingSoonPrefab);
+        GameObject stats = UI("Stats", career.seaonBarPrefab);
+        Wire(stats.AddComponent<CareerStats>(), stats);
+        UI("CareerButtons", career.seaonPrefab);
+        career.multiplayerPromptPrefab.AddComponent<Button>();
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAREER, menu = career });
+
+        CareerPageMenuController page = Menu<CareerPageMenuController>("CareerPage", root);
+        page.careerButton = CareerButton(UI("Track", page.gameObject));
+        for (int i = 0; i < 3; i++)
+        {
+            page.ghostTimes.Add(UI("GhostTime" + i, page.gameObject).AddComponent<TMPro.TextMeshProUGUI>());
+            GameObject item = UI("Reward" + i, page.gameObject);
+            CareerRewardItem reward = item.AddComponent<CareerRewardItem>();
+            Wire(reward, item);
+            page.rewardItems.Add(reward);
+        }
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAREER_PAGE, menu = page });
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.REWARDS, menu = Menu<RaceRewardsMenuController>("RewardsMenu", root) });
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.TIME_TRIAL, menu = Menu<TimeTrialMenuController>("TimeTrialMenu", root) });
+
+        root.AddComponent<CareerPartRewardConfig>();
+        GameObject cover = UI("SceneTransition", root);
+        Transition(cover);
+        cover.SetActive(false);
+        root.AddComponent<SceneTransitionController>().transition = cover.GetComponent<BaseTransition>();
+    }
+
+    /// <summary>
+    /// A career track's button: picture, name, stars, lock, unlocked part and chest.
+    /// </summary>
+    static CareerButton CareerButton(GameObject go)
+    {
+        CareerButton button = go.AddComponent<CareerButton>();
+        Wire(button, go);
+        for (int i = 0; i < 3; i++)
+        {
+            UI("Star" + i, button.starRoot.gameObject).AddComponent<Image>();
+        }
+        return button;
+    }
+
+    /// <summary>
+    /// A race track: its race line (a closed loop, drawn on early career tracks), start grid and
+    /// shared references, the race, the game manager, the tutorial panels, the race screen and the
+    /// grid's cars, which the game manager seats the players in.
     /// </summary>
     static void BuildTrack()
     {
@@ -150,6 +217,9 @@ public static class Scenes
             panel.SetActive(false);
             tutorials.tutorials.Add(panel);
         }
+        BuildRaceUI(track);
+        Guideline guide = Child("Guideline", track).AddComponent<Guideline>();
+        guide.raceLine = guide.gameObject.AddComponent<LineRenderer>();
         track.SetActive(true);
 
         StoredCar stored = CarManager.Instance.FindCar(GameManager.GlobalSettings.CarName ?? CarManager.startingCar);
@@ -166,6 +236,66 @@ public static class Scenes
             Child("LapCheck", car).AddComponent<LapCheck>();
             car.SetActive(true);
         }
+    }
+
+    /// <summary>
+    /// The race screen: the results (shown when the race ends) with their rows and the career
+    /// star header, the report dialog and the pause menu (hidden until opened).
+    /// </summary>
+    static void BuildRaceUI(GameObject track)
+    {
+        GameObject ui = UI("RaceUI", track);
+        UI raceUI = ui.AddComponent<UI>();
+        ui.AddComponent<ResultsHelper>();
+
+        GameObject reportObject = UI("Report", ui);
+        reportObject.SetActive(false);
+        raceUI.report = reportObject.AddComponent<Report>();
+        Wire(raceUI.report, reportObject);
+        raceUI.report.togList = new List<ReportToggle>();
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject toggle = UI("Reason" + i, reportObject);
+            ReportToggle reason = toggle.AddComponent<ReportToggle>();
+            Wire(reason, toggle);
+            reason.reasonIdx = i;
+            raceUI.report.togList.Add(reason);
+        }
+
+        GameObject resultsObject = UI("ResultsScreen", ui);
+        resultsObject.SetActive(false);
+        resultsObject.AddComponent<ActionHandler>();
+        ResultsScreen results = resultsObject.AddComponent<ResultsScreen>();
+        results.report = raceUI.report;
+        Wire(results, resultsObject);
+        UI("Text", results.ContinueButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        results.ContinueButton.onClick.AddListener(raceUI.OnContinueButton);
+        StarHeaderController header = results.starHeader.AddComponent<StarHeaderController>();
+        Wire(header, results.starHeader);
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject star = UI("Star" + i, results.starHeader);
+            ResultsStarController starController = star.AddComponent<ResultsStarController>();
+            Wire(starController, star);
+            header.stars.Add(starController);
+        }
+        // The rows' prefabs wait under a hidden holder; their copies are shown.
+        GameObject prefabs = UI("Prefabs", resultsObject);
+        prefabs.SetActive(false);
+        results.ResultsItemPrefab = ResultsRow("ResultsItem", prefabs);
+        results.ResultsItemTimePrefab = ResultsRow("ResultsItemTime", prefabs);
+        raceUI.resultsScreen = results;
+
+        GameObject pause = UI("PauseMenu", ui);
+        pause.SetActive(false);
+        pause.AddComponent<PauseMenu>();
+    }
+
+    static GameObject ResultsRow(string name, GameObject parent)
+    {
+        GameObject row = UI(name, parent);
+        Wire(row.AddComponent<ResultsItem>(), row);
+        return row;
     }
 
     static void FillLevels(LevelManager levels)

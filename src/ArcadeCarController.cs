@@ -65,6 +65,10 @@ public class ArcadeCarController : MonoBehaviour
     bool bot;
     float botDifficulty;
 
+    // The car's place on the starting grid, where a restart puts it back.
+    Vector3 startPosition;
+    Quaternion startRotation;
+
     // A bot aims at the race line this many points ahead of the car.
     const int BotLookAhead = 3;
 
@@ -76,6 +80,8 @@ public class ArcadeCarController : MonoBehaviour
     {
         tires = GetComponentsInChildren<TireController>();
         lapCheck = GetComponentInChildren<LapCheck>();
+        startPosition = transform.position;
+        startRotation = transform.rotation;
         Race.OnRaceStart += OnRaceStart;
         Race.OnResetGame += OnResetGame;
     }
@@ -91,11 +97,16 @@ public class ArcadeCarController : MonoBehaviour
         engineRunning = true;
     }
 
+    /// <summary>
+    /// A restart stops the car on its place on the grid.
+    /// </summary>
     void OnResetGame()
     {
         engineRunning = false;
         speed = 0;
         carRigidBody.velocity = Vector3.zero;
+        transform.position = startPosition;
+        transform.rotation = startRotation;
     }
 
     void FixedUpdate()

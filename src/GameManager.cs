@@ -195,7 +195,8 @@ public class GameManager : MonoBehaviour
 
     /// <summary>
     /// Seats the players: online, the room's players in grid order (cars left over are put away);
-    /// alone, this device's player first and an AI driver in each other car. Local players are
+    /// alone, this device's player first and, but in a time trial or the daily challenge, an AI
+    /// driver in each other car, driven by the bot at the adaptive difficulty. Local players are
     /// then ready to race.
     /// </summary>
     void Start()
@@ -212,7 +213,9 @@ public class GameManager : MonoBehaviour
         {
             GameRoom.CurrentRoom = new GameRoom(sceneName) { MasterClient = MyPlayer.Me };
             GameRoom.CurrentRoom.Players.Add(MyPlayer.Me);
-            for (int i = 1; i < cars.Count; i++)
+            // A time trial and the daily challenge are raced alone, against the clock.
+            int seats = Settings.raceType == RaceType.TIMETRIAL || Settings.raceType == RaceType.DAILYCHALLENGE ? 1 : cars.Count;
+            for (int i = 1; i < seats; i++)
             {
                 GameRoom.CurrentRoom.Players.Add(new MyPlayer(MyPlayer.Type.BOT) { ID = -i, Username = ScriptLocalization.Get("BOT") + " #" + i });
             }
@@ -231,6 +234,11 @@ public class GameManager : MonoBehaviour
             if (players[i].IsLocal)
             {
                 players[i].IsReadyToRace = true;
+            }
+            if (players[i].PlayerType == MyPlayer.Type.BOT)
+            {
+                // An AI driver drives at the player's adaptive difficulty.
+                cars[i].ActivateBot(AdaptiveDifficulty.Instance.Difficulty);
             }
         }
         PlayerCar = MyPlayer.Me.Car;

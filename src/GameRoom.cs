@@ -93,12 +93,13 @@ public class GameRoom
     }
 
     /// <summary>
-    /// True once every human player has a time (a finish, or below 0 for one who dropped out);
-    /// AI drivers and bots are not waited for.
+    /// True once every player has a time (a finish, or below 0 for one who dropped out): a
+    /// single-player race waits for its AI drivers, whose times the results and the adaptive
+    /// difficulty read; an online room's bots are not waited for.
     /// </summary>
     public bool IsAllFinished()
     {
-        return Players.Where(player => player.PlayerType == MyPlayer.Type.LOCAL || player.PlayerType == MyPlayer.Type.ONLINE)
+        return Players.Where(player => player.PlayerType != MyPlayer.Type.ONLINE_BOT)
             .All(player => player.TotalTime != 0);
     }
 

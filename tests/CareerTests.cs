@@ -1,0 +1,300 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The career and single-player races as the host's scenes run them against the backend
+/// stand-in: the race from countdown to results, the stars it sends, the career menus.
+/// </summary>
+public class CareerTests : EngineTest
+{
+    public CareerTests()
+    {
+        Scenes.Register(new ServerUrls { Backend = Servers.BackendServer.Start(Scenes.Cars, Scenes.Tracks) });
+        // A returning player: the guided first race is done.
+        TutorialSceneController.IsTutorialCompleted = true;
+        SceneManager.LoadScene(Scenes.Splash);
+        FramesUntil(() => SplashMenuController.Instance != null && SplashMenuController.Instance.playButton.gameObject.activeSelf && !AccountHelper.IsLoggingIn);
+    }
+
+    public override void Dispose()
+    {
+        Servers.BackendServer.Stop();
+        base.Dispose();
+    }
+
+    /// <summary>
+    /// Runs frames of the given length, each with a short real sleep for network answers, until
+    /// done; at most 1000.
+    /// </summary>
+    static void FramesUntil(Func<bool> done, float deltaTime = 1f / 60f)
+    {
+        for (int i = 0; i < 1000 && !done(); i++)
+        {
+            Frames(1, deltaTime);
+            Thread.Sleep(1);
+        }
+        Assert.True(done());
+    }
+
+    static TrackDef Track(int index) => LevelManager.Instance.careerCup.tracks[index];
+
+    /// <summary>
+    /// Presses Play (on the splash) and opens the menu, as the main menu's button does.
+    /// </summary>
+    static void OpenMenu(MenuState state)
+    {
+        if (SplashMenuController.Instance != null)
+        {
+            SplashMenuController.Instance.playButton.onClick.Invoke();
+        }
+        FramesUntil(() => MenuStateController.Instance != null && MenuStateController.Instance.CurrentMenuState == MenuState.MAINMENU && MenuStateController.Instance.CanOpen(state));
+        MenuStateController.Instance.OpenMenu(state);
+        FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.MAINMENU));
+    }
+
+    static CareerButton[] OpenCareer()
+    {
+        OpenMenu(MenuState.CAREER);
+        return UnityEngine.Object.FindObjectOfType<CareerMenuController>().content.GetComponentsInChildren<CareerButton>();
+    }
+
+    /// <summary>
+    /// Loads the track's career race and runs frames until its countdown is on.
+    /// </summary>
+    static void LoadRace(TrackDef track)
+    {
+        track.lapCount = 1;
+        GameManager.GrandPrix(track);
+        FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
+    }
+
+    /// <summary>
+    /// The countdown's clock is the server's, in real time: it is moved on past the start.
+    /// </summary>
+    static void EndCountdown()
+    {
+        MultiplayerHelper.ServerTime += Race.Instance.StartDelay;
+        Frames(1);
+    }
+
+    [Fact]
+    public void ACareerRaceWonRunsToItsResultsAndTheServerKeepsItsStarsAndCrown()
+    {
+        TrackDef track = Track(1);
+        // A crown ghost slower than the race: beating it is a crown on top of the three stars.
+        track.crownGhosts.Add(new TextAsset(Encoding.UTF8.GetBytes("{\"player\":\"Crown\",\"score\":500}")));
+        LoadRace(track);
+        ArcadeCarController player = GameManager.Instance.PlayerCar;
+        // The AI drivers are driving; the player's car, driven as fast as it goes, outruns them.
+        player.ActivateBot(1);
+        Assert.Equal(4, GameManager.Instance.Cars.Count);
+        EndCountdown();
+        Assert.Equal(Race.State.STARTED, Race.Instance.RaceState);
+
+        FramesUntil(() => UI.Instance.resultsScreen.Root.childCount > 0, 0.1f);
+        // The race waited for the AI drivers; the crown ghost's row has its time and no place.
+        ResultsItem[] rows = UI.Instance.resultsScreen.Root.GetComponentsInChildren<ResultsItem>();
+        Assert.Equal(new[] { "1", "2", "3", "4", "" }, rows.Select(row => row.Placement.text.Split('<')[0]));
+        Assert.Equal(MyPlayer.Me.ID, rows[0].UserID);
+        Assert.Equal(MyPlayer.Me.TotalTime.HumanTime(true, false), rows[0].Time.text);
+        Assert.Equal("08:20.00", rows[4].Time.text);
+        // A clear win in the beginner league makes the AI drivers faster next time.
+        Assert.True(AdaptiveDifficulty.Instance.Difficulty > 0);
+        StarHeaderController header = UI.Instance.resultsScreen.starHeader.GetComponent<StarHeaderController>();
+        Assert.Equal("RACE_COMPLETED", header.title.text);
+        Assert.Equal("CROWN_1", header.stars[0].animator.currentState);
+        Assert.False(header.stars[1].image.enabled);
+
+        // /career/finishNew took 4 (three stars and a crown); the refreshed login carries it.
+        FramesUntil(() => LevelManager.Instance.GetCareerLevelInfo(track.GetTrackID()) == 4);
+        Assert.Equal(3, LevelManager.Instance.GetTrackStars(track.GetTrackID()));
+        Assert.Equal(1, LevelManager.Instance.GetTrackCrowns(track.GetTrackID()));
+        Assert.False(Singleton<LevelSaveMgr>.Instance.IsNewRecord(track.GetTrackID()));
+
+        UI.Instance.resultsScreen.ContinueButton.onClick.Invoke();
+        FramesUntil(() => SceneManager.GetActiveScene().name == Singleton.mainmenuScene);
+    }
+
+    [Fact]
+    public void TheCareerListLocksATrackUntilTheOneBeforeHasAStarAndItsPageStartsTheRace()
+    {
+        // The first track's three stars, kept on the device.
+        Singleton<LevelSaveMgr>.Instance.SaveLevel(0, 3, 0);
+        CareerButton[] buttons = OpenCareer();
+
+        // One season of six: the three tracks, then three to come.
+        Assert.Equal(6, buttons.Length);
+        Assert.False(buttons[0].lockedRoot.gameObject.activeSelf);
+        Assert.Equal(new[] { Color.white, Color.white, Color.white }, buttons[0].starRoot.GetComponentsInChildren<Image>().Select(i => i.color));
+        Assert.False(buttons[1].lockedRoot.gameObject.activeSelf);
+        Assert.Equal(Color.black, buttons[1].starRoot.GetComponentsInChildren<Image>()[0].color);
+        Assert.True(buttons[2].lockedRoot.gameObject.activeSelf);
+        CareerStats stats = UnityEngine.Object.FindObjectOfType<CareerStats>();
+        Assert.StartsWith("<color=yellow>3</color><size=24>/18", stats.text.text);
+
+        buttons[2].OnClick();
+        Assert.Equal(MenuState.CAREER, MenuStateController.Instance.CurrentMenuState);
+        buttons[1].OnClick();
+        FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.CAREER));
+        CareerPageMenuController page = UnityEngine.Object.FindObjectOfType<CareerPageMenuController>();
+        Assert.Equal(MenuState.CAREER_PAGE, MenuStateController.Instance.CurrentMenuState);
+        Assert.Equal("Canyon", page.careerButton.levelName.text);
+
+        page.OnRaceButton();
+        FramesUntil(() => SceneManager.GetActiveScene().name == "Canyon" && GameManager.Instance != null);
+        Assert.Same(Track(1), GameManager.currentCupTrack);
+        Assert.Equal(GameManager.RaceType.CUP_TRACK, GameManager.Instance.Settings.raceType);
+    }
+
+    [Fact]
+    public void AResultTheServerDidNotTakeIsKeptAndCountsAndItsChestSendsItAgain()
+    {
+        string url = Backend.Instance.ServerUrl;
+        Backend.Instance.ServerUrl = "http://127.0.0.1:1";
+        // Second place: two stars.
+        LevelManager.Instance.CompleteTrack(Track(1), 2, 0);
+        FramesUntil(() => Singleton<LevelSaveMgr>.Instance.IsNewRecord(1));
+        Assert.Equal(2, LevelManager.Instance.GetTrackStars(1));
+        Backend.Instance.ServerUrl = url;
+
+        CareerButton button = OpenCareer()[1];
+        Assert.True(button.chest.activeSelf);
+        button.OnClickChest();
+        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.REWARDS);
+        Assert.False(button.chest.activeSelf);
+        Assert.False(Singleton<LevelSaveMgr>.Instance.IsNewRecord(1));
+        bool refreshed = false;
+        Backend.Instance.Refresh(response => refreshed = true);
+        FramesUntil(() => refreshed);
+        Assert.Equal(2, LevelManager.Instance.GetTrackStars(1));
+    }
+
+    [Fact]
+    public void PauseHoldsARaceRestartPutsItBackOnTheGridAndExitLeavesForTheMenu()
+    {
+        LoadRace(Track(1));
+        ArcadeCarController player = GameManager.Instance.PlayerCar;
+        Vector3 grid = player.transform.position;
+        player.ActivateBot(0);
+        EndCountdown();
+        Frames(20, 0.1f);
+        Vector3 driven = player.transform.position;
+        Assert.True(Vector3.Distance(grid, driven) > 10);
+        // An early career track's race line is drawn ahead of the player's car only.
+        LineRenderer line = UnityEngine.Object.FindObjectOfType<Guideline>().raceLine;
+        Assert.Equal(64 - player.lastSplineIndex - 2, line.numPositions);
+
+        GameObject pause = UI.Instance.transform.Find("PauseMenu").gameObject;
+        pause.SetActive(true);
+        Frames(10, 0.1f);
+        Assert.Equal(driven, player.transform.position);
+
+        pause.GetComponent<PauseMenu>().Restart();
+        Assert.False(pause.activeSelf);
+        Assert.Equal(Race.State.STARTING, Race.Instance.RaceState);
+        Assert.Equal(grid, player.transform.position);
+        Assert.Equal(0f, player.lapCheck.TotalTime);
+        EndCountdown();
+        Frames(5, 0.1f);
+        Assert.Equal(Race.State.STARTED, Race.Instance.RaceState);
+        Assert.NotEqual(grid, player.transform.position);
+
+        pause.SetActive(true);
+        pause.GetComponent<PauseMenu>().Exit();
+        FramesUntil(() => SceneManager.GetActiveScene().name == Singleton.mainmenuScene);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Null(GameRoom.CurrentRoom);
+    }
+
+    [Fact]
+    public void TheGuidedFirstRaceShowsItsTutorialAndEarnsThreeStarsEvenInLastPlace()
+    {
+        LoadRace(Track(0));
+        Assert.True(TutorialController.Instance.tutorials[3].activeSelf);
+        Assert.Equal(1, (int)CloudPlayerPrefs.Instance.GetInt("TUTORIAL_1", 0));
+        GameManager.Instance.PlayerCar.ActivateBot(-1);
+        EndCountdown();
+
+        FramesUntil(() => UI.Instance.resultsScreen.Root.childCount > 0, 0.1f);
+        Assert.Equal(3, MyPlayer.Me.Placement);
+        StarHeaderController header = UI.Instance.resultsScreen.starHeader.GetComponent<StarHeaderController>();
+        Assert.Equal("STAR_3", header.stars[2].animator.currentState);
+        Assert.Equal(6, (int)CloudPlayerPrefs.Instance.GetInt("career_play_num_0", 0));
+        FramesUntil(() => LevelManager.Instance.GetCareerLevelInfo(0) == 3);
+        // A loss in the beginner league makes the AI drivers slower next time.
+        Assert.True(AdaptiveDifficulty.Instance.Difficulty < 0);
+
+        // A row's report button opens the dialog on its player; a report needs a reason.
+        Frames(1);
+        ResultsItem bot = UI.Instance.resultsScreen.Root.GetComponentsInChildren<ResultsItem>()[0];
+        bot.OnReport();
+        Report report = UI.Instance.report;
+        Assert.EndsWith(bot.Username.text + "</color>", report.title.text);
+        report.OnReport();
+        Assert.Equal("REPORT_EMPTY", PopupController.Instance.plainMessage.text);
+        report.togList[1].toggle.isOn = true;
+        report.OnReport();
+        Assert.False(report.gameObject.activeSelf);
+        Assert.False(bot.report.interactable);
+    }
+
+    [Fact]
+    public void ATimeTrialIsRacedAloneItsTimeGoesToTheLeaderboardAndBecomesTheGhostToRace()
+    {
+        LevelManager.Instance.SetSelectedLevel("Harbour");
+        OpenMenu(MenuState.TIME_TRIAL);
+        UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().OnStartRaceButton();
+        FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
+        Assert.Equal("Harbour", SceneManager.GetActiveScene().name);
+        Assert.Null(GameManager.currentCupTrack);
+        Assert.Equal(new[] { GameManager.Instance.PlayerCar }, GameManager.Instance.Cars);
+        Frames(1);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<Guideline>());
+        GameManager.Instance.PlayerCar.ActivateBot(0);
+        EndCountdown();
+
+        FramesUntil(() => UI.Instance.resultsScreen.Root.childCount > 0, 0.1f);
+        Assert.True(UI.Instance.resultsScreen.normalHeader.activeSelf);
+        FramesUntil(() => HighscoreHelper.GetBestTime("Harbour") == MyPlayer.Me.TotalTime);
+        List<Highscore> scores = null;
+        HighscoreHelper.FetchHighscores("Harbour", "", 0, 10, CarManager.startingCar, list => scores = list, true);
+        FramesUntil(() => scores != null);
+        Assert.Equal(MyPlayer.Me.TotalTime, scores.Single().time, 2);
+
+        // The menu's ghost race: the server's best time for the level and car is the ghost.
+        UI.Instance.resultsScreen.ContinueButton.onClick.Invoke();
+        OpenMenu(MenuState.TIME_TRIAL);
+        UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().FakeTimeTrial();
+        FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
+        Assert.Equal(scores[0].time, GameManager.Instance.Settings.Ghost.time);
+        Assert.False(GameManager.Instance.Settings.GhostViewMode);
+        Assert.Single(GameManager.Instance.Cars);
+    }
+
+    [Fact]
+    public void TheDailyChallengeIsRacedAloneOnItsTrackInItsCarPaysWithinItsTargetAndContinuesByItself()
+    {
+        DailyChallengeHelper challenge = DailyChallengeHelper.Instance;
+        FramesUntil(() => challenge.FetchCompleted);
+        challenge.OpenGame();
+        FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
+        Assert.Equal(challenge.LevelName, SceneManager.GetActiveScene().name);
+        Assert.Equal(challenge.Laps, GameManager.Instance.Settings.LapCount);
+        ArcadeCarController player = Assert.Single(GameManager.Instance.Cars);
+        Assert.Equal(challenge.CarName, player.storedCar.prefabName);
+        player.ActivateBot(0);
+        EndCountdown();
+
+        // The results continue to the menus by themselves; the server paid the challenge.
+        FramesUntil(() => SceneManager.GetActiveScene().name == Singleton.mainmenuScene, 0.2f);
+        challenge.Fetch();
+        FramesUntil(() => challenge.HasCompleted);
+    }
+}
