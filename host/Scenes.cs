@@ -130,7 +130,7 @@ public static class Scenes
     /// <summary>
     /// The single-player races: the career's list of seasons and tracks, a track's page with the
     /// race button, the rewards a track's chest opens, the parts the tracks unlock, the time
-    /// trial, and the cover drawn over the menus while a race loads.
+    /// trial, the menus' tutorials and the cover drawn over the menus while a race loads.
     /// </summary>
     static void BuildSinglePlayerMenus(GameObject root, MenuStateController states)
     {
@@ -164,7 +164,16 @@ public static class Scenes
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.REWARDS, menu = Menu<RaceRewardsMenuController>("RewardsMenu", root) });
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.TIME_TRIAL, menu = Menu<TimeTrialMenuController>("TimeTrialMenu", root) });
 
-        root.AddComponent<CareerPartRewardConfig>();
+        // What each career place unlocks: the first tracks a part of the starting car, the third
+        // the second car.
+        CareerPartRewardConfig parts = root.AddComponent<CareerPartRewardConfig>();
+        parts.parts.Add(new UnlockCarPart { carName = CarManager.startingCar, part = CarManager.CarPart.ENGINE });
+        parts.parts.Add(new UnlockCarPart { carName = CarManager.startingCar, part = CarManager.CarPart.WHEELS });
+        parts.parts.Add(new UnlockCarPart { carName = Cars[1], part = CarManager.CarPart.BODY });
+        // The menus' tutorial overlays: the career page points a new player to the garage.
+        GameObject tutorials = UI("MenuTutorials", root);
+        UI("TUTORIAL_GARAGE", tutorials).SetActive(false);
+        tutorials.AddComponent<MenuTutorialController>();
         GameObject cover = UI("SceneTransition", root);
         Transition(cover);
         cover.SetActive(false);
@@ -303,7 +312,7 @@ public static class Scenes
         CupDef cup = ScriptableObject.CreateInstance<CupDef>();
         for (int i = 0; i < Tracks.Length; i++)
         {
-            levels.levels.Add(new Level { SceneName = Tracks[i], FriendlyName = Tracks[i], levelID = Tracks[i] });
+            levels.levels.Add(new Level { SceneName = Tracks[i], FriendlyName = Tracks[i], levelID = Tracks[i], Country = string.Empty });
             TrackDef track = ScriptableObject.CreateInstance<TrackDef>();
             track.name = track.trackName = Tracks[i];
             cup.tracks.Add(track);

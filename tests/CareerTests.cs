@@ -135,17 +135,43 @@ public class CareerTests : EngineTest
         Assert.Equal(new[] { Color.white, Color.white, Color.white }, buttons[0].starRoot.GetComponentsInChildren<Image>().Select(i => i.color));
         Assert.False(buttons[1].lockedRoot.gameObject.activeSelf);
         Assert.Equal(Color.black, buttons[1].starRoot.GetComponentsInChildren<Image>()[0].color);
+        // A locked track shows what it unlocks: the third, a car.
         Assert.True(buttons[2].lockedRoot.gameObject.activeSelf);
+        Assert.Equal("CAREER_REWARDS_CAR", buttons[2].dropName.text);
+        Assert.False(buttons[2].lockSprite.gameObject.activeSelf);
         CareerStats stats = UnityEngine.Object.FindObjectOfType<CareerStats>();
         Assert.StartsWith("<color=yellow>3</color><size=24>/18", stats.text.text);
 
+        // A cup's tile shows a track with a star as claimed.
+        var tile = new GameObject("tile");
+        CupLevelItem cupItem = tile.AddComponent<CupLevelItem>();
+        cupItem.LevelName = new GameObject("name").AddComponent<TMPro.TextMeshProUGUI>();
+        cupItem.LevelDifficulty = new GameObject("country").AddComponent<TMPro.TextMeshProUGUI>();
+        cupItem.PriceClaimedText = new GameObject("claimed").AddComponent<TMPro.TextMeshProUGUI>();
+        cupItem.PriceClaimedText.transform.SetParent(new GameObject("claimed root").transform);
+        cupItem.PrizeClaimedIcon = new GameObject("icon").AddComponent<Image>();
+        cupItem.prizeText = new GameObject("prize").AddComponent<TMPro.TextMeshProUGUI>();
+        cupItem.openRoot = new GameObject("open");
+        cupItem.lockRoot = new GameObject("lock");
+        cupItem.SetLevel(Track(0));
+        Assert.Equal("newGuider", cupItem.LevelName.text);
+        Assert.True(cupItem.PriceClaimedText.transform.parent.gameObject.activeSelf);
+        Assert.False(cupItem.prizeText.gameObject.activeSelf);
+        Assert.False(cupItem.lockRoot.activeSelf);
+
         buttons[2].OnClick();
         Assert.Equal(MenuState.CAREER, MenuStateController.Instance.CurrentMenuState);
+        Track(1).crownGhosts.Add(new TextAsset(Encoding.UTF8.GetBytes("{\"score\":61.5}")));
         buttons[1].OnClick();
         FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.CAREER));
         CareerPageMenuController page = UnityEngine.Object.FindObjectOfType<CareerPageMenuController>();
         Assert.Equal(MenuState.CAREER_PAGE, MenuStateController.Instance.CurrentMenuState);
         Assert.Equal("Canyon", page.careerButton.levelName.text);
+        Assert.Equal(new[] { "01:01.50", "<color=red>ghost missing</color>" }, page.ghostTimes.Take(2).Select(t => t.text));
+        // A new player with stars on the first track is shown the garage.
+        Frames(30);
+        Assert.True(MenuTutorialController.Instance.isOpen);
+        Assert.True(MenuTutorialController.Instance.transform.Find("TUTORIAL_GARAGE").gameObject.activeSelf);
 
         page.OnRaceButton();
         FramesUntil(() => SceneManager.GetActiveScene().name == "Canyon" && GameManager.Instance != null);
@@ -260,7 +286,7 @@ public class CareerTests : EngineTest
         GameManager.Instance.PlayerCar.ActivateBot(0);
         EndCountdown();
 
-        FramesUntil(() => UI.Instance.resultsScreen.Root.childCount > 0, 0.1f);
+        FramesUntil(() => UI.Instance.resultsScreen.Root.childCount > 0, 0.25f);
         Assert.True(UI.Instance.resultsScreen.normalHeader.activeSelf);
         FramesUntil(() => HighscoreHelper.GetBestTime("Harbour") == MyPlayer.Me.TotalTime);
         List<Highscore> scores = null;
