@@ -142,8 +142,8 @@ public static class Scenes
         {
             prefab.transform.SetParent(prefabs.transform, false);
         }
-        CareerButton(career.levelPrefab);
-        CareerButton(career.comingSoonPrefab);
+        TrackButton(career.levelPrefab);
+        TrackButton(career.comingSoonPrefab);
         GameObject stats = UI("Stats", career.seaonBarPrefab);
         Wire(stats.AddComponent<CareerStats>(), stats);
         UI("CareerButtons", career.seaonPrefab);
@@ -151,7 +151,7 @@ public static class Scenes
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAREER, menu = career });
 
         CareerPageMenuController page = Menu<CareerPageMenuController>("CareerPage", root);
-        page.careerButton = CareerButton(UI("Track", page.gameObject));
+        page.careerButton = TrackButton(UI("Track", page.gameObject));
         for (int i = 0; i < 3; i++)
         {
             page.ghostTimes.Add(UI("GhostTime" + i, page.gameObject).AddComponent<TMPro.TextMeshProUGUI>());
@@ -183,7 +183,7 @@ public static class Scenes
     /// <summary>
     /// A career track's button: picture, name, stars, lock, unlocked part and chest.
     /// </summary>
-    static CareerButton CareerButton(GameObject go)
+    static CareerButton TrackButton(GameObject go)
     {
         CareerButton button = go.AddComponent<CareerButton>();
         Wire(button, go);

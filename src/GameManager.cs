@@ -195,9 +195,9 @@ public class GameManager : MonoBehaviour
 
     /// <summary>
     /// Seats the players: online, the room's players in grid order (cars left over are put away);
-    /// alone, this device's player first and, but in a time trial or the daily challenge, an AI
-    /// driver in each other car, driven by the bot at the adaptive difficulty. Local players are
-    /// then ready to race.
+    /// alone, this device's player first and an AI driver in each other car, driven by the bot at
+    /// the adaptive difficulty (none in a time trial or the daily challenge, raced against the
+    /// clock). Local players are then ready to race.
     /// </summary>
     void Start()
     {

@@ -184,6 +184,11 @@ public class CareerTests : EngineTest
     {
         string url = Backend.Instance.ServerUrl;
         Backend.Instance.ServerUrl = "http://127.0.0.1:1";
+        // Fourth place earns no star and sends nothing.
+        LevelManager.Instance.CompleteTrack(Track(1), 4, 0);
+        Assert.Equal(0, (int)CloudPlayerPrefs.Instance.GetInt("latest_track_stars", -1));
+        Frames(5);
+        Assert.False(Singleton<LevelSaveMgr>.Instance.IsNewRecord(1));
         // Second place: two stars.
         LevelManager.Instance.CompleteTrack(Track(1), 2, 0);
         FramesUntil(() => Singleton<LevelSaveMgr>.Instance.IsNewRecord(1));
