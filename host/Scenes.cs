@@ -94,6 +94,8 @@ public static class Scenes
         // The remote settings (such as the room refresh rate).
         Manager<PriviFenSDKUtils>(persistent);
         Manager<DailyChallengeHelper>(persistent);
+        // The AI drivers' difficulty.
+        Manager<AdaptiveDifficulty>(persistent);
         Manager<VallaNex.Analytics>(persistent).ServerUrl = servers.Backend + "/event";
         Manager<AnalyticsManager>(persistent);
         persistent.SetActive(true);
@@ -142,6 +144,7 @@ public static class Scenes
         BuildOptions(root, states);
         SubMenuStateController overlays = root.AddComponent<SubMenuStateController>();
         overlays.subMenus.Add(new SubMenuContainer { state = SubMenuState.TOAST, subMenu = Menu<ToastController>("Toast", root).gameObject });
+        BuildSinglePlayerMenus(root, states);
         root.SetActive(true);
     }
 
@@ -316,9 +319,76 @@ public static class Scenes
     }
 
     /// <summary>
-    /// A race track: its race line (a closed loop), start grid and shared references, the race,
-    /// the game manager, the tutorial panels and the grid's cars, which the game manager seats the
-    /// players in.
+    /// The single-player races: the career's list of seasons and tracks, a track's page with the
+    /// race button, the rewards a track's chest opens, the parts the tracks unlock, the time
+    /// trial, the menus' tutorials and the cover drawn over the menus while a race loads.
+    /// </summary>
+    static void BuildSinglePlayerMenus(GameObject root, MenuStateController states)
+    {
+        // The list's prefabs wait under a hidden holder; their copies are shown.
+        GameObject prefabs = UI("CareerPrefabs", root);
+        prefabs.SetActive(false);
+        CareerMenuController career = Menu<CareerMenuController>("CareerMenu", root);
+        foreach (GameObject prefab in new[] { career.levelPrefab, career.comingSoonPrefab, career.seaonBarPrefab, career.seaonPrefab, career.multiplayerPromptPrefab })
+        {
+            prefab.transform.SetParent(prefabs.transform, false);
+        }
+        TrackButton(career.levelPrefab);
+        TrackButton(career.comingSoonPrefab);
+        GameObject stats = UI("Stats", career.seaonBarPrefab);
+        Wire(stats.AddComponent<CareerStats>(), stats);
+        UI("CareerButtons", career.seaonPrefab);
+        career.multiplayerPromptPrefab.AddComponent<Button>();
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAREER, menu = career });
+
+        CareerPageMenuController page = Menu<CareerPageMenuController>("CareerPage", root);
+        page.careerButton = TrackButton(UI("Track", page.gameObject));
+        for (int i = 0; i < 3; i++)
+        {
+            page.ghostTimes.Add(UI("GhostTime" + i, page.gameObject).AddComponent<TMPro.TextMeshProUGUI>());
+            GameObject item = UI("Reward" + i, page.gameObject);
+            CareerRewardItem reward = item.AddComponent<CareerRewardItem>();
+            Wire(reward, item);
+            page.rewardItems.Add(reward);
+        }
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAREER_PAGE, menu = page });
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.REWARDS, menu = Menu<RaceRewardsMenuController>("RewardsMenu", root) });
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.TIME_TRIAL, menu = Menu<TimeTrialMenuController>("TimeTrialMenu", root) });
+
+        // What each career place unlocks: the first tracks a part of the starting car, the third
+        // the second car.
+        CareerPartRewardConfig parts = root.AddComponent<CareerPartRewardConfig>();
+        parts.parts.Add(new UnlockCarPart { carName = CarManager.startingCar, part = CarManager.CarPart.ENGINE });
+        parts.parts.Add(new UnlockCarPart { carName = CarManager.startingCar, part = CarManager.CarPart.WHEELS });
+        parts.parts.Add(new UnlockCarPart { carName = Cars[1], part = CarManager.CarPart.BODY });
+        // The menus' tutorial overlays: the career page points a new player to the garage.
+        GameObject tutorials = UI("MenuTutorials", root);
+        UI("TUTORIAL_GARAGE", tutorials).SetActive(false);
+        tutorials.AddComponent<MenuTutorialController>();
+        GameObject cover = UI("SceneTransition", root);
+        Transition(cover);
+        cover.SetActive(false);
+        root.AddComponent<SceneTransitionController>().transition = cover.GetComponent<BaseTransition>();
+    }
+
+    /// <summary>
+    /// A career track's button: picture, name, stars, lock, unlocked part and chest.
+    /// </summary>
+    static CareerButton TrackButton(GameObject go)
+    {
+        CareerButton button = go.AddComponent<CareerButton>();
+        Wire(button, go);
+        for (int i = 0; i < 3; i++)
+        {
+            UI("Star" + i, button.starRoot.gameObject).AddComponent<Image>();
+        }
+        return button;
+    }
+
+    /// <summary>
+    /// A race track: its race line (a closed loop, drawn on early career tracks), start grid and
+    /// shared references, the race, the game manager, the tutorial panels, the race screen and the
+    /// grid's cars, which the game manager seats the players in.
     /// </summary>
     static void BuildTrack()
     {
@@ -347,9 +417,10 @@ public static class Scenes
             panel.SetActive(false);
             tutorials.tutorials.Add(panel);
         }
+        BuildRaceUI(track);
+        Guideline guide = Child("Guideline", track).AddComponent<Guideline>();
+        guide.raceLine = guide.gameObject.AddComponent<LineRenderer>();
         track.SetActive(true);
-
-        BuildRaceUI();
 
         StoredCar stored = CarManager.Instance.FindCar(GameManager.GlobalSettings.CarName ?? CarManager.startingCar);
         for (int i = 0; i < GridPlaces; i++)
@@ -368,30 +439,80 @@ public static class Scenes
     }
 
     /// <summary>
-    /// The race's UI with the online results screen: its rows made from a row template, its
-    /// trophy and its continue button's label. The screen is awake from the start, so that it
-    /// hears the result that may come before the race ends.
+    /// The race screen: the results (shown when the race ends) with their rows and the career
+    /// star header, the online results screen (awake from the start, so that it hears the result
+    /// that may come before the race ends), the report dialog and the pause menu (hidden until
+    /// opened).
     /// </summary>
-    static void BuildRaceUI()
+    static void BuildRaceUI(GameObject track)
     {
-        GameObject ui = Inactive("RaceUI");
+        GameObject ui = UI("RaceUI", track);
         UI raceUI = ui.AddComponent<UI>();
         ui.AddComponent<ResultsHelper>();
-        GameObject results = UI("ResultsMulti", ui);
-        ResultsScreenMulti screen = results.AddComponent<ResultsScreenMulti>();
-        GameObject row = UI("ResultsItem", ui);
+
+        GameObject reportObject = UI("Report", ui);
+        reportObject.SetActive(false);
+        raceUI.report = reportObject.AddComponent<Report>();
+        Wire(raceUI.report, reportObject);
+        raceUI.report.togList = new List<ReportToggle>();
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject toggle = UI("Reason" + i, reportObject);
+            ReportToggle reason = toggle.AddComponent<ReportToggle>();
+            Wire(reason, toggle);
+            reason.reasonIdx = i;
+            raceUI.report.togList.Add(reason);
+        }
+
+        GameObject resultsObject = UI("ResultsScreen", ui);
+        resultsObject.SetActive(false);
+        resultsObject.AddComponent<ActionHandler>();
+        ResultsScreen results = resultsObject.AddComponent<ResultsScreen>();
+        results.report = raceUI.report;
+        Wire(results, resultsObject);
+        UI("Text", results.ContinueButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        results.ContinueButton.onClick.AddListener(raceUI.OnContinueButton);
+        StarHeaderController header = results.starHeader.AddComponent<StarHeaderController>();
+        Wire(header, results.starHeader);
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject star = UI("Star" + i, results.starHeader);
+            ResultsStarController starController = star.AddComponent<ResultsStarController>();
+            Wire(starController, star);
+            header.stars.Add(starController);
+        }
+        // The rows' prefabs wait under a hidden holder; their copies are shown.
+        GameObject prefabs = UI("Prefabs", resultsObject);
+        prefabs.SetActive(false);
+        results.ResultsItemPrefab = ResultsRow("ResultsItem", prefabs);
+        results.ResultsItemTimePrefab = ResultsRow("ResultsItemTime", prefabs);
+        raceUI.resultsScreen = results;
+
+        GameObject multiObject = UI("ResultsMulti", ui);
+        ResultsScreenMulti multi = multiObject.AddComponent<ResultsScreenMulti>();
+        GameObject row = UI("ResultsItemMulti", ui);
         row.SetActive(false);
         Wire(row.AddComponent<ResultsItem>(), row);
-        screen.ResultsItemPrefab = row;
-        screen.itemAnimationRoot = UI("Rows", results).transform;
-        screen.itemAnimationRoot.gameObject.AddComponent<VerticalLayoutGroup>();
-        screen.placementController = UI("Placement", results).AddComponent<PlacementController>();
-        Wire(screen.placementController, screen.placementController.gameObject);
-        screen.placementController.trophies.Add(UI("Trophy", screen.placementController.gameObject).transform);
-        Wire(screen, results);
-        UI("Text", screen.ContinueButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
-        raceUI.resultsScreenMulti = screen;
-        ui.SetActive(true);
+        multi.ResultsItemPrefab = row;
+        multi.itemAnimationRoot = UI("Rows", multiObject).transform;
+        multi.itemAnimationRoot.gameObject.AddComponent<VerticalLayoutGroup>();
+        multi.placementController = UI("Placement", multiObject).AddComponent<PlacementController>();
+        Wire(multi.placementController, multi.placementController.gameObject);
+        multi.placementController.trophies.Add(UI("Trophy", multi.placementController.gameObject).transform);
+        Wire(multi, multiObject);
+        UI("Text", multi.ContinueButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        raceUI.resultsScreenMulti = multi;
+
+        GameObject pause = UI("PauseMenu", ui);
+        pause.SetActive(false);
+        pause.AddComponent<PauseMenu>();
+    }
+
+    static GameObject ResultsRow(string name, GameObject parent)
+    {
+        GameObject row = UI(name, parent);
+        Wire(row.AddComponent<ResultsItem>(), row);
+        return row;
     }
 
     static void FillLevels(LevelManager levels)
@@ -399,7 +520,7 @@ public static class Scenes
         CupDef cup = ScriptableObject.CreateInstance<CupDef>();
         for (int i = 0; i < Tracks.Length; i++)
         {
-            levels.levels.Add(new Level { SceneName = Tracks[i], FriendlyName = Tracks[i], levelID = Tracks[i] });
+            levels.levels.Add(new Level { SceneName = Tracks[i], FriendlyName = Tracks[i], levelID = Tracks[i], Country = string.Empty });
             TrackDef track = ScriptableObject.CreateInstance<TrackDef>();
             track.name = track.trackName = Tracks[i];
             cup.tracks.Add(track);

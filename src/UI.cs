@@ -2,15 +2,16 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// The race screen's UI: the height the touch buttons take along the bottom, the online results
-/// shown as an online race ends, the results' continue back to the menus, and the dialog that
-/// reports a player of the results.
+/// The race screen's UI: the height the touch buttons take along the bottom, the results shown
+/// as a race ends (online results, or a single-player race's with a time trial's time posted),
+/// the results' continue back to the menus, and the dialog that reports a player of the results.
 /// </summary>
 public class UI : MonoBehaviour
 {
     public static UI Instance;
 
     public Report report;
+    public ResultsScreen resultsScreen;
 
     public ResultsScreenMulti resultsScreenMulti;
 
@@ -33,13 +34,22 @@ public class UI : MonoBehaviour
     }
 
     /// <summary>
-    /// The race's final state: an online race's results play in.
+    /// The race's final state: an online race's results play in; a single-player race ends on
+    /// its results, and a time trial's time goes to the level's leaderboard, filed under the car.
     /// </summary>
     void OnRaceEnd()
     {
-        if (GameManager.Instance.Settings.IsMultiplayer)
+        GameManager.RaceSettings settings = GameManager.Instance.Settings;
+        if (settings.IsMultiplayer)
         {
             resultsScreenMulti.AnimationFinish();
+            return;
+        }
+        resultsScreen.Show();
+        if (settings.raceType == GameManager.RaceType.TIMETRIAL && MyPlayer.Me.IsFinished)
+        {
+            var score = new HighscoreHelper.PostScoreCacheItem(GameManager.sceneName, MyPlayer.Me.TotalTime, GameManager.Instance.PlayerCar.GetMetadata(), settings.CarName);
+            HighscoreHelper.PostScore(score, true, response => Debug.Log("Time trial score posted: " + response.success));
         }
     }
 
