@@ -63,7 +63,13 @@ public static class Scenes
         GameObject persistent = Inactive("Persistent");
         persistent.AddComponent<Camera>();
         persistent.AddComponent<ActionHandler>();
-        Wire(persistent.AddComponent<PopupController>(), persistent);
+        PopupController popup = persistent.AddComponent<PopupController>();
+        Wire(popup, persistent);
+        // The popup's content: the wait and login panels' helpers and the buttons' labels.
+        Wire(popup.waitServerRoot.AddComponent<WaitForServerPopup>(), popup.waitServerRoot);
+        Wire(popup.loginRoot.AddComponent<LoginPopupHelper>(), popup.loginRoot);
+        UI("Label", popup.YesButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        UI("Label", popup.NoButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
         UI("PopupCanvas", persistent).AddComponent<Canvas>();
 
         Manager<CloudPlayerPrefs>(persistent);
@@ -96,6 +102,10 @@ public static class Scenes
         menu.logoutRoot = logout;
         Wire(menu, splash);
         menu.playButton.onClick.AddListener(menu.OnPlayButton);
+        // The sign-in buttons and the logout panel's button, as the inspector hooks them.
+        menu.facebookButton.AddComponent<Button>().onClick.AddListener(menu.OnFacebookButton);
+        menu.socialButton.AddComponent<Button>().onClick.AddListener(menu.OnGoogleButton);
+        UI("LogoutButton", logout).AddComponent<Button>().onClick.AddListener(menu.OnLogoutButton);
         splash.SetActive(true);
 
         // The logo intro hands over to the splash: its fade starts loading the main menu.
@@ -113,8 +123,12 @@ public static class Scenes
         Wire(states, root);
         BaseMenuController main = Menu<BaseMenuController>("MainMenuWindow", root);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MAINMENU, menu = main });
-        // Fetches the server's notice as the menu scene starts.
+        // Fetches the server's notice as the menu scene starts; the notice dialog shows it.
         root.AddComponent<NewsHelper>();
+        GameObject notice = UI("Notice", root);
+        NoticeMenuController noticeMenu = notice.AddComponent<NoticeMenuController>();
+        Wire(noticeMenu, notice);
+        noticeMenu.noticeDlg.SetActive(false);
         root.SetActive(true);
     }
 

@@ -1,5 +1,6 @@
 using System;
 using Facebook.Unity;
+using SimpleJson;
 using UnityEngine;
 
 /// <summary>
@@ -75,8 +76,9 @@ public class AccountHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Logs in with NewLoggedInType, then loads the account's cloud save; callback gets whether
-    /// both worked.
+    /// Logs in with NewLoggedInType, keeps the player's career in the net cache, then loads the
+    /// account's cloud save and the shared settings; callback gets whether the login and the
+    /// save load worked.
     /// </summary>
     static void Login(Action<bool> callback)
     {
@@ -94,13 +96,17 @@ public class AccountHelper : MonoBehaviour
                 return;
             }
             SetAccount(NewLoggedInType, CurLoggedID);
+            Singleton<NetCacheDataManager>.Instance.setPlayer(MyPlayer.Me.ID, LevelManager.Instance.GetCareerLevelInfoList());
             CloudPlayerPrefs.Instance.LoadFromBackend(loaded =>
             {
-                IsLoggingIn = false;
-                if (callback != null)
+                CloudPlayerPrefs.SharedInstance.LoadFromBackend(shared =>
                 {
-                    callback(loaded);
-                }
+                    IsLoggingIn = false;
+                    if (callback != null)
+                    {
+                        callback(loaded);
+                    }
+                });
             });
         });
     }
@@ -128,16 +134,16 @@ public class AccountHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Signs in with the provider and asks the server for accounts linked to that sign-in: with
-    /// one it switches to it (taking its save even when older), with several the account menu
-    /// picks, with none the current account gets linked. callback gets false when the provider
-    /// reports no sign-in or the server fails.
+    /// Signs in with the provider and asks the server for the accounts of that sign-in and of this
+    /// device: with one other account it switches to it (taking its save even when older), with
+    /// several the account menu picks, with only the current one (or none) the current account
+    /// gets linked. callback gets false when the provider reports no sign-in or the server fails.
     /// </summary>
     public static void LoginAndBind(LoginType type, Action<bool> callback)
     {
         string id = type == LoginType.FACEBOOK
             ? (AccessToken.CurrentAccessToken != null ? AccessToken.CurrentAccessToken.UserId : null)
-            : Backend.GetSocialLocalUserId();
+            : (Social.localUser.authenticated ? Backend.GetSocialLocalUserId() : null);
         if (string.IsNullOrEmpty(id))
         {
             callback(false);
@@ -158,7 +164,7 @@ public class AccountHelper : MonoBehaviour
                 GotoAccountMenu = true;
                 callback(true);
             }
-            else if (accounts.Count == 1)
+            else if (accounts.Count == 1 && ((JsonObject)accounts[0]).GetInt("id", 0) != MyPlayer.Me.ID)
             {
                 NewLoggedInType = type;
                 CurLoggedID = id;
@@ -214,13 +220,14 @@ public class AccountHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Logs in as this device's guest account, taking its save even when older than the local one.
+    /// Logs in as this device's guest account, taking its save even when older than the local one;
+    /// then closes the logout's wait popup.
     /// </summary>
     public static void LoginGuset()
     {
         NewLoggedInType = LoginType.GUEST;
         CurLoggedID = string.Empty;
         AllowOldSave = true;
-        Login(null);
+        Login(done => PopupController.Instance.Hide());
     }
 }

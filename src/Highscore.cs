@@ -31,14 +31,14 @@ public class Highscore
     public Metadata metadata;
 
     /// <summary>
-    /// Reads an entry of a scores list; rank is its place on the list. Metadata comes with it only
-    /// when the entry holds it.
+    /// Reads an entry of a scores list; rank is its place on the list and player the name in its
+    /// player object. Metadata comes with it only when the entry holds it.
     /// </summary>
     public Highscore(JsonObject entry, int rank)
     {
         this.rank = rank;
         id = entry.GetInt("id", 0);
-        player = entry.GetString("player", string.Empty);
+        player = entry.GetJson("player")?.GetString("username", string.Empty) ?? string.Empty;
         time = entry.GetFloat("score", 0f);
         filterData = entry.GetString("filter", string.Empty);
         skin = entry.GetString("skin", string.Empty);

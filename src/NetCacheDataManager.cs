@@ -56,11 +56,23 @@ public partial class NetCacheDataManager
     }
 
     /// <summary>
-    /// True while no player has been cached on this device.
+    /// Keeps the logged-in player and the career stars the server holds for it.
+    /// </summary>
+    public void setPlayer(int id, List<int> careerLevelInfo)
+    {
+        Write(PlayerKey, new PlayerInfo { _id = id });
+        EconomyInfo economy = getEconomy();
+        economy.careerLevelInfo = careerLevelInfo;
+        Write(EconomyKey, economy);
+    }
+
+    /// <summary>
+    /// True while the cached player has not raced: none is cached, or it has no career star.
     /// </summary>
     public bool isNewPlayer()
     {
-        return playerInfo._id == 0;
+        List<int> stars = getEconomy().careerLevelInfo;
+        return stars == null || stars.TrueForAll(s => s == 0);
     }
 
     /// <summary>

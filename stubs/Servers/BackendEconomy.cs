@@ -112,7 +112,7 @@ namespace Servers
         /// <summary>
         /// type "unlock" (car, part), "skin" (car, skin) or "upgrade" (car, upgrade) takes "price"
         /// in "currency" (coins or diamonds) when the wallet holds it, a part or skin once only;
-        /// "dailychallenge" (time) pays the day's reward for a time within the target, once;
+        /// "dailyChallenge" (time) pays the day's reward for a time within the target, once;
         /// "freeDiamonds" turns one free-diamond count into diamonds.
         /// </summary>
         static object Purchase(Call call)
@@ -143,7 +143,7 @@ namespace Servers
                     a.Coins -= diamonds ? 0 : price;
                     a.Owned.Add(item);
                     return WithEconomy(a);
-                case "dailychallenge":
+                case "dailyChallenge":
                     long day = Now / 86400;
                     if (a.ChallengeDone == day)
                     {

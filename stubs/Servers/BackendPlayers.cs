@@ -59,6 +59,8 @@ namespace Servers
             accounts = new Dictionary<int, Account>();
             nextAccount = 1000;
             sharedSave = null;
+            notice = null;
+            Maintenance = false;
             newestVersion = null;
             analyticsEvents = new List<JsonNode>();
             catalogueCars = cars;

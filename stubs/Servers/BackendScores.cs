@@ -26,10 +26,15 @@ namespace Servers
 
         /// <summary>
         /// Keeps the time when it beats the player's best for the board and filter; answers the
-        /// score's id, its place on the board and whether it is a new best.
+        /// score's id, its place on the board and whether it is a new best. A cheater's times do
+        /// not count.
         /// </summary>
         static object PostScore(Call call, string[] args)
         {
+            if (call.Player.Cheater)
+            {
+                return Error("you are cheat");
+            }
             string board = args.FirstOrDefault();
             double time = Num(call.Json, "score");
             string filter = Str(call.Json, "filter") ?? string.Empty;

@@ -43,6 +43,25 @@ namespace Servers
         static readonly object gate = new object();
         static HttpListener listener;
         static string baseUrl;
+        static JsonObject notice;
+        static int notices;
+
+        /// <summary>
+        /// While set, the server is down for maintenance: /login answers "inactive" and
+        /// /status/check a server_status of 0.
+        /// </summary>
+        public static bool Maintenance { get; set; }
+
+        /// <summary>
+        /// Puts up a notice, the announcement /news hands out; each one gets a new id.
+        /// </summary>
+        public static void Announce(string content)
+        {
+            lock (gate)
+            {
+                notice = new JsonObject { ["id"] = "notice" + ++notices, ["content"] = content };
+            }
+        }
 
         /// <summary>
         /// The request as the routes see it.
@@ -223,7 +242,7 @@ namespace Servers
             call.Player = FindAccount(call.Login);
             if (call.Path == "/login")
             {
-                return Login(call);
+                return Maintenance ? new JsonObject { ["status"] = "error", ["message"] = "MAINTENANCE", ["inactive"] = true } : Login(call);
             }
             if (!OpenPaths.Any(p => call.Path.StartsWith(p)))
             {
@@ -279,9 +298,9 @@ namespace Servers
             ("/bind", (c, a) => Bind(c)),
             ("/get/accounts", (c, a) => Accounts(c)),
             ("/cheater", (c, a) => Cheater(c)),
-            ("/news", (c, a) => Ok(new JsonObject { ["news"] = new JsonArray() })),
+            ("/news", (c, a) => Ok(new JsonObject { ["notice"] = notice?.DeepClone() })),
             ("/checkVersion", (c, a) => CheckVersion(c)),
-            ("/status/check", (c, a) => Ok(new JsonObject { ["server_status"] = 1 })),
+            ("/status/check", (c, a) => Ok(new JsonObject { ["server_status"] = Maintenance ? 0 : 1 })),
             ("/dns", (c, a) => Domains()),
             ("/messages/clear", (c, a) => ClearMessages(c)),
             ("/economy/purchaseNew", (c, a) => Purchase(c)),

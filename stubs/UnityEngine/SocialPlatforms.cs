@@ -13,6 +13,7 @@ namespace UnityEngine.SocialPlatforms
     public interface ILocalUser
     {
         string id { get; }
+        bool authenticated { get; }
     }
 }
 
@@ -24,5 +25,6 @@ namespace UnityEngine.SocialPlatforms.Impl
     public class LocalUser : ILocalUser
     {
         public string id => "0";
+        public bool authenticated => false;
     }
 }
