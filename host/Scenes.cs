@@ -113,6 +113,10 @@ public static class Scenes
         menu.logoutRoot = logout;
         Wire(menu, splash);
         menu.playButton.onClick.AddListener(menu.OnPlayButton);
+        // The sign-in buttons and the logout panel's button, as the inspector hooks them.
+        menu.facebookButton.AddComponent<Button>().onClick.AddListener(menu.OnFacebookButton);
+        menu.socialButton.AddComponent<Button>().onClick.AddListener(menu.OnGoogleButton);
+        UI("LogoutButton", logout).AddComponent<Button>().onClick.AddListener(menu.OnLogoutButton);
         splash.SetActive(true);
 
         // The logo intro hands over to the splash: its fade starts loading the main menu.
@@ -138,8 +142,12 @@ public static class Scenes
             states.menus.Add(new MenuStateController.MenuContainer { state = state, menu = Menu<BaseMenuController>(state.ToString(), root) });
         }
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MATCHMAKING, menu = Menu<MatchMakingController>("MatchMaking", root) });
-        // Fetches the server's notice as the menu scene starts.
+        // Fetches the server's notice as the menu scene starts; the notice dialog shows it.
         root.AddComponent<NewsHelper>();
+        GameObject notice = UI("Notice", root);
+        NoticeMenuController noticeMenu = notice.AddComponent<NoticeMenuController>();
+        Wire(noticeMenu, notice);
+        noticeMenu.noticeDlg.SetActive(false);
         BuildGarage(root, states);
         BuildOptions(root, states);
         SubMenuStateController overlays = root.AddComponent<SubMenuStateController>();
