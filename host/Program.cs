@@ -52,8 +52,9 @@ public static class Program
         TutorialSceneController.IsTutorialCompleted = !race;
         var servers = new ServerUrls { Backend = Servers.BackendServer.Start(Scenes.Cars, Scenes.Tracks) };
         Servers.RaceServer.Start();
-        int socialPort = Servers.SocialServer.Start();
-        Debug.Log("Host: backend " + servers.Backend + ", race " + Servers.RaceServer.Url + ", social port " + socialPort + ", data " + data);
+        servers.Social = Servers.SocialServer.Start();
+        servers.Chat = Servers.ChatServer.Start();
+        Debug.Log("Host: backend " + servers.Backend + ", race " + Servers.RaceServer.Url + ", social port " + servers.Social + ", chat port " + servers.Chat + ", data " + data);
         try
         {
             Scenes.Register(servers);
@@ -99,6 +100,7 @@ public static class Program
         }
         finally
         {
+            Servers.ChatServer.Stop();
             Servers.SocialServer.Stop();
             Servers.RaceServer.Stop();
             Servers.BackendServer.Stop();

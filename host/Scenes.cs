@@ -15,6 +15,16 @@ public class ServerUrls
     /// The backend's base URL, set as Backend.ServerUrl.
     /// </summary>
     public string Backend;
+
+    /// <summary>
+    /// The social server's port on 127.0.0.1, set as SocialClient.port; 0 when none runs.
+    /// </summary>
+    public int Social;
+
+    /// <summary>
+    /// The chat server's port on 127.0.0.1, set as ChatClient.port; 0 when none runs.
+    /// </summary>
+    public int Chat;
 }
 
 /// <summary>
@@ -63,7 +73,9 @@ public static class Scenes
         GameObject persistent = Inactive("Persistent");
         persistent.AddComponent<Camera>();
         persistent.AddComponent<ActionHandler>();
-        Wire(persistent.AddComponent<PopupController>(), persistent);
+        PopupController popup = persistent.AddComponent<PopupController>();
+        Wire(popup, persistent);
+        Wire(popup.waitServerRoot.AddComponent<WaitForServerPopup>(), popup.waitServerRoot);
         UI("PopupCanvas", persistent).AddComponent<Canvas>();
 
         Manager<CloudPlayerPrefs>(persistent);
@@ -83,6 +95,19 @@ public static class Scenes
         Manager<DailyChallengeHelper>(persistent);
         Manager<VallaNex.Analytics>(persistent).ServerUrl = servers.Backend + "/event";
         Manager<AnalyticsManager>(persistent);
+        Manager<AppsFlyerHelper>(persistent);
+        // The social link points at the social server on 127.0.0.1 (at its written port, where no
+        // one listens, when the run starts none).
+        CyvaVik.SocialClient social = Manager<CyvaVik.SocialClient>(persistent);
+        social.host = "127.0.0.1";
+        social.port = servers.Social != 0 ? servers.Social : social.port;
+        // Asks for the server's activities (the sign-in calendar, the special offer) at each login.
+        Manager<ActivityManager>(persistent);
+        // The chat link points at the chat server on 127.0.0.1.
+        ChatClient.Instance.host = "127.0.0.1";
+        ChatClient.Instance.port = servers.Chat;
+        // The remote settings (room refresh rate and such) the game reads through the native SDK.
+        Manager<PriviFenSDKUtils>(persistent);
         persistent.SetActive(true);
         // Made here, on the game thread, for the actions that other threads post.
         new GameObject("UnityThreadDispatcher", typeof(UnityThreadDispatcher));
@@ -115,7 +140,14 @@ public static class Scenes
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MAINMENU, menu = main });
         // Fetches the server's notice as the menu scene starts.
         root.AddComponent<NewsHelper>();
+        // The rewards a purchase brings (a special offer's chest) open here.
+        BaseMenuController rewards = Menu<RaceRewardsMenuController>("RewardsWindow", root);
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.REWARDS, menu = rewards });
         root.SetActive(true);
+        // The share bridges start with the menu, once logged in, so that a link the game was
+        // opened with can join its room; they live on across scenes.
+        CMPShareUtils.Initialize();
+        CMPShareLoginReceive.Initialize();
     }
 
     /// <summary>

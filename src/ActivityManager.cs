@@ -20,7 +20,10 @@ public class ActivityManager : SingletonMono<ActivityManager>
 
     readonly Dictionary<ActivityType, BaseActivity> activities = new Dictionary<ActivityType, BaseActivity>();
 
-    public override void OnSingletonInit()
+    /// <summary>
+    /// Placed in a scene or made on first use, it asks at once when the login is done already.
+    /// </summary>
+    void Awake()
     {
         Backend.OnLogin += OnLogin;
         if (Backend.HasLoggedIn)

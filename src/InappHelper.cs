@@ -4,9 +4,10 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 
 /// <summary>
-/// In-app purchases through the store, set up with the game's products on the first purchase. A
-/// paid purchase is sent to the backend, which checks the receipt and grants it. Every purchase's
-/// end is raised on OnPurchase and handed, with the backend's answer, to the activities.
+/// In-app purchases through the store, set up with the game's products (the special offers'
+/// too) on the first purchase. A paid purchase is sent to the backend, which checks the receipt
+/// and grants it. Every purchase's end is raised on OnPurchase and handed, with the backend's
+/// answer, to the activities.
 /// </summary>
 public class InappHelper : Singleton<InappHelper>, IStoreListener
 {
@@ -32,6 +33,10 @@ public class InappHelper : Singleton<InappHelper>, IStoreListener
             .AddProduct("bundlepack1", ProductType.Consumable)
             .AddProduct(ActivityUtils.Key_ProductId_AE86, ProductType.NonConsumable)
             .AddProduct(ActivityUtils.Key_ProductId_FootBall_AE86, ProductType.NonConsumable);
+        foreach (SpecialOfferInfo offer in LocalDataManager.Instance.SpecialOfferInfos)
+        {
+            builder.AddProduct(offer.productId, ProductType.Consumable);
+        }
         UnityPurchasing.Initialize(this, builder);
     }
 

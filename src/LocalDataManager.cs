@@ -78,6 +78,14 @@ public class LocalDataManager : Singleton<LocalDataManager>
         return partsPoolInfos.Find(p => p.id == id);
     }
 
+    /// <summary>
+    /// The special offers, each sold as its store product.
+    /// </summary>
+    public List<SpecialOfferInfo> SpecialOfferInfos
+    {
+        get { return specialOfferInfos; }
+    }
+
     public SpecialOfferInfo GetSpecialOfferInfoById(int id)
     {
         return specialOfferInfos.Find(s => s.id == id);

@@ -24,6 +24,11 @@ namespace CyvaVik
         private long totalSend;
         private long totalGet;
         private string hostIp;
+        /// <summary>
+        /// The social server's address, an inspector setting.
+        /// </summary>
+        public string host = "social-tcp.example";
+        public int port = 9008;
 
         public static event System.Action OnInit;
         public static event System.Action OnSocialTcpConn;
@@ -123,15 +128,15 @@ namespace CyvaVik
         {
             if (string.IsNullOrEmpty(hostIp))
             {
-                if (Backend.IsIpAddress("social-tcp.example"))
+                if (Backend.IsIpAddress(host))
                 {
-                    hostIp = "social-tcp.example";
+                    hostIp = host;
                     Connect();
                 }
                 else
                 {
-                    var ip = Backend.GetIPFromDns("social-tcp.example");
-                    if (ip != "social-tcp.example")
+                    var ip = Backend.GetIPFromDns(host);
+                    if (ip != host)
                     {
                         hostIp = ip;
                         Connect();
@@ -147,7 +152,7 @@ namespace CyvaVik
             else
             {
                 // The task name is the key DisConnect uses to remove this server.
-                AddTask("CyvaVik", hostIp, 9008, (server) =>
+                AddTask("CyvaVik", hostIp, port, (server) =>
                 {
                     SocialConfig.Log("AddTask IsConnected = {0} ip = {1}", server.connection.IsConnected, hostIp);
                 });

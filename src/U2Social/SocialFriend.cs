@@ -7,7 +7,8 @@ namespace U2Social
     /// <summary>
     /// The player's friends as the social server lists them, and friend requests sent through it.
     /// A list stays empty until the server has sent it; each list the server sends replaces the
-    /// one kept.
+    /// one kept. The list is asked for at each social login and again with every social
+    /// heartbeat, so that a change shows and a pending invitation gets its chance to be sent.
     /// </summary>
     public class SocialFriend : Singleton<SocialFriend>
     {
@@ -24,6 +25,16 @@ namespace U2Social
         readonly Dictionary<FriendType, List<BasePlayer>> lists = new Dictionary<FriendType, List<BasePlayer>>();
 
         public SocialFriend()
+        {
+            Listen();
+            SocialClient.OnInit += Listen;
+            SocialClient.OnSocialAct += RequestFriends;
+        }
+
+        /// <summary>
+        /// Registers the list handler with the social client, again with each new client.
+        /// </summary>
+        void Listen()
         {
             SingletonMono<SocialClient>.Instance.AddListener(CMD_FRIEND_LIST, OnFriendList);
         }

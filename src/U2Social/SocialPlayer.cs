@@ -30,6 +30,15 @@ namespace U2Social
         {
             SocialClient.OnSocialTcpConn += Login;
             SocialClient.OnSocialAct += SendActState;
+            Listen();
+            SocialClient.OnInit += Listen;
+        }
+
+        /// <summary>
+        /// Registers the answer handler with the social client, again with each new client.
+        /// </summary>
+        void Listen()
+        {
             SingletonMono<SocialClient>.Instance.AddListener(CMD_LOGIN, OnLogin);
         }
 

@@ -5,8 +5,8 @@ using UnityEngine;
 namespace VallaNex
 {
     /// <summary>
-    /// The chat link: one Server per channel on the chat server at host:port (set by the scene
-    /// that uses chat). On connecting, a channel is joined with {"join": channel, "user":
+    /// The chat link: one Server per channel on the chat server at host:port (set by the first
+    /// scene). On connecting, a channel is joined with {"join": channel, "user":
     /// userData}; chat lines follow; leaving a room closes its channel's link.
     /// </summary>
     public class ChatClient : Singleton<ChatClient>
@@ -21,7 +21,8 @@ namespace VallaNex
 
         /// <summary>
         /// For a channel already held the callback runs at once; otherwise it runs once the new
-        /// link is up and joined. A link that fails is dropped, so a later call tries again.
+        /// link is up and joined, or has failed. A link that fails is dropped, so a later call
+        /// tries again.
         /// </summary>
         public void AddServer(string channel, Action<Server> callback)
         {
@@ -38,6 +39,7 @@ namespace VallaNex
                 if (!ok)
                 {
                     Server.all.Remove(server);
+                    callback?.Invoke(server);
                     return;
                 }
                 var join = new JsonObject();

@@ -31,7 +31,8 @@ namespace VallaNex
         }
 
         /// <summary>
-        /// The TCP connection; it is up from a successful Open until Close.
+        /// The TCP connection; it is up from the game thread's step that ends a successful Open
+        /// (where the channel is joined) until Close.
         /// </summary>
         public class Connection
         {
@@ -50,15 +51,18 @@ namespace VallaNex
             /// </summary>
             internal void Open(string host, int port, Action<bool> done)
             {
-                client = new TcpClient();
-                TcpClient opening = client;
+                var opening = new TcpClient();
                 opening.ConnectAsync(host, port).ContinueWith(task =>
                 {
                     if (task.Exception != null)
                     {
                         Debug.LogError("Chat connect failed: " + task.Exception.InnerException.Message);
                     }
-                    UnityThreadDispatcher.RunOnMainThread(() => done(opening.Connected));
+                    UnityThreadDispatcher.RunOnMainThread(() =>
+                    {
+                        client = opening.Connected ? opening : null;
+                        done(opening.Connected);
+                    });
                 });
             }
 

@@ -1,5 +1,5 @@
 // Stands in for the game's HTTP backend: the economy (wallet, refilling counts, price book,
-// purchases), career stars, the daily challenge and the sign-in activity.
+// purchases), career stars, the daily challenge and the sign-in and special offer activities.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,9 +15,19 @@ namespace Servers
         const int ChallengeLaps = 3;
 
         /// <summary>
-        /// The sign-in activity's id, its ActivityType value; other activities are closed.
+        /// The sign-in and special offer activities' ids, their ActivityType values; other
+        /// activities are closed.
         /// </summary>
         const int SignInActivity = 2;
+        const int OfferActivity = 3;
+
+        /// <summary>
+        /// The special offer's pack and its store product, on offer once a day; the pack gives
+        /// part 0 of each catalogue car, or OfferPartCoins for a part owned already.
+        /// </summary>
+        const int OfferPack = 1;
+        const string OfferProduct = "special_offer_1";
+        const int OfferPartCoins = 100;
 
         static string[] catalogueCars;
         static string[] catalogueTracks;
@@ -99,6 +109,7 @@ namespace Servers
                 ["careerLevelInfo"] = new JsonArray(a.Career.Select(s => (JsonNode)s).ToArray()),
                 ["isOnline"] = a.CareerOnline,
                 ["messages"] = a.Messages.DeepClone(),
+                ["chests"] = new JsonArray(),
             };
         }
 
@@ -118,6 +129,10 @@ namespace Servers
         static object Purchase(Call call)
         {
             Account a = call.Player;
+            if (Str(call.Json, "productId") != null)
+            {
+                return StorePurchase(a, Str(call.Json, "productId"), Str(call.Json, "receipt"));
+            }
             string type = Str(call.Json, "type");
             switch (type)
             {
@@ -165,6 +180,39 @@ namespace Servers
                     return WithEconomy(a, new JsonObject { ["diamonds"] = FreeDiamondsGift });
             }
             return Error("UNKNOWN_TYPE");
+        }
+
+        /// <summary>
+        /// A store product paid in the store, its receipt the proof: the product is the player's.
+        /// The special offer's product pays its pack while on offer ("actdata" status 1 with the
+        /// pack's parts as reward "box"), else status 0.
+        /// </summary>
+        static object StorePurchase(Account a, string product, string receipt)
+        {
+            if (string.IsNullOrEmpty(receipt))
+            {
+                return Error("INVALID_RECEIPT");
+            }
+            a.Owned.Add("product:" + product);
+            if (product != OfferProduct)
+            {
+                return WithEconomy(a);
+            }
+            var actdata = new JsonObject { ["id"] = OfferActivity, ["status"] = 0, ["packId"] = OfferPack };
+            if (a.OfferDay != Now / 86400)
+            {
+                a.OfferDay = Now / 86400;
+                var box = new JsonArray();
+                foreach (string car in catalogueCars)
+                {
+                    bool owned = !a.Owned.Add("unlock:" + car + ":0");
+                    a.Coins += owned ? OfferPartCoins : 0;
+                    box.Add(new JsonObject { ["name"] = car, ["part"] = 0, ["coin"] = owned ? OfferPartCoins : 0 });
+                }
+                actdata["status"] = 1;
+                actdata["reward"] = new JsonObject { ["box"] = box };
+            }
+            return WithEconomy(a, new JsonObject { ["actdata"] = actdata });
         }
 
         /// <summary>
@@ -245,10 +293,24 @@ namespace Servers
 
         /// <summary>
         /// The sign-in calendar: seven days of rewards (ItemType 1 gold, 2 diamonds), the day to
-        /// claim next and whether today's is still open; other activities are closed.
+        /// claim next and whether today's is still open. The special offer: its pack, open (0)
+        /// or bought today (2), and the milliseconds left of the day. Other activities are
+        /// closed.
         /// </summary>
         static JsonObject ActivityData(Account a, int id)
         {
+            if (id == OfferActivity)
+            {
+                return new JsonObject
+                {
+                    ["id"] = id,
+                    ["type"] = OfferActivity,
+                    ["status"] = a.OfferDay == Now / 86400 ? 2 : 0,
+                    ["packId"] = OfferPack,
+                    ["packStatus"] = 0,
+                    ["leftTime"] = ((Now / 86400 + 1) * 86400 - Now) * 1000,
+                };
+            }
             if (id != SignInActivity)
             {
                 return new JsonObject { ["id"] = id, ["type"] = id, ["status"] = -1 };
@@ -268,9 +330,14 @@ namespace Servers
             };
         }
 
+        /// <summary>
+        /// The activity asked for, or with id 0 all that run, as "activities".
+        /// </summary>
         static object Activity(Call call)
         {
-            return Ok(new JsonObject { ["actdata"] = ActivityData(call.Player, Int(call.Json, "aid")) });
+            int id = Int(call.Json, "aid");
+            int[] ids = id == 0 ? new[] { SignInActivity, OfferActivity } : new[] { id };
+            return Ok(new JsonObject { ["activities"] = new JsonArray(ids.Select(i => (JsonNode)ActivityData(call.Player, i)).ToArray()) });
         }
 
         /// <summary>

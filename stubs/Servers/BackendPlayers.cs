@@ -41,7 +41,7 @@ namespace Servers
             public HashSet<string> Owned = new HashSet<string>();
             public JsonArray Messages = new JsonArray();
             public Refill ChestBoost = new Refill(3, 4 * 3600), FreeDiamonds = new Refill(1, 3600), FreeDisconnects = new Refill(3, 24 * 3600);
-            public long ChallengeDone = -1, SignInDay = -1;
+            public long ChallengeDone = -1, SignInDay = -1, OfferDay = -1;
             public int SignIns;
 
             public bool Banned => Reporters.Count >= BanReports;

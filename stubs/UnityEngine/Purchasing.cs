@@ -1,9 +1,11 @@
-// Stand-in for the engine's in-app purchasing (Unity IAP, UnityEngine.Purchasing): the store knows
-// the products it is set up with but cannot take payment, so every purchase fails unpaid. Only
-// when a test sets StandardPurchasingModule.useFakeStoreAlways does the fake store pay, with a
-// fake receipt, as the engine's fake store does.
+// Stand-in for the engine's in-app purchasing (Unity IAP, UnityEngine.Purchasing) over the game's
+// store, Google Play: the store knows the products it is set up with but cannot take payment, so
+// every purchase fails unpaid. Only when a test sets StandardPurchasingModule.useFakeStoreAlways
+// does the store pay, with a receipt shaped as Google Play's (its purchase data and a signature
+// that signs nothing).
 using System;
 using System.Collections.Generic;
+using System.Text.Json;
 
 namespace UnityEngine.Purchasing
 {
@@ -187,7 +189,12 @@ namespace UnityEngine.Purchasing
                 }
                 else
                 {
-                    product.receipt = "{\"Store\":\"fake\",\"TransactionID\":\"" + Guid.NewGuid().ToString("N") + "\",\"Payload\":\"ThisIsFakeReceiptData\"}";
+                    // The unified receipt: its Payload holds Google Play's purchase data ("json")
+                    // and signature, each a string.
+                    string token = Guid.NewGuid().ToString("N");
+                    string json = JsonSerializer.Serialize(new { orderId = "GPA." + token, productId, purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), purchaseState = 0, purchaseToken = token });
+                    string payload = JsonSerializer.Serialize(new { json, signature = "fake" });
+                    product.receipt = JsonSerializer.Serialize(new { Store = "GooglePlay", TransactionID = "GPA." + token, Payload = payload });
                     listener.ProcessPurchase(new PurchaseEventArgs(product));
                 }
             }

@@ -104,7 +104,10 @@ namespace UnityEngine
         /// </summary>
         public static string version { get; set; } = "1.0";
 
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        /// <summary>
+        /// The platform the game runs on: this machine unless the host or a test sets another.
+        /// </summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 
         /// <summary>
         /// The device's network state: reachable unless the host or a test sets it otherwise.
