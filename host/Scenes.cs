@@ -15,6 +15,16 @@ public class ServerUrls
     /// The backend's base URL, set as Backend.ServerUrl.
     /// </summary>
     public string Backend;
+
+    /// <summary>
+    /// The social server's port on 127.0.0.1, set as SocialClient.port; 0 when none runs.
+    /// </summary>
+    public int Social;
+
+    /// <summary>
+    /// The chat server's port on 127.0.0.1, set as ChatClient.port; 0 when none runs.
+    /// </summary>
+    public int Chat;
 }
 
 /// <summary>
@@ -98,6 +108,17 @@ public static class Scenes
         Manager<AdaptiveDifficulty>(persistent);
         Manager<VallaNex.Analytics>(persistent).ServerUrl = servers.Backend + "/event";
         Manager<AnalyticsManager>(persistent);
+        Manager<AppsFlyerHelper>(persistent);
+        // The social link points at the social server on 127.0.0.1 (at its written port, where no
+        // one listens, when the run starts none).
+        CyvaVik.SocialClient social = Manager<CyvaVik.SocialClient>(persistent);
+        social.host = "127.0.0.1";
+        social.port = servers.Social != 0 ? servers.Social : social.port;
+        // Asks for the server's activities (the sign-in calendar, the special offer) at each login.
+        Manager<ActivityManager>(persistent);
+        // The chat link points at the chat server on 127.0.0.1.
+        ChatClient.Instance.host = "127.0.0.1";
+        ChatClient.Instance.port = servers.Chat;
         persistent.SetActive(true);
         // The receiver of shared room links, which the custom race lobby reports joins to.
         CMPShareLoginReceive.Initialize();
@@ -154,6 +175,10 @@ public static class Scenes
         overlays.subMenus.Add(new SubMenuContainer { state = SubMenuState.TOAST, subMenu = Menu<ToastController>("Toast", root).gameObject });
         BuildSinglePlayerMenus(root, states);
         root.SetActive(true);
+        // The share bridges start with the menu, once logged in, so that a link the game was
+        // opened with can join its room; they live on across scenes.
+        CMPShareUtils.Initialize();
+        CMPShareLoginReceive.Initialize();
     }
 
     /// <summary>
