@@ -150,6 +150,8 @@ public class RaceTests : EngineTest
         RaycastPrecalc.RaycastPrecalculate casts = ground.AddComponent<RaycastPrecalc.RaycastPrecalculate>();
         casts.vertices = new[] { new Vector3(-50, 0, -100), new Vector3(50, 0, -100), new Vector3(50, 0, 0), new Vector3(-50, 0, 0), new Vector3(50, 0, 100), new Vector3(-50, 0, 100) };
         casts.triangles = new[] { 0, 2, 1, 0, 3, 2, 3, 4, 2, 3, 5, 4 };
+        // A single-player race, whatever an earlier race set.
+        GameManager.GlobalSettings = new GameManager.RaceSettings();
         new GameObject("game").AddComponent<GameManager>();
         SettingsManager.Instance.Find("sound_volume").SetValue(0.5f);
 
