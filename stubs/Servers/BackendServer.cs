@@ -93,7 +93,7 @@ namespace Servers
             listener = new HttpListener();
             listener.Prefixes.Add(baseUrl + "/");
             listener.Start();
-            _ = Serve(listener);
+            _ = Connections.AcceptAll(listener.GetContextAsync, context => Task.Run(() => Answer(context)));
             return baseUrl;
         }
 
@@ -101,23 +101,6 @@ namespace Servers
         {
             listener?.Close();
             listener = null;
-        }
-
-        static async Task Serve(HttpListener server)
-        {
-            while (server.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await server.GetContextAsync().ConfigureAwait(false);
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                _ = Task.Run(() => Answer(context));
-            }
         }
 
         static void Answer(HttpListenerContext context)

@@ -39,7 +39,7 @@ namespace Servers
             Stop();
             listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            _ = Serve(listener);
+            _ = Connections.AcceptAll(listener.AcceptTcpClientAsync, Talk);
             return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
 
@@ -51,23 +51,6 @@ namespace Servers
             {
                 members.ForEach(m => m.Writer.Dispose());
                 members.Clear();
-            }
-        }
-
-        static async Task Serve(TcpListener server)
-        {
-            while (true)
-            {
-                TcpClient tcp;
-                try
-                {
-                    tcp = await server.AcceptTcpClientAsync().ConfigureAwait(false);
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                _ = Task.Run(() => Talk(tcp));
             }
         }
 

@@ -94,7 +94,7 @@ namespace Servers
             udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             Url = "ws://127.0.0.1:" + port;
             UdpAddress = "127.0.0.1:" + ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-            _ = Serve(listener);
+            _ = Connections.AcceptAll(listener.GetContextAsync, Race);
             _ = Relay(udp);
             return Url;
         }
@@ -124,23 +124,6 @@ namespace Servers
             {
                 admitted[room] = (key, new HashSet<int>(players));
                 started.Remove(room);
-            }
-        }
-
-        static async Task Serve(HttpListener server)
-        {
-            while (server.IsListening)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = await server.GetContextAsync().ConfigureAwait(false);
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                _ = Task.Run(() => Race(context));
             }
         }
 

@@ -100,7 +100,7 @@ namespace Servers
             listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             running = new CancellationTokenSource();
-            _ = Serve(listener);
+            _ = Connections.AcceptAll(listener.AcceptTcpClientAsync, tcp => Talk(Join(tcp)));
             _ = KeepAlive(running.Token);
             return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
@@ -125,26 +125,14 @@ namespace Servers
 
         static byte[] Ints(params int[] values) => values.SelectMany(BitConverter.GetBytes).ToArray();
 
-        static async Task Serve(TcpListener server)
+        static Client Join(System.Net.Sockets.TcpClient tcp)
         {
-            while (true)
+            var client = new Client { Stream = tcp.GetStream() };
+            lock (gate)
             {
-                TcpClient tcp;
-                try
-                {
-                    tcp = await server.AcceptTcpClientAsync().ConfigureAwait(false);
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                var client = new Client { Stream = tcp.GetStream() };
-                lock (gate)
-                {
-                    clients.Add(client);
-                }
-                _ = Task.Run(() => Talk(client));
+                clients.Add(client);
             }
+            return client;
         }
 
         /// <summary>
