@@ -48,8 +48,6 @@ namespace UnityEngine
         public void StopCoroutine(string methodName) =>
             EngineHost.coroutines.Where(c => c.owner == this && c.methodName == methodName).ToList().ForEach(c => c.Stop());
 
-        public void StopAllCoroutines() => EngineHost.StopCoroutines(this);
-
         /// <summary>
         /// Calls the named method after time seconds of game time.
         /// </summary>
@@ -61,10 +59,6 @@ namespace UnityEngine
         public void CancelInvoke() => EngineHost.invokes.RemoveAll(i => i.owner == this);
 
         public void CancelInvoke(string methodName) => EngineHost.invokes.RemoveAll(i => i.owner == this && i.methodName == methodName);
-
-        public bool IsInvoking(string methodName) => EngineHost.invokes.Any(i => i.owner == this && i.methodName == methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction

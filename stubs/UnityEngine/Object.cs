@@ -331,8 +331,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled => enabledNow;
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

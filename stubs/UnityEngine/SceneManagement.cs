@@ -18,8 +18,6 @@ namespace UnityEngine.SceneManagement
 
         public string name { get; internal set; }
 
-        public bool isLoaded => SceneManager.loaded.Contains(this);
-
         /// <summary>
         /// The scene's place in the build's scene list (EngineHost.BuildScenes), or -1.
         /// </summary>
