@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Facebook.Unity;
 using SimpleJson;
 using UnityEngine;
@@ -135,9 +136,9 @@ public class AccountHelper : MonoBehaviour
 
     /// <summary>
     /// Signs in with the provider and asks the server for the accounts of that sign-in and of this
-    /// device: with one other account it switches to it (taking its save even when older), with
-    /// several the account menu picks, with only the current one (or none) the current account
-    /// gets linked. callback gets false when the provider reports no sign-in or the server fails.
+    /// device: with one account other than the current one it switches to it (taking its save even
+    /// when older), with several the account menu picks, with none the current account gets
+    /// linked. callback gets false when the provider reports no sign-in or the server fails.
     /// </summary>
     public static void LoginAndBind(LoginType type, Action<bool> callback)
     {
@@ -153,18 +154,20 @@ public class AccountHelper : MonoBehaviour
         Backend.Instance.ChangeAccount(type == LoginType.FACEBOOK ? id : null, type == LoginType.SOCIAL ? id : null, response =>
         {
             var accounts = response.json.GetArray("accounts");
+            // The current account is listed too; only the others count.
+            int others = accounts == null ? 0 : accounts.Count(account => ((JsonObject)account).GetInt("id", 0) != MyPlayer.Me.ID);
             if (!response.success || accounts == null)
             {
                 IsLoggingIn = false;
                 callback(false);
             }
-            else if (accounts.Count > 1)
+            else if (others > 1)
             {
                 IsLoggingIn = false;
                 GotoAccountMenu = true;
                 callback(true);
             }
-            else if (accounts.Count == 1 && ((JsonObject)accounts[0]).GetInt("id", 0) != MyPlayer.Me.ID)
+            else if (others == 1)
             {
                 NewLoggedInType = type;
                 CurLoggedID = id;

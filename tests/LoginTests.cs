@@ -132,6 +132,43 @@ public class LoginTests : EngineTest
     }
 
     [Fact]
+    public void SigningInOnANewDeviceSwitchesToTheLinkedAccountAndLoadsItsSave()
+    {
+        try
+        {
+            // Device 1 links its guest account to Facebook and saves.
+            Splash();
+            int linked = MyPlayer.Me.ID;
+            Facebook.Unity.AccessToken.CurrentAccessToken = new Facebook.Unity.AccessToken { UserId = "fb-1" };
+            SplashMenuController.Instance.facebookButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            FramesUntil(() => AccountHelper.CurrentLoginType == AccountHelper.LoginType.FACEBOOK && !AccountHelper.IsLoggingIn);
+            Assert.Equal(linked, MyPlayer.Me.ID);
+            CloudPlayerPrefs.Instance.SetInt("won", 7);
+            bool? saved = null;
+            CloudPlayerPrefs.Instance.SaveToBackend(ok => saved = ok);
+            FramesUntil(() => saved == true);
+
+            // Device 2, a new guest, signs in with the same Facebook account.
+            EngineHost.Reset();
+            Directory.Delete(dataPath, true);
+            PlayerPrefs.SetString("backend_device", "device-2");
+            Scenes.Register(new ServerUrls { Backend = url });
+            Splash();
+            Assert.NotEqual(linked, MyPlayer.Me.ID);
+            Assert.Equal(AccountHelper.LoginType.GUEST, AccountHelper.CurrentLoginType);
+            SplashMenuController.Instance.facebookButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            FramesUntil(() => AccountHelper.CurrentLoginType == AccountHelper.LoginType.FACEBOOK && !AccountHelper.IsLoggingIn);
+            Assert.False(AccountHelper.GotoAccountMenu);
+            Assert.Equal(linked, MyPlayer.Me.ID);
+            Assert.Equal(7, (int)CloudPlayerPrefs.Instance.GetInt("won"));
+        }
+        finally
+        {
+            Facebook.Unity.AccessToken.CurrentAccessToken = null;
+        }
+    }
+
+    [Fact]
     public void ASignInTheProviderDoesNotReportShowsTheOfflinePopupAndAPauseOrBackSaves()
     {
         Splash();
