@@ -50,7 +50,7 @@ public static class Program
         // The device's record of the guided first race: left undone with --race, so that Play
         // drives a player below rank 1 into it, else done, so that Play opens the main menu.
         TutorialSceneController.IsTutorialCompleted = !race;
-        var servers = new ServerUrls { Backend = Servers.BackendServer.Start(Scenes.Cars, Scenes.Tracks) };
+        var servers = new ServerUrls { Backend = Servers.BackendServer.Start(Scenes.Cars, Scenes.Tracks, Scenes.SharedSettings()) };
         Servers.RaceServer.Start();
         servers.Social = Servers.SocialServer.Start();
         servers.Chat = Servers.ChatServer.Start();

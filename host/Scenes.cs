@@ -68,6 +68,26 @@ public static class Scenes
     }
 
     /// <summary>
+    /// The game's shared settings from its own defaults (the league limits, the car upgrade
+    /// settings), as the editor uploads them with Backend.SaveShared: the shared store's bytes,
+    /// compressed. The backend stand-in is started holding them.
+    /// </summary>
+    public static byte[] SharedSettings()
+    {
+        // A store that is never woken, so it neither registers nor loads.
+        CloudPlayerPrefs prefs = Inactive("SharedSettings").AddComponent<CloudPlayerPrefs>();
+        prefs.SetInt("data_version", 1);
+        foreach (int limit in LeagueManager.DefaultLimits)
+        {
+            prefs.AddIntToList("leagueLimits", limit);
+        }
+        prefs.SetString(typeof(CarUpgradeManager).Name, "{\"settings\":" + JsonUtility.ToJson(new CarUpgradeManager.Settings()) + "}");
+        byte[] bytes = CLZF2.Compress(prefs.CreateBytes());
+        UnityEngine.Object.DestroyImmediate(prefs.gameObject);
+        return bytes;
+    }
+
+    /// <summary>
     /// The splash: the managers that live for the whole run (kept across loads with the popup,
     /// which marks its object so), the login and the splash menu with its play button.
     /// </summary>

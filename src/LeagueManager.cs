@@ -16,7 +16,7 @@ public class LeagueManager
 
     public static readonly LeagueManager Instance = new LeagueManager();
 
-    static readonly int[] DefaultLimits = { 0, 200, 500, 1000 };
+    public static readonly int[] DefaultLimits = { 0, 200, 500, 1000 };
 
     public League GetCurrentLeague()
     {

@@ -17,7 +17,7 @@ public class LoginTests : EngineTest
 
     public LoginTests()
     {
-        url = Servers.BackendServer.Start(Scenes.Cars, Scenes.Tracks);
+        url = Servers.BackendServer.Start(Scenes.Cars, Scenes.Tracks, Scenes.SharedSettings());
         Scenes.Register(new ServerUrls { Backend = url });
         TutorialSceneController.IsTutorialCompleted = true;
     }
@@ -105,6 +105,18 @@ public class LoginTests : EngineTest
         Assert.Equal(7, (int)CloudPlayerPrefs.Instance.GetInt("won"));
         Assert.Equal(2, CloudPlayerPrefs.Instance.GetVersion());
         Assert.Equal(3, (int)CloudPlayerPrefs.SharedInstance.GetInt("boost"));
+    }
+
+    [Fact]
+    public void TheLoginLoadsTheSharedSettingsTheGameReads()
+    {
+        SceneManager.LoadScene(Scenes.Splash);
+        // An inspector value that the shared settings replace.
+        CarUpgradeManager.Instance.settings.speedPriceMultiplier = 1f;
+        FramesUntil(LoggedIn);
+        Assert.True(CloudPlayerPrefs.SharedInstance.IsLoaded);
+        StoredCar car = CarManager.Instance.FindCar(CarManager.startingCar);
+        Assert.Equal(2.5f, CarUpgradeManager.Instance.GetUpgradeData(car, CarUpgradeManager.UpgradeType.SPEED).multiplier);
     }
 
     [Fact]

@@ -79,14 +79,17 @@ namespace Servers
         /// <summary>
         /// Starts the server with a fresh state on a free port and returns its base URL, the value
         /// for Backend.ServerUrl (and, with "/event", for Analytics.ServerUrl). The cars and tracks
-        /// are the game's content names the server prices and picks daily challenges from.
+        /// are the game's content names the server prices and picks daily challenges from; shared
+        /// is the game's shared settings as the editor uploads them to /save/shared, held from the
+        /// start.
         /// </summary>
-        public static string Start(string[] cars = null, string[] tracks = null)
+        public static string Start(string[] cars = null, string[] tracks = null, byte[] shared = null)
         {
             Stop();
             lock (gate)
             {
                 Reset(cars ?? new string[0], tracks ?? new string[0]);
+                sharedSave = shared;
             }
             int port = Loopback.FreePort();
             baseUrl = "http://127.0.0.1:" + port;
