@@ -385,7 +385,7 @@ public static class Scenes
             page.rewardItems.Add(reward);
         }
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAREER_PAGE, menu = page });
-        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.REWARDS, menu = Menu<RaceRewardsMenuController>("RewardsMenu", root) });
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.REWARDS, menu = BuildRewards(root) });
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.TIME_TRIAL, menu = Menu<TimeTrialMenuController>("TimeTrialMenu", root) });
 
         // What each career place unlocks: the first tracks a part of the starting car, the third
@@ -402,6 +402,65 @@ public static class Scenes
         Transition(cover);
         cover.SetActive(false);
         root.AddComponent<SceneTransitionController>().transition = cover.GetComponent<BaseTransition>();
+    }
+
+    /// <summary>
+    /// The rewards menu: the chest, the item card, the experience won and the continue button; the
+    /// race rewards screen, awake with the main menu, and its level-up panel (a tap closes it); the
+    /// coin and diamond counters that rewards fly to, and the fly-in prefabs under Resources.
+    /// </summary>
+    static RaceRewardsMenuController BuildRewards(GameObject root)
+    {
+        RaceRewardsMenuController menu = Menu<RaceRewardsMenuController>("RewardsMenu", root);
+        menu.continueButton.onClick.AddListener(menu.OnContinueButton);
+        GameObject chest = UI("Chest", menu.contentWindow);
+        menu.chest = chest.AddComponent<ChestController>();
+        Wire(menu.chest, chest);
+        foreach (ChestType type in Enum.GetValues(typeof(ChestType)))
+        {
+            GameObject model = UI(type.ToString(), menu.chest.chestRoot.gameObject);
+            model.AddComponent<Animator>();
+            menu.chest.chests.Add(new ChestController.Reward { root = model, type = type, openAnimationClip = "Open" });
+        }
+        GameObject card = UI("Item", menu.contentWindow);
+        menu.item = card.AddComponent<ChestItemDisplayController>();
+        menu.item.partRoot = Preview(card).gameObject;
+        Wire(menu.item, card);
+        menu.item.skinItem = Part<SkinItemController>("skin", card);
+        // The card's duplicate badge, which ShowCurrency hides by its path.
+        Child("DuplicateRoot", Child("ChetsItem", Child("DisplayRoot", card)));
+
+        RaceRewardsController rewards = UI("RaceRewards", root).AddComponent<RaceRewardsController>();
+        GameObject levelUp = UI("LevelUp", rewards.gameObject);
+        Wire(levelUp.AddComponent<LevelUpManager>(), levelUp);
+        levelUp.AddComponent<Button>().onClick.AddListener(() => levelUp.SetActive(false));
+        levelUp.SetActive(false);
+        rewards.levelUpPanel = levelUp;
+
+        // The counters on the top bar, coins on the left.
+        foreach (ItemType type in new[] { ItemType.Gold, ItemType.Diamond })
+        {
+            GameObject counter = UI(type + "Counter", root);
+            counter.transform.localPosition = new Vector3(type == ItemType.Gold ? -300 : 300, 600, 0);
+            counter.AddComponent<Animation>();
+            counter.AddComponent<ItemFlayAni>().itemType = type;
+        }
+        EngineHost.Prefabs["Prefabs/Animation_coin"] = () => FlyIn("coin_");
+        EngineHost.Prefabs["Prefabs/Animation_diamond"] = () => FlyIn("diamond_");
+        return menu;
+    }
+
+    /// <summary>
+    /// A fly-in prefab: blank, holding the five icons that ItemFlayAni moves (prefix01 to prefix05).
+    /// </summary>
+    static GameObject FlyIn(string icon)
+    {
+        var go = new GameObject("Animation_" + icon.TrimEnd('_'));
+        for (int i = 1; i <= 5; i++)
+        {
+            Child(icon + "0" + i, go);
+        }
+        return go;
     }
 
     /// <summary>

@@ -89,7 +89,7 @@ public static partial class EconomyHelper
 
     /// <summary>
     /// Buys one part of a locked car (the part's number in CarManager.CarPart) at the car's part
-    /// price in diamonds.
+    /// price in diamonds, for the car's part experience.
     /// </summary>
     public static void Unlock(string car, int part, Action<Backend.JsonResponse> callback)
     {
@@ -98,6 +98,7 @@ public static partial class EconomyHelper
         input["car"] = car;
         input["part"] = part;
         input["price"] = CarManager.Instance.FindCar(car).unlockPartPrice;
+        input["xp"] = CarManager.Instance.FindCar(car).unlockXp;
         input["currency"] = "diamonds";
         Purchase(input, callback);
     }

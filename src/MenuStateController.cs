@@ -245,6 +245,17 @@ public class MenuStateController : MonoBehaviour
     }
 
     /// <summary>
+    /// Raises onGetRewardAni: a reward of this type was collected at this position.
+    /// </summary>
+    public void GetRewardAni(Vector3 position, ItemType type)
+    {
+        if (onGetRewardAni != null)
+        {
+            onGetRewardAni(position, type);
+        }
+    }
+
+    /// <summary>
     /// Fades the cover away, showing the menus.
     /// </summary>
     public void FadeIn()

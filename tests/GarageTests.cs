@@ -118,6 +118,10 @@ public class GarageTests : MainMenuTest
         Assert.Equal(new[] { CarManager.CarPart.BODY }, CarManager.Instance.GetCarParts("5.Mustang"));
         Assert.Equal(RewardState.Xp, RaceRewardsMenuController.openState);
         Assert.Equal(0, CarManager.Instance.GetUnlockedCarID());
+        // The rewards menu shows the part's experience, as the server granted it.
+        OpenedUntil(MenuState.REWARDS);
+        RaceRewardsMenuController rewards = UnityEngine.Object.FindObjectOfType<RaceRewardsMenuController>();
+        Assert.Equal("+50xp", rewards.xpText.text);
 
         for (int part = 1; part < 5; part++)
         {
@@ -127,8 +131,10 @@ public class GarageTests : MainMenuTest
         Assert.Equal(0, EconomyHelper.Diamonds);
         Assert.Equal(1, CarManager.Instance.GetUnlockedCarID());
 
-        // The rewards shown, the car is built, then unlocked, then back in the garage.
-        CarBuildMenuController build = Open<CarBuildMenuController>(MenuState.CAR_BUILD);
+        // Past the rewards, the car is built, then unlocked, then back in the garage.
+        rewards.continueButton.onClick.Invoke();
+        OpenedUntil(MenuState.CAR_BUILD);
+        CarBuildMenuController build = UnityEngine.Object.FindObjectOfType<CarBuildMenuController>();
         Assert.Equal("5.Mustang", build.carSelector.GetSelectedCar().prefabName);
         Assert.Same(build.carSelector.carLockMaterial, build.carSelector.GetGarageCarById(1).carMesh.GetComponent<MeshRenderer>().material);
         build.OnOkButton();
@@ -241,23 +247,13 @@ public class GarageTests : MainMenuTest
     [Fact]
     public void AChestCardShowsAPartOnTheCarRenderedForTheCardThenACurrency()
     {
-        GameObject card = new GameObject("Card", typeof(RectTransform));
-        card.SetActive(false);
-        ChestItemDisplayController display = card.AddComponent<ChestItemDisplayController>();
-        Scenes.Wire(display, card);
-        display.skinItem = Scenes.Part<SkinItemController>("skin", card);
+        // The rewards menu's card, shown.
+        RaceRewardsMenuController.openState = RewardState.Xp;
+        ChestItemDisplayController display = Open<RaceRewardsMenuController>(MenuState.REWARDS).item;
+        display.gameObject.SetActive(true);
         display.rotateSpeed = 90;
-        display.partRoot.AddComponent<Camera>();
-        display.partRoot.AddComponent<UnityEngine.UI.RawImage>();
-        display.partRoot.AddComponent<RenderImageRaw>();
-        CarPreviewController preview = display.partRoot.AddComponent<CarPreviewController>();
-        preview.carRoot = display.partRoot.transform;
-        preview.ShowSelectedCar = false;
-        Transform duplicate = new GameObject("DuplicateRoot").transform;
-        duplicate.SetParent(new GameObject("ChetsItem").transform);
-        duplicate.parent.SetParent(new GameObject("DisplayRoot").transform);
-        duplicate.parent.parent.SetParent(card.transform);
-        card.SetActive(true);
+        CarPreviewController preview = display.partRoot.GetComponent<CarPreviewController>();
+        Transform duplicate = display.transform.Find("DisplayRoot/ChetsItem/DuplicateRoot");
 
         display.ShowPart("5.Mustang", CarManager.CarPart.ENGINE, "ENGINE", true);
         Assert.Same(CarManager.Instance.GetPartSprite(CarManager.CarPart.ENGINE), display.partImage.sprite);

@@ -417,8 +417,6 @@ public class LoginTests : EngineTest
         FramesUntil(() => SceneManager.GetActiveScene().name == Singleton.mainmenuScene);
         // The race rewards screen, where the login popup is asked for.
         MenuStateController menus = MenuStateController.Instance;
-        menus.menus.Add(new MenuStateController.MenuContainer { state = MenuState.REWARDS, menu = Window<BaseMenuController>("Rewards") });
-        new GameObject("RaceRewards").AddComponent<RaceRewardsController>();
         FramesUntil(() => menus.CanOpen(MenuState.REWARDS));
         menus.OpenMenu(MenuState.REWARDS);
         FramesUntil(() => menus.CanOpen(MenuState.MAINMENU));

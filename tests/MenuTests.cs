@@ -314,3 +314,80 @@ public class MainMenuTests : MainMenuTest
         }
     }
 }
+
+/// <summary>
+/// The rewards menu as a track's chest and a part that levels the player up reach it.
+/// </summary>
+public class RewardsTests : MainMenuTest
+{
+    static RaceRewardsMenuController Rewards => UnityEngine.Object.FindObjectOfType<RaceRewardsMenuController>();
+
+    [Fact]
+    public void ATracksChestShowsItsChestAndItsCoinsFlyToTheCoinCounter()
+    {
+        // Two stars on the second track that the server has not taken yet.
+        Singleton<LevelSaveMgr>.Instance.SaveLevel(1, 2, 1);
+        Open<CareerMenuController>(MenuState.CAREER).content.GetComponentsInChildren<CareerButton>()[1].OnClickChest();
+        OpenedUntil(MenuState.REWARDS);
+        // Two stars are second place: a silver chest, held shut until continue opens it.
+        Animator silver = Rewards.chest.chests.Find(c => c.type == ChestType.SILVER).root.GetComponent<Animator>();
+        Assert.True(silver.gameObject.activeSelf);
+        Assert.Equal(0f, silver.speed);
+        Rewards.continueButton.onClick.Invoke();
+        Assert.Equal(1f, silver.speed);
+        Assert.Equal("200", Rewards.item.amountText.text);
+
+        int refreshes = 0;
+        System.Action<bool> refreshed = ok => refreshes++;
+        Backend.OnNewLogin += refreshed;
+        Vector3 start = Rewards.item.transform.position;
+        ItemFlayAni counter = UnityEngine.Object.FindObjectsOfType<ItemFlayAni>().First(c => c.itemType == ItemType.Gold);
+        try
+        {
+            Rewards.continueButton.onClick.Invoke();
+            Transform[] icons = Enumerable.Range(0, 5).Select(i => counter.transform.Find("ani").GetChild(i)).ToArray();
+            FramesUntil(() => icons.All(i => !i.gameObject.activeSelf) && refreshes > 0);
+            Frames(30);
+            Assert.Equal(1, refreshes);
+            float way = Vector3.Distance(start, counter.transform.position);
+            Assert.All(icons, i => Assert.True(Vector3.Distance(i.position, counter.transform.position) < way * 0.15f));
+        }
+        finally
+        {
+            Backend.OnNewLogin -= refreshed;
+        }
+        Assert.True(counter.GetComponent<Animation>().isPlaying);
+        Assert.Equal(MenuState.CAREER, MenuStateController.Instance.CurrentMenuState);
+    }
+
+    [Fact]
+    public void APartThatLevelsThePlayerUpShowsTheLevelUpPanelAndContinueGoesBack()
+    {
+        // A part worth a level's experience.
+        CarManager.Instance.FindCar("5.Mustang").unlockXp = 1000;
+        int level = 0;
+        System.Action<int> levelUp = l => level = l;
+        RaceRewardsController.OnLevelUp += levelUp;
+        try
+        {
+            GarageController garage = Open<GarageController>(MenuState.GARAGE);
+            garage.carSelector.OnNextButton();
+            garage.carSelector.carUnlock.partButtons[0].GetComponent<Button>().onClick.Invoke();
+            PopupController.Instance.YesButton.onClick.Invoke();
+            OpenedUntil(MenuState.REWARDS);
+        }
+        finally
+        {
+            RaceRewardsController.OnLevelUp -= levelUp;
+        }
+        Assert.Equal(2, level);
+        Assert.Equal("+1000xp", Rewards.xpText.text);
+        LevelUpManager panel = UnityEngine.Object.FindObjectOfType<LevelUpManager>();
+        Assert.Equal("2", panel.levelText.text);
+        panel.GetComponent<Button>().onClick.Invoke();
+        Assert.False(panel.gameObject.activeSelf);
+
+        Rewards.continueButton.onClick.Invoke();
+        OpenedUntil(MenuState.GARAGE);
+    }
+}

@@ -126,7 +126,7 @@ namespace Servers
         }
 
         /// <summary>
-        /// type "unlock" (car, part), "skin" (car, skin) or "upgrade" (car, upgrade) takes "price"
+        /// type "unlock" (car, part, xp), "skin" (car, skin) or "upgrade" (car, upgrade) takes "price"
         /// in "currency" (coins or diamonds) when the wallet holds it, a part or skin once only;
         /// "dailyChallenge" (time) pays the day's reward for a time within the target, once;
         /// "freeDiamonds" turns one free-diamond count into diamonds.
@@ -162,6 +162,8 @@ namespace Servers
                     a.Diamonds -= diamonds ? price : 0;
                     a.Coins -= diamonds ? 0 : price;
                     a.Owned.Add(item);
+                    // A part gives the experience the request names.
+                    a.Xp += type == "unlock" ? Int(call.Json, "xp") : 0;
                     return WithEconomy(a);
                 case "dailyChallenge":
                     long day = Now / 86400;
@@ -221,7 +223,8 @@ namespace Servers
         }
 
         /// <summary>
-        /// Keeps the best stars (0-6, crowns above 3) of the track and pays for new ones.
+        /// Keeps the best stars (0-6, crowns above 3) of the track and pays for new ones, in a chest
+        /// put in the economy's chests.
         /// </summary>
         static object FinishCareer(Call call)
         {
@@ -240,7 +243,10 @@ namespace Servers
             a.Career[track] += gained;
             a.Coins += gained * StarCoins;
             a.Xp += gained * 50;
-            return WithEconomy(a, new JsonObject { ["coins"] = gained * StarCoins });
+            JsonObject reply = WithEconomy(a, new JsonObject { ["coins"] = gained * StarCoins });
+            // The race's chest, placed by its stars (three for first place), holds the coins.
+            reply["economy"]["chests"].AsArray().Add(new JsonObject { ["claimed"] = false, ["placement"] = 3 - Math.Min(stars, 3), ["coins"] = gained * StarCoins, ["diamonds"] = 0, ["source"] = "race", ["chests"] = new JsonArray() });
+            return reply;
         }
 
         /// <summary>
