@@ -57,7 +57,6 @@ public class RaceRewardsMenuController : BaseMenuController
         JsonObject json = (JsonObject)chests[chests.Count - 1];
         PrizeChest prize = new PrizeChest();
         prize.chestSource = json.GetString("source", string.Empty);
-        prize.isUpgraded = json.GetBool("isUpgraded", false);
         prize.type = prize.isLocalPrice ? ChestType.SPECIAL : (ChestType)Mathf.Max((int)ChestType.BRONZE, (int)ChestType.GOLD - json.GetInt("placement"));
         if (json.GetInt("coins") > 0)
         {
@@ -67,8 +66,7 @@ public class RaceRewardsMenuController : BaseMenuController
         {
             prize.chestItems.Add(new ChestItem(ChestItemType.PREMIUM, json.GetInt("diamonds"), string.Empty, true, false, 0));
         }
-        JsonArray parts = json.GetArray("chests");
-        foreach (JsonObject part in parts != null ? parts : new JsonArray())
+        foreach (JsonObject part in json.GetArray("chests"))
         {
             bool duplicate = part.GetBool("partsisDuplicate", false);
             prize.chestItems.Add(new ChestItem(ChestItemType.PART, part.GetInt("partindex"), part.GetString("partscar"), !duplicate, part.GetBool("partscarUnlocked", false), part.GetInt("partscoins")));
