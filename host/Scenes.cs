@@ -200,6 +200,8 @@ public static class Scenes
         TimeTrialPopupHelper timeTrial = popup.timeTrialRoot.AddComponent<TimeTrialPopupHelper>();
         Wire(timeTrial, popup.timeTrialRoot);
         timeTrial.carPreview = Preview(popup.timeTrialRoot);
+        UI("RaceButton", popup.timeTrialRoot).AddComponent<Button>().onClick.AddListener(timeTrial.OnRaceButton);
+        UI("WatchButton", popup.timeTrialRoot).AddComponent<Button>().onClick.AddListener(timeTrial.OnWatchButton);
         Wire(popup.currencyRoot.AddComponent<CurrencyPopupHelper>(), popup.currencyRoot);
         Wire(popup.bundleRoot.AddComponent<BundlePopupHelper>(), popup.bundleRoot);
         Wire(popup.inputRoot.AddComponent<InputPopupHelper>(), popup.inputRoot);
@@ -556,10 +558,29 @@ public static class Scenes
             levels.levels.Add(new Level { SceneName = Tracks[i], FriendlyName = Tracks[i], levelID = Tracks[i], Country = string.Empty });
             TrackDef track = ScriptableObject.CreateInstance<TrackDef>();
             track.name = track.trackName = Tracks[i];
+            track.crownGhosts.AddRange(new[] { 58f, 63f, 68f }.Select(time => CrownGhost(time, track.lapCount)));
             cup.tracks.Add(track);
             cup.showPosition.Add(i);
         }
         levels.careerCup = cup;
+    }
+
+    /// <summary>
+    /// A crown ghost as the game ships it, a leaderboard entry in text: its time and a run that
+    /// drives the race line's loop for the laps in that time.
+    /// </summary>
+    static TextAsset CrownGhost(float time, int laps)
+    {
+        const float Radius = 60f;
+        var poses = new SimpleJson.JsonArray();
+        for (int i = 0; i * ArcadeCarController.GhostInterval <= time; i++)
+        {
+            float angle = i * ArcadeCarController.GhostInterval / time * laps * Mathf.PI * 2;
+            poses.AddRange(new object[] { Mathf.Sin(angle) * Radius, 0f, Mathf.Cos(angle) * Radius - Radius, 90 + angle * Mathf.Rad2Deg });
+        }
+        var ghost = new SimpleJson.JsonObject { ["interval"] = ArcadeCarController.GhostInterval, ["poses"] = poses };
+        var entry = new SimpleJson.JsonObject { ["player"] = new SimpleJson.JsonObject { ["username"] = "Crown" }, ["score"] = time, ["filter"] = CarManager.startingCar, ["metadata"] = new SimpleJson.JsonObject { ["ghost"] = ghost } };
+        return new TextAsset(System.Text.Encoding.UTF8.GetBytes(entry.ToString()));
     }
 
     static void FillCars(CarManager cars)

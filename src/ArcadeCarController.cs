@@ -59,6 +59,11 @@ public class ArcadeCarController : MonoBehaviour
 
     public event Action OnBoostStart;
 
+    /// <summary>
+    /// Seconds between two poses of a recorded run.
+    /// </summary>
+    public const float GhostInterval = 0.1f;
+
     TireController[] tires = new TireController[0];
     float speed;
     bool wasBoosting;
@@ -68,6 +73,12 @@ public class ArcadeCarController : MonoBehaviour
     // The car's place on the starting grid, where a restart puts it back.
     Vector3 startPosition;
     Quaternion startRotation;
+
+    // The run recorded (the player's car) or replayed (a ghost): x, y, z and heading of each pose,
+    // ghostInterval seconds apart from the race start; ghostTime is the run's clock.
+    List<float> ghostPoses = new List<float>();
+    float ghostInterval = GhostInterval;
+    float ghostTime;
 
     // A bot aims at the race line this many points ahead of the car.
     const int BotLookAhead = 3;
@@ -107,6 +118,7 @@ public class ArcadeCarController : MonoBehaviour
         carRigidBody.velocity = Vector3.zero;
         transform.position = startPosition;
         transform.rotation = startRotation;
+        ghostTime = 0;
     }
 
     void FixedUpdate()
@@ -129,6 +141,13 @@ public class ArcadeCarController : MonoBehaviour
                 steeringInput = Mathf.Clamp(Vector3.Dot(transform.right, (target - transform.position).normalized), -1, 1);
             }
         }
+
+        if (isGhost)
+        {
+            ReplayGhost();
+            return;
+        }
+        RecordGhost();
 
         if (engineRunning)
         {
@@ -235,7 +254,106 @@ public class ArcadeCarController : MonoBehaviour
         JsonObject data = new JsonObject();
         data["car"] = storedCar.prefabName;
         data["time"] = lapCheck.TotalTime;
+        data["ghost"] = GetGhost();
+        data["upgrades"] = Convert.ToBase64String(upgradeLevels.Serialize());
         return data;
+    }
+
+    /// <summary>
+    /// The recorded run: its pose interval in seconds and its poses, four numbers each.
+    /// </summary>
+    JsonObject GetGhost()
+    {
+        JsonArray poses = new JsonArray();
+        poses.AddRange(ghostPoses.ConvertAll(value => (object)value));
+        JsonObject ghost = new JsonObject();
+        ghost["interval"] = ghostInterval;
+        ghost["poses"] = poses;
+        return ghost;
+    }
+
+    /// <summary>
+    /// While the player's car races, until its last lap is done, it takes a pose every
+    /// GhostInterval seconds of its race time, the first at the start; a restart begins anew.
+    /// </summary>
+    void RecordGhost()
+    {
+        if (!engineRunning || !IsPlayer() || lapCheck.CurrentLap >= GameManager.Instance.Settings.LapCount)
+        {
+            return;
+        }
+        if (ghostTime == 0)
+        {
+            ghostPoses.Clear();
+        }
+        // A small margin keeps the steps' summed time from skipping a pose.
+        if (ghostTime + 0.001f >= ghostPoses.Count / 4 * ghostInterval)
+        {
+            ghostPoses.AddRange(new[] { transform.position.x, transform.position.y, transform.position.z, transform.rotation.eulerAngles.y });
+        }
+        ghostTime += Time.fixedDeltaTime;
+    }
+
+    /// <summary>
+    /// Makes this car the score's ghost: the score's car with its upgrades, standing at the first
+    /// pose of the score's run until the race starts. Its tires only probe the ground (no force)
+    /// and its laps are not counted.
+    /// </summary>
+    public void SetGhost(Highscore score)
+    {
+        isGhost = true;
+        storedCar = CarManager.Instance.FindCar(score.filterData);
+        upgradeLevels = CarProperties.Values.DeSerialize(Convert.FromBase64String(score.metadata.upgrades));
+        ghostInterval = score.metadata.ghost.GetFloat("interval", GhostInterval);
+        ghostPoses = score.metadata.ghost.GetArray("poses").ConvertAll(value => Convert.ToSingle(value));
+        foreach (TireController tire in tires)
+        {
+            tire.enabled = false;
+        }
+        lapCheck.enabled = false;
+        SetGhostPose(0, 0);
+        startPosition = transform.position;
+        startRotation = transform.rotation;
+        gameObject.SetActive(true);
+    }
+
+    /// <summary>
+    /// Once the race starts a ghost follows its run's poses, between two poses by the share of
+    /// the interval passed; when the run is over it stays at the last pose, and a race that only
+    /// watches the ghost ends.
+    /// </summary>
+    void ReplayGhost()
+    {
+        if (!engineRunning)
+        {
+            return;
+        }
+        int last = ghostPoses.Count / 4 - 1;
+        float at = ghostTime / ghostInterval;
+        int pose = Mathf.Min((int)at, last);
+        Vector3 from = transform.position;
+        SetGhostPose(pose, at - pose);
+        carRigidBody.velocity = (transform.position - from) / Time.fixedDeltaTime;
+        foreach (TireController tire in tires)
+        {
+            tire.DoGhostTireUpdate();
+        }
+        ghostTime += Time.fixedDeltaTime;
+        if (at >= last && GameManager.Instance.Settings.GhostViewMode)
+        {
+            Race.Instance.FinishRace();
+        }
+    }
+
+    /// <summary>
+    /// Puts the car at the recorded pose, or the share t of the way to the next one.
+    /// </summary>
+    void SetGhostPose(int pose, float t)
+    {
+        int next = 4 * Mathf.Min(pose + 1, ghostPoses.Count / 4 - 1);
+        int i = 4 * pose;
+        transform.position = Vector3.Lerp(new Vector3(ghostPoses[i], ghostPoses[i + 1], ghostPoses[i + 2]), new Vector3(ghostPoses[next], ghostPoses[next + 1], ghostPoses[next + 2]), t);
+        transform.rotation = Quaternion.Slerp(Quaternion.Euler(0, ghostPoses[i + 3], 0), Quaternion.Euler(0, ghostPoses[next + 3], 0), t);
     }
 
     /// <summary>

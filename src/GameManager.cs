@@ -248,6 +248,24 @@ public class GameManager : MonoBehaviour
         }
         PlayerCar = MyPlayer.Me.Car;
         nMyMulPlayIndex = players.IndexOf(MyPlayer.Me);
+        SeatGhost(cars, players.Count);
+    }
+
+    /// <summary>
+    /// A race against a score's ghost seats it in the first car left over, outside the room and
+    /// the race's cars; watching the ghost, only the ghost is shown.
+    /// </summary>
+    void SeatGhost(List<ArcadeCarController> cars, int seated)
+    {
+        if (Settings.Ghost == null || Settings.Ghost.metadata == null)
+        {
+            return;
+        }
+        cars[seated].SetGhost(Settings.Ghost);
+        if (Settings.GhostViewMode)
+        {
+            PlayerCar.gameObject.SetActive(false);
+        }
     }
 
     void Update()

@@ -88,7 +88,9 @@ public class CareerTests : EngineTest
     public void ACareerRaceWonRunsToItsResultsAndTheServerKeepsItsStarsAndCrown()
     {
         TrackDef track = Track(1);
-        // A crown ghost slower than the race: beating it is a crown on top of the three stars.
+        // In place of the host's crown ghosts, one slower than this one-lap race: beating it is a
+        // crown on top of the three stars.
+        track.crownGhosts.Clear();
         track.crownGhosts.Add(new TextAsset(Encoding.UTF8.GetBytes("{\"player\":\"Crown\",\"score\":500}")));
         LoadRace(track);
         ArcadeCarController player = GameManager.Instance.PlayerCar;
@@ -161,13 +163,13 @@ public class CareerTests : EngineTest
 
         buttons[2].OnClick();
         Assert.Equal(MenuState.CAREER, MenuStateController.Instance.CurrentMenuState);
-        Track(1).crownGhosts.Add(new TextAsset(Encoding.UTF8.GetBytes("{\"score\":61.5}")));
         buttons[1].OnClick();
         FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.CAREER));
         CareerPageMenuController page = UnityEngine.Object.FindObjectOfType<CareerPageMenuController>();
         Assert.Equal(MenuState.CAREER_PAGE, MenuStateController.Instance.CurrentMenuState);
         Assert.Equal("Canyon", page.careerButton.levelName.text);
-        Assert.Equal(new[] { "01:01.50", "<color=red>ghost missing</color>" }, page.ghostTimes.Take(2).Select(t => t.text));
+        // The track's three crown ghosts, slowest first.
+        Assert.Equal(new[] { "01:08.00", "01:03.00", "00:58.00" }, page.ghostTimes.Select(t => t.text));
         // A new player with stars on the first track is shown the garage.
         Frames(30);
         Assert.True(MenuTutorialController.Instance.isOpen);
@@ -299,6 +301,23 @@ public class CareerTests : EngineTest
         FramesUntil(() => scores != null);
         Assert.Equal(MyPlayer.Me.TotalTime, scores.Single().time, 2);
 
+        // Watching the score from its popup: the list holds no metadata, so the run's ghost and
+        // upgrades are fetched first; only the ghost is shown, and the race ends with its run.
+        UI.Instance.resultsScreen.ContinueButton.onClick.Invoke();
+        FramesUntil(() => SceneManager.GetActiveScene().name == Singleton.mainmenuScene);
+        Assert.Null(scores[0].metadata);
+        PopupController.Instance.ShowTimeTrial(scores[0], scores[0].player, "", null);
+        PopupController.Instance.timeTrialRoot.transform.Find("WatchButton").GetComponent<Button>().onClick.Invoke();
+        FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
+        Assert.True(GameManager.Instance.Settings.GhostViewMode);
+        Assert.False(GameManager.Instance.PlayerCar.gameObject.activeSelf);
+        ArcadeCarController ghost = UnityEngine.Object.FindObjectsOfType<ArcadeCarController>().Single();
+        Assert.True(ghost.IsGhost());
+        Assert.Equal(CarManager.Instance.FindCar(CarManager.startingCar).defaultValues.Serialize(), ghost.upgradeLevels.Serialize());
+        EndCountdown();
+        FramesUntil(() => Race.Instance.RaceState == Race.State.FINISHED, 0.25f);
+        Assert.InRange(Race.Instance.ProcessTimer, scores[0].time - 0.5f, scores[0].time + 0.5f);
+
         // The menu's ghost race: the server's best time for the level and car is the ghost.
         UI.Instance.resultsScreen.ContinueButton.onClick.Invoke();
         OpenMenu(MenuState.TIME_TRIAL);
@@ -307,6 +326,17 @@ public class CareerTests : EngineTest
         Assert.Equal(scores[0].time, GameManager.Instance.Settings.Ghost.time);
         Assert.False(GameManager.Instance.Settings.GhostViewMode);
         Assert.Single(GameManager.Instance.Cars);
+        // The ghost waits at its run's first pose, the grid place; the player's car, driven as in
+        // that run, keeps with it.
+        ArcadeCarController player = GameManager.Instance.PlayerCar;
+        ghost = UnityEngine.Object.FindObjectsOfType<ArcadeCarController>().Single(car => car.IsGhost());
+        Vector3 grid = player.transform.position;
+        Assert.Equal(grid, ghost.transform.position);
+        player.ActivateBot(0);
+        EndCountdown();
+        Frames(50, 0.1f);
+        Assert.True(Vector3.Distance(grid, ghost.transform.position) > 50);
+        Assert.True(Vector3.Distance(player.transform.position, ghost.transform.position) < 1);
     }
 
     [Fact]
