@@ -453,6 +453,7 @@ public static class Scenes
         BuildRaceUI(track);
         Guideline guide = Child("Guideline", track).AddComponent<Guideline>();
         guide.raceLine = guide.gameObject.AddComponent<LineRenderer>();
+        BuildTrackParts(track, references);
         track.SetActive(true);
 
         StoredCar stored = CarManager.Instance.FindCar(GameManager.GlobalSettings.CarName ?? CarManager.startingCar);
@@ -467,6 +468,7 @@ public static class Scenes
             controller.carRigidBody = car.AddComponent<Rigidbody>();
             controller.carModel = Child("Model", car).transform;
             Child("LapCheck", car).AddComponent<LapCheck>();
+            BuildCarParts(controller);
             car.SetActive(true);
         }
     }
@@ -539,6 +541,109 @@ public static class Scenes
         GameObject pause = UI("PauseMenu", ui);
         pause.SetActive(false);
         pause.AddComponent<PauseMenu>();
+        BuildRaceHUD(ui, results);
+    }
+
+    /// <summary>
+    /// The track's own parts: the ground the tires find (asphalt around the race line, gravel
+    /// beyond z = 8), the shared car sounds, the light and ground mesh of the car shadows, the
+    /// main camera with its chase camera and intro fly-over, and the race's audio listener.
+    /// </summary>
+    static void BuildTrackParts(GameObject track, SceneReferences references)
+    {
+        GameObject ground = Child("Ground", track);
+        TrackProperties surfaces = ground.AddComponent<TrackProperties>();
+        surfaces.trackData = new List<TrackData> { new TrackData(), new TrackData { offroad = true } };
+        surfaces.triangleTypes = new[] { 0, 0, 1, 1 };
+        RaycastPrecalc.RaycastPrecalculate casts = ground.AddComponent<RaycastPrecalc.RaycastPrecalculate>();
+        casts.vertices = new[] { new Vector3(-100, 0, -140), new Vector3(100, 0, -140), new Vector3(100, 0, 8), new Vector3(-100, 0, 8), new Vector3(100, 0, 100), new Vector3(-100, 0, 100) };
+        casts.triangles = new[] { 0, 2, 1, 0, 3, 2, 3, 4, 2, 3, 5, 4 };
+        references.MeshTransform = ground.transform;
+        references.MeshTree = ScriptableObject.CreateInstance<FastShadowReceiver.MeshTreeBase>();
+        references.CarShadowLight = Child("ShadowLight", track).transform;
+        references.CarShadowLight.rotation = Quaternion.Euler(60, 30, 0);
+        references.NetworkZone = Child("NetworkZone", track).transform;
+        references.NetworkZone.position = new Vector3(0, 0, -60);
+        CarSoundsShared sounds = Child("CarSounds", track).AddComponent<CarSoundsShared>();
+        foreach (List<AudioClip> clips in new[] { sounds.boost, sounds.carHit, sounds.worldHit, sounds.landingHit })
+        {
+            clips.Add(new AudioClip());
+        }
+
+        // One intro run: along the grid's side, looking at the grid.
+        references.CameraSplines = Child("CameraSplines", track).transform;
+        GameObject run = Child("Run0", references.CameraSplines.gameObject);
+        Child("Path", run).AddComponent<Spline>().RealPoints.AddRange(new[] { new Vector3(-30, 10, 20), new Vector3(30, 10, 20) });
+        Child("LookAt", run).AddComponent<Spline>().RealPoints.AddRange(new[] { new Vector3(-10, 0, -2), new Vector3(10, 0, -2) });
+        GameObject camera = Child("Main Camera", track);
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<CameraController>().offset = new Vector3(0, 3, -7);
+        camera.AddComponent<CameraPathController>();
+        GameObject listener = Child("AudioListener", track);
+        listener.AddComponent<AudioListener>();
+        listener.AddComponent<AudioListenerController>();
+    }
+
+    /// <summary>
+    /// A race car's own parts, as its prefab holds them: four tires with their wheels, the sounds,
+    /// the effects' visibility and the shadow.
+    /// </summary>
+    static void BuildCarParts(ArcadeCarController controller)
+    {
+        GameObject car = controller.gameObject;
+        for (int i = 0; i < 4; i++)
+        {
+            TireController tire = Child("Tire" + i, car).AddComponent<TireController>();
+            tire.transform.localPosition = new Vector3(i % 2 * 2 - 1, 0.5f, i / 2 * 3 - 1.5f);
+            tire.tireModel = Child("Wheel", tire.gameObject).transform;
+            tire.tiltDir = i % 2 * 2 - 1;
+            tire.rigidbody = controller.carRigidBody;
+            tire.car = controller;
+        }
+
+        GameObject soundObject = Child("Sounds", car);
+        CarSoundController sound = soundObject.AddComponent<CarSoundController>();
+        sound.engine = Child("Engine", soundObject).AddComponent<EngineSoundController>();
+        sound.engine.source = sound.engine.gameObject.AddComponent<AudioSource>();
+        sound.driftSource = Child("Drift", soundObject).AddComponent<AudioSource>();
+        sound.effectSource = Child("Effects", soundObject).AddComponent<AudioSource>();
+        sound.offroadSource = Child("Offroad", soundObject).AddComponent<AudioSource>();
+        sound.engine.source.clip = new AudioClip();
+        sound.offroadSource.clip = new AudioClip();
+        sound.driftLoop = new AudioClip();
+        sound.driftGravel = new AudioClip();
+        sound.sharedSounds = UnityEngine.Object.FindObjectOfType<CarSoundsShared>();
+
+        car.AddComponent<CarEffectsController>().visibilityHelper = controller.carModel.gameObject.AddComponent<CarVisibilityHelper>();
+        GameObject shadowObject = Child("Shadow", car);
+        CarShadow shadow = shadowObject.AddComponent<CarShadow>();
+        shadow.car = car.transform;
+        shadow.arcadeCar = controller;
+        shadow.projector = Child("Projector", shadowObject).transform;
+        shadow.shadowRenderer = shadowObject.AddComponent<MeshRenderer>();
+        shadow.shadowRenderer.sharedMaterial = new Material(Shader.Find("Shadow"));
+        shadowObject.AddComponent<FastShadowReceiver.MeshShadowReceiver>();
+    }
+
+    /// <summary>
+    /// The race HUD: the touch controls laid out on the race canvas, the boost bar whose ready
+    /// mark sits on the boost button, and the results' remove-ads button.
+    /// </summary>
+    static void BuildRaceHUD(GameObject ui, ResultsScreen results)
+    {
+        GameObject controls = UI("Controls", ui);
+        controls.AddComponent<CanvasGroup>();
+        ButtonSettingsController buttons = controls.AddComponent<ButtonSettingsController>();
+        buttons.canvas = ui.AddComponent<Canvas>();
+        Wire(buttons, controls);
+        BoostHelper boost = Part<BoostHelper>("BoostBar", ui);
+        boost.boostObjects.Add(UI("BoostReady", buttons.boostElement.gameObject));
+
+        GameObject removeAds = UI("RemoveAds", results.adContainer);
+        InappItemHelper item = removeAds.AddComponent<InappItemHelper>();
+        item.itemId = "removeads";
+        removeAds.AddComponent<Button>().onClick.AddListener(item.TryPurchase);
     }
 
     static GameObject ResultsRow(string name, GameObject parent)
@@ -573,6 +678,7 @@ public static class Scenes
             car.speedCount = car.accelerationCount = car.handlingCount = car.nitroCount = car.offroadCount = 5;
             car.unlockPartPrice = 4;
             car.unlockXp = 50;
+            car.shadowSprite = new Sprite { texture = new Texture { width = 64, height = 64 }, textureRect = new Rect(0, 0, 64, 64) };
             car.Skins.Add(new CarSkinDef { uniqueID = shortName + "_red", friendlyName = "Red", category = CarSkinDef.SkinCategory.FREE, baseColor = Color.red });
             car.Skins.Add(new CarSkinDef { uniqueID = shortName + "_blue2", friendlyName = "Blue", category = CarSkinDef.SkinCategory.COMMON, baseColor = new Color(0f, 0f, 1f, 1f), price = 600 });
             car.Skins.Add(new CarSkinDef { uniqueID = shortName + "_gold", friendlyName = "Gold", category = CarSkinDef.SkinCategory.RARE, baseColor = new Color(1f, 0.8f, 0f, 1f), price = 50 });

@@ -48,6 +48,12 @@ public class ArcadeCarController : MonoBehaviour
     public bool engineRunning;
 
     /// <summary>
+    /// The boost tank, 0 to 1, in three bars: it fills at the car's boostPerSecond while the engine
+    /// runs, and a boost spends it a bar a second until it is empty.
+    /// </summary>
+    public float boost;
+
+    /// <summary>
     /// A ghost replays a recorded race.
     /// </summary>
     public bool isGhost;
@@ -117,6 +123,7 @@ public class ArcadeCarController : MonoBehaviour
             OnBoostStart();
         }
         wasBoosting = boosting;
+        UpdateBoost();
 
         Spline spline = SceneReferences.Instance != null ? SceneReferences.Instance.DefaultSpline : null;
         if (spline != null)
@@ -143,6 +150,27 @@ public class ArcadeCarController : MonoBehaviour
             transform.Rotate(0, steeringInput * upgradeLevels.turnSpeed * Time.fixedDeltaTime, 0);
             carRigidBody.velocity = transform.forward * speed;
             transform.position += carRigidBody.velocity * Time.fixedDeltaTime;
+        }
+    }
+
+    /// <summary>
+    /// Fills or spends the boost tank; a bot boosts as soon as a bar is full.
+    /// </summary>
+    void UpdateBoost()
+    {
+        if (!engineRunning)
+        {
+            return;
+        }
+        if (boosting)
+        {
+            boost = Mathf.Max(0, boost - Time.fixedDeltaTime / 3);
+            boosting = boost > 0;
+        }
+        else
+        {
+            boost = Mathf.Min(1, boost + upgradeLevels.boostPerSecond * Time.fixedDeltaTime);
+            boosting = bot && boost >= 1f / 3;
         }
     }
 

@@ -26,7 +26,11 @@ public class BoostHelper : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-
+        // The bar shows the player's car's boost.
+        if (GameManager.Instance != null && GameManager.Instance.PlayerCar != null)
+        {
+            SetValue(GameManager.Instance.PlayerCar.boost, GameManager.Instance.PlayerCar.boosting);
+        }
     }
 
     public void SetValue(float value, bool boosting)

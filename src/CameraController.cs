@@ -22,6 +22,11 @@ public class CameraController : MonoBehaviour
 
     void LateUpdate()
     {
+        // In a race the camera follows the player's car once the race has seated the player.
+        if (target == null && GameManager.Instance != null && GameManager.Instance.PlayerCar != null)
+        {
+            target = GameManager.Instance.PlayerCar.transform;
+        }
         if (target != null)
         {
             transform.position = target.position + target.rotation * offset;

@@ -233,7 +233,7 @@ public class GameManager : MonoBehaviour
             Cars.Add(cars[i]);
             if (players[i].IsLocal)
             {
-                players[i].IsReadyToRace = true;
+                ReadyAfterIntro(players[i]);
             }
             // The room's bots drive on the master's device.
             if (players[i].IsMultiplayerBot && players[i].IsLocal)
@@ -248,6 +248,26 @@ public class GameManager : MonoBehaviour
         }
         PlayerCar = MyPlayer.Me.Car;
         nMyMulPlayIndex = players.IndexOf(MyPlayer.Me);
+    }
+
+    /// <summary>
+    /// A local player is ready to race once the intro camera has flown over the track, at once
+    /// on a track without one.
+    /// </summary>
+    void ReadyAfterIntro(MyPlayer player)
+    {
+        if (CameraPathController.Instance == null || !CameraPathController.Instance.enabled)
+        {
+            player.IsReadyToRace = true;
+            return;
+        }
+        Action ready = null;
+        ready = () =>
+        {
+            CameraPathController.OnIntroComplete -= ready;
+            player.IsReadyToRace = true;
+        };
+        CameraPathController.OnIntroComplete += ready;
     }
 
     void Update()

@@ -1,11 +1,15 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// The race scene's pieces run through frames: respawn points, the intro camera, the race
-/// listener and the network car markers.
+/// The race scene's pieces run through frames: respawn points, the network car markers and, in
+/// the host's track scene, the intro camera, the cars' tires, sounds and shadows, the race
+/// listener and the boost bar.
 /// </summary>
 public class RaceTests : EngineTest
 {
@@ -49,69 +53,6 @@ public class RaceTests : EngineTest
     }
 
     [Fact]
-    public void IntroCameraFliesItsRunThenRestoresTheViewAndReportsCompletion()
-    {
-        SceneReferences refs = MakeScene();
-        refs.NetworkZone = new GameObject("zone").transform;
-        var spawn = new GameObject("spawn").transform;
-        refs.SpawnPoints.Add(spawn);
-        refs.CameraSplines = new GameObject("runs").transform;
-        var holder = new GameObject("run1").transform;
-        holder.SetParent(refs.CameraSplines);
-        MakeSpline("path", new Vector3(0, 10, 0), new Vector3(0, 10, 30)).transform.SetParent(holder);
-        MakeSpline("lookAt", new Vector3(50, 10, 0), new Vector3(50, 10, 30)).transform.SetParent(holder);
-
-        var cameraObject = new GameObject("camera");
-        cameraObject.tag = "MainCamera";
-        Camera camera = cameraObject.AddComponent<Camera>();
-        int completed = 0;
-        System.Action onComplete = () => completed++;
-        CameraPathController.OnIntroComplete += onComplete;
-        try
-        {
-            CameraPathController intro = cameraObject.AddComponent<CameraPathController>();
-            // Rebuilt from the holders: an overhead view at 120 degrees until the run starts.
-            Assert.Equal(120f, camera.fieldOfView);
-
-            // The first frame waits; from the second the 3 s run goes on. At 1.5 s both splines
-            // are sampled halfway.
-            Frames(4, 0.5f);
-            Assert.Equal(60f, camera.fieldOfView);
-            Near(new Vector3(0, 10, 15), cameraObject.transform.position);
-            Near(Vector3.right, cameraObject.transform.forward);
-            Assert.Equal(0, completed);
-
-            Frames(3, 0.5f);
-            Assert.Equal(1, completed);
-            Assert.False(intro.enabled);
-        }
-        finally
-        {
-            CameraPathController.OnIntroComplete -= onComplete;
-        }
-    }
-
-    [Fact]
-    public void RaceListenerRidesAboveTheCameraTargetLookingDown()
-    {
-        var target = new GameObject("car").transform;
-        target.position = new Vector3(3, 0, 4);
-        var chase = new GameObject("chase camera").AddComponent<CameraController>();
-        chase.offset = new Vector3(0, 5, -10);
-        chase.target = target;
-        var listenerObject = new GameObject("listener");
-        AudioListener listener = listenerObject.AddComponent<AudioListener>();
-        listenerObject.AddComponent<AudioListenerController>();
-
-        Frames(1);
-
-        // The race listener hears in place of the music's own.
-        Assert.False(MusicManager.Instance.GetComponent<AudioListener>().enabled);
-        Near(new Vector3(3, 2, 4), listenerObject.transform.position);
-        Near(Vector3.down, listenerObject.transform.forward);
-    }
-
-    [Fact]
     public void NetworkMarkersShowTheLatestStateAndWhereItIsCarriedTo()
     {
         MultiplayerCar car = new GameObject("remote car").AddComponent<MultiplayerCar>();
@@ -131,77 +72,142 @@ public class RaceTests : EngineTest
         Near(new Vector3(0, 0, 12), markers.extrapolatedPos.position);
     }
 
+    public override void Dispose()
+    {
+        Servers.BackendServer.Stop();
+        base.Dispose();
+    }
+
+    /// <summary>
+    /// Runs frames of the given length, each with a short real sleep for network answers, until
+    /// done; at most 1000.
+    /// </summary>
+    static void FramesUntil(Func<bool> done, float deltaTime = 1f / 60f)
+    {
+        for (int i = 0; i < 1000 && !done(); i++)
+        {
+            Frames(1, deltaTime);
+            Thread.Sleep(1);
+        }
+        Assert.True(done());
+    }
+
+    /// <summary>
+    /// Starts the game from the host's splash and loads the second career track's race, a lap
+    /// long, up to the first frame of its scene.
+    /// </summary>
+    static void LoadCareerRace()
+    {
+        Scenes.Register(new ServerUrls { Backend = Servers.BackendServer.Start(Scenes.Cars, Scenes.Tracks) });
+        TutorialSceneController.IsTutorialCompleted = true;
+        SettingsManager.Instance.Find("sound_volume").SetValue(0.5f);
+        SceneManager.LoadScene(Scenes.Splash);
+        FramesUntil(() => SplashMenuController.Instance != null && SplashMenuController.Instance.playButton.gameObject.activeSelf && !AccountHelper.IsLoggingIn);
+        TrackDef track = LevelManager.Instance.careerCup.tracks[1];
+        track.lapCount = 1;
+        GameManager.GrandPrix(track);
+        FramesUntil(() => GameManager.Instance != null && GameManager.Instance.PlayerCar != null);
+    }
+
+    /// <summary>
+    /// The countdown's clock is the server's, in real time: it is moved on past the start.
+    /// </summary>
+    static void EndCountdown()
+    {
+        MultiplayerHelper.ServerTime += Race.Instance.StartDelay;
+        Frames(1);
+        Assert.Equal(Race.State.STARTED, Race.Instance.RaceState);
+    }
+
+    [Fact]
+    public void ARaceInTheTrackSceneFliesTheIntroThenTurnsTiresRaisesTheEngineNoteAndFillsAndSpendsTheBoostBar()
+    {
+        int completed = 0;
+        Action onComplete = () => completed++;
+        CameraPathController.OnIntroComplete += onComplete;
+        try
+        {
+            LoadCareerRace();
+            ArcadeCarController car = GameManager.Instance.PlayerCar;
+            Camera camera = Camera.main;
+            TireController tire = car.GetComponentInChildren<TireController>();
+            CarSoundController sound = car.GetComponentInChildren<CarSoundController>();
+            BoostHelper bar = UnityEngine.Object.FindObjectOfType<BoostHelper>();
+            Transform listener = UnityEngine.Object.FindObjectOfType<AudioListenerController>().transform;
+
+            // The countdown waits for the intro, which flies the main camera over the grid.
+            Assert.Same(CameraPathController.Instance.gameObject, camera.gameObject);
+            Frames(60);
+            Assert.Equal(Race.State.WAITING, Race.Instance.RaceState);
+            Assert.Equal(0, completed);
+            FramesUntil(() => Race.Instance.RaceState == Race.State.STARTING);
+            Assert.Equal(1, completed);
+            Assert.Equal(60f, camera.fieldOfView);
+            Assert.True(car.IsGrounded());
+            Quaternion wheel = tire.tireModel.localRotation;
+            Frames(2);
+            Assert.True(wheel == tire.tireModel.localRotation);
+            Assert.Equal(1f, sound.engine.source.pitch);
+
+            // Racing, the wheels turn, the engine's note rises with the speed, the shadow is cast
+            // from above the car and the chase camera and the listener follow the car.
+            car.ActivateBot(0);
+            EndCountdown();
+            Frames(30);
+            wheel = tire.tireModel.localRotation;
+            Frames(2);
+            Assert.True(wheel != tire.tireModel.localRotation);
+            Assert.True(sound.engine.source.pitch > 1);
+            Assert.Equal(6f, Vector3.Distance(car.transform.position, car.shadow.projector.position), 3);
+            Assert.Same(car.transform, CameraController.Instance.target);
+            Near(car.transform.position + Vector3.up * 1.2f, listener.position);
+            Near(Vector3.down, listener.forward);
+
+            // The boost bar fills with the car's boost; with a bar full the driver boosts (the
+            // nitro sound plays) and the bar empties.
+            Assert.InRange(bar.bar1.fillAmount, 0.1f, 0.99f);
+            Assert.Equal(car.boost * 3, bar.bar1.fillAmount, 3);
+            sound.effectSource.volume = 0;
+            FramesUntil(() => car.boosting);
+            Assert.Equal(1f, bar.bar1.fillAmount);
+            Assert.False(bar.boostObjects[0].activeSelf);
+            Frames(2);
+            Assert.Equal(0.5f, sound.effectSource.volume);
+            FramesUntil(() => !car.boosting);
+            Assert.Equal(0f, bar.bar1.fillAmount);
+        }
+        finally
+        {
+            CameraPathController.OnIntroComplete -= onComplete;
+        }
+    }
+
+    [Fact]
+    public void ACarDrivenOffTheTrackFindsGravelUnderItsFrontTiresAndPlaysTheOffroadLoop()
+    {
+        LoadCareerRace();
+        FramesUntil(() => Race.Instance.RaceState == Race.State.STARTING);
+        ArcadeCarController car = GameManager.Instance.PlayerCar;
+        CarSoundController sound = car.GetComponentInChildren<CarSoundController>();
+        Assert.Equal(new[] { TrackType.ASPHALT, TrackType.ASPHALT, TrackType.ASPHALT, TrackType.ASPHALT }, car.GetTrackTypes());
+        Assert.Equal(0f, sound.offroadSource.volume);
+
+        // Turned from the grid to the track's edge, the front tires reach the gravel first; off
+        // the road the off-road loop plays at the sound volume.
+        car.transform.rotation = Quaternion.identity;
+        EndCountdown();
+        FramesUntil(() => car.GetTrackParameters().trackTires < 4);
+        Assert.Equal(new[] { TrackType.ASPHALT, TrackType.ASPHALT, TrackType.GRAVEL, TrackType.GRAVEL }, car.GetTrackTypes());
+        Assert.Equal(2, car.GetTrackParameters().trackTires);
+        Assert.Equal(0.5f, sound.offroadSource.volume);
+        Assert.True(sound.offroadSource.isPlaying);
+    }
+
     static T Part<T>(string name, GameObject parent) where T : Component
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform, false);
         return go.AddComponent<T>();
-    }
-
-    [Fact]
-    public void ACarFindsTheGroundAndItsSurfaceUnderEachTireAndItsSoundsFollowTheDrive()
-    {
-        MakeScene();
-        // Asphalt up to z = 0, gravel beyond.
-        var ground = new GameObject("ground");
-        TrackProperties surfaces = ground.AddComponent<TrackProperties>();
-        surfaces.trackData = new List<TrackData> { new TrackData(), new TrackData { offroad = true } };
-        surfaces.triangleTypes = new[] { 0, 0, 1, 1 };
-        RaycastPrecalc.RaycastPrecalculate casts = ground.AddComponent<RaycastPrecalc.RaycastPrecalculate>();
-        casts.vertices = new[] { new Vector3(-50, 0, -100), new Vector3(50, 0, -100), new Vector3(50, 0, 0), new Vector3(-50, 0, 0), new Vector3(50, 0, 100), new Vector3(-50, 0, 100) };
-        casts.triangles = new[] { 0, 2, 1, 0, 3, 2, 3, 4, 2, 3, 5, 4 };
-        // A single-player race, whatever an earlier race set.
-        GameManager.GlobalSettings = new GameManager.RaceSettings();
-        new GameObject("game").AddComponent<GameManager>();
-        SettingsManager.Instance.Find("sound_volume").SetValue(0.5f);
-
-        var carObject = new GameObject("car");
-        carObject.SetActive(false);
-        carObject.transform.position = new Vector3(0, 0, -5);
-        ArcadeCarController car = carObject.AddComponent<ArcadeCarController>();
-        car.storedCar = new StoredCar { prefabName = "car" };
-        car.upgradeLevels = new CarProperties.Values { normalMaxSpeed = 20, boostMaxSpeed = 28, acceleration = 10, turnSpeed = 90 };
-        car.carRigidBody = carObject.AddComponent<Rigidbody>();
-        car.carModel = Part<Transform>("model", carObject);
-        Part<LapCheck>("lap check", carObject);
-        for (int i = 0; i < 4; i++)
-        {
-            TireController tire = Part<TireController>("tire" + i, carObject);
-            tire.transform.localPosition = new Vector3(i % 2 * 2 - 1, 0, i / 2 * 3 - 1.5f);
-            tire.tireModel = Part<Transform>("wheel", tire.gameObject);
-            tire.rigidbody = car.carRigidBody;
-            tire.car = car;
-        }
-        CarSoundController sound = Part<CarSoundController>("sound", carObject);
-        sound.engine = Part<EngineSoundController>("engine", sound.gameObject);
-        sound.engine.source = Part<AudioSource>("engine source", sound.gameObject);
-        sound.driftSource = Part<AudioSource>("drift", sound.gameObject);
-        sound.effectSource = Part<AudioSource>("effects", sound.gameObject);
-        sound.offroadSource = Part<AudioSource>("offroad", sound.gameObject);
-        sound.offroadSource.clip = new AudioClip();
-        sound.sharedSounds = Part<CarSoundsShared>("shared", sound.gameObject);
-        sound.sharedSounds.boost.Add(new AudioClip());
-        carObject.SetActive(true);
-
-        Frames(2);
-        Assert.True(car.IsGrounded());
-        Assert.Equal(new[] { TrackType.ASPHALT, TrackType.ASPHALT, TrackType.ASPHALT, TrackType.ASPHALT }, car.GetTrackTypes());
-        Assert.Equal(0f, sound.offroadSource.volume);
-
-        // Driving on, the front tires reach the gravel first; off the road the off-road loop plays
-        // at the sound volume, and the engine's note rises.
-        car.engineRunning = true;
-        Frames(20, 0.05f);
-        Assert.Equal(new[] { TrackType.ASPHALT, TrackType.ASPHALT, TrackType.GRAVEL, TrackType.GRAVEL }, car.GetTrackTypes());
-        Assert.Equal(2, car.GetTrackParameters().trackTires);
-        Assert.Equal(0.5f, sound.offroadSource.volume);
-        Assert.True(sound.offroadSource.isPlaying);
-        Assert.True(sound.engine.source.pitch > 1);
-
-        car.boosting = true;
-        sound.effectSource.volume = 0;
-        Frames(1);
-        Assert.Equal(0.5f, sound.effectSource.volume);
     }
 
     [Fact]
