@@ -545,7 +545,7 @@ public static class Scenes
     }
 
     /// <summary>
-    /// The track's own parts: the ground the tires find (asphalt around the race line, gravel
+    /// The track's own parts: the ground the tires find (asphalt under the race line, gravel
     /// beyond z = 8), the shared car sounds, the light and ground mesh of the car shadows, the
     /// main camera with its chase camera and intro fly-over, and the race's audio listener.
     /// </summary>
