@@ -130,7 +130,13 @@ public class ArcadeCarController : MonoBehaviour
             }
         }
 
-        if (engineRunning)
+        if (player != null && !player.IsLocal)
+        {
+            // Another device drives this car (a remote player's, or a bot while this device is not
+            // the master); its received states move it. A bot taken over goes on at that speed.
+            speed = velocityMagnitude;
+        }
+        else if (engineRunning)
         {
             float topSpeed = boosting ? GetBoostMaxSpeed() : GetMaxSpeed();
             if (bot)

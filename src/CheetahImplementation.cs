@@ -14,11 +14,16 @@ using UnityEngine;
 /// join (a byte, 1 admitted), 2 a player's metadata as JSON
 /// text {"id", "metadata"} (both ways), 4 the room's metadata as JSON text (both ways), 5 the
 /// race's start time then the server's clock (8 bytes each, ms since 1970), 8 and 9 a player
-/// (8-byte ID) arriving and leaving.
+/// (8-byte ID) arriving and leaving. While the race runs, this device's car and, as master, its
+/// bots post their states on the race's UDP link, each a JSON text {"id", "position",
+/// "rotation", "velocity", "angularVelocity" (arrays of numbers), "steerInput", "boosting",
+/// "drifting", "timeStamp" (the server's clock in seconds)}; a received state moves its player's
+/// car (MultiplayerCar) when another device drives it.
 /// </summary>
 public class CheetahImplementation : MonoBehaviour
 {
     const string RoomLink = "WS_Skidstorm_OutSide";
+    const string UdpLink = "Skidstorm_Udp";
     const short Admitted = 1;
     const short PlayerData = 2;
     const short RoomData = 4;
@@ -26,9 +31,15 @@ public class CheetahImplementation : MonoBehaviour
     const short PlayerJoined = 8;
     const short PlayerLeft = 9;
 
+    /// <summary>
+    /// Seconds between two posts of the cars' states: ten a second.
+    /// </summary>
+    const float StateSendInterval = 0.1f;
+
     public static CheetahImplementation Instance { get; private set; }
 
     readonly Dictionary<int, MyPlayer> players = new Dictionary<int, MyPlayer>();
+    float stateTimer;
 
     void Awake()
     {
@@ -61,6 +72,90 @@ public class CheetahImplementation : MonoBehaviour
     void Update()
     {
         NetHandler.Instance.onUpdate();
+        if (!MultiplayerHelper.IsInRoom || Race.Instance == null || Race.Instance.RaceState != Race.State.STARTED || MyPlayer.Me.Car == null)
+        {
+            return;
+        }
+        stateTimer += Time.deltaTime;
+        if (stateTimer >= StateSendInterval)
+        {
+            stateTimer = 0;
+            SendState(MyPlayer.Me);
+            foreach (MyPlayer player in MyPlayer.Me.IncludePlayersInData)
+            {
+                if (player.Car != null)
+                {
+                    SendState(player);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Posts the player's car's state on the race's UDP link.
+    /// </summary>
+    static void SendState(MyPlayer player)
+    {
+        ArcadeCarController car = player.Car;
+        var state = new JsonObject();
+        state["id"] = player.ID;
+        state["position"] = Numbers(car.transform.position.x, car.transform.position.y, car.transform.position.z);
+        state["rotation"] = Numbers(car.transform.rotation.x, car.transform.rotation.y, car.transform.rotation.z, car.transform.rotation.w);
+        state["velocity"] = Numbers(car.velocity.x, car.velocity.y, car.velocity.z);
+        state["angularVelocity"] = Numbers(car.carRigidBody.angularVelocity.x, car.carRigidBody.angularVelocity.y, car.carRigidBody.angularVelocity.z);
+        state["steerInput"] = car.steeringInput;
+        state["boosting"] = car.IsBoosting();
+        state["drifting"] = car.IsDrifting();
+        state["timeStamp"] = (double)MultiplayerHelper.ServerTime;
+        byte[] text = Encoding.ASCII.GetBytes(state.ToString());
+        NetHandler.Instance.postUdpTask(UdpLink, text, text.Length);
+    }
+
+    static JsonArray Numbers(params float[] values)
+    {
+        var array = new JsonArray();
+        foreach (float value in values)
+        {
+            array.Add(value);
+        }
+        return array;
+    }
+
+    /// <summary>
+    /// The numbers of the state's array under the key.
+    /// </summary>
+    static float[] Numbers(JsonObject state, string key)
+    {
+        return state.GetArray(key).Select(value => Convert.ToSingle(value)).ToArray();
+    }
+
+    /// <summary>
+    /// Hands a state from the race's UDP link to its player's car, when another device drives
+    /// it; the delay is counted on the server's clock.
+    /// </summary>
+    static void ReceiveState(byte[] content)
+    {
+        JsonObject state = Encoding.ASCII.GetString(content).ToJson();
+        MyPlayer player = state == null ? null : GameRoom.CurrentRoom.Players.Find(p => p.ID == state.GetInt("id", 0));
+        if (player == null || player.IsLocal || player.Car == null || player.Car.GetComponent<MultiplayerCar>() == null)
+        {
+            return;
+        }
+        float[] position = Numbers(state, "position");
+        float[] rotation = Numbers(state, "rotation");
+        float[] velocity = Numbers(state, "velocity");
+        float[] angularVelocity = Numbers(state, "angularVelocity");
+        SyncData data = new SyncData();
+        data.position = new Vector3(position[0], position[1], position[2]);
+        data.rotation = new Quaternion(rotation[0], rotation[1], rotation[2], rotation[3]);
+        data.velocity = new Vector3(velocity[0], velocity[1], velocity[2]);
+        data.angularVelocity = new Vector3(angularVelocity[0], angularVelocity[1], angularVelocity[2]);
+        data.velocityMagnitude = data.velocity.magnitude;
+        data.steerInput = state.GetFloat("steerInput", 0f);
+        data.boosting = state.GetBool("boosting", false);
+        data.drifting = state.GetBool("drifting", false);
+        data.timeStamp = state.GetDouble("timeStamp", 0d);
+        player.Car.GetComponent<MultiplayerCar>().Receive(data, Mathf.Max(0f, (float)((double)MultiplayerHelper.ServerTime - data.timeStamp)));
     }
 
     void OnApplicationPause(bool pause)
@@ -225,6 +320,11 @@ public class CheetahImplementation : MonoBehaviour
     /// </summary>
     void OnReceivedData(string link, byte[] content, long time)
     {
+        if (link == UdpLink && GameRoom.CurrentRoom != null)
+        {
+            ReceiveState(content);
+            return;
+        }
         if (link != RoomLink || content.Length < 2 || GameRoom.CurrentRoom == null)
         {
             return;

@@ -231,6 +231,12 @@ public class GameManager : MonoBehaviour
             cars[i].player = players[i];
             players[i].Car = cars[i];
             Cars.Add(cars[i]);
+            // Another device drives a remote player, and the room's bots unless this device is
+            // the master: the car is moved by the states it sends.
+            if (!players[i].IsLocal)
+            {
+                cars[i].gameObject.AddComponent<MultiplayerCar>();
+            }
             if (players[i].IsLocal)
             {
                 players[i].IsReadyToRace = true;

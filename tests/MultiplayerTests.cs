@@ -398,6 +398,59 @@ public class MultiplayerTests : EngineTest
         Assert.Equal(2, MyPlayer.Me.IncludePlayersInData.Count);
     }
 
+    /// <summary>
+    /// In a match the peer's states on the race's UDP link move its car in the game along their
+    /// positions, the bots that the peer hosts keep their grid places until their states come,
+    /// and the game's car's states reach the peer.
+    /// </summary>
+    [Fact]
+    public void CarStatesCrossTheRacesUdpLinkBothWays()
+    {
+        StartGame();
+        var peer = new Peer(backend);
+        using ClientWebSocket socket = StartMatch(peer);
+        string[] address = Servers.RaceServer.UdpAddress.Split(':');
+        using var udp = new System.Net.Sockets.UdpClient(address[0], int.Parse(address[1]));
+        FramesUntil(() => Race.Instance.RaceState == Race.State.STARTED, 0.1f);
+        Transform peerCar = GameRoom.CurrentRoom.Players.Find(player => player.ID == peer.Id).Car.transform;
+        Transform botCar = GameRoom.CurrentRoom.GetMultiplayerBots()[0].Car.transform;
+        Vector3 grid = botCar.position;
+
+        foreach (Vector3 point in SceneReferences.Instance.DefaultSpline.RealPoints.Take(8).Where((point, i) => i % 2 == 1))
+        {
+            FramesUntil(() =>
+            {
+                var state = new JsonObject
+                {
+                    ["id"] = peer.Id, ["position"] = new JsonArray(point.x, point.y, point.z), ["rotation"] = new JsonArray(0, 0, 0, 1),
+                    ["velocity"] = new JsonArray(0, 0, 0), ["angularVelocity"] = new JsonArray(0, 0, 0), ["steerInput"] = 0, ["boosting"] = false,
+                    ["drifting"] = false, ["timeStamp"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000d,
+                };
+                udp.Send(Encoding.ASCII.GetBytes(state.ToJsonString()));
+                return Vector3.Distance(peerCar.position, point) < 0.1f;
+            }, 0.1f);
+        }
+        Assert.Equal(grid, botCar.position);
+
+        // One of the game's car's states that reach the peer is where the car was after a frame.
+        var positions = new System.Collections.Generic.List<Vector3>();
+        Vector3? sent = null;
+        FramesUntil(() =>
+        {
+            positions.Add(GameManager.Instance.PlayerCar.transform.position);
+            System.Net.IPEndPoint from = null;
+            while (udp.Available > 0)
+            {
+                JsonNode state = JsonNode.Parse(udp.Receive(ref from));
+                if ((int)state["id"] == MyPlayer.Me.ID)
+                {
+                    sent = new Vector3((float)state["position"][0], (float)state["position"][1], (float)state["position"][2]);
+                }
+            }
+            return sent.HasValue && positions.Contains(sent.Value);
+        }, 0.1f);
+    }
+
     [Fact]
     public void TheMastersKickOnTheRaceLinkSendsTheJoinerBackWithAMessage()
     {
