@@ -156,7 +156,13 @@ public class ArcadeCarController : MonoBehaviour
         }
         RecordGhost();
 
-        if (engineRunning)
+        if (player != null && !player.IsLocal)
+        {
+            // Another device drives this car (a remote player's, or a bot while this device is not
+            // the master); its received states move it. A bot taken over goes on at that speed.
+            speed = velocityMagnitude;
+        }
+        else if (engineRunning)
         {
             float topSpeed = boosting ? GetBoostMaxSpeed() : GetMaxSpeed();
             if (bot)
@@ -177,7 +183,8 @@ public class ArcadeCarController : MonoBehaviour
     /// </summary>
     void UpdateBoost()
     {
-        if (!engineRunning)
+        // A car driven by another device boosts as its received states say.
+        if (!engineRunning || (player != null && !player.IsLocal))
         {
             return;
         }
