@@ -39,7 +39,7 @@ public static class Scenes
     /// <summary>
     /// The cars the game offers, as CarManager's inspector lists them.
     /// </summary>
-    public static readonly string[] Cars = { CarManager.startingCar, "5.Mustang" };
+    public static readonly string[] Cars = { CarManager.startingCar, "5.Mustang", ActivityUtils.FootBallWorldCup_CarName };
 
     /// <summary>
     /// The career cup's tracks in order; "newGuider" is the guided first race. Each is a scene.
@@ -109,6 +109,7 @@ public static class Scenes
         Manager<VallaNex.Analytics>(persistent).ServerUrl = servers.Backend + "/event";
         Manager<AnalyticsManager>(persistent);
         Manager<AppsFlyerHelper>(persistent);
+        Manager<VersionChangeManger>(persistent).versionChangeInfos = VersionNotices();
         // The social link points at the social server on 127.0.0.1 (at its written port, where no
         // one listens, when the run starts none).
         CyvaVik.SocialClient social = Manager<CyvaVik.SocialClient>(persistent);
@@ -174,11 +175,100 @@ public static class Scenes
         SubMenuStateController overlays = root.AddComponent<SubMenuStateController>();
         overlays.subMenus.Add(new SubMenuContainer { state = SubMenuState.TOAST, subMenu = Menu<ToastController>("Toast", root).gameObject });
         BuildSinglePlayerMenus(root, states);
+        BuildRoomSettings(root, states);
+        BuildLeaderboard(root, states);
+        BuildNotices(root, overlays);
+        BuildCarOffer(root, overlays);
         root.SetActive(true);
         // The share bridges start with the menu, once logged in, so that a link the game was
         // opened with can join its room; they live on across scenes.
         CMPShareUtils.Initialize();
         CMPShareLoginReceive.Initialize();
+    }
+
+    /// <summary>
+    /// The custom race room's settings menu, with its map, laps and seats buttons.
+    /// </summary>
+    static void BuildRoomSettings(GameObject root, MenuStateController states)
+    {
+        RoomCreateController room = Menu<RoomCreateController>("RoomSettings", root);
+        UI("MapButton", room.gameObject).AddComponent<Button>().onClick.AddListener(room.OnMapButton);
+        UI("LapsButton", room.gameObject).AddComponent<Button>().onClick.AddListener(room.OnLapsButton);
+        UI("SeatsButton", room.gameObject).AddComponent<Button>().onClick.AddListener(room.OnSeatsButton);
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CREATE_ROOM, menu = room });
+    }
+
+    /// <summary>
+    /// The friends' leaderboard and its row, whose copies are shown.
+    /// </summary>
+    static void BuildLeaderboard(GameObject root, MenuStateController states)
+    {
+        LeaderboardMenuController board = Menu<LeaderboardMenuController>("Leaderboard", root);
+        GameObject prefabs = UI("LeaderboardPrefabs", root);
+        prefabs.SetActive(false);
+        board.itemPrefab = Part<TopPlayerItem>("TopPlayerItem", prefabs);
+        board.itemPrefab.trophySprite = new Sprite { name = "trophy" };
+        board.itemPrefab.legendarySprite = new Sprite { name = "legendary" };
+        board.itemRoot = UI("Rows", board.gameObject).transform;
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.LEADERBOARDS, menu = board });
+    }
+
+    /// <summary>
+    /// The social notice and version change sub-menus with their buttons, and the version label.
+    /// </summary>
+    static void BuildNotices(GameObject root, SubMenuStateController overlays)
+    {
+        SocialNotice(root, overlays);
+        VersionChangeController version = Menu<VersionChangeController>("VersionChange", root);
+        UI("ConfirmButton", version.gameObject).AddComponent<Button>().onClick.AddListener(version.OnConfirmButton);
+        UI("CloseButton", version.gameObject).AddComponent<Button>().onClick.AddListener(version.OnCloseButton);
+        overlays.subMenus.Add(new SubMenuContainer { state = SubMenuState.VERSION_CHANGE, subMenu = version.gameObject });
+        GameObject label = UI("VersionText", root);
+        label.AddComponent<TMPro.TextMeshProUGUI>();
+        label.AddComponent<VersionText>();
+    }
+
+    /// <summary>
+    /// The social notice sub-menu (a results row's friend request) with its Yes and No buttons.
+    /// </summary>
+    static void SocialNotice(GameObject root, SubMenuStateController overlays)
+    {
+        SocialNoticeController social = Menu<SocialNoticeController>("SocialNotice", root);
+        UI("YesButton", social.gameObject).AddComponent<Button>().onClick.AddListener(social.OnYesButton);
+        UI("NoButton", social.gameObject).AddComponent<Button>().onClick.AddListener(social.OnNoButton);
+        overlays.subMenus.Add(new SubMenuContainer { state = SubMenuState.SOCIAL_NOTICE, subMenu = social.gameObject });
+    }
+
+    /// <summary>
+    /// What this version changed: one notice, a blank picture, shown until the player confirms it.
+    /// </summary>
+    static VersionChangeInfos VersionNotices()
+    {
+        VersionChangeInfos infos = ScriptableObject.CreateInstance<VersionChangeInfos>();
+        infos.changeInfos.Add(new VersionChangeInfo { versionChangeKey = "version_change_" + Application.version, isNotice = true, changeSprite = new Sprite { name = "versionChange" } });
+        return infos;
+    }
+
+    /// <summary>
+    /// The offer of the event's car as its sub-menu: the store item, the garage's car, its skins
+    /// and the buy button.
+    /// </summary>
+    static void BuildCarOffer(GameObject root, SubMenuStateController overlays)
+    {
+        BaseMenuController menu = Menu<BaseMenuController>("CarOffer", root);
+        CarUnlockAE86Controller offer = menu.gameObject.AddComponent<CarUnlockAE86Controller>();
+        Wire(offer, menu.gameObject);
+        offer.inappItem = Part<InappItemHelper>("inappItem", menu.gameObject);
+        offer.carSelector = root.GetComponentInChildren<CarSelectorSwap>(true);
+        for (int i = 0; i < ActivityUtils.FootBallWorldCup_CarSkins.Length; i++)
+        {
+            GameObject item = UI("Skin" + i, menu.gameObject);
+            SkinItemController skin = item.AddComponent<SkinItemController>();
+            Wire(skin, item);
+            Tappable(item);
+            offer.skinItems.Add(skin);
+        }
+        overlays.subMenus.Add(new SubMenuContainer { state = SubMenuState.FOOTBALL_WORLDCUP, subMenu = menu.gameObject });
     }
 
     /// <summary>
@@ -474,8 +564,8 @@ public static class Scenes
     /// <summary>
     /// The race screen: the results (shown when the race ends) with their rows and the career
     /// star header, the online results screen (awake from the start, so that it hears the result
-    /// that may come before the race ends), the report dialog and the pause menu (hidden until
-    /// opened).
+    /// that may come before the race ends), the report dialog, the rows' friend request notice and
+    /// the pause menu (hidden until opened).
     /// </summary>
     static void BuildRaceUI(GameObject track)
     {
@@ -536,6 +626,7 @@ public static class Scenes
         UI("Text", multi.ContinueButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
         raceUI.resultsScreenMulti = multi;
 
+        SocialNotice(ui, ui.AddComponent<SubMenuStateController>());
         GameObject pause = UI("PauseMenu", ui);
         pause.SetActive(false);
         pause.AddComponent<PauseMenu>();

@@ -129,6 +129,8 @@ public class MenuStateController : MonoBehaviour
             // Else the server's gifts and notes not yet seen.
             PopupController.Instance.CheckMessages();
         }
+        // The notice of what this version changed, once a session until the player confirms it.
+        VersionChangeManger.Instance.OnCheckVersionChange();
     }
 
     BaseMenuController GetMenu(MenuState state)

@@ -208,15 +208,10 @@ public class GarageTests : MainMenuTest
     [Fact]
     public void TheAE86ScreenShowsTheCarInItsFirstSkinAndItsPurchaseEndsUnpaid()
     {
-        GameObject screen = new GameObject("AE86", typeof(RectTransform));
-        screen.SetActive(false);
-        CarUnlockAE86Controller ae86 = screen.AddComponent<CarUnlockAE86Controller>();
-        Scenes.Wire(ae86, screen);
-        ae86.carSelector = UnityEngine.Object.FindObjectOfType<CarSelectorSwap>();
-        ae86.inappItem = Scenes.Part<InappItemHelper>("inapp", screen);
         StoredCar car = CarManager.Instance.GetPreviousCar();
         car.SetSkin(1);
-        screen.SetActive(true);
+        SubMenuStateController.Instance.OpenSubMenu(SubMenuState.FOOTBALL_WORLDCUP);
+        CarUnlockAE86Controller ae86 = UnityEngine.Object.FindObjectOfType<CarUnlockAE86Controller>();
         Assert.Equal(0, car.GetSelectedSkinIndex());
         Assert.False(ae86.discountBuy.activeSelf);
 
@@ -236,6 +231,8 @@ public class GarageTests : MainMenuTest
         Assert.Equal(ActivityUtils.Key_ProductId_AE86, bought);
         Assert.False(paid);
         Assert.Equal(0, CarManager.Instance.GetUnlockedCarID());
+        Assert.NotNull(CarManager.Instance.FindCar(ActivityUtils.FootBallWorldCup_CarName));
+        Assert.Empty(CarManager.Instance.GetCarParts(ActivityUtils.FootBallWorldCup_CarName));
     }
 
     [Fact]

@@ -269,14 +269,6 @@ public class LoginTests : EngineTest
     }
 
     /// <summary>
-    /// The version change window (not among the game's files): the player confirms it at once.
-    /// </summary>
-    class ConfirmedMenu : BaseMenuController
-    {
-        public override void Init(Action<bool> callBack, params object[] args) => callBack(true);
-    }
-
-    /// <summary>
     /// A menu window, hidden, with its content that animates in and out.
     /// </summary>
     static T Window<T>(string name) where T : BaseMenuController
@@ -291,19 +283,16 @@ public class LoginTests : EngineTest
     [Fact]
     public void AVersionNoticeOpensOncePerSessionUntilConfirmed()
     {
-        GameObject window = Window<ConfirmedMenu>("VersionChange").gameObject;
-        var subMenus = new GameObject("SubMenus").AddComponent<SubMenuStateController>();
-        subMenus.subMenus.Add(new SubMenuContainer { state = SubMenuState.VERSION_CHANGE, subMenu = window });
-        var infos = ScriptableObject.CreateInstance<VersionChangeInfos>();
-        infos.changeInfos.Add(new VersionChangeInfo { versionChangeKey = "v1" });
-        infos.changeInfos.Add(new VersionChangeInfo { versionChangeKey = "v2", isNotice = true });
-        new GameObject("Versions").AddComponent<VersionChangeManger>().versionChangeInfos = infos;
-
-        Assert.True(VersionChangeManger.Instance.OnCheckVersionChange());
-        Assert.True(window.activeSelf);
+        Splash();
+        SplashMenuController.Instance.playButton.onClick.Invoke();
+        FramesUntil(() => SubMenuStateController.Instance != null);
+        GameObject window = SubMenuStateController.Instance.subMenus.Find(m => m.state == SubMenuState.VERSION_CHANGE).subMenu;
+        FramesUntil(() => window.activeSelf && !SubMenuStateController.Instance.CanOpen(SubMenuState.VERSION_CHANGE));
         Assert.False(VersionChangeManger.Instance.OnCheckVersionChange());
-        Assert.True(SystemSafety.GetValue("v2", false));
-        Assert.Null(infos.GetNoticeVersionChangeInfo());
+
+        window.transform.Find("ConfirmButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        FramesUntil(() => !window.activeSelf);
+        Assert.Null(VersionChangeManger.Instance.versionChangeInfos.GetNoticeVersionChangeInfo());
     }
 
     [Fact]

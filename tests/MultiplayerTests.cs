@@ -342,6 +342,31 @@ public class MultiplayerTests : EngineTest
         Assert.Equal(1, (int)peer.Post("/room/join", new JsonObject { ["version"] = Application.version, ["roomId"] = room, ["password"] = "" })["reason"]);
     }
 
+    [Fact]
+    public void TheRoomSettingsMenuChangesTheServersRoomAsItCloses()
+    {
+        StartGame();
+        var peer = new Peer(backend);
+        OpenJoinCreate();
+        MultiplayerHelper.CreateRoom();
+        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY && MenuStateController.Instance.CanOpen(MenuState.CREATE_ROOM));
+        string room = GameRoom.CurrentRoom.ID;
+        MenuStateController.Instance.OpenMenu(MenuState.CREATE_ROOM);
+        FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.CUSTOMRACE_LOBBY));
+
+        // The next map, a lap more, and the seats past eight back to two.
+        RoomCreateController settings = UnityEngine.Object.FindObjectOfType<RoomCreateController>();
+        foreach (string button in new[] { "MapButton", "LapsButton", "SeatsButton" })
+        {
+            settings.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        }
+        MenuStateController.Instance.PreviousMenu();
+        JsonNode listed = null;
+        FramesUntil(() => (listed = peer.Post("/room/list", new JsonObject { ["version"] = Backend.Instance.MultiplayerVersion })["rooms"].AsArray().First(r => (string)r["id"] == room))["laps"].GetValue<int>() == 4);
+        Assert.Equal(Scenes.Tracks[1], (string)listed["map"]);
+        Assert.Equal(2, (int)listed["maxPlayer"]);
+    }
+
     /// <summary>
     /// The game searches from the matchmaking menu while the peer waits; the match (the peer, the
     /// game and two bots that the peer hosts) loads, and the peer joins its race link.

@@ -173,6 +173,53 @@ public class SocialTests : EngineTest
     }
 
     [Fact]
+    public void AFriendRequestConfirmedInTheSocialNoticeReachesTheOtherPlayer()
+    {
+        StartGame();
+        int otherId = Post(backend, "/login", "other", null, new JsonObject())["player"]["id"].GetValue<int>();
+        using (var other = new Peer(socialPort, otherId))
+        {
+            // As a results row's add button opens it.
+            bool? sent = null;
+            SubMenuStateController.Instance.OpenSubMenu(SubMenuState.SOCIAL_NOTICE, b => sent = b, SocialNoticeType.AddFriend, otherId);
+            GameObject notice = SubMenuStateController.Instance.subMenus.Find(m => m.state == SubMenuState.SOCIAL_NOTICE).subMenu;
+            Assert.True(notice.activeSelf);
+            notice.transform.Find("YesButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(sent);
+            Assert.Equal(MyPlayer.Me.ID, BitConverter.ToInt32(other.Next(SocialFriend.CMD_ADD_FRIEND), 0));
+        }
+    }
+
+    [Fact]
+    public void TheFriendsLeaderboardShowsTheTimeTrialTracksTimesBestFirst()
+    {
+        StartGame();
+        string track = LevelManager.Instance.GetSelectedLevel().SceneName;
+        var friends = new SimpleJson.JsonObject();
+        var names = new List<string>();
+        foreach (double time in new[] { 70.5, 62.25, 80 })
+        {
+            string device = "friend" + time;
+            JsonNode login = Post(backend, "/login", device, null, new JsonObject());
+            Post(backend, "/highscores/post/" + track, device, login["token"].GetValue<string>(), new JsonObject { ["score"] = time, ["filter"] = Scenes.Cars[0] });
+            names.Add(login["player"]["username"].GetValue<string>());
+            friends[device] = device;
+        }
+        bool updated = false;
+        Backend.Instance.UpdateFriends(friends, ok => updated = ok);
+        FramesUntil(() => updated);
+
+        FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.TIME_TRIAL));
+        MenuStateController.Instance.OpenMenu(MenuState.TIME_TRIAL);
+        FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.LEADERBOARDS));
+        UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().OnLeaderboardButton();
+        FramesUntil(() => UnityEngine.Object.FindObjectsOfType<TopPlayerItem>().Length == 3);
+        TopPlayerItem[] rows = UnityEngine.Object.FindObjectOfType<LeaderboardMenuController>().itemRoot.GetComponentsInChildren<TopPlayerItem>();
+        Assert.Equal(new[] { names[1], names[0], names[2] }, rows.Select(r => r.name.text));
+        Assert.Equal(new[] { 62.25f, 70.5f, 80f }.Select(t => t.HumanTime(true, false)), rows.Select(r => r.score.text));
+    }
+
+    [Fact]
     public void TheSignInCalendarComesAtLoginAndPaysEachDayOnce()
     {
         StartGame();
