@@ -15,8 +15,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// The social link and invite links, chat, activities, the store and the game's telemetry, run in
-/// the host's scenes against the server stand-ins.
+/// The social link and invite links, the friends' leaderboard, chat, activities, the store and the
+/// game's telemetry, run in the host's scenes against the server stand-ins.
 /// </summary>
 public class SocialTests : EngineTest
 {
