@@ -60,6 +60,7 @@ public static class Scenes
         {
             EngineHost.Prefabs["Cars_garage/" + car + "_garage"] = () => GarageCar(car);
         }
+        EngineHost.Prefabs["Video/AVProVideo"] = VideoView;
         EngineHost.SceneBuilders[Singleton.mainmenuScene] = BuildMainMenu;
         foreach (string track in Tracks)
         {
@@ -156,12 +157,19 @@ public static class Scenes
         Wire(states, root);
         BaseMenuController main = Menu<BaseMenuController>("MainMenuWindow", root);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MAINMENU, menu = main });
+        // The chest boost counter, with the countdown that it hides when the boosts are full.
+        GameObject bonus = UI("ChestBonus", main.gameObject);
+        ChestBonusController chestBonus = bonus.AddComponent<ChestBonusController>();
+        chestBonus.timeLeft = UI("timeLeft", UI("Countdown", bonus)).AddComponent<TMPro.TextMeshProUGUI>();
+        Wire(chestBonus, bonus);
         // The custom race menus: join or create, and the room's lobby (plain menus in place of
         // their controllers, which are not among the game's files).
         foreach (MenuState state in new[] { MenuState.JOIN_CREATE, MenuState.CUSTOMRACE_LOBBY })
         {
             states.menus.Add(new MenuStateController.MenuContainer { state = state, menu = Menu<BaseMenuController>(state.ToString(), root) });
         }
+        // The chat of the custom race rooms.
+        Manager<ChatController>(root);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MATCHMAKING, menu = Menu<MatchMakingController>("MatchMaking", root) });
         // Fetches the server's notice as the menu scene starts; the notice dialog shows it.
         root.AddComponent<NewsHelper>();
@@ -169,10 +177,17 @@ public static class Scenes
         NoticeMenuController noticeMenu = notice.AddComponent<NoticeMenuController>();
         Wire(noticeMenu, notice);
         noticeMenu.noticeDlg.SetActive(false);
+        noticeMenu.noticeBtnText.gameObject.AddComponent<Button>().onClick.AddListener(noticeMenu.onNoticeClickCallBack);
+        noticeMenu.sureBtnText.gameObject.AddComponent<Button>().onClick.AddListener(noticeMenu.onCloseClickCallBack);
         BuildGarage(root, states);
         BuildOptions(root, states);
         SubMenuStateController overlays = root.AddComponent<SubMenuStateController>();
-        overlays.subMenus.Add(new SubMenuContainer { state = SubMenuState.TOAST, subMenu = Menu<ToastController>("Toast", root).gameObject });
+        ToastController toast = Menu<ToastController>("Toast", root);
+        toast.redColor = Color.red;
+        toast.yellowColor = new Color(1f, 0.92f, 0.016f);
+        toast.greenColor = Color.green;
+        toast.writeColor = Color.white;
+        overlays.subMenus.Add(new SubMenuContainer { state = SubMenuState.TOAST, subMenu = toast.gameObject });
         BuildSinglePlayerMenus(root, states);
         root.SetActive(true);
         // The share bridges start with the menu, once logged in, so that a link the game was
@@ -271,11 +286,13 @@ public static class Scenes
         CarPaintController paint = Menu<CarPaintController>("PaintWindow", root);
         paint.carSelector = selector;
         paint.selectionButton = Part<SelectionButton>("selectionButton", paint.gameObject);
+        paint.selectionButton.gameObject.AddComponent<Button>().onClick.AddListener(paint.OnSelectButton);
         GameObject item = UI("PaintItem", root);
         item.SetActive(false);
         SkinItemController skin = item.AddComponent<SkinItemController>();
         Wire(skin, item);
         Tappable(item);
+        item.GetComponent<Button>().onClick.AddListener(skin.OnClick);
         paint.PaintItemPrefab = item;
 
         CarBuildMenuController build = Menu<CarBuildMenuController>("CarBuildWindow", root);
@@ -299,13 +316,23 @@ public static class Scenes
     static void BuildOptions(GameObject root, MenuStateController states)
     {
         OptionsController options = Menu<OptionsController>("OptionsWindow", root);
+        UnityEngine.Events.UnityAction[] tabClicks = { options.OnGeneralButton, options.OnGraphicsButton, options.OnAudioButton, options.OnAboutButton, options.OnDevelopButton };
         for (int i = 0; i < 5; i++)
         {
             GameObject tab = UI("Tab" + i, options.topBar.gameObject);
             tab.AddComponent<TMPro.TextMeshProUGUI>();
             Tappable(tab);
+            tab.GetComponent<Button>().onClick.AddListener(tabClicks[i]);
         }
-        options.languageSelect = Part<SelectionButtonController>("languageSelect", options.gameObject);
+        // A button for each of the game's languages, by its code.
+        GameObject languages = UI("languageSelect", options.gameObject);
+        languages.SetActive(false);
+        options.languageSelect = languages.AddComponent<SelectionButtonController>();
+        foreach (string code in new[] { "en", "de", "fr", "es", "it", "pt", "ru", "ja", "ko", "zh" })
+        {
+            options.languageSelect.choices.Add(new SelectionButtonController.Choice { value = code, button = UI(code, languages).AddComponent<Button>() });
+        }
+        languages.SetActive(true);
         options.languageSelect.settingsKey = "language";
         options.soundSlider = Part<SliderSelectionController>("soundSlider", options.gameObject);
         options.soundSlider.settingsKey = "sound_volume";
@@ -341,6 +368,18 @@ public static class Scenes
             MeshRenderer tire = Drawn("Tire" + i, go);
             car.tireControllers.Add(new GarageCar.Tire { tire = tire, rim = Drawn("Rim", tire.gameObject) });
         }
+        return go;
+    }
+
+    /// <summary>
+    /// The video view, the prefab under Resources/Video: the media player and its controller.
+    /// </summary>
+    static GameObject VideoView()
+    {
+        var go = new GameObject("AVProVideo", typeof(RectTransform));
+        VideoController video = go.AddComponent<VideoController>();
+        video.mediaPlayer = go.AddComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
+        video.rectTrans = (RectTransform)go.transform;
         return go;
     }
 
@@ -487,6 +526,8 @@ public static class Scenes
         reportObject.SetActive(false);
         raceUI.report = reportObject.AddComponent<Report>();
         Wire(raceUI.report, reportObject);
+        raceUI.report.ok.gameObject.AddComponent<Button>().onClick.AddListener(raceUI.report.OnReport);
+        raceUI.report.cancel.gameObject.AddComponent<Button>().onClick.AddListener(raceUI.report.OnCancel);
         raceUI.report.togList = new List<ReportToggle>();
         for (int i = 0; i < 3; i++)
         {
@@ -505,6 +546,7 @@ public static class Scenes
         Wire(results, resultsObject);
         UI("Text", results.ContinueButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
         results.ContinueButton.onClick.AddListener(raceUI.OnContinueButton);
+        results.reportEntry.AddComponent<Button>().onClick.AddListener(results.ShowReportBtn);
         StarHeaderController header = results.starHeader.AddComponent<StarHeaderController>();
         Wire(header, results.starHeader);
         for (int i = 0; i < 3; i++)
@@ -525,7 +567,9 @@ public static class Scenes
         ResultsScreenMulti multi = multiObject.AddComponent<ResultsScreenMulti>();
         GameObject row = UI("ResultsItemMulti", ui);
         row.SetActive(false);
-        Wire(row.AddComponent<ResultsItem>(), row);
+        ResultsItem rowItem = row.AddComponent<ResultsItem>();
+        Wire(rowItem, row);
+        rowItem.report.onClick.AddListener(rowItem.OnReport);
         multi.ResultsItemPrefab = row;
         multi.itemAnimationRoot = UI("Rows", multiObject).transform;
         multi.itemAnimationRoot.gameObject.AddComponent<VerticalLayoutGroup>();
@@ -534,6 +578,7 @@ public static class Scenes
         multi.placementController.trophies.Add(UI("Trophy", multi.placementController.gameObject).transform);
         Wire(multi, multiObject);
         UI("Text", multi.ContinueButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        multi.reportEntry.AddComponent<Button>().onClick.AddListener(multi.ShowReportBtn);
         raceUI.resultsScreenMulti = multi;
 
         GameObject pause = UI("PauseMenu", ui);
@@ -544,7 +589,9 @@ public static class Scenes
     static GameObject ResultsRow(string name, GameObject parent)
     {
         GameObject row = UI(name, parent);
-        Wire(row.AddComponent<ResultsItem>(), row);
+        ResultsItem item = row.AddComponent<ResultsItem>();
+        Wire(item, row);
+        item.report.onClick.AddListener(item.OnReport);
         return row;
     }
 

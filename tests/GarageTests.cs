@@ -151,10 +151,10 @@ public class GarageTests : MainMenuTest
         Assert.Single(paint.rareRoot.GetComponentsInChildren<SkinItemController>());
         Material body = paint.carSelector.GetGarageCarById(0).carMesh.GetComponent<MeshRenderer>().material;
 
-        items[1].OnClick();
+        items[1].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.Equal(new Color(0f, 0f, 1f, 1f), body.color);
         Assert.True(paint.selectionButton.buyRoot.activeSelf);
-        paint.OnSelectButton();
+        paint.selectionButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.True(PopupController.Instance.paintRoot.activeSelf);
         Assert.Equal("600", PopupController.Instance.YesButton.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
         PopupController.Instance.YesButton.onClick.Invoke();

@@ -261,10 +261,10 @@ public class LoginTests : EngineTest
         FramesUntil(() => notice.noticeDlg.activeSelf);
         Assert.Equal("Double coins today", notice.contentText.text);
 
-        notice.onCloseClickCallBack();
+        notice.sureBtnText.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Frames(3);
         Assert.False(notice.noticeDlg.activeSelf);
-        notice.onNoticeClickCallBack();
+        notice.noticeBtnText.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.True(notice.noticeDlg.activeSelf);
     }
 

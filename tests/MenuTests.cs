@@ -203,7 +203,6 @@ public class MainMenuTests : MainMenuTest
     public void AToastShowsItsTextInItsColourAndClosesItselfAfterASecondAndAHalf()
     {
         ToastController toast = SubMenuStateController.Instance.subMenus[0].subMenu.GetComponent<ToastController>();
-        toast.redColor = Color.red;
         bool? closed = null;
         SubMenuStateController.Instance.OpenSubMenu(SubMenuState.TOAST, ok => closed = ok, ToastColor.Red, "NOT_READY");
         Assert.True(toast.gameObject.activeSelf);
@@ -225,7 +224,7 @@ public class MainMenuTests : MainMenuTest
     {
         OptionsController options = Open<OptionsController>(MenuState.OPTIONS);
         Assert.True(options.generalRoot.activeSelf);
-        options.OnAudioButton();
+        options.topBar.GetChild(2).GetComponent<Button>().onClick.Invoke();
         Assert.True(options.audioRoot.activeSelf);
         Assert.False(options.generalRoot.activeSelf);
         Assert.Equal(new Color(1, 1, 1), options.topBar.GetChild(2).GetComponent<TextMeshProUGUI>().color);
@@ -242,6 +241,21 @@ public class MainMenuTests : MainMenuTest
     }
 
     [Fact]
+    public void TheLanguageChosenIsKeptWhenTheOptionsReopen()
+    {
+        OptionsController options = Open<OptionsController>(MenuState.OPTIONS);
+        Assert.Equal("en", SettingsManager.GetString("language"));
+        Button german = options.languageSelect.choices.Single(c => c.value == "de").button;
+        german.onClick.Invoke();
+        Assert.Equal("German", I2.Loc.LocalizationManager.CurrentLanguage);
+
+        Back();
+        Open<OptionsController>(MenuState.OPTIONS);
+        Assert.Equal("de", SettingsManager.GetString("language"));
+        Assert.False(german.interactable);
+    }
+
+    [Fact]
     public void TheLevelUpPanelShowsThePlayersLevelFromTheServer()
     {
         LevelUpManager panel = Scenes.Part<LevelUpManager>("LevelUp", new GameObject("Rewards", typeof(RectTransform)));
@@ -251,13 +265,7 @@ public class MainMenuTests : MainMenuTest
     [Fact]
     public void TheChestBonusShowsTheServersBoostsAndNoCountdownWhenFull()
     {
-        GameObject hud = new GameObject("ChestBonus", typeof(RectTransform));
-        hud.SetActive(false);
-        ChestBonusController bonus = hud.AddComponent<ChestBonusController>();
-        Scenes.Wire(bonus, hud);
-        bonus.timeLeft.transform.SetParent(new GameObject("Countdown", typeof(RectTransform)).transform);
-        bonus.timeLeft.transform.parent.SetParent(hud.transform);
-        hud.SetActive(true);
+        ChestBonusController bonus = Object.FindObjectOfType<ChestBonusController>();
         Frames(1);
         Assert.Equal("3/3", bonus.boostCount.text);
         Assert.False(bonus.timeLeft.transform.parent.gameObject.activeSelf);

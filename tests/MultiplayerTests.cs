@@ -434,17 +434,30 @@ public class MultiplayerTests : EngineTest
     }
 
     [Fact]
-    public void AReportFromTheResultsCountsTowardsTheReportedPlayersBan()
+    public void AReportSentFromTheResultsButtonsReachesTheServer()
     {
         StartGame();
-        var reported = new Peer(backend);
-        var complaint = new JsonObject { ["content"] = new JsonObject { ["players"] = new JsonArray(new JsonObject { ["id"] = reported.Id }) } };
-        new Peer(backend).Post("/complaints", complaint);
-        new Peer(backend).Post("/complaints", (JsonObject)complaint.DeepClone());
-        Assert.Equal("ok", (string)reported.Post("/friend/userInfo", null)["status"]);
+        var peer = new Peer(backend);
+        using ClientWebSocket socket = StartMatch(peer);
+        FramesUntil(() => Race.Instance.RaceState == Race.State.STARTED, 0.1f);
+        Race.Instance.LapTime(GameManager.Instance.PlayerCar, 40f, GameManager.Instance.Settings.LapCount);
+        ResultsScreenMulti results = UI.Instance.resultsScreenMulti;
+        ResultsItem row = null;
+        FramesUntil(() => results.reportEntry.activeSelf && (row = results.itemAnimationRoot.GetComponentsInChildren<ResultsItem>().FirstOrDefault(r => r.UserID == peer.Id)) != null, 0.1f);
+        Frames(1);
 
-        RankSystem.Instance.AddComplaint(reported.Id, Scenes.Cars[1], new System.Collections.Generic.List<int> { 1 });
-        FramesUntil(() => (string)reported.Post("/friend/userInfo", null)["message"] == "You are banned");
+        // The report entry shows the rows' report buttons; the peer's opens the dialog on it.
+        results.reportEntry.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(row.reportRoot.activeSelf);
+        row.report.onClick.Invoke();
+        Report report = UI.Instance.report;
+        Assert.True(report.gameObject.activeSelf);
+        Assert.Equal(peer.Id, report.playerID);
+        report.togList[1].toggle.isOn = true;
+        report.ok.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.False(report.gameObject.activeSelf);
+        Assert.False(row.report.interactable);
+        FramesUntil(() => Servers.BackendServer.ReportersOf(peer.Id).Contains(MyPlayer.Me.ID));
     }
 
     [Fact]

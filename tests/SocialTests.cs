@@ -284,7 +284,7 @@ public class SocialTests : EngineTest
     {
         // No chat server yet: the channel's link fails and is not left waiting.
         StartGame();
-        ChatController chat = new GameObject("Chat").AddComponent<ChatController>();
+        ChatController chat = ChatController.Instance;
         chat.ConnectIfNeeded("1000");
         FramesUntil(() => !chat.IsConnectingToChannel("1000"));
         Assert.False(chat.CanChatInChannel("1000"));

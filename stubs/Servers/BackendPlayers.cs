@@ -370,6 +370,17 @@ namespace Servers
         }
 
         /// <summary>
+        /// The players who have reported the player (for a test to see that a report came in).
+        /// </summary>
+        public static int[] ReportersOf(int player)
+        {
+            lock (gate)
+            {
+                return accounts.TryGetValue(player, out Account target) ? target.Reporters.ToArray() : new int[0];
+            }
+        }
+
+        /// <summary>
         /// Each reported player gains the reporter; enough distinct reporters ban a player.
         /// </summary>
         static object Complain(Call call)

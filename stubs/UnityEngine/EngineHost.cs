@@ -480,6 +480,16 @@ namespace UnityEngine
                     return value;
                 case Object o:
                     return map.TryGetValue(o, out Object mapped) ? mapped : o;
+                case Events.UnityEvent unityEvent:
+                    // The engine points a copied listener on an object of the copied hierarchy at
+                    // that object's copy.
+                    var eventCopy = (Events.UnityEvent)Activator.CreateInstance(value.GetType());
+                    foreach (Events.UnityAction call in unityEvent.listeners)
+                    {
+                        eventCopy.listeners.Add(call.Target is Object target && map.TryGetValue(target, out Object targetCopy)
+                            ? (Events.UnityAction)Delegate.CreateDelegate(typeof(Events.UnityAction), targetCopy, call.Method) : call);
+                    }
+                    return eventCopy;
                 case Array array:
                     var arrayCopy = (Array)array.Clone();
                     for (int i = 0; i < arrayCopy.Length; i++)
