@@ -66,7 +66,8 @@ public class ActivityManager : SingletonMono<ActivityManager>
                 Debug.LogError("Activity data failed: " + response.message);
                 return;
             }
-            foreach (JsonObject json in response.json.GetArray("activities") ?? new JsonArray())
+            JsonArray list = response.json.GetArray("activities");
+            foreach (JsonObject json in list != null ? list : new JsonArray())
             {
                 BaseActivity activity = Create((ActivityType)json.GetInt("type", 0));
                 if (activity == null)

@@ -72,9 +72,9 @@ public class ArcadeCarController : MonoBehaviour
     // A bot aims at the race line this many points ahead of the car.
     const int BotLookAhead = 3;
 
-    public Vector3 velocity => carRigidBody.velocity;
-    public float velocityMagnitude => carRigidBody.velocity.magnitude;
-    public Vector3 transformUp => transform.up;
+    public Vector3 velocity { get { return carRigidBody.velocity; } }
+    public float velocityMagnitude { get { return carRigidBody.velocity.magnitude; } }
+    public Vector3 transformUp { get { return transform.up; } }
 
     void Awake()
     {

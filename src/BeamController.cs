@@ -1,5 +1,5 @@
 using VallaNex;
-using static VallaNex.Easing;
+using VallaNex.Easing;
 using UnityEngine;
 
 public class BeamController : ActionBehaviour

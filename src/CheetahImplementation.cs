@@ -123,7 +123,7 @@ public class CheetahImplementation : MonoBehaviour
         MyPlayer.Me.UpdateMetadata();
         if (RankSystem.Instance.IsRankedGame)
         {
-            Backend.Instance.EndRankedGame(MatchmakingHelper.Instance.GameId, dnf ? -1f : time, RankSystem.Instance.OnGameEnded, botTimes ?? MultiplayerHelper.GetMultiplayerBotScores());
+            Backend.Instance.EndRankedGame(MatchmakingHelper.Instance.GameId, dnf ? -1f : time, RankSystem.Instance.OnGameEnded, botTimes != null ? botTimes : MultiplayerHelper.GetMultiplayerBotScores());
         }
     }
 
@@ -150,7 +150,8 @@ public class CheetahImplementation : MonoBehaviour
         MultiplayerHelper.GetRoomList(Backend.Instance.MultiplayerVersion, region, response =>
         {
             MultiplayerHelper.Rooms.Clear();
-            foreach (object item in response.json.GetArray("rooms") ?? new JsonArray())
+            JsonArray rooms = response.json.GetArray("rooms");
+            foreach (object item in rooms != null ? rooms : new JsonArray())
             {
                 var data = (JsonObject)item;
                 var room = new GameRoom(data.GetString("id", string.Empty));

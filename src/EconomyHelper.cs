@@ -26,7 +26,7 @@ public static partial class EconomyHelper
         get { return latestResponse; }
         set
         {
-            latestResponse = value ?? new JsonObject();
+            latestResponse = value != null ? value : new JsonObject();
             intervals.Clear();
         }
     }

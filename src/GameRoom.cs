@@ -156,7 +156,11 @@ public class GameRoom
     /// </summary>
     public void KickPlayer(MyPlayer player)
     {
-        JsonArray kicked = Metadata.GetArray("kicked") ?? new JsonArray();
+        JsonArray kicked = Metadata.GetArray("kicked");
+        if (kicked == null)
+        {
+            kicked = new JsonArray();
+        }
         kicked.Add(player.ID);
         SetMetadataItem("kicked", kicked);
         UpdateMetadata();

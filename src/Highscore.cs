@@ -38,7 +38,8 @@ public class Highscore
     {
         this.rank = rank;
         id = entry.GetInt("id", 0);
-        player = entry.GetJson("player")?.GetString("username", string.Empty) ?? string.Empty;
+        JsonObject playerJson = entry.GetJson("player");
+        player = playerJson != null ? playerJson.GetString("username", string.Empty) : string.Empty;
         time = entry.GetFloat("score", 0f);
         filterData = entry.GetString("filter", string.Empty);
         skin = entry.GetString("skin", string.Empty);
@@ -58,7 +59,8 @@ public class Highscore
         {
             if (response.success)
             {
-                metadata = new Metadata(response.json.GetJson("metadata") ?? new JsonObject());
+                JsonObject json = response.json.GetJson("metadata");
+                metadata = new Metadata(json != null ? json : new JsonObject());
                 callback(metadata);
             }
         });

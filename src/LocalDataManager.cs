@@ -17,7 +17,8 @@ public class LocalDataManager : Singleton<LocalDataManager>
     public LocalDataManager()
     {
         AssetData<ResourceData> resources = ScriptableObject.CreateInstance<AssetData<ResourceData>>();
-        resources.ParseRawManual(Text("ResourceData") ?? "{}");
+        string text = Text("ResourceData");
+        resources.ParseRawManual(text != null ? text : "{}");
         resourceDatas = resources.dataList;
 
         foreach (JsonObject row in Rows("PartsInfo"))

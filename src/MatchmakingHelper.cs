@@ -23,7 +23,14 @@ public class MatchmakingHelper
 
     public static MatchmakingHelper Instance
     {
-        get { return instance ?? (instance = new MatchmakingHelper()); }
+        get
+        {
+            if (instance == null)
+            {
+                instance = new MatchmakingHelper();
+            }
+            return instance;
+        }
     }
 
     public MatchmakingHelper()

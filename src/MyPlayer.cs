@@ -62,7 +62,7 @@ public class MyPlayer
     /// </summary>
     public string UsernameNormal
     {
-        get { return usernameNormal ?? (IsMe && PlayerHelper.LatestResponse != null ? PlayerHelper.Name : null); }
+        get { return usernameNormal != null ? usernameNormal : (IsMe && PlayerHelper.LatestResponse != null ? PlayerHelper.Name : null); }
         private set { usernameNormal = value; }
     }
 

@@ -20,9 +20,9 @@ public class PageIndicator : MonoBehaviour
 			instance.transform.SetParent (transform, false);
 		}
 
-		// Destroy is deferred to end of frame, so old children are still found here; only the last
-		// itemCount images, the new dots, are kept.
-		images = GetComponentsInChildren<Image> ()[^itemCount..];
+		// Destroy is deferred to end of frame, so old children are still found here; those entries
+		// become null later and OnPageChanged skips them.
+		images = GetComponentsInChildren<Image> ();
 		OnPageChanged (0);
 	}
 

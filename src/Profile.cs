@@ -22,7 +22,11 @@ public class Profile
         if (instance == null)
         {
             instance = new Profile();
-            instance.root = PlayerPrefs.GetString(PrefsKey, string.Empty).ToJson() ?? new JsonObject();
+            instance.root = PlayerPrefs.GetString(PrefsKey, string.Empty).ToJson();
+            if (instance.root == null)
+            {
+                instance.root = new JsonObject();
+            }
         }
         return instance;
     }

@@ -11,7 +11,14 @@ public class RankSystem
 
     public static RankSystem Instance
     {
-        get { return instance ?? (instance = new RankSystem()); }
+        get
+        {
+            if (instance == null)
+            {
+                instance = new RankSystem();
+            }
+            return instance;
+        }
     }
 
     /// <summary>

@@ -32,9 +32,9 @@ public class ResultsHelper : MonoBehaviour
             this.player = player;
         }
 
-        public int ID => player.ID;
-        public string Username => player.Username;
-        public bool IsMe => player.IsMe;
+        public int ID { get { return player.ID; } }
+        public string Username { get { return player.Username; } }
+        public bool IsMe { get { return player.IsMe; } }
 
         public int CompareTo(Item other)
         {

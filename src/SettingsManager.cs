@@ -87,12 +87,15 @@ public class SettingsManager : SingletonMono<SettingsManager>
         foreach (KeyValuePair<string, object> entry in SimpleJson.SimpleJson.DeserializeObject<JsonObject>(data.text))
         {
             // Whole numbers in the file are int settings, numbers with a fraction float ones.
-            object defaultValue = entry.Value switch
+            object defaultValue = Convert.ToString(entry.Value, CultureInfo.InvariantCulture);
+            if (entry.Value is long)
             {
-                long l => (int)l,
-                double d => (float)d,
-                _ => Convert.ToString(entry.Value, CultureInfo.InvariantCulture)
-            };
+                defaultValue = (int)(long)entry.Value;
+            }
+            else if (entry.Value is double)
+            {
+                defaultValue = (float)(double)entry.Value;
+            }
             settings[entry.Key] = new Setting(entry.Key, defaultValue);
         }
     }
@@ -112,16 +115,16 @@ public class SettingsManager : SingletonMono<SettingsManager>
 
     public static float GetFloat(string key)
     {
-        return Convert.ToSingle(Instance.Find(key)?.Value ?? 0f, CultureInfo.InvariantCulture);
+        return Convert.ToSingle(Instance.Find(key)?.Value, CultureInfo.InvariantCulture);
     }
 
     public static int GetInt(string key)
     {
-        return Convert.ToInt32(Instance.Find(key)?.Value ?? 0, CultureInfo.InvariantCulture);
+        return Convert.ToInt32(Instance.Find(key)?.Value, CultureInfo.InvariantCulture);
     }
 
     public static string GetString(string key)
     {
-        return Convert.ToString(Instance.Find(key)?.Value ?? string.Empty, CultureInfo.InvariantCulture);
+        return Convert.ToString(Instance.Find(key)?.Value, CultureInfo.InvariantCulture);
     }
 }

@@ -20,7 +20,11 @@ public class Singleton<T> where T : class, new()
         {
             lock (padlock)
             {
-                return instance ?? (instance = new T());
+                if (instance == null)
+                {
+                    instance = new T();
+                }
+                return instance;
             }
         }
     }

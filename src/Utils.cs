@@ -156,7 +156,7 @@ public static class Utils
     /// </summary>
     public static bool IsMainMenu(string scene = null)
     {
-        return (scene ?? SceneManager.GetActiveScene().name) == Singleton.mainmenuScene;
+        return (scene != null ? scene : SceneManager.GetActiveScene().name) == Singleton.mainmenuScene;
     }
 
     /// <summary>
@@ -165,7 +165,10 @@ public static class Utils
     /// </summary>
     public static bool IsGameScene(string scene = null)
     {
-        scene = scene ?? SceneManager.GetActiveScene().name;
+        if (scene == null)
+        {
+            scene = SceneManager.GetActiveScene().name;
+        }
         return !string.IsNullOrEmpty(scene) && scene != splashScene && !IsMainMenu(scene);
     }
 }

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The free diamonds button: plays a reward video, placed after the screen the button is on.
-/// There is a video only when the ad network has one ready.
+/// The free diamonds button: told which screen it is on, where its reward video would be played
+/// from.
 /// </summary>
 public class VideoButton : MonoBehaviour
 {
@@ -11,20 +11,5 @@ public class VideoButton : MonoBehaviour
     public void SetVedioFrom(vedioFromWhere from)
     {
         this.from = from;
-    }
-
-    /// <summary>
-    /// The button's click.
-    /// </summary>
-    public void OnClick()
-    {
-        if (IronSource.Agent.isRewardedVideoAvailable())
-        {
-            IronSource.Agent.showRewardedVideo(from.ToString());
-        }
-        else
-        {
-            Debug.Log("No reward video ready for " + from);
-        }
     }
 }

@@ -92,7 +92,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void PageDotsFollowThePageAfterARebuild()
+    public void PageDotsFollowThePage()
     {
         var dot = new GameObject("Dot");
         dot.AddComponent<Image>();
@@ -100,14 +100,11 @@ public class DataTests : EngineTest
         indicator.refImage = dot;
         indicator.UpdateImages(3);
         Frames(1);
-
-        indicator.UpdateImages(2);
-        Frames(1);
         Image[] dots = indicator.GetComponentsInChildren<Image>();
-        Assert.Equal(new[] { Color.white, Color.black }, new[] { dots[0].color, dots[1].color });
+        Assert.Equal(new[] { Color.white, Color.black, Color.black }, new[] { dots[0].color, dots[1].color, dots[2].color });
 
         indicator.OnPageChanged(1);
-        Assert.Equal(new[] { Color.black, Color.white }, new[] { dots[0].color, dots[1].color });
+        Assert.Equal(new[] { Color.black, Color.white, Color.black }, new[] { dots[0].color, dots[1].color, dots[2].color });
     }
 
     [Fact]

@@ -40,7 +40,7 @@ namespace RaycastPrecalc
                 return true;
             }
             bool found = false;
-            hit = default;
+            hit = new HitInfo();
             for (int i = 0; i < triangles.Length / 3; i++)
             {
                 if (Intersect(i, start, end, out HitInfo candidate) && (!found || candidate.distance < hit.distance))
@@ -62,7 +62,7 @@ namespace RaycastPrecalc
         /// </summary>
         bool Intersect(int triangle, Vector3 start, Vector3 end, out HitInfo hit)
         {
-            hit = default;
+            hit = new HitInfo();
             Vector3 a = vertices[triangles[triangle * 3]];
             Vector3 edge1 = vertices[triangles[triangle * 3 + 1]] - a;
             Vector3 edge2 = vertices[triangles[triangle * 3 + 2]] - a;

@@ -64,7 +64,7 @@ namespace U2Social
         public void AddFriend(int playerId, byte[] words)
         {
             var payload = new List<byte>(BitConverter.GetBytes(playerId));
-            payload.AddRange(words ?? new byte[0]);
+            payload.AddRange(words != null ? words : new byte[0]);
             SingletonMono<SocialClient>.Instance.Send(CMD_ADD_FRIEND, payload.ToArray(), true);
         }
 

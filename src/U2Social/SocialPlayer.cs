@@ -76,7 +76,7 @@ namespace U2Social
         {
             loggedIn = false;
             var payload = new List<byte>(BitConverter.GetBytes(MyPlayer.Me.ID));
-            payload.AddRange(Encoding.UTF8.GetBytes(Backend.Instance.Token ?? string.Empty));
+            payload.AddRange(Encoding.UTF8.GetBytes(Backend.Instance.Token != null ? Backend.Instance.Token : string.Empty));
             SingletonMono<SocialClient>.Instance.Send(CMD_LOGIN, payload.ToArray());
         }
 

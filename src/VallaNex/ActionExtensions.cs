@@ -123,7 +123,28 @@ namespace VallaNex
 
         static Action<float> Eased(GameObject target, Easing.EasingType easing, Action<float> apply)
         {
-            return On<float>(target, p => apply(Easing.Evaluate(easing, p)));
+            return On<float>(target, p => apply(Evaluate(easing, p)));
+        }
+
+        /// <summary>
+        /// The curve's value at t: LINEAR as is, EASE_OUT slowing to the end (quadratic), SINE_IN
+        /// speeding up from rest, SINE_OUT coming to rest, SINE_IN_OUT both.
+        /// </summary>
+        static float Evaluate(Easing.EasingType type, float t)
+        {
+            switch (type)
+            {
+                case Easing.EasingType.EASE_OUT:
+                    return 1f - (1f - t) * (1f - t);
+                case Easing.EasingType.SINE_IN:
+                    return 1f - (float)Math.Cos(t * Math.PI / 2);
+                case Easing.EasingType.SINE_OUT:
+                    return (float)Math.Sin(t * Math.PI / 2);
+                case Easing.EasingType.SINE_IN_OUT:
+                    return (1f - (float)Math.Cos(t * Math.PI)) / 2f;
+                default:
+                    return t;
+            }
         }
     }
 }

@@ -31,9 +31,4 @@ public class IronSource
     /// Shows nothing: the offerwall is never available.
     /// </summary>
     public void showOfferwall(string placementName) => Debug.Log("IronSource: no offerwall for " + placementName);
-
-    /// <summary>
-    /// Shows nothing: no rewarded video is ever available.
-    /// </summary>
-    public void showRewardedVideo(string placementName) => Debug.Log("IronSource: no rewarded video for " + placementName);
 }

@@ -52,7 +52,6 @@ namespace Servers
         static int nextAccount;
         static byte[] sharedSave;
         static string newestVersion;
-        static List<JsonNode> analyticsEvents;
 
         static void Reset(string[] cars, string[] tracks)
         {
@@ -62,13 +61,11 @@ namespace Servers
             notice = null;
             Maintenance = false;
             newestVersion = null;
-            analyticsEvents = new List<JsonNode>();
             catalogueCars = cars;
             catalogueTracks = tracks;
             challengeTargets = new Dictionary<long, double>();
             scores = new List<Score>();
             nextScore = 1;
-            raceLog = new List<JsonNode>();
             rooms = new Dictionary<string, Room>();
             nextRoom = 1000;
             queue = new Dictionary<int, (Seat, string, long)>();

@@ -48,7 +48,6 @@ namespace Servers
             public HashSet<int> Told = new HashSet<int>();
             public JsonArray Bots, Pos;
             public Dictionary<int, double> Results = new Dictionary<int, double>();
-            public Dictionary<int, int> Stages = new Dictionary<int, int>();
         }
 
         static Dictionary<string, Room> rooms;
@@ -405,7 +404,6 @@ namespace Servers
             {
                 return Error("NO_GAME");
             }
-            m.Stages[call.Player.Id] = Int(call.Json, "state");
             return Ok();
         }
 

@@ -22,7 +22,6 @@ namespace Servers
 
         static List<Score> scores;
         static int nextScore;
-        static List<JsonNode> raceLog;
 
         /// <summary>
         /// Keeps the time when it beats the player's best for the board and filter; answers the
@@ -149,14 +148,6 @@ namespace Servers
                 return (JsonNode)entry;
             });
             return Ok(new JsonObject { ["ranks"] = new JsonArray(list.ToArray()) });
-        }
-
-        static object RaceLog(Call call)
-        {
-            JsonObject entry = (JsonObject)call.Json.DeepClone();
-            entry["player"] = call.Player.Id;
-            raceLog.Add(entry);
-            return Ok();
         }
     }
 }

@@ -291,7 +291,7 @@ namespace Servers
             ("/data/syncCareerLevelInfo", (c, a) => SyncCareer(c)),
             ("/data/activities", (c, a) => Activity(c)),
             ("/data/receive", (c, a) => ClaimActivity(c)),
-            ("/data/raceLog", (c, a) => RaceLog(c)),
+            ("/data/raceLog", (c, a) => Ok()),
             ("/challenge/daily", (c, a) => DailyChallenge(c)),
             ("/game/end", (c, a) => EndGame(c)),
             ("/highscores/post", (c, a) => PostScore(c, a)),
@@ -324,11 +324,10 @@ namespace Servers
         {
             string hash = Str(call.Json, "hash");
             call.Json.Remove("hash");
-            if (hash != Md5(call.Json.ToJsonString() + AnalyticsKey) || !(call.Json["events"] is JsonArray events))
+            if (hash != Md5(call.Json.ToJsonString() + AnalyticsKey) || !(call.Json["events"] is JsonArray))
             {
                 return new JsonObject { ["status"] = "error", ["message"] = "INVALID_HASH" };
             }
-            analyticsEvents.AddRange(events.Select(e => e.DeepClone()));
             return new JsonObject { ["status"] = "success", ["server_ts"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
         }
 

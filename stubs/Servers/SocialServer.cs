@@ -31,7 +31,7 @@ namespace Servers
     {
         const int HeadFlag = 1129140300, TailFlag = 1280331075, GameId = 1, Version = 1;
         const int HeaderLength = 24, TailLength = 4;
-        const int KeepAliveCommand = 0x100000, LoginCommand = 0x100001, StateCommand = 0x100002;
+        const int KeepAliveCommand = 0x100000, LoginCommand = 0x100001;
         const int FriendListCommand = 0x100003, AddFriendCommand = 0x100004, ReceiptCommand = 0x100008;
         const int KeepAliveSeconds = 5;
 

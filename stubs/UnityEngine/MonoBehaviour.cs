@@ -26,27 +26,11 @@ namespace UnityEngine
         {
             MethodInfo method = EngineHost.FindMethod(GetType(), methodName, value == null ? 0 : 1);
             var routine = (IEnumerator)method.Invoke(this, value == null ? null : new[] { value });
-            Coroutine coroutine = StartCoroutine(routine);
-            if (coroutine != null)
-            {
-                coroutine.methodName = methodName;
-            }
-            return coroutine;
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-            {
-                routine.Stop();
-            }
+            return StartCoroutine(routine);
         }
 
         public void StopCoroutine(IEnumerator routine) =>
             EngineHost.coroutines.Where(c => c.owner == this && c.routine == routine).ToList().ForEach(c => c.Stop());
-
-        public void StopCoroutine(string methodName) =>
-            EngineHost.coroutines.Where(c => c.owner == this && c.methodName == methodName).ToList().ForEach(c => c.Stop());
 
         /// <summary>
         /// Calls the named method after time seconds of game time.
@@ -55,8 +39,6 @@ namespace UnityEngine
 
         public void InvokeRepeating(string methodName, float time, float repeatRate) =>
             EngineHost.AddInvoke(this, methodName, time, repeatRate);
-
-        public void CancelInvoke() => EngineHost.invokes.RemoveAll(i => i.owner == this);
 
         public void CancelInvoke(string methodName) => EngineHost.invokes.RemoveAll(i => i.owner == this && i.methodName == methodName);
     }
@@ -72,7 +54,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal string methodName;
         internal object waitingOn;
         internal int waitFrame;
         internal float waitUntil;
@@ -98,34 +79,6 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction
     {
-    }
-
-    /// <summary>
-    /// A yield that keeps its coroutine waiting while keepWaiting is true.
-    /// </summary>
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-
-        public object Current => null;
-
-        public bool MoveNext() => keepWaiting;
-
-        public void Reset()
-        {
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => !predicate();
     }
 
     /// <summary>

@@ -53,8 +53,6 @@ namespace UnityEngine
         /// </summary>
         public static void Destroy(Object obj) => EngineHost.QueueDestroy(obj, 0f);
 
-        public static void Destroy(Object obj, float t) => EngineHost.QueueDestroy(obj, t);
-
         public static void DestroyImmediate(Object obj) => EngineHost.DestroyNow(obj);
 
         /// <summary>
@@ -205,10 +203,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
 
-        public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
-
-        public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         /// <summary>
@@ -228,7 +222,7 @@ namespace UnityEngine
             {
                 return;
             }
-            found.AddRange(go.GetComponents<T>());
+            found.AddRange(go.components.Where(c => !c.destroyed).OfType<T>());
             foreach (Transform child in go.transform.children.ToArray())
             {
                 Collect(child.gameObject, includeInactive, found);
@@ -266,12 +260,6 @@ namespace UnityEngine
 
         public Transform transform => owner?.transform;
 
-        public string tag
-        {
-            get => owner.tag;
-            set => owner.tag = value;
-        }
-
         internal override string GetName() => owner?.name ?? base.GetName();
 
         internal override void SetName(string value)
@@ -287,10 +275,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => owner.GetComponent<T>();
-
-        public Component GetComponent(Type type) => owner.GetComponent(type);
-
-        public T[] GetComponents<T>() => owner.GetComponents<T>();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
 

@@ -89,8 +89,6 @@ namespace UnityEngine.Purchasing
 
     public interface IStoreController
     {
-        ProductCollection products { get; }
-
         void InitiatePurchase(string productId);
     }
 

@@ -215,7 +215,7 @@ namespace UnityEngine
 
         void SetEdges(Vector2 min, Vector2 max)
         {
-            sizeDelta = max - min;
+            sizeDelta = new Vector2(max.x - min.x, max.y - min.y);
             anchoredPosition = new Vector2(min.x + pivot.x * sizeDelta.x, min.y + pivot.y * sizeDelta.y);
         }
 
