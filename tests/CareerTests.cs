@@ -29,20 +29,6 @@ public class CareerTests : EngineTest
         base.Dispose();
     }
 
-    /// <summary>
-    /// Runs frames of the given length, each with a short real sleep for network answers, until
-    /// done; at most 1000.
-    /// </summary>
-    static void FramesUntil(Func<bool> done, float deltaTime = 1f / 60f)
-    {
-        for (int i = 0; i < 1000 && !done(); i++)
-        {
-            Frames(1, deltaTime);
-            Thread.Sleep(1);
-        }
-        Assert.True(done());
-    }
-
     static TrackDef Track(int index) => LevelManager.Instance.careerCup.tracks[index];
 
     /// <summary>

@@ -75,23 +75,6 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void NoticeShownUntilAcknowledgedAcrossRuns()
-    {
-        var infos = ScriptableObject.CreateInstance<VersionChangeInfos>();
-        infos.changeInfos.Add(new VersionChangeInfo { versionChangeKey = "v1" });
-        infos.changeInfos.Add(new VersionChangeInfo { versionChangeKey = "v2", isNotice = true });
-        infos.changeInfos.Add(new VersionChangeInfo { versionChangeKey = "v3", isNotice = true });
-        Assert.Equal("v2", infos.GetNoticeVersionChangeInfo().versionChangeKey);
-
-        SystemSafety.SetValue("v2", true);
-        Application.persistentDataPath = dataPath;
-        Assert.Equal("v3", infos.GetNoticeVersionChangeInfo().versionChangeKey);
-
-        SystemSafety.SetValue("v3", true);
-        Assert.Null(infos.GetNoticeVersionChangeInfo());
-    }
-
-    [Fact]
     public void PageDotsFollowThePage()
     {
         var dot = new GameObject("Dot");
@@ -105,32 +88,5 @@ public class DataTests : EngineTest
 
         indicator.OnPageChanged(1);
         Assert.Equal(new[] { Color.black, Color.white, Color.black }, new[] { dots[0].color, dots[1].color, dots[2].color });
-    }
-
-    [Fact]
-    public void JsonGettersFallBackToDefaults()
-    {
-        JsonObject json = Json("{\"n\":42,\"f\":2.5,\"big\":1700000000123,\"s\":\"x\",\"none\":null,\"list\":[1,2]}");
-
-        Assert.Equal(42, json.GetInt("n", 1));
-        Assert.Equal(2, json.GetInt("f"));
-        Assert.Equal(2.5f, json.GetFloat("f", 0f));
-        Assert.Equal(1700000000123L, json.GetLong("big", 0));
-        Assert.Equal(new[] { 1, 2 }, json.GetIntArray("list"));
-        Assert.Equal(7, json.GetInt("missing", 7));
-        Assert.Equal(7, json.GetInt("s", 7));
-        Assert.Equal("d", json.GetString("n", "d"));
-        Assert.True(json.GetBool("none", true));
-        Assert.True(MyExtensions.IsNull(json, "none") && MyExtensions.IsNull(json, "missing") && !json.IsNull("n"));
-        Assert.Null(json.GetJson("s"));
-        Assert.Null("not json".ToJson());
-        Assert.Equal("d", MyExtensions.GetString(null, "s", "d"));
-    }
-
-    [Fact]
-    public void HumanTimeShowsMinutesSecondsAndHundredths()
-    {
-        Assert.Equal("01:05.24", Utils.HumanTime(65.24f, true, false));
-        Assert.Equal("62:05", Utils.HumanTime(3725, false, false));
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -27,6 +28,20 @@ public abstract class EngineTest : IDisposable
         {
             EngineHost.Frame(deltaTime);
         }
+    }
+
+    /// <summary>
+    /// Runs frames of the given length, each with a short real sleep for network answers, until
+    /// done; at most 1000.
+    /// </summary>
+    protected static void FramesUntil(Func<bool> done, float deltaTime = 1f / 60f)
+    {
+        for (int i = 0; i < 1000 && !done(); i++)
+        {
+            Frames(1, deltaTime);
+            Thread.Sleep(2);
+        }
+        Assert.True(done());
     }
 
     public virtual void Dispose()

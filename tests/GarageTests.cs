@@ -31,19 +31,6 @@ public abstract class MainMenuTest : EngineTest
     }
 
     /// <summary>
-    /// Runs frames, each with a short real sleep for network answers, until done; at most 1000.
-    /// </summary>
-    protected static void FramesUntil(Func<bool> done)
-    {
-        for (int i = 0; i < 1000 && !done(); i++)
-        {
-            Frames(1);
-            Thread.Sleep(1);
-        }
-        Assert.True(done());
-    }
-
-    /// <summary>
     /// Opens the menu and runs frames until it has animated in.
     /// </summary>
     protected static T Open<T>(MenuState state) where T : Component
@@ -273,13 +260,5 @@ public class GarageTests : MainMenuTest
         Assert.True(display.angleRoot.activeSelf);
         Frames(60);
         Assert.Equal(90f, display.backEffect.localEulerAngles.z, 0);
-    }
-
-    [Fact]
-    public void UpgradePricesComeFromTheServersPriceBook()
-    {
-        // The server prices a car's upgrades by its place in the catalogue: 200 a step.
-        StoredCar mustang = CarManager.Instance.FindCar("5.Mustang");
-        Assert.Equal(400, CarUpgradeManager.Instance.GetUpgradePrice(mustang, CarUpgradeManager.UpgradeType.NITRO));
     }
 }

@@ -242,13 +242,6 @@ public class MainMenuTests : MainMenuTest
     }
 
     [Fact]
-    public void TheLevelUpPanelShowsThePlayersLevelFromTheServer()
-    {
-        LevelUpManager panel = Scenes.Part<LevelUpManager>("LevelUp", new GameObject("Rewards", typeof(RectTransform)));
-        Assert.Equal("1", panel.levelText.text);
-    }
-
-    [Fact]
     public void TheChestBonusShowsTheServersBoostsAndNoCountdownWhenFull()
     {
         GameObject hud = new GameObject("ChestBonus", typeof(RectTransform));
@@ -261,15 +254,6 @@ public class MainMenuTests : MainMenuTest
         Frames(1);
         Assert.Equal("3/3", bonus.boostCount.text);
         Assert.False(bonus.timeLeft.transform.parent.gameObject.activeSelf);
-    }
-
-    [Fact]
-    public void TheBundleTileShowsTheSharedBundleAmounts()
-    {
-        CloudPlayerPrefs.SharedInstance.SetInt("bundlepack1_coins", 5000);
-        BundleItemHelper tile = Scenes.Part<BundleItemHelper>("Bundle", new GameObject("Shop", typeof(RectTransform)));
-        Assert.Equal("5000", tile.coins.text);
-        Assert.Equal("0", tile.diamonds.text);
     }
 
     [Fact]

@@ -93,16 +93,6 @@ public class MultiplayerTests : EngineTest
         base.Dispose();
     }
 
-    static void FramesUntil(Func<bool> done, float deltaTime = 1f / 60f)
-    {
-        for (int i = 0; i < 1000 && !done(); i++)
-        {
-            Frames(1, deltaTime);
-            Thread.Sleep(2);
-        }
-        Assert.True(done());
-    }
-
     /// <summary>
     /// Starts the game from the splash to the main menu, logged in as a guest.
     /// </summary>

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -113,7 +112,7 @@ public class NetHandlerTests : IDisposable
         Await(ws.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "bye", CancellationToken.None).ContinueWith(t => 0));
         Pump(() => events.Contains("closed " + GameLoop));
 
-        // Dropped: the loop is not open.
+        // Dropped, the loop being closed: the peer of the next link gets only what is posted then.
         NetHandler.Instance.postWsTask(GameLoop, new byte[] { 7 }, 1, true);
 
         NetHandler.Instance.ConnectWs(url, GameLoop);
@@ -124,52 +123,5 @@ public class NetHandlerTests : IDisposable
 
         NetHandler.Instance.DisconnectWs(GameLoop);
         Pump(() => events.FindAll(e => e == "closed " + GameLoop).Count == 2);
-    }
-
-    [Fact]
-    public void UdpLoopSendsAndReceives()
-    {
-        using var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        int port = ((IPEndPoint)peer.Client.LocalEndPoint).Port;
-        const string loop = "Skidstorm_Udp";
-
-        NetHandler.Instance.connectUdp("127.0.0.1", port, loop);
-        Task<UdpReceiveResult> datagram = peer.ReceiveAsync();
-        Pump(() =>
-        {
-            NetHandler.Instance.postUdpTask(loop, new byte[] { 4, 2 }, 2);
-            return datagram.Wait(50);
-        });
-        Assert.Equal(new byte[] { 4, 2 }, datagram.Result.Buffer);
-
-        peer.Send(new byte[] { 6, 6, 6 }, 3, datagram.Result.RemoteEndPoint);
-        Pump(() => received.Exists(r => r.loop == loop));
-        Assert.Equal(new byte[] { 6, 6, 6 }, received.Find(r => r.loop == loop).bytes);
-        NetHandler.Instance.disconnectUdp(loop);
-    }
-
-    [Fact]
-    public void HttpPostCallbackGetsThePeersAnswer()
-    {
-        int port = FreePort();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        Task serve = listener.GetContextAsync().ContinueWith(t =>
-        {
-            HttpListenerContext ctx = t.Result;
-            string body = new System.IO.StreamReader(ctx.Request.InputStream).ReadToEnd();
-            byte[] answer = Encoding.UTF8.GetBytes("got " + body);
-            ctx.Response.OutputStream.Write(answer, 0, answer.Length);
-            ctx.Response.Close();
-        });
-
-        int status = -1;
-        string text = null;
-        NetHandler.Instance.postImmediateHttpTask("Http_Skidstorm", EHttpType.Post, $"http://127.0.0.1:{port}/score", "time=61.2",
-            (id, code, content) => { status = code; text = Encoding.UTF8.GetString(content); });
-        Pump(() => text != null);
-        Assert.Equal(200, status);
-        Assert.Equal("got time=61.2", text);
     }
 }

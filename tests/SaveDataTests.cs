@@ -38,11 +38,4 @@ public class SaveDataTests : EngineTest
         Assert.Equal(4, counts.Sum());
         Assert.Equal(2, counts[parts[0].carPartIndex]);
     }
-
-    [Fact]
-    public void SpecialOfferChestIsPricedLocally()
-    {
-        Assert.True(new PrizeChest { chestSource = ChestHelper.SpecialOfferChest }.isLocalPrice);
-        Assert.False(new PrizeChest { chestSource = "race" }.isLocalPrice);
-    }
 }

@@ -24,21 +24,6 @@ public class SocialTests : EngineTest
     int socialPort;
 
     /// <summary>
-    /// Runs frames, each with a short real sleep for network answers, until done; at most ten
-    /// seconds.
-    /// </summary>
-    static void FramesUntil(Func<bool> done, float deltaTime = 1f / 60f)
-    {
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!done() && clock.ElapsedMilliseconds < 10000)
-        {
-            Frames(1, deltaTime);
-            Thread.Sleep(2);
-        }
-        Assert.True(done());
-    }
-
-    /// <summary>
     /// Starts the servers and the game, logs in as a guest and presses Play; returns once the
     /// main menu is open and the social link is up.
     /// </summary>

@@ -9,19 +9,6 @@ using Xunit;
 
 public class U2TcpConnectionTests : EngineTest
 {
-    /// <summary>
-    /// Runs frames until done holds, at most about five seconds.
-    /// </summary>
-    static void FramesUntil(Func<bool> done)
-    {
-        for (int i = 0; i < 500 && !done(); i++)
-        {
-            Frames(1);
-            Thread.Sleep(10);
-        }
-        Assert.True(done());
-    }
-
     static TcpClient Accept(TcpListener listener, int timeoutMs)
     {
         Task<TcpClient> accept = listener.AcceptTcpClientAsync();

@@ -9,19 +9,6 @@ using Xunit;
 /// </summary>
 public class StartTests : EngineTest
 {
-    /// <summary>
-    /// Runs frames, each with a short real sleep for network answers, until done; at most 1000.
-    /// </summary>
-    static void FramesUntil(Func<bool> done)
-    {
-        for (int i = 0; i < 1000 && !done(); i++)
-        {
-            Frames(1);
-            Thread.Sleep(2);
-        }
-        Assert.True(done());
-    }
-
     [Fact]
     public void TheSplashLogsInAsAGuestAndPlayOpensTheMainMenu()
     {
