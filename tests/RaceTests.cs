@@ -79,20 +79,6 @@ public class RaceTests : EngineTest
     }
 
     /// <summary>
-    /// Runs frames of the given length, each with a short real sleep for network answers, until
-    /// done; at most 1000.
-    /// </summary>
-    static void FramesUntil(Func<bool> done, float deltaTime = 1f / 60f)
-    {
-        for (int i = 0; i < 1000 && !done(); i++)
-        {
-            Frames(1, deltaTime);
-            Thread.Sleep(1);
-        }
-        Assert.True(done());
-    }
-
-    /// <summary>
     /// Starts the game from the host's splash and loads the second career track's race, a lap
     /// long, up to the first frame of its scene.
     /// </summary>
