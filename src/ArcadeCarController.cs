@@ -115,7 +115,7 @@ public class ArcadeCarController : MonoBehaviour
     }
 
     /// <summary>
-    /// A restart stops the car on its place on the grid.
+    /// A restart stops the car on its place on the grid, its boost tank empty.
     /// </summary>
     void OnResetGame()
     {
@@ -125,14 +125,24 @@ public class ArcadeCarController : MonoBehaviour
         transform.position = startPosition;
         transform.rotation = startRotation;
         ghostTime = 0;
+        boost = 0;
+        boosting = false;
     }
 
     void FixedUpdate()
     {
         // OnBoostStart fires on the step the boost turns on.
-        if (boosting && !wasBoosting && OnBoostStart != null)
+        if (boosting && !wasBoosting)
         {
-            OnBoostStart();
+            if (OnBoostStart != null)
+            {
+                OnBoostStart();
+            }
+            // The race counts the player's boosts for its result.
+            if (IsPlayer() && Race.Instance != null)
+            {
+                Race.Instance.NitroUsage++;
+            }
         }
         wasBoosting = boosting;
         UpdateBoost();

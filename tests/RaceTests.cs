@@ -150,7 +150,7 @@ public class RaceTests : EngineTest
             Near(Vector3.down, listener.forward);
 
             // The boost bar fills with the car's boost; with a bar full the driver boosts (the
-            // nitro sound plays) and the bar empties.
+            // nitro sound plays, the race counts it) and the bar empties.
             Assert.InRange(bar.bar1.fillAmount, 0.1f, 0.99f);
             Assert.Equal(car.boost * 3, bar.bar1.fillAmount, 3);
             sound.effectSource.volume = 0;
@@ -159,6 +159,7 @@ public class RaceTests : EngineTest
             Assert.False(bar.boostObjects[0].activeSelf);
             Frames(2);
             Assert.Equal(0.5f, sound.effectSource.volume);
+            Assert.Equal(1, Race.Instance.NitroUsage);
             FramesUntil(() => !car.boosting);
             Assert.Equal(0f, bar.bar1.fillAmount);
         }

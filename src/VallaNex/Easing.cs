@@ -1,6 +1,3 @@
-// The game's files outside VallaNex name the curves Easing.EasingType under "using VallaNex;".
-global using Easing = VallaNex.Easing;
-
 namespace VallaNex.Easing
 {
     /// <summary>
