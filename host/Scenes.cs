@@ -658,6 +658,7 @@ public static class Scenes
         {
             GameObject panel = UI("Tutorial" + i, track);
             panel.SetActive(false);
+            panel.AddComponent<Button>().onClick.AddListener(tutorials.CloseTutorial);
             tutorials.tutorials.Add(panel);
         }
         BuildRaceUI(track);

@@ -237,6 +237,8 @@ public class CareerTests : EngineTest
     {
         LoadRace(Track(0));
         Assert.True(TutorialController.Instance.tutorials[3].activeSelf);
+        TutorialController.Instance.tutorials[3].GetComponent<Button>().onClick.Invoke();
+        Assert.False(TutorialController.Instance.tutorials[3].activeSelf);
         Assert.Equal(1, (int)CloudPlayerPrefs.Instance.GetInt("TUTORIAL_1", 0));
         GameManager.Instance.PlayerCar.ActivateBot(-1);
         EndCountdown();

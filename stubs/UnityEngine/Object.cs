@@ -85,15 +85,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object => (T)EngineHost.Clone(original, null);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)EngineHost.Clone(original, parent);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            T copy = (T)EngineHost.Clone(original, null);
-            Transform t = (copy as GameObject)?.transform ?? (copy as Component)?.transform;
-            t.position = position;
-            t.rotation = rotation;
-            return copy;
-        }
     }
 
     public enum HideFlags
