@@ -160,6 +160,10 @@ public static class Scenes
         menu.facebookButton.AddComponent<Button>().onClick.AddListener(menu.OnFacebookButton);
         menu.socialButton.AddComponent<Button>().onClick.AddListener(menu.OnGoogleButton);
         UI("LogoutButton", logout).AddComponent<Button>().onClick.AddListener(menu.OnLogoutButton);
+        // The shine that sweeps across the play button every two seconds.
+        PlayHightlightController shine = menu.playButton.gameObject.AddComponent<PlayHightlightController>();
+        shine.highLightItem = (RectTransform)UI("highLightItem", menu.playButton.gameObject).transform;
+        shine.time = 2f;
         splash.SetActive(true);
 
         // The logo intro hands over to the splash: its fade starts loading the main menu.
@@ -330,7 +334,11 @@ public static class Scenes
         Wire(popup.currencyRoot.AddComponent<CurrencyPopupHelper>(), popup.currencyRoot);
         Wire(popup.bundleRoot.AddComponent<BundlePopupHelper>(), popup.bundleRoot);
         Wire(popup.inputRoot.AddComponent<InputPopupHelper>(), popup.inputRoot);
-        Wire(popup.loginRoot.AddComponent<LoginPopupHelper>(), popup.loginRoot);
+        LoginPopupHelper login = popup.loginRoot.AddComponent<LoginPopupHelper>();
+        Wire(login, popup.loginRoot);
+        UI("FacebookButton", popup.loginRoot).AddComponent<Button>().onClick.AddListener(login.OnFacebookButton);
+        UI("GoogleButton", popup.loginRoot).AddComponent<Button>().onClick.AddListener(login.OnGoogleButton);
+        UI("CancelButton", popup.loginRoot).AddComponent<Button>().onClick.AddListener(login.OnCancelButton);
         Wire(popup.waitServerRoot.AddComponent<WaitForServerPopup>(), popup.waitServerRoot);
         Wire(popup.shopRoot.AddComponent<ShopPopupContent>(), popup.shopRoot);
         UI("label", popup.YesButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
@@ -410,6 +418,7 @@ public static class Scenes
         CarBuildMenuController build = Menu<CarBuildMenuController>("CarBuildWindow", root);
         build.carSelector = selector;
         build.gameObject.AddComponent<ActionHandler>();
+        UI("OkButton", build.gameObject).AddComponent<Button>().onClick.AddListener(build.OnOkButton);
         CarUnlockAnimationMenuController unlocked = Menu<CarUnlockAnimationMenuController>("CarUnlockWindow", root);
         unlocked.carSelector = selector;
         unlocked.gameObject.AddComponent<ActionHandler>();
@@ -527,6 +536,8 @@ public static class Scenes
 
         CareerPageMenuController page = Menu<CareerPageMenuController>("CareerPage", root);
         page.careerButton = TrackButton(UI("Track", page.gameObject));
+        UI("RaceButton", page.gameObject).AddComponent<Button>().onClick.AddListener(page.OnRaceButton);
+        UI("GarageButton", page.gameObject).AddComponent<Button>().onClick.AddListener(page.OnGarageButton);
         for (int i = 0; i < 3; i++)
         {
             page.ghostTimes.Add(UI("GhostTime" + i, page.gameObject).AddComponent<TMPro.TextMeshProUGUI>());

@@ -161,7 +161,7 @@ public class CareerTests : EngineTest
         Assert.True(MenuTutorialController.Instance.isOpen);
         Assert.True(MenuTutorialController.Instance.transform.Find("TUTORIAL_GARAGE").gameObject.activeSelf);
 
-        page.OnRaceButton();
+        page.transform.Find("RaceButton").GetComponent<Button>().onClick.Invoke();
         FramesUntil(() => SceneManager.GetActiveScene().name == "Canyon" && GameManager.Instance != null);
         Assert.Same(Track(1), GameManager.currentCupTrack);
         Assert.Equal(GameManager.RaceType.CUP_TRACK, GameManager.Instance.Settings.raceType);

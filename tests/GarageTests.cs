@@ -124,7 +124,7 @@ public class GarageTests : MainMenuTest
         CarBuildMenuController build = UnityEngine.Object.FindObjectOfType<CarBuildMenuController>();
         Assert.Equal("5.Mustang", build.carSelector.GetSelectedCar().prefabName);
         Assert.Same(build.carSelector.carLockMaterial, build.carSelector.GetGarageCarById(1).carMesh.GetComponent<MeshRenderer>().material);
-        build.OnOkButton();
+        build.transform.Find("OkButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         OpenedUntil(MenuState.CAR_UNLOCK);
         Assert.Equal(0, CarManager.Instance.GetUnlockedCarID());
         UnityEngine.Object.FindObjectOfType<CarUnlockAnimationMenuController>().OnOkButton();

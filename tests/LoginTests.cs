@@ -427,10 +427,10 @@ public class LoginTests : EngineTest
 
         bool? answer = null;
         PopupController.Instance.ShowLogin("LOGIN", "LOGIN_CONTENT", b => answer = b);
-        LoginPopupHelper login = PopupController.Instance.loginRoot.GetComponent<LoginPopupHelper>();
-        login.OnGoogleButton();
+        Transform login = PopupController.Instance.loginRoot.transform;
+        login.Find("GoogleButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.Equal(MenuState.MAINMENU, menus.CurrentMenuState);
-        login.OnCancelButton();
+        login.Find("CancelButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.False(answer);
     }
 }

@@ -6,8 +6,7 @@ using VallaNex;
 using Xunit;
 
 /// <summary>
-/// Parts of the menus and the race's screen built on their own, run through frames: the tab bars
-/// and the touch buttons.
+/// Parts of the menus built on their own, run through frames: the tab bars.
 /// </summary>
 public class MenuTests : EngineTest
 {
@@ -58,25 +57,6 @@ public class MenuTests : EngineTest
         Assert.Equal(80f, tabBar.selected.sizeDelta.x);
         Assert.Equal(Color.white, tabs[0].text.color);
         Assert.Equal(Color.gray, tabs[1].text.color);
-    }
-
-    [Fact]
-    public void TheRaceButtonsTakeTheirHeightsAndOrderFromTheSettings()
-    {
-        GameObject race = new GameObject("RaceUI", typeof(RectTransform));
-        race.AddComponent<UI>();
-        ButtonSettingsController buttons = Scenes.Part<ButtonSettingsController>("Buttons", race);
-        Assert.Equal(180f, buttons.turnElement.preferredHeight);
-        Assert.Equal(180f, UI.Instance.buttonBorder);
-        Assert.Same(buttons.turnElement.transform, buttons.transform.GetChild(buttons.transform.childCount - 1));
-
-        // Settings changed before the first frame are taken up once more.
-        SettingsManager.Instance.Find("swapButtons").SetValue("On");
-        SettingsManager.Instance.Find("boostButtonHeight").SetValue(120f);
-        buttons.canvas.scaleFactor = 2;
-        Frames(1);
-        Assert.Same(buttons.boostElement.transform, buttons.transform.GetChild(buttons.transform.childCount - 1));
-        Assert.Equal(240f, UI.Instance.buttonBorder);
     }
 }
 

@@ -190,6 +190,19 @@ public class RaceTests : EngineTest
         Assert.True(sound.offroadSource.isPlaying);
     }
 
+    [Fact]
+    public void TheRaceButtonsTakeTheirHeightsAndOrderFromTheSettings()
+    {
+        // The player's options: the boost button outermost, 120 high.
+        SettingsManager.Instance.Find("swapButtons").SetValue("On");
+        SettingsManager.Instance.Find("boostButtonHeight").SetValue(120f);
+        LoadCareerRace();
+        ButtonSettingsController buttons = UnityEngine.Object.FindObjectOfType<ButtonSettingsController>();
+        Assert.Equal(180f, buttons.turnElement.preferredHeight);
+        Assert.Same(buttons.boostElement.transform, buttons.transform.GetChild(buttons.transform.childCount - 1));
+        Assert.Equal(120f, UI.Instance.buttonBorder);
+    }
+
     static T Part<T>(string name, GameObject parent) where T : Component
     {
         var go = new GameObject(name);
