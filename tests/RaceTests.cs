@@ -9,7 +9,7 @@ using Xunit;
 /// <summary>
 /// The race scene's pieces run through frames: respawn points, the network car markers and, in
 /// the host's track scene, the intro camera, the cars' tires, sounds and shadows, the race
-/// listener and the boost bar.
+/// listener, the boost bar and the touch buttons.
 /// </summary>
 public class RaceTests : EngineTest
 {
