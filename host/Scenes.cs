@@ -178,6 +178,8 @@ public static class Scenes
         Wire(states, root);
         BaseMenuController main = Menu<BaseMenuController>("MainMenuWindow", root);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MAINMENU, menu = main });
+        // The daily challenge's button starts the day's challenge race.
+        UI("DailyChallengeButton", main.gameObject).AddComponent<Button>().onClick.AddListener(DailyChallengeHelper.Instance.OpenGame);
         // The chest boost counter, with the countdown that it hides when the boosts are full.
         GameObject bonus = UI("ChestBonus", main.gameObject);
         ChestBonusController chestBonus = bonus.AddComponent<ChestBonusController>();
@@ -413,6 +415,7 @@ public static class Scenes
         CarUnlockAnimationMenuController unlocked = Menu<CarUnlockAnimationMenuController>("CarUnlockWindow", root);
         unlocked.carSelector = selector;
         unlocked.gameObject.AddComponent<ActionHandler>();
+        UI("OkButton", unlocked.buttonRoot.gameObject).AddComponent<Button>().onClick.AddListener(unlocked.OnOkButton);
 
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.GARAGE, menu = window });
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.PAINT, menu = paint });
@@ -721,6 +724,7 @@ public static class Scenes
         UI("Text", results.ContinueButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
         results.ContinueButton.onClick.AddListener(raceUI.OnContinueButton);
         results.reportEntry.AddComponent<Button>().onClick.AddListener(results.ShowReportBtn);
+        results.friendEntry.AddComponent<Button>().onClick.AddListener(results.ShowFriendBtn);
         StarHeaderController header = results.starHeader.AddComponent<StarHeaderController>();
         Wire(header, results.starHeader);
         for (int i = 0; i < 3; i++)
@@ -752,7 +756,9 @@ public static class Scenes
         multi.placementController.trophies.Add(UI("Trophy", multi.placementController.gameObject).transform);
         Wire(multi, multiObject);
         UI("Text", multi.ContinueButton.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        multi.ContinueButton.onClick.AddListener(raceUI.OnContinueButton);
         multi.reportEntry.AddComponent<Button>().onClick.AddListener(multi.ShowReportBtn);
+        multi.friendEntry.AddComponent<Button>().onClick.AddListener(multi.ShowFriendBtn);
         raceUI.resultsScreenMulti = multi;
 
         SocialNotice(ui, ui.AddComponent<SubMenuStateController>());

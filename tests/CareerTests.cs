@@ -331,8 +331,9 @@ public class CareerTests : EngineTest
     public void TheDailyChallengeIsRacedAloneOnItsTrackInItsCarPaysWithinItsTargetAndContinuesByItself()
     {
         DailyChallengeHelper challenge = DailyChallengeHelper.Instance;
+        OpenMenu(MenuState.MAINMENU);
         FramesUntil(() => challenge.FetchCompleted);
-        challenge.OpenGame();
+        MenuStateController.Instance.transform.Find("MainMenuWindow/DailyChallengeButton").GetComponent<Button>().onClick.Invoke();
         FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
         Assert.Equal(challenge.LevelName, SceneManager.GetActiveScene().name);
         Assert.Equal(challenge.Laps, GameManager.Instance.Settings.LapCount);

@@ -127,7 +127,7 @@ public class GarageTests : MainMenuTest
         build.OnOkButton();
         OpenedUntil(MenuState.CAR_UNLOCK);
         Assert.Equal(0, CarManager.Instance.GetUnlockedCarID());
-        UnityEngine.Object.FindObjectOfType<CarUnlockAnimationMenuController>().OnOkButton();
+        UnityEngine.Object.FindObjectOfType<CarUnlockAnimationMenuController>().buttonRoot.Find("OkButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         OpenedUntil(MenuState.GARAGE);
         Assert.True(garage.normalMenu.activeSelf);
         Assert.Equal("5.Mustang", garage.carSelector.GetSelectedCar().prefabName);

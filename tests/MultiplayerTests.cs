@@ -393,6 +393,8 @@ public class MultiplayerTests : EngineTest
         FramesUntil(() => (mine = results.itemAnimationRoot.GetComponentsInChildren<ResultsItem>().FirstOrDefault(row => row.UserID == MyPlayer.Me.ID && row.rankRoot.activeSelf)) != null, 0.1f);
         Assert.True(results.ContinueButton.interactable);
         Assert.Equal(("1<size=25>st</size>", "30", "+30"), (mine.Placement.text, mine.Rank.text, mine.RankAdd.text));
+        results.ContinueButton.onClick.Invoke();
+        FramesUntil(() => MenuStateController.Instance != null && MenuStateController.Instance.CurrentMenuState == MenuState.MAINMENU);
     }
 
     [Fact]
@@ -526,6 +528,11 @@ public class MultiplayerTests : EngineTest
         Assert.False(report.gameObject.activeSelf);
         Assert.False(row.report.interactable);
         FramesUntil(() => Servers.BackendServer.ReportersOf(peer.Id).Contains(MyPlayer.Me.ID));
+
+        // The friend entry swaps the rows' report buttons for their friend buttons.
+        results.friendEntry.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(row.friendRoot.activeSelf);
+        Assert.False(row.reportRoot.activeSelf);
     }
 
     [Fact]
