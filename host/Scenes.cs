@@ -130,6 +130,8 @@ public static class Scenes
         Manager<VallaNex.Analytics>(persistent).ServerUrl = servers.Backend + "/event";
         Manager<AnalyticsManager>(persistent);
         Manager<AppsFlyerHelper>(persistent);
+        // Logs the application's pauses and resumes.
+        Manager<ApplicationUtils>(persistent);
         Manager<VersionChangeManger>(persistent).versionChangeInfos = VersionNotices();
         // The social link points at the social server on 127.0.0.1 (at its written port, where no
         // one listens, when the run starts none).

@@ -150,6 +150,8 @@ public class GarageTests : MainMenuTest
         paint.selectionButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.True(PopupController.Instance.paintRoot.activeSelf);
         Assert.Equal("600", PopupController.Instance.YesButton.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+        // The popup's preview shows the car in the paint.
+        Assert.Equal(new Color(0f, 0f, 1f, 1f), PopupController.Instance.paintRoot.GetComponentInChildren<GarageCar>().carMesh.GetComponent<MeshRenderer>().material.color);
         PopupController.Instance.YesButton.onClick.Invoke();
         FramesUntil(() => car.GetSelectedSkinIndex() == 1);
         Assert.Equal(400, EconomyHelper.Coins);
