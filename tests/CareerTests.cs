@@ -347,4 +347,32 @@ public class CareerTests : EngineTest
         challenge.Fetch();
         FramesUntil(() => challenge.HasCompleted);
     }
+
+    [Fact]
+    public void ADailyChallengeStillRacingAtItsTargetTimeEndsThereUnpaid()
+    {
+        DailyChallengeHelper challenge = DailyChallengeHelper.Instance;
+        FramesUntil(() => challenge.FetchCompleted);
+        GameManager.DailyChallenge();
+        FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
+        EndCountdown();
+        // The player has raced the target's time and not finished: the race ends.
+        GameManager.Instance.PlayerCar.lapCheck.TotalTime = challenge.TargetTime;
+        Frames(1);
+        Assert.Equal(Race.State.FINISHED, Race.Instance.RaceState);
+        FramesUntil(() => SceneManager.GetActiveScene().name == Singleton.mainmenuScene, 0.2f);
+        bool fetched = false;
+        Action done = () => fetched = true;
+        DailyChallengeHelper.OnFetchCompleted += done;
+        try
+        {
+            challenge.Fetch();
+            FramesUntil(() => fetched);
+        }
+        finally
+        {
+            DailyChallengeHelper.OnFetchCompleted -= done;
+        }
+        Assert.False(challenge.HasCompleted);
+    }
 }
