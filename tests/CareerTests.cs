@@ -331,8 +331,9 @@ public class CareerTests : EngineTest
     public void TheDailyChallengeIsRacedAloneOnItsTrackInItsCarPaysWithinItsTargetAndContinuesByItself()
     {
         DailyChallengeHelper challenge = DailyChallengeHelper.Instance;
+        OpenMenu(MenuState.MAINMENU);
         FramesUntil(() => challenge.FetchCompleted);
-        challenge.OpenGame();
+        MenuStateController.Instance.transform.Find("MainMenuWindow/DailyChallengeButton").GetComponent<Button>().onClick.Invoke();
         FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
         Assert.Equal(challenge.LevelName, SceneManager.GetActiveScene().name);
         Assert.Equal(challenge.Laps, GameManager.Instance.Settings.LapCount);
@@ -345,5 +346,33 @@ public class CareerTests : EngineTest
         FramesUntil(() => SceneManager.GetActiveScene().name == Singleton.mainmenuScene, 0.2f);
         challenge.Fetch();
         FramesUntil(() => challenge.HasCompleted);
+    }
+
+    [Fact]
+    public void ADailyChallengeStillRacingAtItsTargetTimeEndsThereUnpaid()
+    {
+        DailyChallengeHelper challenge = DailyChallengeHelper.Instance;
+        FramesUntil(() => challenge.FetchCompleted);
+        GameManager.DailyChallenge();
+        FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
+        EndCountdown();
+        // The player has raced the target's time and not finished: the race ends.
+        GameManager.Instance.PlayerCar.lapCheck.TotalTime = challenge.TargetTime;
+        Frames(1);
+        Assert.Equal(Race.State.FINISHED, Race.Instance.RaceState);
+        FramesUntil(() => SceneManager.GetActiveScene().name == Singleton.mainmenuScene, 0.2f);
+        bool fetched = false;
+        Action done = () => fetched = true;
+        DailyChallengeHelper.OnFetchCompleted += done;
+        try
+        {
+            challenge.Fetch();
+            FramesUntil(() => fetched);
+        }
+        finally
+        {
+            DailyChallengeHelper.OnFetchCompleted -= done;
+        }
+        Assert.False(challenge.HasCompleted);
     }
 }
