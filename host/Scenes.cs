@@ -301,6 +301,7 @@ public static class Scenes
             SkinItemController skin = item.AddComponent<SkinItemController>();
             Wire(skin, item);
             Tappable(item);
+            item.GetComponent<Button>().onClick.AddListener(skin.OnClick);
             offer.skinItems.Add(skin);
         }
         overlays.subMenus.Add(new SubMenuContainer { state = SubMenuState.FOOTBALL_WORLDCUP, subMenu = menu.gameObject });
@@ -379,6 +380,9 @@ public static class Scenes
         Wire(garage, window.gameObject);
         garage.carSelector = selector;
         selector.garage = garage;
+        // The carousel's arrows step through the cars.
+        UI("PreviousButton", window.gameObject).AddComponent<Button>().onClick.AddListener(selector.OnPreviousButton);
+        UI("NextButton", window.gameObject).AddComponent<Button>().onClick.AddListener(selector.OnNextButton);
         CarUnlockMenuController unlock = garage.lockMenu.AddComponent<CarUnlockMenuController>();
         Wire(unlock, garage.lockMenu);
         unlock.garage = garage;
@@ -744,6 +748,9 @@ public static class Scenes
         ResultsItem rowItem = row.AddComponent<ResultsItem>();
         Wire(rowItem, row);
         rowItem.report.onClick.AddListener(rowItem.OnReport);
+        // The add button starts hidden; another player's row shows it.
+        rowItem.addFriend.gameObject.SetActive(false);
+        rowItem.addFriend.onClick.AddListener(rowItem.OnAddFriend);
         multi.ResultsItemPrefab = row;
         multi.itemAnimationRoot = UI("Rows", multiObject).transform;
         multi.itemAnimationRoot.gameObject.AddComponent<VerticalLayoutGroup>();
@@ -870,6 +877,8 @@ public static class Scenes
         ResultsItem item = row.AddComponent<ResultsItem>();
         Wire(item, row);
         item.report.onClick.AddListener(item.OnReport);
+        item.addFriend.gameObject.SetActive(false);
+        item.addFriend.onClick.AddListener(item.OnAddFriend);
         return row;
     }
 

@@ -52,7 +52,8 @@ public class InappHelper : Singleton<InappHelper>, IStoreListener
     }
 
     /// <summary>
-    /// Sends {"productId", "receipt"} to the backend; the purchase counts once it accepts.
+    /// Sends {"productId", "receipt"} to the backend; the purchase counts once it accepts, and
+    /// its answer's economy is kept.
     /// </summary>
     public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e)
     {
@@ -60,7 +61,15 @@ public class InappHelper : Singleton<InappHelper>, IStoreListener
         var input = new JsonObject();
         input["productId"] = product.definition.id;
         input["receipt"] = product.receipt;
-        Backend.Instance.BackendPurchase(input, response => Finish(product, response.success, response.json));
+        Backend.Instance.BackendPurchase(input, response =>
+        {
+            // The answer's economy holds what the product gave (a car's parts).
+            if (response.success)
+            {
+                EconomyHelper.LatestResponse = response.json.GetJson("economy");
+            }
+            Finish(product, response.success, response.json);
+        });
         return PurchaseProcessingResult.Complete;
     }
 

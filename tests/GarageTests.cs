@@ -67,7 +67,7 @@ public class GarageTests : MainMenuTest
         Assert.False(garage.lockMenu.activeSelf);
         Assert.Equal(20f / 30f, selector.speedBar.defaultBar.fillAmount, 3);
 
-        selector.OnNextButton();
+        garage.transform.Find("NextButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.False(shown.gameObject.activeSelf);
         Assert.True(selector.GetGarageCarById(1).gameObject.activeInHierarchy);
         Assert.True(garage.lockMenu.activeSelf);
@@ -76,6 +76,9 @@ public class GarageTests : MainMenuTest
         Assert.Equal("4", unlock.partButtons[0].costText.text);
         // A car without its parts is not selected for racing.
         Assert.Equal(CarManager.startingCar, CarManager.Instance.GetSelectedCar().prefabName);
+        garage.transform.Find("PreviousButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(shown.gameObject.activeSelf);
+        Assert.True(garage.normalMenu.activeSelf);
     }
 
     /// <summary>
@@ -199,7 +202,7 @@ public class GarageTests : MainMenuTest
     }
 
     [Fact]
-    public void TheAE86ScreenShowsTheCarInItsFirstSkinAndItsPurchaseEndsUnpaid()
+    public void TheAE86ScreenShowsTheCarInItsFirstSkinAndItsPurchaseEndsUnpaidUntilTheStorePaysForTheWholeCar()
     {
         StoredCar car = CarManager.Instance.GetPreviousCar();
         car.SetSkin(1);
@@ -226,6 +229,22 @@ public class GarageTests : MainMenuTest
         Assert.Equal(0, CarManager.Instance.GetUnlockedCarID());
         Assert.NotNull(CarManager.Instance.FindCar(ActivityUtils.FootBallWorldCup_CarName));
         Assert.Empty(CarManager.Instance.GetCarParts(ActivityUtils.FootBallWorldCup_CarName));
+
+        // The store paid (the test's fake store): the server gives the car's five parts, the car
+        // is the one to unlock and the offer closes.
+        UnityEngine.Purchasing.StandardPurchasingModule.Instance().useFakeStoreAlways = true;
+        try
+        {
+            ae86.buyButton.onClick.Invoke();
+            FramesUntil(() => CarManager.Instance.GetUnlockedCarID() != 0);
+        }
+        finally
+        {
+            UnityEngine.Purchasing.StandardPurchasingModule.Instance().useFakeStoreAlways = false;
+        }
+        Assert.Equal(5, CarManager.Instance.GetCarParts(ActivityUtils.FootBallWorldCup_CarName).Count);
+        Assert.Equal(Array.IndexOf(Scenes.Cars, ActivityUtils.FootBallWorldCup_CarName), CarManager.Instance.GetUnlockedCarID());
+        FramesUntil(() => !ae86.gameObject.activeInHierarchy);
     }
 
     [Fact]

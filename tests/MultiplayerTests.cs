@@ -502,7 +502,7 @@ public class MultiplayerTests : EngineTest
     }
 
     [Fact]
-    public void AReportSentFromTheResultsButtonsReachesTheServer()
+    public void AReportSentFromTheResultsButtonsReachesTheServerAndTheAddButtonAsksForAFriendRequest()
     {
         StartGame();
         var peer = new Peer(backend);
@@ -526,6 +526,14 @@ public class MultiplayerTests : EngineTest
         Assert.False(report.gameObject.activeSelf);
         Assert.False(row.report.interactable);
         FramesUntil(() => Servers.BackendServer.ReportersOf(peer.Id).Contains(MyPlayer.Me.ID));
+
+        // The peer's add button opens the friend request notice; once sent, it is done.
+        Assert.True(row.addFriend.gameObject.activeSelf);
+        row.addFriend.onClick.Invoke();
+        GameObject notice = SubMenuStateController.Instance.subMenus.Find(m => m.state == SubMenuState.SOCIAL_NOTICE).subMenu;
+        Assert.True(notice.activeSelf);
+        notice.transform.Find("YesButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.False(row.addFriend.interactable);
     }
 
     [Fact]

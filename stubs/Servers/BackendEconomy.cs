@@ -201,6 +201,13 @@ namespace Servers
                 return Error("INVALID_RECEIPT");
             }
             a.Owned.Add("product:" + product);
+            // A car's own product (its name, or its name and an event's, such as "ae86_football")
+            // gives the car whole: its five parts.
+            string whole = catalogueCars.FirstOrDefault(car => product.Split('_')[0].Equals(car, StringComparison.OrdinalIgnoreCase));
+            for (int part = 0; whole != null && part < 5; part++)
+            {
+                a.Owned.Add("unlock:" + whole + ":" + part);
+            }
             if (product != OfferProduct)
             {
                 return WithEconomy(a);
