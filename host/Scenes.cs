@@ -214,6 +214,7 @@ public static class Scenes
         BuildLeaderboard(root, states);
         BuildNotices(root, overlays);
         BuildCarOffer(root, overlays);
+        BuildShop(root, states);
         root.SetActive(true);
         // The share bridges start with the menu, once logged in, so that a link the game was
         // opened with can join its room; they live on across scenes.
@@ -305,6 +306,33 @@ public static class Scenes
             offer.skinItems.Add(skin);
         }
         overlays.subMenus.Add(new SubMenuContainer { state = SubMenuState.FOOTBALL_WORLDCUP, subMenu = menu.gameObject });
+    }
+
+    /// <summary>
+    /// The shop, which a menu short of coins or diamonds opens (its controller is not among the
+    /// game's files: a plain menu stands in its place), with its tab bar: a tab for each currency,
+    /// side by side.
+    /// </summary>
+    static void BuildShop(GameObject root, MenuStateController states)
+    {
+        BaseMenuController shop = Menu<BaseMenuController>("Shop", root);
+        GameObject bar = UI("TabBar", shop.gameObject);
+        ShopTabController tabs = bar.AddComponent<ShopTabController>();
+        tabs.selected = (RectTransform)UI("Selected", bar).transform;
+        tabs.selectedColor = Color.white;
+        tabs.inactiveColor = Color.gray;
+        foreach (ShopState state in Enum.GetValues(typeof(ShopState)))
+        {
+            GameObject tab = UI(state.ToString(), bar);
+            ((RectTransform)tab.transform).anchoredPosition = new Vector2(200 * (int)state, 0);
+            ((RectTransform)tab.transform).sizeDelta = new Vector2(180, 60);
+            Tappable(tab);
+            TabButton button = tab.AddComponent<TabButton>();
+            button.text = tab.AddComponent<TMPro.TextMeshProUGUI>();
+            button.shopState = state;
+            tab.GetComponent<Button>().onClick.AddListener(button.OnClick);
+        }
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.SHOP, menu = shop });
     }
 
     /// <summary>
@@ -466,6 +494,9 @@ public static class Scenes
         ButtonHelper helper = go.AddComponent<ButtonHelper>();
         helper.rootTransform = (RectTransform)go.transform;
         helper.normalState = ScriptableObject.CreateInstance<ButtonState>();
+        // The normal look keeps the authored size and colours.
+        helper.normalState.scale = 1;
+        helper.normalState.bgColor = Color.white;
     }
 
     /// <summary>

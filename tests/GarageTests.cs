@@ -188,7 +188,19 @@ public class GarageTests : MainMenuTest
         Assert.True(PopupController.Instance.plainTextRoot.activeSelf);
         Assert.Equal("OUT_OF_DIAMONDS", PopupController.Instance.popupHeader.text);
         PopupController.Instance.YesButton.onClick.Invoke();
-        Assert.Equal(ShopState.DIAMONDS, ShopTabController.openState);
+
+        // The shop opens on its diamonds tab: the highlight takes the tab's place and width; a
+        // click on the coins tab moves it there.
+        OpenedUntil(MenuState.SHOP);
+        ShopTabController tabs = UnityEngine.Object.FindObjectOfType<ShopTabController>();
+        TabButton[] tabButtons = tabs.GetComponentsInChildren<TabButton>();
+        Frames(1);
+        Assert.Equal(200f, tabs.selected.anchoredPosition.x);
+        Assert.Equal(180f, tabs.selected.sizeDelta.x);
+        Assert.Equal(new[] { Color.gray, Color.white }, tabButtons.Select(t => t.text.color));
+        tabButtons[0].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.Equal(0f, tabs.selected.anchoredPosition.x);
+        Assert.Equal(new[] { Color.white, Color.gray }, tabButtons.Select(t => t.text.color));
 
         // A part already owned is refused by the server, which takes nothing.
         MenuStateController.Instance.OpenMenu(MenuState.GARAGE);
