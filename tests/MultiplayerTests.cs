@@ -504,7 +504,7 @@ public class MultiplayerTests : EngineTest
     }
 
     [Fact]
-    public void AReportSentFromTheResultsButtonsReachesTheServer()
+    public void AReportSentFromTheResultsButtonsReachesTheServerAndTheAddButtonAsksForAFriendRequest()
     {
         StartGame();
         var peer = new Peer(backend);
@@ -533,6 +533,14 @@ public class MultiplayerTests : EngineTest
         results.friendEntry.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.True(row.friendRoot.activeSelf);
         Assert.False(row.reportRoot.activeSelf);
+
+        // The peer's add button opens the friend request notice; once sent, it is done.
+        Assert.True(row.addFriend.gameObject.activeSelf);
+        row.addFriend.onClick.Invoke();
+        GameObject notice = SubMenuStateController.Instance.subMenus.Find(m => m.state == SubMenuState.SOCIAL_NOTICE).subMenu;
+        Assert.True(notice.activeSelf);
+        notice.transform.Find("YesButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.False(row.addFriend.interactable);
     }
 
     [Fact]
