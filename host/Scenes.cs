@@ -419,6 +419,36 @@ public static class Scenes
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAR_BUILD, menu = build });
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAR_UNLOCK, menu = unlocked });
         stage.SetActive(true);
+        // The shop that the garage's purchases send a player short of currency to.
+        BuildShop(root, states);
+    }
+
+    /// <summary>
+    /// The shop (its controller is not among the game's files: a plain menu stands in its place)
+    /// with its tab bar of a tab for each currency, which opens on the tab a menu asked for.
+    /// </summary>
+    static void BuildShop(GameObject root, MenuStateController states)
+    {
+        BaseMenuController shop = Menu<BaseMenuController>("Shop", root);
+        GameObject bar = UI("ShopTabs", shop.gameObject);
+        bar.SetActive(false);
+        ShopTabController tabs = bar.AddComponent<ShopTabController>();
+        Wire(tabs, bar);
+        tabs.selectedColor = Color.white;
+        tabs.inactiveColor = Color.gray;
+        foreach (ShopState state in Enum.GetValues(typeof(ShopState)))
+        {
+            GameObject tab = UI(state.ToString(), bar);
+            ((RectTransform)tab.transform).anchoredPosition = new Vector2(200 * (int)state, 0);
+            ((RectTransform)tab.transform).sizeDelta = new Vector2(180, 60);
+            Tappable(tab);
+            TabButton button = tab.AddComponent<TabButton>();
+            button.text = tab.AddComponent<TMPro.TextMeshProUGUI>();
+            button.shopState = state;
+            tab.GetComponent<Button>().onClick.AddListener(button.OnClick);
+        }
+        bar.SetActive(true);
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.SHOP, menu = shop });
     }
 
     /// <summary>
@@ -450,6 +480,18 @@ public static class Scenes
         options.soundSlider.settingsKey = "sound_volume";
         options.musicSlider = Part<SliderSelectionController>("musicSlider", options.gameObject);
         options.musicSlider.settingsKey = "music_volume";
+        // The about tab's links and its data panel (the back bar returns from it), and the
+        // developer tab's buttons.
+        UI("TermsButton", options.aboutMenu).AddComponent<Button>().onClick.AddListener(options.OnTermsOfService);
+        UI("PrivacyButton", options.aboutMenu).AddComponent<Button>().onClick.AddListener(options.OnPrivacyPolicy);
+        UI("ADChoicesButton", options.aboutMenu).AddComponent<Button>().onClick.AddListener(options.OnADChoices);
+        options.aboutDatabButton.AddComponent<Button>().onClick.AddListener(options.OnDataManagement);
+        UI("DeleteMyDataButton", options.aboutData).AddComponent<Button>().onClick.AddListener(options.OnDeleteMyData);
+        UI("DontCollectButton", options.aboutData).AddComponent<Button>().onClick.AddListener(options.OnDontCollectMyData);
+        options.topBarBack.gameObject.AddComponent<Button>().onClick.AddListener(options.OnClickTopBarBack);
+        UI("SetIPButton", options.developRoot).AddComponent<Button>().onClick.AddListener(options.DevelopSetIP);
+        UI("SetMassButton", options.developRoot).AddComponent<Button>().onClick.AddListener(options.DevelopSetMass);
+        UI("UnlockLevelButton", options.developRoot).AddComponent<Button>().onClick.AddListener(options.SetUnlockAllLevel);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.OPTIONS, menu = options });
     }
 
@@ -462,6 +504,9 @@ public static class Scenes
         ButtonHelper helper = go.AddComponent<ButtonHelper>();
         helper.rootTransform = (RectTransform)go.transform;
         helper.normalState = ScriptableObject.CreateInstance<ButtonState>();
+        // The normal look keeps the authored colours and size.
+        helper.normalState.bgColor = Color.white;
+        helper.normalState.scale = 1;
     }
 
     /// <summary>
@@ -517,12 +562,17 @@ public static class Scenes
         {
             prefab.transform.SetParent(prefabs.transform, false);
         }
-        TrackButton(career.levelPrefab);
+        // A track's tile opens its page and its chest claims the result kept on the device.
+        CareerButton level = TrackButton(career.levelPrefab);
+        Tappable(level.gameObject);
+        level.GetComponent<Button>().onClick.AddListener(level.OnClick);
+        level.chest.AddComponent<Button>().onClick.AddListener(level.OnClickChest);
         TrackButton(career.comingSoonPrefab);
         GameObject stats = UI("Stats", career.seaonBarPrefab);
         Wire(stats.AddComponent<CareerStats>(), stats);
         UI("CareerButtons", career.seaonPrefab);
         career.multiplayerPromptPrefab.AddComponent<Button>();
+        UI("StartButton", career.gameObject).AddComponent<Button>().onClick.AddListener(career.StartCareer);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAREER, menu = career });
 
         CareerPageMenuController page = Menu<CareerPageMenuController>("CareerPage", root);
@@ -537,7 +587,17 @@ public static class Scenes
         }
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAREER_PAGE, menu = page });
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.REWARDS, menu = BuildRewards(root) });
-        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.TIME_TRIAL, menu = Menu<TimeTrialMenuController>("TimeTrialMenu", root) });
+        TimeTrialMenuController timeTrial = Menu<TimeTrialMenuController>("TimeTrialMenu", root);
+        UI("StartRaceButton", timeTrial.gameObject).AddComponent<Button>().onClick.AddListener(timeTrial.OnStartRaceButton);
+        UI("LeaderboardButton", timeTrial.gameObject).AddComponent<Button>().onClick.AddListener(timeTrial.OnLeaderboardButton);
+        UI("GarageButton", timeTrial.gameObject).AddComponent<Button>().onClick.AddListener(timeTrial.OnGarageButton);
+        UI("TrackButton", timeTrial.gameObject).AddComponent<Button>().onClick.AddListener(timeTrial.OnTrackButton);
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.TIME_TRIAL, menu = timeTrial });
+        // The menus these lead to that are not among the game's files: plain menus in their place.
+        foreach (MenuState state in new[] { MenuState.SINGLE, MenuState.TRACK_SELECT, MenuState.MULTI })
+        {
+            states.menus.Add(new MenuStateController.MenuContainer { state = state, menu = Menu<BaseMenuController>(state.ToString(), root) });
+        }
 
         // What each career place unlocks: the first tracks a part of the starting car, the third
         // the second car.

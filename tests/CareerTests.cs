@@ -147,9 +147,9 @@ public class CareerTests : EngineTest
         Assert.False(cupItem.prizeText.gameObject.activeSelf);
         Assert.False(cupItem.lockRoot.activeSelf);
 
-        buttons[2].OnClick();
+        buttons[2].GetComponent<Button>().onClick.Invoke();
         Assert.Equal(MenuState.CAREER, MenuStateController.Instance.CurrentMenuState);
-        buttons[1].OnClick();
+        buttons[1].GetComponent<Button>().onClick.Invoke();
         FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.CAREER));
         CareerPageMenuController page = UnityEngine.Object.FindObjectOfType<CareerPageMenuController>();
         Assert.Equal(MenuState.CAREER_PAGE, MenuStateController.Instance.CurrentMenuState);
@@ -185,7 +185,7 @@ public class CareerTests : EngineTest
 
         CareerButton button = OpenCareer()[1];
         Assert.True(button.chest.activeSelf);
-        button.OnClickChest();
+        button.chest.GetComponent<Button>().onClick.Invoke();
         FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.REWARDS);
         Assert.False(button.chest.activeSelf);
         Assert.False(Singleton<LevelSaveMgr>.Instance.IsNewRecord(1));
@@ -271,7 +271,7 @@ public class CareerTests : EngineTest
     {
         LevelManager.Instance.SetSelectedLevel("Harbour");
         OpenMenu(MenuState.TIME_TRIAL);
-        UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().OnStartRaceButton();
+        UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().transform.Find("StartRaceButton").GetComponent<Button>().onClick.Invoke();
         FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
         Assert.Equal("Harbour", SceneManager.GetActiveScene().name);
         Assert.Null(GameManager.currentCupTrack);

@@ -186,6 +186,7 @@ public class GarageTests : MainMenuTest
         Assert.Equal("OUT_OF_DIAMONDS", PopupController.Instance.popupHeader.text);
         PopupController.Instance.YesButton.onClick.Invoke();
         Assert.Equal(ShopState.DIAMONDS, ShopTabController.openState);
+        OpenedUntil(MenuState.SHOP);
 
         // A part already owned is refused by the server, which takes nothing.
         MenuStateController.Instance.OpenMenu(MenuState.GARAGE);

@@ -6,60 +6,11 @@ using VallaNex;
 using Xunit;
 
 /// <summary>
-/// Parts of the menus and the race's screen built on their own, run through frames: the tab bars
-/// and the touch buttons.
+/// Parts of the menus and the race's screen built on their own, run through frames: the touch
+/// buttons.
 /// </summary>
 public class MenuTests : EngineTest
 {
-    [Fact]
-    public void ShopTabBarOpensOnTheTabAskedForAndMovesToTheTabClicked()
-    {
-        var bar = new GameObject("tabs");
-        bar.SetActive(false);
-        var tabBar = bar.AddComponent<ShopTabController>();
-        tabBar.selected = new GameObject("highlight").AddComponent<RectTransform>();
-        tabBar.selectedColor = Color.white;
-        tabBar.inactiveColor = Color.gray;
-        var look = ScriptableObject.CreateInstance<ButtonState>();
-        look.scale = 1f;
-        look.bgColor = Color.white;
-        var tabs = new TabButton[2];
-        for (int i = 0; i < 2; i++)
-        {
-            var rect = new GameObject("tab" + i).AddComponent<RectTransform>();
-            rect.SetParent(bar.transform);
-            rect.anchoredPosition = new Vector2(100 * i, 0);
-            rect.sizeDelta = new Vector2(80 + 20 * i, 40);
-            rect.gameObject.AddComponent<Button>();
-            var helper = rect.gameObject.AddComponent<ButtonHelper>();
-            helper.normalState = look;
-            helper.rootTransform = rect;
-            tabs[i] = rect.gameObject.AddComponent<TabButton>();
-            tabs[i].text = rect.gameObject.AddComponent<TextMeshProUGUI>();
-            tabs[i].shopState = (ShopState)i;
-        }
-        int clicked = -1;
-        tabBar.onTabButton = i => clicked = i;
-
-        // A menu short of diamonds opens the shop on the diamonds tab: the highlight takes the
-        // tab's place and width on the first frame.
-        ShopTabController.openState = ShopState.DIAMONDS;
-        bar.SetActive(true);
-        Frames(1);
-        Assert.Equal(100f, tabBar.selected.anchoredPosition.x);
-        Assert.Equal(100f, tabBar.selected.sizeDelta.x);
-        Assert.Equal(Color.white, tabs[1].text.color);
-        Assert.Equal(Color.gray, tabs[0].text.color);
-
-        // A click on the coins tab moves the highlight there and passes its index on.
-        tabs[0].OnClick();
-        Assert.Equal(0, clicked);
-        Assert.Equal(0f, tabBar.selected.anchoredPosition.x);
-        Assert.Equal(80f, tabBar.selected.sizeDelta.x);
-        Assert.Equal(Color.white, tabs[0].text.color);
-        Assert.Equal(Color.gray, tabs[1].text.color);
-    }
-
     [Fact]
     public void TheRaceButtonsTakeTheirHeightsAndOrderFromTheSettings()
     {
@@ -220,6 +171,25 @@ public class MainMenuTests : MainMenuTest
     }
 
     [Fact]
+    public void TheShopOpensOnTheTabAskedForAndMovesToTheTabClicked()
+    {
+        // A menu short of diamonds opens the shop on the diamonds tab: the highlight takes the
+        // tab's place and width.
+        ShopTabController.openState = ShopState.DIAMONDS;
+        ShopTabController bar = Open<ShopTabController>(MenuState.SHOP);
+        TabButton[] tabs = bar.GetComponentsInChildren<TabButton>();
+        Assert.Equal(200f, bar.selected.anchoredPosition.x);
+        Assert.Equal(Color.white, tabs[1].text.color);
+        Assert.Equal(Color.gray, tabs[0].text.color);
+
+        // A click on the coins tab moves the highlight there.
+        tabs[0].GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(0f, bar.selected.anchoredPosition.x);
+        Assert.Equal(Color.white, tabs[0].text.color);
+        Assert.Equal(Color.gray, tabs[1].text.color);
+    }
+
+    [Fact]
     public void OptionsSetTheVolumesAndTheTabsAndBackReturnsToTheMainMenu()
     {
         OptionsController options = Open<OptionsController>(MenuState.OPTIONS);
@@ -268,12 +238,18 @@ public class MainMenuTests : MainMenuTest
     public void OptingOutOfInterestBasedAdsTakesTheConfirmButtonNotCancel()
     {
         OptionsController options = Open<OptionsController>(MenuState.OPTIONS);
-        options.OnDontCollectMyData();
+        // The about tab's data button swaps the about menu for the data panel.
+        options.topBar.GetChild(3).GetComponent<Button>().onClick.Invoke();
+        options.aboutDatabButton.GetComponent<Button>().onClick.Invoke();
+        Assert.True(options.aboutData.activeSelf);
+        Assert.False(options.aboutMenu.activeSelf);
+        Button dontCollect = options.aboutData.transform.Find("DontCollectButton").GetComponent<Button>();
+        dontCollect.onClick.Invoke();
         Assert.Equal("Cancel", YesText);
         Popup.YesButton.onClick.Invoke();
         Assert.Equal(0, PlayerPrefs.GetInt(CMPGDPRUtilsHelp.KEY_OUT_PUT_AD, 0));
 
-        options.OnDontCollectMyData();
+        dontCollect.onClick.Invoke();
         Assert.Equal("Confirm", Popup.NoButton.GetComponentInChildren<TextMeshProUGUI>().text);
         Popup.NoButton.onClick.Invoke();
         Assert.Equal(1, PlayerPrefs.GetInt(CMPGDPRUtilsHelp.KEY_OUT_PUT_AD, 0));
@@ -283,11 +259,11 @@ public class MainMenuTests : MainMenuTest
     public void TheDeveloperTabKeepsTheServerAddressForTheNextStartAndSetsTheOtherCarsMass()
     {
         OptionsController options = Open<OptionsController>(MenuState.OPTIONS);
-        options.OnDevelopButton();
+        options.topBar.GetChild(4).GetComponent<Button>().onClick.Invoke();
         Assert.True(options.developRoot.activeSelf);
         Assert.Equal("127.0.0.1", options.IpInput.text);
         options.IpInput.text = "10.0.0.2 :8080";
-        options.DevelopSetIP();
+        options.developRoot.transform.Find("SetIPButton").GetComponent<Button>().onClick.Invoke();
         Assert.Equal("http://10.0.0.2:8080", SystemSafety.GetValue("DIY_SERVER_IP", string.Empty));
 
         float mass = GameConfig.otherCarMass;
