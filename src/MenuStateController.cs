@@ -131,6 +131,8 @@ public class MenuStateController : MonoBehaviour
         }
         // The notice of what this version changed, once a session until the player confirms it.
         VersionChangeManger.Instance.OnCheckVersionChange();
+        // The scores whose post failed are sent again.
+        HighscoreHelper.ProcessCache();
     }
 
     BaseMenuController GetMenu(MenuState state)

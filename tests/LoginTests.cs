@@ -267,12 +267,13 @@ public class LoginTests : EngineTest
             FramesUntil(() => scores != null);
             Assert.Equal(2, scores.Count);
 
-            // Logged in elsewhere: the post is queued, and sent after the next login.
+            // Logged in elsewhere: the post is queued, and sent as the menus start after the
+            // next login.
             Other(Backend.Instance.myDevice, "/login", scene: "S2");
             HighscoreHelper.PostScore(new HighscoreHelper.PostScoreCacheItem("Harbour", 60, new JsonObject(), "2.Datsun"), true, r => { });
             FramesUntil(() => HighscoreHelper.GetPostScoreCacheCount() == 1);
             Relogin();
-            HighscoreHelper.ProcessCache();
+            SplashMenuController.Instance.playButton.onClick.Invoke();
             FramesUntil(() => HighscoreHelper.GetPostScoreCacheCount() == 0);
             scores = null;
             HighscoreHelper.FetchHighscores("Harbour", "ALL", 1, 10, "", r => scores = r);
