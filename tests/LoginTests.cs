@@ -20,6 +20,8 @@ public class LoginTests : EngineTest
         url = Servers.BackendServer.Start(Scenes.Cars, Scenes.Tracks, Scenes.SharedSettings());
         Scenes.Register(new ServerUrls { Backend = url });
         TutorialSceneController.IsTutorialCompleted = true;
+        // A new run: the splash has not handed over to the menus yet.
+        MenuStateController.initMainMenu = false;
     }
 
     public override void Dispose()
