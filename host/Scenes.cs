@@ -244,6 +244,7 @@ public static class Scenes
         board.itemPrefab = Part<TopPlayerItem>("TopPlayerItem", prefabs);
         board.itemPrefab.trophySprite = new Sprite { name = "trophy" };
         board.itemPrefab.legendarySprite = new Sprite { name = "legendary" };
+        board.itemPrefab.gameObject.AddComponent<Button>().onClick.AddListener(board.itemPrefab.OnClick);
         board.itemRoot = UI("Rows", board.gameObject).transform;
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.LEADERBOARDS, menu = board });
     }

@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The friends' leaderboard of the time trial's track: the best time of the player and of each
-/// friend, one TopPlayerItem row each in the server's order (best first), fetched as it opens.
+/// friend, one TopPlayerItem row each in the server's order (best first), fetched as it opens. A
+/// row's click shows its score in the time trial popup, to race or watch its ghost.
 /// </summary>
 public class LeaderboardMenuController : BaseMenuController
 {
@@ -25,7 +26,8 @@ public class LeaderboardMenuController : BaseMenuController
         foreach (Highscore score in scores)
         {
             TopPlayerItem item = Instantiate(itemPrefab, itemRoot);
-            item.SetData(new TopPlayerItem.Data { player = true, name = score.player, score = score.time.HumanTime(true, false) });
+            Highscore shown = score;
+            item.SetData(new TopPlayerItem.Data { player = true, name = score.player, score = score.time.HumanTime(true, false), onClick = () => PopupController.Instance.ShowTimeTrial(shown, shown.player, shown.time.HumanTime(true, false), null) });
         }
     }
 }

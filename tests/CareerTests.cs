@@ -289,12 +289,17 @@ public class CareerTests : EngineTest
         FramesUntil(() => scores != null);
         Assert.Equal(MyPlayer.Me.TotalTime, scores.Single().time, 2);
 
-        // Watching the score from its popup: the list holds no metadata, so the run's ghost and
-        // upgrades are fetched first; only the ghost is shown, and the race ends with its run.
+        // Watching the score from its popup, which its row on the time trial's leaderboard opens:
+        // the list holds no metadata, so the run's ghost and upgrades are fetched first; only the
+        // ghost is shown, and the race ends with its run.
         UI.Instance.resultsScreen.ContinueButton.onClick.Invoke();
         FramesUntil(() => SceneManager.GetActiveScene().name == Singleton.mainmenuScene);
         Assert.Null(scores[0].metadata);
-        PopupController.Instance.ShowTimeTrial(scores[0], scores[0].player, "", null);
+        OpenMenu(MenuState.TIME_TRIAL);
+        UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().transform.Find("LeaderboardButton").GetComponent<Button>().onClick.Invoke();
+        FramesUntil(() => UnityEngine.Object.FindObjectOfType<TopPlayerItem>() != null);
+        UnityEngine.Object.FindObjectOfType<TopPlayerItem>().GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(scores[0].time.HumanTime(true, false), PopupController.Instance.timeTrialRoot.GetComponent<TimeTrialPopupHelper>().time.text);
         PopupController.Instance.timeTrialRoot.transform.Find("WatchButton").GetComponent<Button>().onClick.Invoke();
         FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
         Assert.True(GameManager.Instance.Settings.GhostViewMode);

@@ -197,7 +197,7 @@ public class SocialTests : EngineTest
         FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.TIME_TRIAL));
         MenuStateController.Instance.OpenMenu(MenuState.TIME_TRIAL);
         FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.LEADERBOARDS));
-        UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().OnLeaderboardButton();
+        UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().transform.Find("LeaderboardButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         FramesUntil(() => UnityEngine.Object.FindObjectsOfType<TopPlayerItem>().Length == 3);
         TopPlayerItem[] rows = UnityEngine.Object.FindObjectOfType<LeaderboardMenuController>().itemRoot.GetComponentsInChildren<TopPlayerItem>();
         Assert.Equal(new[] { names[1], names[0], names[2] }, rows.Select(r => r.name.text));
