@@ -253,6 +253,7 @@ public static class Scenes
         board.itemPrefab = Part<TopPlayerItem>("TopPlayerItem", prefabs);
         board.itemPrefab.trophySprite = new Sprite { name = "trophy" };
         board.itemPrefab.legendarySprite = new Sprite { name = "legendary" };
+        board.itemPrefab.gameObject.AddComponent<Button>().onClick.AddListener(board.itemPrefab.OnClick);
         board.itemRoot = UI("Rows", board.gameObject).transform;
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.LEADERBOARDS, menu = board });
     }
@@ -496,6 +497,18 @@ public static class Scenes
         options.soundSlider.settingsKey = "sound_volume";
         options.musicSlider = Part<SliderSelectionController>("musicSlider", options.gameObject);
         options.musicSlider.settingsKey = "music_volume";
+        // The about tab's links and its data panel (the back bar returns from it), and the
+        // developer tab's buttons.
+        UI("TermsButton", options.aboutMenu).AddComponent<Button>().onClick.AddListener(options.OnTermsOfService);
+        UI("PrivacyButton", options.aboutMenu).AddComponent<Button>().onClick.AddListener(options.OnPrivacyPolicy);
+        UI("ADChoicesButton", options.aboutMenu).AddComponent<Button>().onClick.AddListener(options.OnADChoices);
+        options.aboutDatabButton.AddComponent<Button>().onClick.AddListener(options.OnDataManagement);
+        UI("DeleteMyDataButton", options.aboutData).AddComponent<Button>().onClick.AddListener(options.OnDeleteMyData);
+        UI("DontCollectButton", options.aboutData).AddComponent<Button>().onClick.AddListener(options.OnDontCollectMyData);
+        options.topBarBack.gameObject.AddComponent<Button>().onClick.AddListener(options.OnClickTopBarBack);
+        UI("SetIPButton", options.developRoot).AddComponent<Button>().onClick.AddListener(options.DevelopSetIP);
+        UI("SetMassButton", options.developRoot).AddComponent<Button>().onClick.AddListener(options.DevelopSetMass);
+        UI("UnlockLevelButton", options.developRoot).AddComponent<Button>().onClick.AddListener(options.SetUnlockAllLevel);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.OPTIONS, menu = options });
     }
 
@@ -566,12 +579,17 @@ public static class Scenes
         {
             prefab.transform.SetParent(prefabs.transform, false);
         }
-        TrackButton(career.levelPrefab);
+        // A track's tile opens its page and its chest claims the result kept on the device.
+        CareerButton level = TrackButton(career.levelPrefab);
+        Tappable(level.gameObject);
+        level.GetComponent<Button>().onClick.AddListener(level.OnClick);
+        level.chest.AddComponent<Button>().onClick.AddListener(level.OnClickChest);
         TrackButton(career.comingSoonPrefab);
         GameObject stats = UI("Stats", career.seaonBarPrefab);
         Wire(stats.AddComponent<CareerStats>(), stats);
         UI("CareerButtons", career.seaonPrefab);
         career.multiplayerPromptPrefab.AddComponent<Button>();
+        UI("StartButton", career.gameObject).AddComponent<Button>().onClick.AddListener(career.StartCareer);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAREER, menu = career });
 
         CareerPageMenuController page = Menu<CareerPageMenuController>("CareerPage", root);
@@ -588,7 +606,17 @@ public static class Scenes
         }
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAREER_PAGE, menu = page });
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.REWARDS, menu = BuildRewards(root) });
-        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.TIME_TRIAL, menu = Menu<TimeTrialMenuController>("TimeTrialMenu", root) });
+        TimeTrialMenuController timeTrial = Menu<TimeTrialMenuController>("TimeTrialMenu", root);
+        UI("StartRaceButton", timeTrial.gameObject).AddComponent<Button>().onClick.AddListener(timeTrial.OnStartRaceButton);
+        UI("LeaderboardButton", timeTrial.gameObject).AddComponent<Button>().onClick.AddListener(timeTrial.OnLeaderboardButton);
+        UI("GarageButton", timeTrial.gameObject).AddComponent<Button>().onClick.AddListener(timeTrial.OnGarageButton);
+        UI("TrackButton", timeTrial.gameObject).AddComponent<Button>().onClick.AddListener(timeTrial.OnTrackButton);
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.TIME_TRIAL, menu = timeTrial });
+        // The menus these lead to that are not among the game's files: plain menus in their place.
+        foreach (MenuState state in new[] { MenuState.SINGLE, MenuState.TRACK_SELECT, MenuState.MULTI })
+        {
+            states.menus.Add(new MenuStateController.MenuContainer { state = state, menu = Menu<BaseMenuController>(state.ToString(), root) });
+        }
 
         // What each career place unlocks: the first tracks a part of the starting car, the third
         // the second car.

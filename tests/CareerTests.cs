@@ -147,9 +147,9 @@ public class CareerTests : EngineTest
         Assert.False(cupItem.prizeText.gameObject.activeSelf);
         Assert.False(cupItem.lockRoot.activeSelf);
 
-        buttons[2].OnClick();
+        buttons[2].GetComponent<Button>().onClick.Invoke();
         Assert.Equal(MenuState.CAREER, MenuStateController.Instance.CurrentMenuState);
-        buttons[1].OnClick();
+        buttons[1].GetComponent<Button>().onClick.Invoke();
         FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.CAREER));
         CareerPageMenuController page = UnityEngine.Object.FindObjectOfType<CareerPageMenuController>();
         Assert.Equal(MenuState.CAREER_PAGE, MenuStateController.Instance.CurrentMenuState);
@@ -185,7 +185,7 @@ public class CareerTests : EngineTest
 
         CareerButton button = OpenCareer()[1];
         Assert.True(button.chest.activeSelf);
-        button.OnClickChest();
+        button.chest.GetComponent<Button>().onClick.Invoke();
         FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.REWARDS);
         Assert.False(button.chest.activeSelf);
         Assert.False(Singleton<LevelSaveMgr>.Instance.IsNewRecord(1));
@@ -271,7 +271,7 @@ public class CareerTests : EngineTest
     {
         LevelManager.Instance.SetSelectedLevel("Harbour");
         OpenMenu(MenuState.TIME_TRIAL);
-        UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().OnStartRaceButton();
+        UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().transform.Find("StartRaceButton").GetComponent<Button>().onClick.Invoke();
         FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
         Assert.Equal("Harbour", SceneManager.GetActiveScene().name);
         Assert.Null(GameManager.currentCupTrack);
@@ -289,12 +289,17 @@ public class CareerTests : EngineTest
         FramesUntil(() => scores != null);
         Assert.Equal(MyPlayer.Me.TotalTime, scores.Single().time, 2);
 
-        // Watching the score from its popup: the list holds no metadata, so the run's ghost and
-        // upgrades are fetched first; only the ghost is shown, and the race ends with its run.
+        // Watching the score from its popup, which its row on the time trial's leaderboard opens:
+        // the list holds no metadata, so the run's ghost and upgrades are fetched first; only the
+        // ghost is shown, and the race ends with its run.
         UI.Instance.resultsScreen.ContinueButton.onClick.Invoke();
         FramesUntil(() => SceneManager.GetActiveScene().name == Singleton.mainmenuScene);
         Assert.Null(scores[0].metadata);
-        PopupController.Instance.ShowTimeTrial(scores[0], scores[0].player, "", null);
+        OpenMenu(MenuState.TIME_TRIAL);
+        UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().transform.Find("LeaderboardButton").GetComponent<Button>().onClick.Invoke();
+        FramesUntil(() => UnityEngine.Object.FindObjectOfType<TopPlayerItem>() != null);
+        UnityEngine.Object.FindObjectOfType<TopPlayerItem>().GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(scores[0].time.HumanTime(true, false), PopupController.Instance.timeTrialRoot.GetComponent<TimeTrialPopupHelper>().time.text);
         PopupController.Instance.timeTrialRoot.transform.Find("WatchButton").GetComponent<Button>().onClick.Invoke();
         FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
         Assert.True(GameManager.Instance.Settings.GhostViewMode);

@@ -193,12 +193,18 @@ public class MainMenuTests : MainMenuTest
     public void OptingOutOfInterestBasedAdsTakesTheConfirmButtonNotCancel()
     {
         OptionsController options = Open<OptionsController>(MenuState.OPTIONS);
-        options.OnDontCollectMyData();
+        // The about tab's data button swaps the about menu for the data panel.
+        options.topBar.GetChild(3).GetComponent<Button>().onClick.Invoke();
+        options.aboutDatabButton.GetComponent<Button>().onClick.Invoke();
+        Assert.True(options.aboutData.activeSelf);
+        Assert.False(options.aboutMenu.activeSelf);
+        Button dontCollect = options.aboutData.transform.Find("DontCollectButton").GetComponent<Button>();
+        dontCollect.onClick.Invoke();
         Assert.Equal("Cancel", YesText);
         Popup.YesButton.onClick.Invoke();
         Assert.Equal(0, PlayerPrefs.GetInt(CMPGDPRUtilsHelp.KEY_OUT_PUT_AD, 0));
 
-        options.OnDontCollectMyData();
+        dontCollect.onClick.Invoke();
         Assert.Equal("Confirm", Popup.NoButton.GetComponentInChildren<TextMeshProUGUI>().text);
         Popup.NoButton.onClick.Invoke();
         Assert.Equal(1, PlayerPrefs.GetInt(CMPGDPRUtilsHelp.KEY_OUT_PUT_AD, 0));
@@ -208,11 +214,11 @@ public class MainMenuTests : MainMenuTest
     public void TheDeveloperTabKeepsTheServerAddressForTheNextStartAndSetsTheOtherCarsMass()
     {
         OptionsController options = Open<OptionsController>(MenuState.OPTIONS);
-        options.OnDevelopButton();
+        options.topBar.GetChild(4).GetComponent<Button>().onClick.Invoke();
         Assert.True(options.developRoot.activeSelf);
         Assert.Equal("127.0.0.1", options.IpInput.text);
         options.IpInput.text = "10.0.0.2 :8080";
-        options.DevelopSetIP();
+        options.developRoot.transform.Find("SetIPButton").GetComponent<Button>().onClick.Invoke();
         Assert.Equal("http://10.0.0.2:8080", SystemSafety.GetValue("DIY_SERVER_IP", string.Empty));
 
         float mass = GameConfig.otherCarMass;
