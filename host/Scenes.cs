@@ -613,10 +613,11 @@ public static class Scenes
         UI("TrackButton", timeTrial.gameObject).AddComponent<Button>().onClick.AddListener(timeTrial.OnTrackButton);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.TIME_TRIAL, menu = timeTrial });
         // The menus these lead to that are not among the game's files: plain menus in their place.
-        foreach (MenuState state in new[] { MenuState.SINGLE, MenuState.TRACK_SELECT, MenuState.MULTI })
+        foreach (MenuState state in new[] { MenuState.SINGLE, MenuState.MULTI })
         {
             states.menus.Add(new MenuStateController.MenuContainer { state = state, menu = Menu<BaseMenuController>(state.ToString(), root) });
         }
+        BuildTrackSelect(root, states);
 
         // What each career place unlocks: the first tracks a part of the starting car, the third
         // the second car.
@@ -632,6 +633,21 @@ public static class Scenes
         Transition(cover);
         cover.SetActive(false);
         root.AddComponent<SceneTransitionController>().transition = cover.GetComponent<BaseTransition>();
+    }
+
+    /// <summary>
+    /// The time trial's track choice: the level button, whose copies are shown, and the random
+    /// button.
+    /// </summary>
+    static void BuildTrackSelect(GameObject root, MenuStateController states)
+    {
+        TrackSelectMenuController tracks = Menu<TrackSelectMenuController>("TrackSelect", root);
+        GameObject prefabs = UI("TrackSelectPrefabs", root);
+        prefabs.SetActive(false);
+        tracks.levelPrefab.transform.SetParent(prefabs.transform, false);
+        UI("Name", tracks.levelPrefab.gameObject).AddComponent<TMPro.TextMeshProUGUI>();
+        UI("RandomButton", tracks.gameObject).AddComponent<Button>().onClick.AddListener(tracks.OnRandomButton);
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.TRACK_SELECT, menu = tracks });
     }
 
     /// <summary>

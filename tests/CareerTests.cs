@@ -45,6 +45,22 @@ public class CareerTests : EngineTest
         FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.MAINMENU));
     }
 
+    /// <summary>
+    /// Presses the time trial's track button, then the choice's button of the track (or the random
+    /// button, for null), and runs frames until the time trial is back.
+    /// </summary>
+    static void ChooseTrack(string name)
+    {
+        UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().transform.Find("TrackButton").GetComponent<Button>().onClick.Invoke();
+        FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.MAINMENU));
+        TrackSelectMenuController choice = UnityEngine.Object.FindObjectOfType<TrackSelectMenuController>();
+        Button[] tracks = choice.levelRoot.GetComponentsInChildren<Button>();
+        Assert.Equal(Scenes.Tracks, tracks.Select(track => track.GetComponentInChildren<TMPro.TextMeshProUGUI>().text));
+        Button button = name == null ? choice.transform.Find("RandomButton").GetComponent<Button>() : tracks.Single(track => track.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == name);
+        button.onClick.Invoke();
+        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.TIME_TRIAL && MenuStateController.Instance.CanOpen(MenuState.MAINMENU));
+    }
+
     static CareerButton[] OpenCareer()
     {
         OpenMenu(MenuState.CAREER);
@@ -269,8 +285,13 @@ public class CareerTests : EngineTest
     [Fact]
     public void ATimeTrialIsRacedAloneItsTimeGoesToTheLeaderboardAndBecomesTheGhostToRace()
     {
-        LevelManager.Instance.SetSelectedLevel("Harbour");
+        // The track button opens the track choice; the random button or a track's button selects
+        // and goes back.
         OpenMenu(MenuState.TIME_TRIAL);
+        ChooseTrack(null);
+        Assert.True(LevelManager.Instance.IsSelectedLevelRandom);
+        ChooseTrack("Harbour");
+        Assert.False(LevelManager.Instance.IsSelectedLevelRandom);
         UnityEngine.Object.FindObjectOfType<TimeTrialMenuController>().transform.Find("StartRaceButton").GetComponent<Button>().onClick.Invoke();
         FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
         Assert.Equal("Harbour", SceneManager.GetActiveScene().name);
