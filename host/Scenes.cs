@@ -200,9 +200,10 @@ public static class Scenes
         // The chat of the custom race rooms.
         Manager<ChatController>(root);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MATCHMAKING, menu = Menu<MatchMakingController>("MatchMaking", root) });
-        // Fetches the server's notice as the menu scene starts; the notice dialog shows it.
+        // Fetches the server's notice as the menu scene starts; the notice dialog on the main
+        // menu's window shows it.
         root.AddComponent<NewsHelper>();
-        GameObject notice = UI("Notice", root);
+        GameObject notice = UI("Notice", main.gameObject);
         NoticeMenuController noticeMenu = notice.AddComponent<NoticeMenuController>();
         Wire(noticeMenu, notice);
         noticeMenu.noticeDlg.SetActive(false);

@@ -33,6 +33,14 @@ public class SocialNoticeController : BaseMenuController
         Close(false);
     }
 
+    /// <summary>
+    /// The device's Back answers as the No button does, in place of going back a menu.
+    /// </summary>
+    public override void OnBackButton()
+    {
+        OnNoButton();
+    }
+
     void Close(bool confirmed)
     {
         SubMenuStateController.Instance.CloseSubMenu(SubMenuState.SOCIAL_NOTICE);

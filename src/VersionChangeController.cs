@@ -27,6 +27,14 @@ public class VersionChangeController : BaseMenuController
         Close(false);
     }
 
+    /// <summary>
+    /// The device's Back answers as the Close button does, in place of going back a menu.
+    /// </summary>
+    public override void OnBackButton()
+    {
+        OnCloseButton();
+    }
+
     void Close(bool confirmed)
     {
         SubMenuStateController.Instance.CloseSubMenu(SubMenuState.VERSION_CHANGE);

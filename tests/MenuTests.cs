@@ -42,6 +42,11 @@ public class MainMenuTests : MainMenuTest
         // The way back is used up: back in the main menu stays there.
         Back();
         Assert.Equal(MenuState.MAINMENU, MenuStateController.Instance.CurrentMenuState);
+
+        // A menu with its own way back: the time trial's leads to the single player menu.
+        Open<TimeTrialMenuController>(MenuState.TIME_TRIAL);
+        Back();
+        Assert.Equal(MenuState.SINGLE, MenuStateController.Instance.CurrentMenuState);
     }
 
     [Fact]
