@@ -191,12 +191,8 @@ public static class Scenes
         ChestBonusController chestBonus = bonus.AddComponent<ChestBonusController>();
         chestBonus.timeLeft = UI("timeLeft", UI("Countdown", bonus)).AddComponent<TMPro.TextMeshProUGUI>();
         Wire(chestBonus, bonus);
-        // The custom race menus: join or create, and the room's lobby (plain menus in place of
-        // their controllers, which are not among the game's files).
-        foreach (MenuState state in new[] { MenuState.JOIN_CREATE, MenuState.CUSTOMRACE_LOBBY })
-        {
-            states.menus.Add(new MenuStateController.MenuContainer { state = state, menu = Menu<BaseMenuController>(state.ToString(), root) });
-        }
+        // The custom race menus: join or create, and the room's lobby.
+        BuildCustomRaceMenus(root, states);
         // The chat of the custom race rooms.
         Manager<ChatController>(root);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MATCHMAKING, menu = Menu<MatchMakingController>("MatchMaking", root) });
@@ -228,6 +224,39 @@ public static class Scenes
         // opened with can join its room; they live on across scenes.
         CMPShareUtils.Initialize();
         CMPShareLoginReceive.Initialize();
+    }
+
+    /// <summary>
+    /// The multiplayer menu that the career's multiplayer prompt opens (its controller is not
+    /// among the game's files: a plain menu with its matchmaking and custom race buttons), the
+    /// custom race menu with its create, quick join and join buttons, and the room's lobby with
+    /// its row, whose copies are shown, and its ready, start, settings, leave and chat buttons.
+    /// </summary>
+    static void BuildCustomRaceMenus(GameObject root, MenuStateController states)
+    {
+        BaseMenuController multi = Menu<BaseMenuController>("MultiMenu", root);
+        UI("MatchmakingButton", multi.gameObject).AddComponent<Button>().onClick.AddListener(() => MenuStateController.Instance.OpenMenu(MenuState.MATCHMAKING));
+        UI("CustomRaceButton", multi.gameObject).AddComponent<Button>().onClick.AddListener(() => MenuStateController.Instance.OpenMenu(MenuState.JOIN_CREATE));
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MULTI, menu = multi });
+
+        JoinCreateMenuController join = Menu<JoinCreateMenuController>("JoinCreate", root);
+        UI("CreateButton", join.gameObject).AddComponent<Button>().onClick.AddListener(join.OnCreateButton);
+        UI("QuickJoinButton", join.gameObject).AddComponent<Button>().onClick.AddListener(join.OnQuickJoinButton);
+        UI("JoinButton", join.gameObject).AddComponent<Button>().onClick.AddListener(join.OnJoinButton);
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.JOIN_CREATE, menu = join });
+
+        CustomRaceController lobby = Menu<CustomRaceController>("CustomRaceLobby", root);
+        GameObject prefabs = UI("LobbyPrefabs", root);
+        prefabs.SetActive(false);
+        lobby.playerPrefab = Part<CustomRacePlayerItem>("PlayerItem", prefabs);
+        lobby.playerPrefab.kickButton.onClick.AddListener(lobby.playerPrefab.OnKickButton);
+        lobby.playerRoot = UI("Rows", lobby.gameObject).transform;
+        UI("ReadyButton", lobby.gameObject).AddComponent<Button>().onClick.AddListener(lobby.OnReadyButton);
+        lobby.startButton.AddComponent<Button>().onClick.AddListener(lobby.OnStartButton);
+        lobby.settingsButton.AddComponent<Button>().onClick.AddListener(lobby.OnSettingsButton);
+        UI("LeaveButton", lobby.gameObject).AddComponent<Button>().onClick.AddListener(lobby.OnBackButton);
+        UI("SendButton", lobby.gameObject).AddComponent<Button>().onClick.AddListener(lobby.OnSendButton);
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CUSTOMRACE_LOBBY, menu = lobby });
     }
 
     /// <summary>

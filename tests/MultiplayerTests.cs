@@ -107,12 +107,24 @@ public class MultiplayerTests : EngineTest
     }
 
     /// <summary>
-    /// Opens the custom race menu, which starts a custom race session.
+    /// Opens the custom race menu by the multiplayer menu's button, which starts a custom race
+    /// session.
     /// </summary>
     static void OpenJoinCreate()
     {
-        MenuStateController.Instance.OpenMenu(MenuState.JOIN_CREATE);
+        MenuStateController.Instance.OpenMenu(MenuState.MULTI);
+        FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.JOIN_CREATE));
+        Click("CustomRaceButton");
         FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.CUSTOMRACE_LOBBY));
+    }
+
+    /// <summary>
+    /// Clicks the host's button of this name on the menu open.
+    /// </summary>
+    static void Click(string button)
+    {
+        MenuStateController states = MenuStateController.Instance;
+        states.menus.Find(m => m.state == states.CurrentMenuState).menu.transform.Find(button).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
     }
 
     /// <summary>
@@ -125,11 +137,14 @@ public class MultiplayerTests : EngineTest
     }
 
     /// <summary>
-    /// The game joins the room (as the join button does) and waits for its lobby.
+    /// The game joins the room by the join menu's button and waits for its lobby.
     /// </summary>
     static void Join(string room, string password = "")
     {
-        MultiplayerHelper.JoinRoom1(room, password);
+        JoinCreateMenuController menu = UnityEngine.Object.FindObjectOfType<JoinCreateMenuController>();
+        menu.roomInput.text = room;
+        menu.passwordInput.text = password;
+        Click("JoinButton");
         FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY && MenuStateController.Instance.CanOpen(MenuState.JOIN_CREATE));
     }
 
@@ -182,8 +197,8 @@ public class MultiplayerTests : EngineTest
         StartGame();
         var peer = new Peer(backend);
         OpenJoinCreate();
-        MultiplayerHelper.CreateRoom();
-        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY);
+        Click("CreateButton");
+        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY && MenuStateController.Instance.CanOpen(MenuState.JOIN_CREATE));
         Assert.True(MyPlayer.Me.IsMaster);
         Assert.Equal(PlayerHelper.Name + "'s room", GameRoom.CurrentRoom.FriendlyName);
         string room = GameRoom.CurrentRoom.ID;
@@ -192,8 +207,19 @@ public class MultiplayerTests : EngineTest
         Assert.Equal(1, (int)joined["successs"]);
         peer.Post("/room/prepare", new JsonObject { ["roomId"] = room, ["state"] = 1 });
 
+        // Ready: the lobby shows both players ready, the master's row marked and the others' kick
+        // button to the master.
+        Click("ReadyButton");
+        Transform lobby = UnityEngine.Object.FindObjectOfType<CustomRaceController>().playerRoot;
+        CustomRacePlayerItem[] players = null;
+        FramesUntil(() => (players = lobby.GetComponentsInChildren<CustomRacePlayerItem>()).Length == 2 && players.All(row => row.readyIcon.activeSelf));
+        Assert.Equal(new[] { MyPlayer.Me.ID, peer.Id }, players.Select(row => row.PlayerID));
+        Assert.Equal(new[] { PlayerHelper.Name, "Player" + peer.Id }, players.Select(row => row.username.text));
+        Assert.Equal(new[] { true, false }, players.Select(row => row.masterIcon.activeSelf));
+        Assert.Equal(new[] { false, true }, players.Select(row => row.kickButton.gameObject.activeSelf));
+
         // The start brings the players, the race server and the key; the game connects.
-        MultiplayerHelper.startRoomRace(room);
+        Click("startButton");
         FramesUntil(() => MultiplayerHelper.IsInRoom);
         Assert.Equal(2, GameRoom.CurrentRoom.Players.Count);
         using ClientWebSocket socket = Connect(peer.Post("/room/state", new JsonObject { ["roomId"] = room }), peer.Id);
@@ -305,7 +331,7 @@ public class MultiplayerTests : EngineTest
         Assert.Equal(4, listed.MaxPlayers);
 
         OpenJoinCreate();
-        MultiplayerHelper.quickEnterRoom();
+        Click("QuickJoinButton");
         FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY);
         Assert.Equal(room, GameRoom.CurrentRoom.ID);
         Assert.Equal(2, GameRoom.CurrentRoom.Players.Count);
@@ -327,9 +353,13 @@ public class MultiplayerTests : EngineTest
         FramesUntil(() => GameRoom.CurrentRoom.Metadata.GetInt("laps", 0) == 5);
         Assert.Equal(2, GameRoom.CurrentRoom.Players.Count);
 
-        MultiplayerHelper.roomKickPlayer(room, peer.Id);
+        UnityEngine.Object.FindObjectsOfType<CustomRacePlayerItem>().First(row => row.PlayerID == peer.Id).kickButton.onClick.Invoke();
         FramesUntil(() => GameRoom.CurrentRoom.Players.Count == 1);
         Assert.Equal(1, (int)peer.Post("/room/join", new JsonObject { ["version"] = Application.version, ["roomId"] = room, ["password"] = "" })["reason"]);
+
+        // The lobby's leave button leaves the room, which goes with its last player.
+        Click("LeaveButton");
+        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.JOIN_CREATE && peer.Post("/room/list", new JsonObject { ["version"] = Backend.Instance.MultiplayerVersion })["rooms"].AsArray().Count == 0);
     }
 
     [Fact]
@@ -341,7 +371,7 @@ public class MultiplayerTests : EngineTest
         MultiplayerHelper.CreateRoom();
         FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY && MenuStateController.Instance.CanOpen(MenuState.CREATE_ROOM));
         string room = GameRoom.CurrentRoom.ID;
-        MenuStateController.Instance.OpenMenu(MenuState.CREATE_ROOM);
+        Click("settingsButton");
         FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.CUSTOMRACE_LOBBY));
 
         // The next map, a lap more, and the seats past eight back to two.
