@@ -8,6 +8,7 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -90,6 +91,12 @@ public class MultiplayerTests : EngineTest
         Servers.RaceServer.StartDelayMs = 3000;
         Servers.RaceServer.Stop();
         Servers.BackendServer.Stop();
+        // The room's chat channel, which a lobby opened with a chat server to reach.
+        if (GameRoom.CurrentRoom != null)
+        {
+            VallaNex.ChatClient.Instance.LeaveRoom(GameRoom.CurrentRoom.ID);
+        }
+        Servers.ChatServer.Stop();
         base.Dispose();
     }
 
@@ -195,6 +202,7 @@ public class MultiplayerTests : EngineTest
     public void CustomRoomGoesFromLobbyThroughTheServersStartToTheFinish()
     {
         StartGame();
+        int chat = VallaNex.ChatClient.Instance.port = Servers.ChatServer.Start();
         var peer = new Peer(backend);
         OpenJoinCreate();
         Click("CreateButton");
@@ -206,6 +214,19 @@ public class MultiplayerTests : EngineTest
         JsonObject joined = peer.Post("/room/join", new JsonObject { ["version"] = Application.version, ["roomId"] = room, ["car"] = Scenes.Cars[1], ["password"] = "" });
         Assert.Equal(1, (int)joined["successs"]);
         peer.Post("/room/prepare", new JsonObject { ["roomId"] = room, ["state"] = 1 });
+
+        // A line sent from the lobby's chat reaches the others in the room's channel.
+        using var talk = new System.Net.Sockets.TcpClient("127.0.0.1", chat) { ReceiveTimeout = 5000 };
+        new System.IO.StreamWriter(talk.GetStream()) { AutoFlush = true }.WriteLine("{\"join\":\"" + room + "\"}");
+        InputField chatInput = UnityEngine.Object.FindObjectOfType<CustomRaceController>().chatInput;
+        FramesUntil(() =>
+        {
+            chatInput.text = "hello";
+            Click("SendButton");
+            return talk.Available > 0;
+        });
+        Assert.Equal(string.Empty, chatInput.text);
+        Assert.Equal("hello", (string)JsonNode.Parse(new System.IO.StreamReader(talk.GetStream()).ReadLine())["message"]);
 
         // Ready: the lobby shows both players ready, the master's row marked and the others' kick
         // button to the master.
