@@ -8,7 +8,6 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -218,7 +217,7 @@ public class MultiplayerTests : EngineTest
         // A line sent from the lobby's chat reaches the others in the room's channel.
         using var talk = new System.Net.Sockets.TcpClient("127.0.0.1", chat) { ReceiveTimeout = 5000 };
         new System.IO.StreamWriter(talk.GetStream()) { AutoFlush = true }.WriteLine("{\"join\":\"" + room + "\"}");
-        InputField chatInput = UnityEngine.Object.FindObjectOfType<CustomRaceController>().chatInput;
+        UnityEngine.UI.InputField chatInput = UnityEngine.Object.FindObjectOfType<CustomRaceController>().chatInput;
         FramesUntil(() =>
         {
             chatInput.text = "hello";
