@@ -642,11 +642,9 @@ public static class Scenes
         UI("GarageButton", timeTrial.gameObject).AddComponent<Button>().onClick.AddListener(timeTrial.OnGarageButton);
         UI("TrackButton", timeTrial.gameObject).AddComponent<Button>().onClick.AddListener(timeTrial.OnTrackButton);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.TIME_TRIAL, menu = timeTrial });
-        // The menus these lead to that are not among the game's files: plain menus in their place.
-        foreach (MenuState state in new[] { MenuState.SINGLE, MenuState.MULTI })
-        {
-            states.menus.Add(new MenuStateController.MenuContainer { state = state, menu = Menu<BaseMenuController>(state.ToString(), root) });
-        }
+        // The single player menu the time trial's Back leads to is not among the game's files: a
+        // plain menu stands in its place.
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.SINGLE, menu = Menu<BaseMenuController>("SINGLE", root) });
         BuildTrackSelect(root, states);
 
         // What each career place unlocks: the first tracks a part of the starting car, the third
