@@ -184,6 +184,8 @@ public static class Scenes
         Wire(states, root);
         BaseMenuController main = Menu<BaseMenuController>("MainMenuWindow", root);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.MAINMENU, menu = main });
+        // The main menu's tab bar leads to the menus that no code of the game opens.
+        MenuTabs(main.gameObject, MenuState.CAREER, MenuState.SINGLE, MenuState.MULTI, MenuState.GARAGE, MenuState.OPTIONS);
         // The daily challenge's button starts the day's challenge race.
         UI("DailyChallengeButton", main.gameObject).AddComponent<Button>().onClick.AddListener(DailyChallengeHelper.Instance.OpenGame);
         // The chest boost counter, with the countdown that it hides when the boosts are full.
@@ -348,6 +350,32 @@ public static class Scenes
     }
 
     /// <summary>
+    /// A tab bar of a tab for each menu state, side by side; a tab opens its menu. The menu whose
+    /// window holds the bar has its controller missing from the game's files, so the bar's
+    /// callback stands in for it.
+    /// </summary>
+    static void MenuTabs(GameObject window, params MenuState[] menus)
+    {
+        GameObject bar = UI("MenuTabs", window);
+        TabController tabs = bar.AddComponent<TabController>();
+        tabs.selected = (RectTransform)UI("Selected", bar).transform;
+        tabs.selectedColor = Color.white;
+        tabs.inactiveColor = Color.gray;
+        for (int i = 0; i < menus.Length; i++)
+        {
+            GameObject tab = UI(menus[i].ToString(), bar);
+            ((RectTransform)tab.transform).anchoredPosition = new Vector2(200 * i, 0);
+            ((RectTransform)tab.transform).sizeDelta = new Vector2(180, 60);
+            Tappable(tab);
+            TabButton button = tab.AddComponent<TabButton>();
+            button.text = tab.AddComponent<TMPro.TextMeshProUGUI>();
+            button.menuState = menus[i];
+            tab.GetComponent<Button>().onClick.AddListener(button.OnClick);
+        }
+        tabs.onTabButton = i => MenuStateController.Instance.OpenMenu(bar.GetComponentsInChildren<TabButton>()[i].menuState);
+    }
+
+    /// <summary>
     /// The shop, which a menu short of coins or diamonds opens (its controller is not among the
     /// game's files: a plain menu stands in its place), with its tab bar: a tab for each currency,
     /// side by side.
@@ -493,6 +521,8 @@ public static class Scenes
 
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.GARAGE, menu = window });
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.PAINT, menu = paint });
+        // The garage's tabs: the car and its paint.
+        MenuTabs(window.gameObject, MenuState.GARAGE, MenuState.PAINT);
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAR_BUILD, menu = build });
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAR_UNLOCK, menu = unlocked });
         stage.SetActive(true);
@@ -644,7 +674,9 @@ public static class Scenes
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.TIME_TRIAL, menu = timeTrial });
         // The single player menu the time trial's Back leads to is not among the game's files: a
         // plain menu stands in its place.
-        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.SINGLE, menu = Menu<BaseMenuController>("SINGLE", root) });
+        BaseMenuController single = Menu<BaseMenuController>("SINGLE", root);
+        UI("TimeTrialButton", single.gameObject).AddComponent<Button>().onClick.AddListener(() => MenuStateController.Instance.OpenMenu(MenuState.TIME_TRIAL));
+        states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.SINGLE, menu = single });
         BuildTrackSelect(root, states);
 
         // What each career place unlocks: the first tracks a part of the starting car, the third

@@ -24,11 +24,23 @@ public class MainMenuTests : MainMenuTest
         FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.MAINMENU));
     }
 
+    /// <summary>
+    /// Clicks the tab of the menu state on the open menu's tab bar, then runs frames until that
+    /// menu is open.
+    /// </summary>
+    static T Tab<T>(MenuState state) where T : Component
+    {
+        TabButton tab = UnityEngine.Object.FindObjectsOfType<TabButton>().Single(t => t.menuState == state && t.gameObject.activeInHierarchy);
+        tab.GetComponent<Button>().onClick.Invoke();
+        OpenedUntil(state);
+        return UnityEngine.Object.FindObjectOfType<T>();
+    }
+
     [Fact]
     public void MenusOpenOneAtATimeAndTheBackButtonRetracesTheWay()
     {
-        GarageController garage = Open<GarageController>(MenuState.GARAGE);
-        CarPaintController paint = Open<CarPaintController>(MenuState.PAINT);
+        GarageController garage = Tab<GarageController>(MenuState.GARAGE);
+        CarPaintController paint = Tab<CarPaintController>(MenuState.PAINT);
         Assert.True(paint.gameObject.activeSelf);
         Assert.False(garage.gameObject.activeSelf);
         Assert.True(paint.contentWindow.GetComponent<CanvasGroup>().interactable);
@@ -44,7 +56,9 @@ public class MainMenuTests : MainMenuTest
         Assert.Equal(MenuState.MAINMENU, MenuStateController.Instance.CurrentMenuState);
 
         // A menu with its own way back: the time trial's leads to the single player menu.
-        Open<TimeTrialMenuController>(MenuState.TIME_TRIAL);
+        Tab<BaseMenuController>(MenuState.SINGLE);
+        GameObject.Find("TimeTrialButton").GetComponent<Button>().onClick.Invoke();
+        OpenedUntil(MenuState.TIME_TRIAL);
         Back();
         Assert.Equal(MenuState.SINGLE, MenuStateController.Instance.CurrentMenuState);
     }
