@@ -166,10 +166,9 @@ public class ArcadeCarController : MonoBehaviour
         }
         RecordGhost();
 
-        if (player != null && !player.IsLocal)
+        if (IsDrivenElsewhere())
         {
-            // Another device drives this car (a remote player's, or a bot while this device is not
-            // the master); its received states move it. A bot taken over goes on at that speed.
+            // A bot taken over goes on at the speed its received states gave it.
             speed = velocityMagnitude;
         }
         else if (engineRunning)
@@ -194,7 +193,7 @@ public class ArcadeCarController : MonoBehaviour
     void UpdateBoost()
     {
         // A car driven by another device boosts as its received states say.
-        if (!engineRunning || (player != null && !player.IsLocal))
+        if (!engineRunning || IsDrivenElsewhere())
         {
             return;
         }
@@ -254,6 +253,15 @@ public class ArcadeCarController : MonoBehaviour
     public bool IsPlayer()
     {
         return player != null && player.IsMe;
+    }
+
+    /// <summary>
+    /// Whether another device drives this car: a remote player's, or a bot while this device is
+    /// not the master. Its received states move it.
+    /// </summary>
+    public bool IsDrivenElsewhere()
+    {
+        return player != null && !player.IsLocal;
     }
 
     public bool IsGhost()

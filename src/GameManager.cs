@@ -231,15 +231,15 @@ public class GameManager : MonoBehaviour
             cars[i].player = players[i];
             players[i].Car = cars[i];
             Cars.Add(cars[i]);
-            // Another device drives a remote player, and the room's bots unless this device is
-            // the master: the car is moved by the states it sends.
-            if (!players[i].IsLocal)
-            {
-                cars[i].gameObject.AddComponent<MultiplayerCar>();
-            }
             if (players[i].IsLocal)
             {
                 ReadyAfterIntro(players[i]);
+            }
+            else
+            {
+                // Another device drives a remote player, and the room's bots unless this device
+                // is the master: the car is moved by the states it sends.
+                cars[i].gameObject.AddComponent<MultiplayerCar>();
             }
             // The room's bots drive on the master's device.
             if (players[i].IsMultiplayerBot && players[i].IsLocal)

@@ -63,7 +63,7 @@ public class MultiplayerCar : MonoBehaviour
 
     void Update()
     {
-        if (received && (car == null || !car.player.IsLocal))
+        if (received && (car == null || car.IsDrivenElsewhere()))
         {
             float t = latest.networkDelay > 0 ? (Time.time - receivedAt) / latest.networkDelay : 1;
             transform.position = Vector3.Lerp(latest.positionFrom, latest.positionTo, t);
