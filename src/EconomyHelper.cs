@@ -130,7 +130,7 @@ public static partial class EconomyHelper
     /// <summary>
     /// Takes the economy of a successful reply, then hands the reply on.
     /// </summary>
-    static void Apply(Backend.JsonResponse response, Action<Backend.JsonResponse> callback)
+    public static void Apply(Backend.JsonResponse response, Action<Backend.JsonResponse> callback)
     {
         if (response.success && response.json.GetJson("economy") != null)
         {

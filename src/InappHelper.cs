@@ -61,15 +61,8 @@ public class InappHelper : Singleton<InappHelper>, IStoreListener
         var input = new JsonObject();
         input["productId"] = product.definition.id;
         input["receipt"] = product.receipt;
-        Backend.Instance.BackendPurchase(input, response =>
-        {
-            // The answer's economy holds what the product gave (a car's parts).
-            if (response.success)
-            {
-                EconomyHelper.LatestResponse = response.json.GetJson("economy");
-            }
-            Finish(product, response.success, response.json);
-        });
+        // The answer's economy holds what the product gave (a car's parts).
+        Backend.Instance.BackendPurchase(input, response => EconomyHelper.Apply(response, r => Finish(product, r.success, r.json)));
         return PurchaseProcessingResult.Complete;
     }
 

@@ -98,10 +98,7 @@ public class LevelSaveMgr : Singleton<LevelSaveMgr>
         Backend.Instance.FinishCareerRace(showPos, stars, trackID, response =>
         {
             // The rewards menu shows the chest of the reply's economy.
-            if (response.success)
-            {
-                EconomyHelper.LatestResponse = response.json.GetJson("economy");
-            }
+            EconomyHelper.Apply(response, null);
             callback(response.success || response.errorCode != 0, response.errorCode);
         });
     }
