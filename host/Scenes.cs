@@ -356,23 +356,13 @@ public static class Scenes
     /// </summary>
     static void MenuTabs(GameObject window, params MenuState[] menus)
     {
-        GameObject bar = UI("MenuTabs", window);
-        TabController tabs = bar.AddComponent<TabController>();
-        tabs.selected = (RectTransform)UI("Selected", bar).transform;
-        tabs.selectedColor = Color.white;
-        tabs.inactiveColor = Color.gray;
+        TabController tabs = UI("MenuTabs", window).AddComponent<TabController>();
+        TabButton[] buttons = Tabs(tabs, menus.Select(menu => menu.ToString()).ToArray());
         for (int i = 0; i < menus.Length; i++)
         {
-            GameObject tab = UI(menus[i].ToString(), bar);
-            ((RectTransform)tab.transform).anchoredPosition = new Vector2(200 * i, 0);
-            ((RectTransform)tab.transform).sizeDelta = new Vector2(180, 60);
-            Tappable(tab);
-            TabButton button = tab.AddComponent<TabButton>();
-            button.text = tab.AddComponent<TMPro.TextMeshProUGUI>();
-            button.menuState = menus[i];
-            tab.GetComponent<Button>().onClick.AddListener(button.OnClick);
+            buttons[i].menuState = menus[i];
         }
-        tabs.onTabButton = i => MenuStateController.Instance.OpenMenu(bar.GetComponentsInChildren<TabButton>()[i].menuState);
+        tabs.onTabButton = i => MenuStateController.Instance.OpenMenu(buttons[i].menuState);
     }
 
     /// <summary>
@@ -383,23 +373,36 @@ public static class Scenes
     static void BuildShop(GameObject root, MenuStateController states)
     {
         BaseMenuController shop = Menu<BaseMenuController>("Shop", root);
-        GameObject bar = UI("TabBar", shop.gameObject);
-        ShopTabController tabs = bar.AddComponent<ShopTabController>();
-        tabs.selected = (RectTransform)UI("Selected", bar).transform;
-        tabs.selectedColor = Color.white;
-        tabs.inactiveColor = Color.gray;
-        foreach (ShopState state in Enum.GetValues(typeof(ShopState)))
+        ShopTabController tabs = UI("TabBar", shop.gameObject).AddComponent<ShopTabController>();
+        TabButton[] buttons = Tabs(tabs, Enum.GetNames(typeof(ShopState)));
+        for (int i = 0; i < buttons.Length; i++)
         {
-            GameObject tab = UI(state.ToString(), bar);
-            ((RectTransform)tab.transform).anchoredPosition = new Vector2(200 * (int)state, 0);
-            ((RectTransform)tab.transform).sizeDelta = new Vector2(180, 60);
-            Tappable(tab);
-            TabButton button = tab.AddComponent<TabButton>();
-            button.text = tab.AddComponent<TMPro.TextMeshProUGUI>();
-            button.shopState = state;
-            tab.GetComponent<Button>().onClick.AddListener(button.OnClick);
+            buttons[i].shopState = (ShopState)i;
         }
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.SHOP, menu = shop });
+    }
+
+    /// <summary>
+    /// Gives a tab bar its highlight and colours, and a tab of each name side by side, each
+    /// clicking through to its TabButton.
+    /// </summary>
+    static TabButton[] Tabs(TabController tabs, string[] names)
+    {
+        tabs.selected = (RectTransform)UI("Selected", tabs.gameObject).transform;
+        tabs.selectedColor = Color.white;
+        tabs.inactiveColor = Color.gray;
+        TabButton[] buttons = new TabButton[names.Length];
+        for (int i = 0; i < names.Length; i++)
+        {
+            GameObject tab = UI(names[i], tabs.gameObject);
+            ((RectTransform)tab.transform).anchoredPosition = new Vector2(200 * i, 0);
+            ((RectTransform)tab.transform).sizeDelta = new Vector2(180, 60);
+            Tappable(tab);
+            buttons[i] = tab.AddComponent<TabButton>();
+            buttons[i].text = tab.AddComponent<TMPro.TextMeshProUGUI>();
+            tab.GetComponent<Button>().onClick.AddListener(buttons[i].OnClick);
+        }
+        return buttons;
     }
 
     /// <summary>
@@ -895,14 +898,8 @@ public static class Scenes
 
         GameObject multiObject = UI("ResultsMulti", ui);
         ResultsScreenMulti multi = multiObject.AddComponent<ResultsScreenMulti>();
-        GameObject row = UI("ResultsItemMulti", ui);
+        GameObject row = ResultsRow("ResultsItemMulti", ui);
         row.SetActive(false);
-        ResultsItem rowItem = row.AddComponent<ResultsItem>();
-        Wire(rowItem, row);
-        rowItem.report.onClick.AddListener(rowItem.OnReport);
-        // The add button starts hidden; another player's row shows it.
-        rowItem.addFriend.gameObject.SetActive(false);
-        rowItem.addFriend.onClick.AddListener(rowItem.OnAddFriend);
         multi.ResultsItemPrefab = row;
         multi.itemAnimationRoot = UI("Rows", multiObject).transform;
         multi.itemAnimationRoot.gameObject.AddComponent<VerticalLayoutGroup>();
@@ -1025,12 +1022,16 @@ public static class Scenes
         removeAds.AddComponent<Button>().onClick.AddListener(item.TryPurchase);
     }
 
+    /// <summary>
+    /// A results row with its report and add-friend buttons.
+    /// </summary>
     static GameObject ResultsRow(string name, GameObject parent)
     {
         GameObject row = UI(name, parent);
         ResultsItem item = row.AddComponent<ResultsItem>();
         Wire(item, row);
         item.report.onClick.AddListener(item.OnReport);
+        // The add button starts hidden; another player's row shows it.
         item.addFriend.gameObject.SetActive(false);
         item.addFriend.onClick.AddListener(item.OnAddFriend);
         return row;
