@@ -77,15 +77,6 @@ public class CareerTests : EngineTest
         FramesUntil(() => Race.Instance != null && Race.Instance.RaceState == Race.State.STARTING);
     }
 
-    /// <summary>
-    /// The countdown's clock is the server's, in real time: it is moved on past the start.
-    /// </summary>
-    static void EndCountdown()
-    {
-        MultiplayerHelper.ServerTime += Race.Instance.StartDelay;
-        Frames(1);
-    }
-
     [Fact]
     public void ACareerRaceWonRunsToItsResultsAndTheServerKeepsItsStarsAndCrown()
     {

@@ -44,6 +44,15 @@ public abstract class EngineTest : IDisposable
         Assert.True(done());
     }
 
+    /// <summary>
+    /// The race countdown's clock is the server's, in real time: it is moved on past the start.
+    /// </summary>
+    protected static void EndCountdown()
+    {
+        MultiplayerHelper.ServerTime += Race.Instance.StartDelay;
+        Frames(1);
+    }
+
     public virtual void Dispose()
     {
         EngineHost.Reset();

@@ -95,16 +95,6 @@ public class RaceTests : EngineTest
         FramesUntil(() => GameManager.Instance != null && GameManager.Instance.PlayerCar != null);
     }
 
-    /// <summary>
-    /// The countdown's clock is the server's, in real time: it is moved on past the start.
-    /// </summary>
-    static void EndCountdown()
-    {
-        MultiplayerHelper.ServerTime += Race.Instance.StartDelay;
-        Frames(1);
-        Assert.Equal(Race.State.STARTED, Race.Instance.RaceState);
-    }
-
     [Fact]
     public void ARaceInTheTrackSceneFliesTheIntroThenTurnsTiresRaisesTheEngineNoteAndFillsAndSpendsTheBoostBar()
     {
@@ -139,6 +129,7 @@ public class RaceTests : EngineTest
             // from above the car and the chase camera and the listener follow the car.
             car.ActivateBot(0);
             EndCountdown();
+            Assert.Equal(Race.State.STARTED, Race.Instance.RaceState);
             Frames(30);
             wheel = tire.tireModel.localRotation;
             Frames(2);
@@ -183,6 +174,7 @@ public class RaceTests : EngineTest
         // the road the off-road loop plays at the sound volume.
         car.transform.rotation = Quaternion.identity;
         EndCountdown();
+        Assert.Equal(Race.State.STARTED, Race.Instance.RaceState);
         FramesUntil(() => car.GetTrackParameters().trackTires < 4);
         Assert.Equal(new[] { TrackType.ASPHALT, TrackType.ASPHALT, TrackType.GRAVEL, TrackType.GRAVEL }, car.GetTrackTypes());
         Assert.Equal(2, car.GetTrackParameters().trackTires);
