@@ -82,6 +82,11 @@ public static class Scenes
         {
             prefs.AddIntToList("leagueLimits", limit);
         }
+        // The career page's rewards, one for each of its reward items, in coins.
+        foreach (int coins in new[] { 100, 200, 300 })
+        {
+            prefs.AddStringToList("careerSpecialChestsNew01", "{\"coins\":" + coins + "}");
+        }
         prefs.SetString(typeof(CarUpgradeManager).Name, "{\"settings\":" + JsonUtility.ToJson(new CarUpgradeManager.Settings()) + "}");
         byte[] bytes = CLZF2.Compress(prefs.CreateBytes());
         UnityEngine.Object.DestroyImmediate(prefs.gameObject);
@@ -512,6 +517,11 @@ public static class Scenes
         Tappable(item);
         item.GetComponent<Button>().onClick.AddListener(skin.OnClick);
         paint.PaintItemPrefab = item;
+        // The event car's panel and its skin's view hold the button that opens the car's offer.
+        foreach (GameObject panel in new[] { unlock.footBallWorldCupRoot, paint.viewFootBall })
+        {
+            UI("OfferButton", panel).AddComponent<Button>().onClick.AddListener(() => SubMenuStateController.Instance.OpenSubMenu(SubMenuState.FOOTBALL_WORLDCUP));
+        }
 
         CarBuildMenuController build = Menu<CarBuildMenuController>("CarBuildWindow", root);
         build.carSelector = selector;
@@ -666,6 +676,7 @@ public static class Scenes
             CareerRewardItem reward = item.AddComponent<CareerRewardItem>();
             Wire(reward, item);
             page.rewardItems.Add(reward);
+            page.rewardTexts.Add(UI("RewardText", item).AddComponent<TMPro.TextMeshProUGUI>());
         }
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.CAREER_PAGE, menu = page });
         states.menus.Add(new MenuStateController.MenuContainer { state = MenuState.REWARDS, menu = BuildRewards(root) });

@@ -37,6 +37,8 @@ public class GarageController : MonoBehaviour
     {
         lockMenu.SetActive(true);
         normalMenu.SetActive(false);
+        // The car's parts to buy, the level it needs, or the event's panel for the event's car.
+        carSelector.carUnlock.SetAvailable(carSelector.GetSelectedCar());
     }
 
     public void SetNormalMenu()

@@ -118,6 +118,11 @@ public class MenuStateController : MonoBehaviour
     {
         MenuState root = MenuRoot;
         MenuRoot = MenuState.MAINMENU;
+        // A menu started on other than the main menu goes back to it.
+        if (root != MenuState.MAINMENU)
+        {
+            history.Add(MenuState.MAINMENU);
+        }
         OpenMenu(root);
         if (popupType != MenuPopup.NONE)
         {

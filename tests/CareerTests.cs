@@ -16,7 +16,7 @@ public class CareerTests : EngineTest
 {
     public CareerTests()
     {
-        Scenes.Register(new ServerUrls { Backend = Servers.BackendServer.Start(Scenes.Cars, Scenes.Tracks) });
+        Scenes.Register(new ServerUrls { Backend = Servers.BackendServer.Start(Scenes.Cars, Scenes.Tracks, Scenes.SharedSettings()) });
         // A returning player: the guided first race is done.
         TutorialSceneController.IsTutorialCompleted = true;
         SceneManager.LoadScene(Scenes.Splash);
@@ -200,6 +200,14 @@ public class CareerTests : EngineTest
         Backend.Instance.Refresh(response => refreshed = true);
         FramesUntil(() => refreshed);
         Assert.Equal(2, LevelManager.Instance.GetTrackStars(1));
+
+        // The track's page shows its rewards' amounts, the first two earned by its two stars.
+        FramesUntil(() => MenuStateController.Instance.CanOpen(MenuState.CAREER_PAGE));
+        button.GetComponent<Button>().onClick.Invoke();
+        FramesUntil(() => MenuStateController.Instance.CurrentMenuState == MenuState.CAREER_PAGE && MenuStateController.Instance.CanOpen(MenuState.CAREER));
+        CareerPageMenuController page = UnityEngine.Object.FindObjectOfType<CareerPageMenuController>();
+        Assert.Equal(new[] { "100", "200", "300" }, page.rewardTexts.Select(t => t.text));
+        Assert.Equal(new[] { true, true, false }, page.rewardItems.Select(r => r.completed.activeSelf));
     }
 
     [Fact]

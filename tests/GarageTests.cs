@@ -218,9 +218,16 @@ public class GarageTests : MainMenuTest
     [Fact]
     public void TheAE86ScreenShowsTheCarInItsFirstSkinAndItsPurchaseEndsUnpaidUntilTheStorePaysForTheWholeCar()
     {
+        // Browsed to in the garage, the event car's panel holds the button that opens its offer.
+        GarageController garage = Open<GarageController>(MenuState.GARAGE);
+        garage.carSelector.OnNextButton();
+        garage.transform.Find("NextButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         StoredCar car = CarManager.Instance.GetPreviousCar();
+        Assert.Equal(ActivityUtils.FootBallWorldCup_CarName, car.prefabName);
         car.SetSkin(1);
-        SubMenuStateController.Instance.OpenSubMenu(SubMenuState.FOOTBALL_WORLDCUP);
+        GameObject panel = garage.carSelector.carUnlock.footBallWorldCupRoot;
+        Assert.True(panel.activeInHierarchy);
+        panel.transform.Find("OfferButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         CarUnlockAE86Controller ae86 = UnityEngine.Object.FindObjectOfType<CarUnlockAE86Controller>();
         Assert.Equal(0, car.GetSelectedSkinIndex());
         Assert.False(ae86.discountBuy.activeSelf);

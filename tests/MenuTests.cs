@@ -61,6 +61,14 @@ public class MainMenuTests : MainMenuTest
         OpenedUntil(MenuState.TIME_TRIAL);
         Back();
         Assert.Equal(MenuState.SINGLE, MenuStateController.Instance.CurrentMenuState);
+
+        // The menus started on the multiplayer menu, as a custom race left before its finish
+        // starts them, go back to the main menu.
+        MenuStateController.MenuRoot = MenuStateController.multiPlayer;
+        UnityEngine.SceneManagement.SceneManager.LoadScene(Singleton.mainmenuScene);
+        OpenedUntil(MenuState.MULTI);
+        Back();
+        Assert.Equal(MenuState.MAINMENU, MenuStateController.Instance.CurrentMenuState);
     }
 
     [Fact]
