@@ -78,7 +78,8 @@ public class AsyncSceneManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Duplicates are not merged, so the same scene queued twice is loaded or unloaded twice.
+    /// Duplicates are not merged, so the same scene queued twice is loaded twice; a second unload
+    /// finds the scene gone and is dropped.
     /// </summary>
     public void AsyncLoad(string sceneName, ActionType type)
     {
@@ -102,6 +103,13 @@ public class AsyncSceneManager : MonoBehaviour
     IEnumerator UnloadScene()
     {
         asyncOperation = SceneManager.UnloadSceneAsync(currentScene);
+        // A scene that is not loaded gives no operation: the item is dropped and the next one runs.
+        if (asyncOperation == null)
+        {
+            asyncItems.RemoveAt(0);
+            delayTimer = delayTime;
+            yield break;
+        }
         asyncOperation.allowSceneActivation = true;
 
         yield return asyncOperation;

@@ -24,8 +24,8 @@ public class BaseAnimation : MonoBehaviour {
 	protected void Update () {
 		if(animate){
 			timer += Time.deltaTime;
-			// Completion is checked before the final Animate call. The end frame can therefore
-			// pass progress above 1 after OnAniComplete has run.
+			// Completion is checked before the final Animate call, which is passed progress
+			// clamped to 1 on the end frame.
 			if (timer >=duration + delay){
 				animate = false;
 				if (OnAniComplete != null)
@@ -40,7 +40,7 @@ public class BaseAnimation : MonoBehaviour {
 					InitSetting();
 					delayReset = false;
 				}
-				Animate((timer - delay) / duration);
+				Animate(Mathf.Clamp01((timer - delay) / duration));
 			}
 		}
 	}

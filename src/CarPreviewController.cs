@@ -156,7 +156,7 @@ public class CarPreviewController : MonoBehaviour
                     CarTexture = null;
                 }
 				CarTexture = SkinAtlasRenderer.Instance.GetCameraTexture();
-                var carPreview = GetComponentInChildren<GarageCar>();
+                var carPreview = garageCar.GetComponent<GarageCar>();
                 carPreview.carMesh.GetComponent<MeshRenderer>().material.mainTexture = CarTexture;
             }
 

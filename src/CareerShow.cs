@@ -63,14 +63,13 @@ public  class CareerShow : MonoBehaviour
         bgImage.sprite = level.Sprite;
         levelName.text = I2.Loc.ScriptLocalization.Get(level.levelID);
       
-        // countryImage is still used in the else branch, so it needs to be assigned even when no
-        // flag is shown.
+        // A card without countryImage shows no flag.
         if(countryImage != null && level.NationalFlag != null)
         {
             countryImage.gameObject.SetActive(true);
             countryImage.sprite = level.NationalFlag;
         }
-        else
+        else if (countryImage != null)
         {
             countryImage.gameObject.SetActive(false);
         }

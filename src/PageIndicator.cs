@@ -15,14 +15,14 @@ public class PageIndicator : MonoBehaviour
 	public void UpdateImages(int itemCount)
 	{
 		ClearItems ();
+		// Destroy is deferred to end of frame, so the old children are still there: the dots are
+		// taken from the new instances only.
+		images = new Image[itemCount];
 		for (int i = 0; i < itemCount; i++) {
 			GameObject instance = Instantiate (refImage);
 			instance.transform.SetParent (transform, false);
+			images [i] = instance.GetComponentInChildren<Image> ();
 		}
-
-		// Destroy is deferred to end of frame, so old children are still found here; those entries
-		// become null later and OnPageChanged skips them.
-		images = GetComponentsInChildren<Image> ();
 		OnPageChanged (0);
 	}
 

@@ -88,5 +88,12 @@ public class DataTests : EngineTest
 
         indicator.OnPageChanged(1);
         Assert.Equal(new[] { Color.black, Color.white, Color.black }, new[] { dots[0].color, dots[1].color, dots[2].color });
+
+        // Rebuilt while the old dots are still there: the new dots follow the pages.
+        indicator.UpdateImages(2);
+        indicator.OnPageChanged(1);
+        Frames(1);
+        dots = indicator.GetComponentsInChildren<Image>();
+        Assert.Equal(new[] { Color.black, Color.white }, new[] { dots[0].color, dots[1].color });
     }
 }

@@ -75,6 +75,13 @@ public class AsyncSceneManagerTests : EngineTest
             Assert.Equal(new[] { "build Garage, loaded ", "finished Garage", "build Shop", "finished Shop", "unloaded Garage" }, log);
             Assert.Null(GameObject.Find("GarageCar"));
             Assert.Equal(0, AsyncSceneManager.Instance.ItemCount());
+
+            // An unload queued again for the scene already gone is dropped; the load after it runs.
+            AsyncSceneManager.Instance.AsyncLoad("Garage", AsyncSceneManager.ActionType.UNLOAD);
+            AsyncSceneManager.Instance.AsyncLoad("Garage", AsyncSceneManager.ActionType.LOAD);
+            Frames(10);
+            Assert.NotNull(GameObject.Find("GarageCar"));
+            Assert.Equal(0, AsyncSceneManager.Instance.ItemCount());
         }
         finally
         {
@@ -138,7 +145,8 @@ public class AnimationTests : EngineTest
         Assert.Equal(new Vector3(4, 2, 0), go.transform.position);
         Assert.Null(completed);
 
-        Frames(2, 0.25f);
+        // The last frame passes the end: the badge stops on its end point.
+        Frames(2, 0.3f);
         Assert.Equal(new Vector3(8, 4, 0), go.transform.position);
         Assert.Same(go, completed);
         Assert.False(anim.IsAnimating());

@@ -253,6 +253,13 @@ public class RaceTests : EngineTest
         Near(new Vector3(0.5f, 0.5f, 0.5f), other.transform.localScale);
         Assert.Equal(0f, other.bgImage.color.a, 2);
         Assert.Equal(start.y + 30, other.transform.localPosition.y, 1);
+
+        // A card with no flag image animates as well.
+        CareerShow plain = Card();
+        plain.countryImage = null;
+        plain.SetInfo(level, true);
+        Frames(12, 0.05f);
+        Assert.True(plain.animatioinFinish);
     }
 
     [Fact]

@@ -78,6 +78,11 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation UnloadSceneAsync(string sceneName)
         {
+            // As in the engine, a scene that is not loaded gives no operation.
+            if (!loaded.Any(s => s.name == sceneName))
+            {
+                return null;
+            }
             var op = new AsyncOperation();
             pending.Add((sceneName, LoadSceneMode.Additive, true, op));
             return op;
