@@ -16,6 +16,7 @@ public class BoostHelper : MonoBehaviour
     public List<GameObject> boostObjects = new List<GameObject>();
 
     float oldValue = -1;
+    bool oldBoosting;
 
     // Use this for initialization
     void Start()
@@ -35,8 +36,9 @@ public class BoostHelper : MonoBehaviour
 
     public void SetValue(float value, bool boosting)
     {
-        if (Mathf.Abs(oldValue - value) < 0.00001f) return;
+        if (Mathf.Abs(oldValue - value) < 0.00001f && oldBoosting == boosting) return;
         oldValue = value;
+        oldBoosting = boosting;
         float bar1Value = Mathf.Clamp01(value * 3);
         float bar2Value = Mathf.Clamp01(value * 3 - bar1Value);
         float bar3Value = Mathf.Clamp01(value * 3 - bar1Value - bar2Value);

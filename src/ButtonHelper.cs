@@ -147,8 +147,12 @@ public class ButtonHelper : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
     public void OnPointerUp(PointerEventData e)
     {
+        // A button made non-interactable while held leaves the pressed look for the inactive one.
         if (!item.interactable)
+        {
+            SetTargetState(inactiveState);
             return;
+        }
 
         if (onButtonUp != null)
             onButtonUp();

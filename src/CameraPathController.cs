@@ -122,6 +122,12 @@ public class CameraPathController : MonoBehaviour {
     {
         if (enabled)
         {
+            // With no runs there is nothing to fly through, so the intro ends at once.
+            if (cameraRuns.Count == 0)
+            {
+                End();
+                return;
+            }
 
             // With initFrameCount of 2, the first frame does nothing. The second frame places the
             // camera at the start of run 0 and continues animating that same frame.

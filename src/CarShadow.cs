@@ -111,7 +111,7 @@ public class CarShadow : MonoBehaviour
 
     public void UpdateVisibility()
     {
-        this.visible = carVisibility.IsVisible();
+        this.visible = IsVisible();
         this.GetComponent<MeshRenderer>().enabled = visible;
     }
 

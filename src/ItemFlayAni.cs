@@ -52,9 +52,9 @@ public class ItemFlayAni : MonoBehaviour
         }
         for (int i = 0; i < iNum; i++)
         {
-            // Child names are the prefix, then i/10, then i+1. For example, i=0 gives "coin_01"
-            // and i=11 gives "coin_112". Missing children are skipped.
-            string childName = string.Format("{0}{1}{2}", iconStr, i / 10, i + 1); ;
+            // Child names are the prefix, then i+1 in two digits. For example, i=0 gives "coin_01"
+            // and i=11 gives "coin_12". Missing children are skipped.
+            string childName = string.Format("{0}{1:00}", iconStr, i + 1); ;
             Transform childTrans = gotObj.transform.Find(childName);
             if (childTrans != null)
             {

@@ -25,9 +25,9 @@ public class PlayHightlightController : MonoBehaviour
 		float progress = (timer) / time;
 
 
-		// Offset in widths: sin(progress) times pi/2 minus 0.5, doubled; progress 0 gives minus
-		// one width.
-		float value = (Mathf.Sin(progress) * Mathf.PI * 0.5f - 0.5f) * this.GetComponent<RectTransform>().rect.width * 2;
+		// Offset in widths: sin(progress times pi/2) minus 0.5, doubled; progress 0 gives minus
+		// one width and progress 1 one width.
+		float value = (Mathf.Sin(progress * Mathf.PI * 0.5f) - 0.5f) * this.GetComponent<RectTransform>().rect.width * 2;
 		highLightItem.anchoredPosition = new Vector2 (value,0);
 	}
 }

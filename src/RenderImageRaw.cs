@@ -119,7 +119,7 @@ public class RenderImageRaw : MonoBehaviour {
         Camera cam = null;
         if (canvas == null) { canvas = this.GetComponentInParent<Canvas>(); }
         // For overlay canvases cam stays null, which WorldToScreenPoint treats as screen space.
-        if (canvas != null && canvas.renderMode == RenderMode.ScreenSpaceCamera) {
+        if (canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay) {
             cam = canvas.worldCamera;
         }
 

@@ -63,6 +63,13 @@ public class ToastController : BaseMenuController
 		_forceCloseTime = _autoCloseTime + 0.5f;
 	}
 
+	void OnDisable()
+	{
+		// Deactivating stops a pending close timer, so OnEnable starts a new one when the toast
+		// shows again.
+		_autoClose = null;
+	}
+
 	public override void Update ()
 	{
 		base.Update ();
