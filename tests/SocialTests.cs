@@ -27,10 +27,10 @@ public class SocialTests : EngineTest
     /// Starts the servers and the game, logs in as a guest and presses Play; returns once the
     /// main menu is open and the social link is up.
     /// </summary>
-    void StartGame()
+    void StartGame(int social = 0)
     {
         backend = Servers.BackendServer.Start(Scenes.Cars, Scenes.Tracks);
-        socialPort = Servers.SocialServer.Start();
+        socialPort = social != 0 ? social : Servers.SocialServer.Start();
         Scenes.Register(new ServerUrls { Backend = backend, Social = socialPort });
         TutorialSceneController.IsTutorialCompleted = true;
         SceneManager.LoadScene(Scenes.Splash);
@@ -154,6 +154,34 @@ public class SocialTests : EngineTest
             // A link to the inviter's room joins it.
             CMPShareLoginReceive.Instance.OnLoginReceive("playerId=" + inviterId + "&roomId=" + roomId + "&region=local");
             FramesUntil(() => GameRoom.CurrentRoom != null && GameRoom.CurrentRoom.ID == roomId && GameRoom.CurrentRoom.Players.Count == 2);
+        }
+    }
+
+    [Fact]
+    public void AFrameWithAWrongMarkerIsDroppedAndTheNextCommandsStillCome()
+    {
+        // The social server's end of the link is the test's own.
+        var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        try
+        {
+            StartGame(((System.Net.IPEndPoint)listener.LocalEndpoint).Port);
+            using TcpClient server = listener.AcceptTcpClient();
+            var got = new List<int>();
+            SingletonMono<SocialClient>.Instance.AddListener(0x1000ff, data => got.Add(BitConverter.ToInt32(data, 0)));
+            byte[] frame(int head, int value) => new[] { head, 4, 0x1000ff, 1, 1, 0, value, 1280331075 }.SelectMany(BitConverter.GetBytes).ToArray();
+            foreach (byte[] chunk in new[] { frame(1129140300, 1), frame(0, 2), frame(1129140300, 3) })
+            {
+                server.GetStream().Write(chunk);
+                Thread.Sleep(200);
+                Frames(2);
+            }
+            FramesUntil(() => got.Count == 2);
+            Assert.Equal(new[] { 1, 3 }, got);
+        }
+        finally
+        {
+            listener.Stop();
         }
     }
 

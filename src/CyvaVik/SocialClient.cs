@@ -430,8 +430,8 @@ namespace CyvaVik
             var idx = 0;
             var data1 = new SocialConfig.TagPackHeader();
             var data2 = new SocialConfig.TagPackTailer();
-            // Each pass consumes one whole frame. It stops at the first incomplete or malformed
-            // frame.
+            // Each pass consumes one whole frame. It stops at the first incomplete frame, or drops
+            // the rest at a malformed one.
             while (idx < bytes.Length)
             {
                 if (TryGetPackHeader(bytes, idx, out data1))
@@ -470,11 +470,21 @@ namespace CyvaVik
                     else
                     {
                         SocialConfig.Log("协议尾数据格式错误");
+                        // A wrong tail marker is not mended by more bytes: the rest is dropped.
+                        if (bytes.Length - idx - offset >= SocialConfig.TAILER_LENTH)
+                        {
+                            idx = bytes.Length;
+                        }
                     }
                 }
                 else
                 {
                     SocialConfig.Log("协议头数据格式错误");
+                    // Nor is a wrong head marker or length: the rest is dropped.
+                    if (bytes.Length - idx >= SocialConfig.HEADER_LENTH)
+                    {
+                        idx = bytes.Length;
+                    }
                 }
                 break;
             }
