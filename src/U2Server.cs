@@ -29,7 +29,10 @@ public class U2Server
         this.host = Backend.GetIPFromDns(host);
         this.port = port;
         this.tasks.Add(taskname);
-        allServers.Add(this);
+        lock (allServers)
+        {
+            allServers.Add(this);
+        }
         Debug.Log("Created server " + this.ToString());
     }
 
@@ -50,11 +53,20 @@ public class U2Server
         return null;
     }
 
+    /// <summary>
+    /// Runs on the socket thread over a copy of allServers, which the main thread changes under
+    /// its lock.
+    /// </summary>
     public static void UpdateConnections()
     {
-        for (int i = 0; i < allServers.Count; i++)
+        U2Server[] servers;
+        lock (allServers)
         {
-            allServers[i].connection.Update();
+            servers = allServers.ToArray();
+        }
+        for (int i = 0; i < servers.Length; i++)
+        {
+            servers[i].connection.Update();
         }
     }
 
@@ -139,7 +151,10 @@ public class U2Server
     public static void StopThread()
     {
         PauseThread();
-        allServers.Clear();
+        lock (allServers)
+        {
+            allServers.Clear();
+        }
         if ((UnityEngine.Object)(FakeThread.Instance) != null)
         {
             Debug.Log("Stopped socket thread, fake threads: " + Utils.ListCounts(FakeThread.Instance.actions));
@@ -158,7 +173,10 @@ public class U2Server
             server.tasks.Remove(taskname);
             if (server.tasks.Count == 0)
             {
-                allServers.Remove(server);
+                lock (allServers)
+                {
+                    allServers.Remove(server);
+                }
                 server.connection.CloseConnection();
             }
         }

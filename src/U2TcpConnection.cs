@@ -72,7 +72,12 @@ public class U2TcpConnection
         try
         {
             // The TcpClient constructor connects synchronously and blocks the polling thread.
-            // Failures are logged here, and Update tries again later.
+            // Failures are logged here, and Update tries again later. A dropped socket is closed
+            // before it is replaced.
+            if (mySocket != null)
+            {
+                mySocket.Close();
+            }
             mySocket = new TcpClient(host, port);
             theStream = mySocket.GetStream();
             UnityThreadDispatcher.RunOnMainThread(() =>
