@@ -166,6 +166,11 @@ public class MultiplayerHelper : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		// A passive instance subscribed nothing, so it removes nothing of the first one's.
+		if (MultiplayerHelper.Instance != this)
+		{
+			return;
+		}
 		Race.OnCountdownStart -= MultiplayerHelper.OnCountdownStart;
 		Race.OnPlayerFinished -= MultiplayerHelper.OnPlayerFinished;
 		Race.OnRaceEnd -= this.OnRaceEnd;
@@ -899,8 +904,11 @@ public class MultiplayerHelper : MonoBehaviour
 			if (!MultiplayerHelper.refreshRoomInfo(response, psssword, room))
 			{
 				// The wait is restarted so that only one wait for the join menu runs at a time.
-				MultiplayerHelper.Instance.StopCoroutine(MultiplayerHelper.Instance.WaitExitRoom());
-				MultiplayerHelper.Instance.StartCoroutine(MultiplayerHelper.Instance.WaitExitRoom());
+				if (MultiplayerHelper.Instance.waitExitRoom != null)
+				{
+					MultiplayerHelper.Instance.StopCoroutine(MultiplayerHelper.Instance.waitExitRoom);
+				}
+				MultiplayerHelper.Instance.StartCoroutine(MultiplayerHelper.Instance.waitExitRoom = MultiplayerHelper.Instance.WaitExitRoom());
 			}
 		});
 	}
@@ -917,7 +925,7 @@ public class MultiplayerHelper : MonoBehaviour
 			Instance.StopCoroutine(Instance.WaitExitRoom());
 			if (MenuStateController.Instance.CurrentMenuState != MenuState.JOIN_CREATE)
 			{
-				Instance.StartCoroutine(Instance.WaitExitRoom());
+				Instance.StartCoroutine(Instance.waitExitRoom = Instance.WaitExitRoom());
 			}
 		}
 		else if (MenuStateController.Instance.CurrentMenuState != MenuState.JOIN_CREATE)
@@ -933,7 +941,10 @@ public class MultiplayerHelper : MonoBehaviour
 		MultiplayerHelper.Instance.cancelRoomInvoke();
 		MultiplayerHelper.IsConnected = false;
 		MultiplayerHelper.IsJoiningRoom = false;
-		MultiplayerHelper.Instance.StopCoroutine(MultiplayerHelper.Instance.WaitExitRoom());
+		if (MultiplayerHelper.Instance.waitExitRoom != null)
+		{
+			MultiplayerHelper.Instance.StopCoroutine(MultiplayerHelper.Instance.waitExitRoom);
+		}
 		SocialPlayer.Instance.ActState = ActState.危险区;
 		Backend.Instance.ExitRoom(room, delegate(Backend.JsonResponse response)
 		{
@@ -1488,6 +1499,11 @@ public class MultiplayerHelper : MonoBehaviour
 	private static float lastPingTime;
 
 	private float metadataTimer;
+
+	/// <summary>
+	/// The running wait for the join menu, which a new wait or leaving the room stops.
+	/// </summary>
+	private IEnumerator waitExitRoom;
 
 	public float metadataSyncRate = 1f;
 
