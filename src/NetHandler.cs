@@ -291,7 +291,7 @@ public class NetHandler : IWsListener, IUdpListener, IStatListener
     {
         if (getSocketState(taskLoopName).netState == NETState.NET_Opend)
         {
-            _NetSdkBridge.PostWsTask(taskLoopName, content, content.Length, isBinary);
+            _NetSdkBridge.PostWsTask(taskLoopName, content, len, isBinary);
         }
     }
     /*****************WS*******************************/
