@@ -535,11 +535,14 @@ public class ResultsScreenMulti : MonoBehaviour {
         }
         if (time < 0)
             time = 0;
-        StopCoroutine(WaitTimeGetResult2(time));
-        StartCoroutine(WaitTimeGetResult2(time));
+        if (waitGetResult != null)
+            StopCoroutine(waitGetResult);
+        waitGetResult = WaitTimeGetResult2(time);
+        StartCoroutine(waitGetResult);
     }
 
     int _resultsEarlyToWaitTime = 7;    //至少等待预留时间    已提交成绩至少等到
+    IEnumerator waitGetResult;    // the running wait, which a later result event replaces
 
     IEnumerator WaitTimeGetResult2(float time)
     {
