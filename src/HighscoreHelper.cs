@@ -248,10 +248,9 @@ public static class HighscoreHelper
 
     public static void FetchHighscores(string leaderboardName, string countryName, int rangeStart, int scoreCount, string filterData, Action<List<Highscore>> callback, bool force = false)
     {
-        // The parts are joined with no separator, so different argument sets can form the same
-        // key. For example, rangeStart 1 with scoreCount 10 and rangeStart 11 with scoreCount 0
-        // both give "…110…".
-        string key = leaderboardName + rangeStart + scoreCount + countryName + filterData;
+        // The numbers are set apart, so rangeStart 1 with scoreCount 10 and rangeStart 11 with
+        // scoreCount 0 give different keys.
+        string key = leaderboardName + "|" + rangeStart + "|" + scoreCount + "|" + countryName + filterData;
         var cache = GetCachedJsonResponse(key);
         if (force || !cache.IsOk())
         {            
@@ -348,7 +347,7 @@ public static class HighscoreHelper
                     {
                    
                         // The response is cached only after "ranks" casts correctly. On failure
-                        // the callback is never called.
+                        // the callback gets an empty list, as FetchHighscores gives.
                         var results = (JsonArray)json.json["ranks"];
                         HighscoreCache[key] = new CachedJsonResponse(json);
                         callback(results);
@@ -356,11 +355,13 @@ public static class HighscoreHelper
                     catch (Exception ex)
                     {
                         Debug.LogError(ex.Message);
+                        callback(new JsonArray());
                     }
                 }
                 else
                 {
                     Debug.LogError(json.json);
+                    callback(new JsonArray());
                 }
             });
         }
@@ -392,11 +393,13 @@ public static class HighscoreHelper
                     catch (Exception ex)
                     {
                         Debug.LogError(ex.Message);
+                        callback(new JsonArray());
                     }
                 }
                 else
                 {
                     Debug.LogError(json.json);
+                    callback(new JsonArray());
                 }
             });
         }
