@@ -893,7 +893,7 @@ public class Backend : MonoBehaviour
 
     public void Social_RoomCurPlayers(int offset, int limit, Action<JsonResponse> callback)
     {
-        string format = string.Format("/room/recentlyPlayer/list/", offset, limit);
+        string format = string.Format("/room/recentlyPlayer/list/?offset={0}&limit={1}", offset, limit);
         RequestJSON(format, null, callback);
     }
 
