@@ -129,13 +129,15 @@ namespace VallaNex {
                     long ts = (long)Utils.TimestampSpan().TotalMilliseconds;
                     timestampDiff = (int)(response.ResponseText.ToJson().GetLong("server_ts", 0) - ts);
                     Debug.Log("Analytics sent ok");
+                    // The events sent are the cache's first ones; those not sent and those added
+                    // while the request was in flight stay.
+                    cache.RemoveRange(0, items.Count);
+                    itemsLeft = cache;
                 } else {
                     // On failure the whole cache, including events added during the request, is
                     // kept for the next try.
                     itemsLeft = cache;
                 }
-                // On success only events not sent stay; events added to the cache while the
-                // request was in flight are not in itemsLeft and are dropped.
                 cache = itemsLeft;
                 SaveCache();
                 if (OnResponse != null) {
