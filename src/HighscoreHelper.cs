@@ -248,9 +248,9 @@ public static class HighscoreHelper
 
     public static void FetchHighscores(string leaderboardName, string countryName, int rangeStart, int scoreCount, string filterData, Action<List<Highscore>> callback, bool force = false)
     {
-        // The numbers are set apart, so rangeStart 1 with scoreCount 10 and rangeStart 11 with
+        // The parts are set apart, so rangeStart 1 with scoreCount 10 and rangeStart 11 with
         // scoreCount 0 give different keys.
-        string key = leaderboardName + "|" + rangeStart + "|" + scoreCount + "|" + countryName + filterData;
+        string key = leaderboardName + "|" + rangeStart + "|" + scoreCount + "|" + countryName + "|" + filterData;
         var cache = GetCachedJsonResponse(key);
         if (force || !cache.IsOk())
         {            
