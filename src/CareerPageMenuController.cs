@@ -70,7 +70,7 @@ public class CareerPageMenuController : BaseMenuController
                     }
                 }
 
-                if (LevelManager.Instance.GetTrackStars(selectedIndex) > 0)
+                if (LevelManager.Instance.GetTrackStars(LevelManager.Instance.careerCup.tracks[selectedIndex].GetTrackID()) > 0)
                 {
                     MenuTutorialController.Instance.ShowTutorial("TUTORIAL_GARAGE", 0.35f);
                 }

@@ -64,12 +64,12 @@ public class LevelManager : MonoBehaviour {
     public bool isDisableTrack(string trackName) {
         int _n = 0;
 
-        // Scans the filtered list, so a level already removed by FilterDisable is not found here
-        // and yields false.
-        while(_n < levels.Count) {
-            string _nme = levels[_n].SceneName;
+        // Scans the unfiltered list, since FilterDisable has already removed disabled levels from
+        // levels.
+        while(_n < OriLevels.Count) {
+            string _nme = OriLevels[_n].SceneName;
 
-            if(_nme == trackName && levels[_n].Disable)
+            if(_nme == trackName && OriLevels[_n].Disable)
                 return true;
 
             _n++;
@@ -150,12 +150,12 @@ public class LevelManager : MonoBehaviour {
         else {
             var savedIdx = (int)CloudPlayerPrefs.Instance.GetInt("selected_level", 0);
 
-            // In join/create or the custom race lobby a disabled or personal level is replaced by
-            // the last valid selection.
+            // In join/create or the custom race lobby a stale, disabled or personal level is
+            // replaced by the last valid selection.
             if (MenuStateController.Instance.PreviousMenuState == MenuState.JOIN_CREATE ||
                 MenuStateController.Instance.CurrentMenuState == MenuState.CUSTOMRACE_LOBBY) {
                 var lvl = GetLevel(savedIdx);
-                if (lvl.Disable || lvl.PersonalLevel)
+                if (lvl == null || lvl.Disable || lvl.PersonalLevel)
                     savedIdx = LocalDataManager.Instance.PreValidLevel;
             }
 
@@ -231,7 +231,7 @@ public class LevelManager : MonoBehaviour {
     public int GetCollectedCrowns() {
         int collected = 0;
         for (int i = 0; i < careerCup.tracks.Count; i++) {
-            collected += GetTrackCrowns(i);
+            collected += GetTrackCrowns(careerCup.tracks[i].GetTrackID());
         }
 
         return collected;
@@ -247,17 +247,18 @@ public class LevelManager : MonoBehaviour {
 
         // Career cups are six tracks each, so cup 1 covers show positions 6 to 11.
         for (int i_1 = index * 6; i_1 < (index + 1) * 6; i_1++) {
-            //find actual track index
-            int j_1 = i_1;
+            //find actual track ID
+            int j_1 = -1;
             for (int k = 0; k < LevelManager.Instance.careerCup.tracks.Count; k++) {
                 if (LevelManager.Instance.careerCup.showPosition[k] == i_1) {
-                    // Maps a show position back to the track list index; if no track has that
-                    // position the show position itself is used as the index.
-                    j_1 = k;
+                    // Maps a show position back to its track's ID; a position with no track counts
+                    // nothing.
+                    j_1 = LevelManager.Instance.careerCup.tracks[k].GetTrackID();
                 }
             }
 
-            collected += GetTrackCrowns(j_1);
+            if (j_1 >= 0)
+                collected += GetTrackCrowns(j_1);
         }
         return collected;
     }
@@ -276,7 +277,7 @@ public class LevelManager : MonoBehaviour {
     public int GetCollectedStars() {
         int collected = 0;
         for (int i = 0; i < careerCup.tracks.Count; i++) {
-            collected += GetTrackStars(i);
+            collected += GetTrackStars(careerCup.tracks[i].GetTrackID());
         }
 
         return collected;
@@ -286,15 +287,16 @@ public class LevelManager : MonoBehaviour {
         int collected = 0;
         CupDef career = LevelManager.Instance.careerCup;
         for (int i_1 = index * 6; i_1 < (index + 1) * 6; i_1++) {
-            //find actual track index
-            int j_1 = i_1;
+            //find actual track ID
+            int j_1 = -1;
             for (int k = 0; k < LevelManager.Instance.careerCup.tracks.Count; k++) {
                 if (LevelManager.Instance.careerCup.showPosition[k] == i_1) {
-                    j_1 = k;
+                    j_1 = LevelManager.Instance.careerCup.tracks[k].GetTrackID();
                 }
             }
 
-            collected += GetTrackStars(j_1);
+            if (j_1 >= 0)
+                collected += GetTrackStars(j_1);
         }
         return collected;
     }
@@ -396,7 +398,7 @@ public class LevelManager : MonoBehaviour {
     public bool isHasShowedFormThisID(int nShowID) {
         CupDef career = LevelManager.Instance.careerCup;
         for (int i = 0; i < career.tracks.Count; i++) {
-            int trackStar = GetTrackStars(i);
+            int trackStar = GetTrackStars(career.tracks[i].GetTrackID());
 
             // True if any track shown after nShowID already has at least one star.
             if (career.showPosition[i] > nShowID && trackStar > 0)
@@ -444,9 +446,9 @@ public class LevelManager : MonoBehaviour {
                 int showIndex = PriviFenSDKUtils.Instance.getShowInterstialInCareerIndex();
                 for (int n = 0; n < LevelManager.Instance.careerCup.tracks.Count; n++) {
                     if (LevelManager.Instance.careerCup.showPosition[n] == PriviFenSDKUtils.Instance.getShowInterstialInCareerIndex()) {
-                        // The SDK index is a show position; it is translated to a track index
+                        // The SDK index is a show position; it is translated to that track's ID
                         // before comparing with trackID.
-                        showIndex = n;
+                        showIndex = LevelManager.Instance.careerCup.tracks[n].GetTrackID();
                     }
                 }
 
@@ -455,7 +457,7 @@ public class LevelManager : MonoBehaviour {
                 showIndex = PriviFenSDKUtils.Instance.getShowBonusInCareerIndex();
                 for (int n = 0; n < LevelManager.Instance.careerCup.tracks.Count; n++) {
                     if (LevelManager.Instance.careerCup.showPosition[n] == PriviFenSDKUtils.Instance.getShowBonusInCareerIndex()) {
-                        showIndex = n;
+                        showIndex = LevelManager.Instance.careerCup.tracks[n].GetTrackID();
                     }
                 }
 

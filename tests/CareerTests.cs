@@ -175,6 +175,35 @@ public class CareerTests : EngineTest
     }
 
     [Fact]
+    public void ADisabledTrackLeavesTheCareerAndTheTotalsCountTheTracksShown()
+    {
+        // The level manager wakes with Canyon's level disabled, as its inspector list may have it.
+        LevelManager old = LevelManager.Instance;
+        GameObject go = new GameObject("LevelManager");
+        go.SetActive(false);
+        go.transform.SetParent(old.transform.parent, false);
+        LevelManager levels = go.AddComponent<LevelManager>();
+        levels.levels = new List<Level>(old.levels);
+        levels.levels[1].Disable = true;
+        levels.careerCup = old.OriCareerCup;
+        go.SetActive(true);
+        UnityEngine.Object.Destroy(old.gameObject);
+        Assert.Equal(new[] { 0, 2 }, levels.careerCup.tracks.Select(track => track.GetTrackID()));
+
+        // Kept on the device: three stars on the first track, three and a crown on Canyon from
+        // before, two on Harbour.
+        Singleton<LevelSaveMgr>.Instance.SaveLevel(0, 3, 0);
+        Singleton<LevelSaveMgr>.Instance.SaveLevel(1, 4, 1);
+        Singleton<LevelSaveMgr>.Instance.SaveLevel(2, 2, 2);
+        CareerButton[] buttons = OpenCareer();
+        Assert.Equal("Harbour", buttons[1].levelName.text);
+        CareerStats stats = UnityEngine.Object.FindObjectOfType<CareerStats>();
+        Assert.StartsWith("<color=yellow>5</color>", stats.text.text);
+        Assert.StartsWith("<color=yellow>0</color>", stats.crownText.text);
+        Assert.Equal((5, 0), (levels.GetCollectedStars(), levels.GetCollectedCrowns()));
+    }
+
+    [Fact]
     public void AResultTheServerDidNotTakeIsKeptAndCountsAndItsChestSendsItAgain()
     {
         string url = Backend.Instance.ServerUrl;

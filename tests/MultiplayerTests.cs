@@ -368,10 +368,13 @@ public class MultiplayerTests : EngineTest
         string room = GameRoom.CurrentRoom.ID;
         peer.Post("/room/join", new JsonObject { ["version"] = Application.version, ["roomId"] = room, ["password"] = "" });
 
+        // A selection saved when the level list was longer: the lobby takes the last valid one.
+        CloudPlayerPrefs.Instance.SetInt("selected_level", Scenes.Tracks.Length);
         SettingsManager.Instance.Find("customRaceLapCount").SetValue(5);
         MultiplayerHelper.changeRoomState(room);
         FramesUntil(() => GameRoom.CurrentRoom.Metadata.GetInt("laps", 0) == 5);
         Assert.Equal(2, GameRoom.CurrentRoom.Players.Count);
+        Assert.Equal(Scenes.Tracks[LocalDataManager.Instance.PreValidLevel], GameRoom.CurrentRoom.Metadata.GetString("map", null));
 
         UnityEngine.Object.FindObjectsOfType<CustomRacePlayerItem>().First(row => row.PlayerID == peer.Id).kickButton.onClick.Invoke();
         FramesUntil(() => GameRoom.CurrentRoom.Players.Count == 1);
