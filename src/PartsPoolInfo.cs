@@ -52,13 +52,14 @@ public class PartsPoolInfo
     public void GetPartsInfosByProb(int num, List<PartsInfo> partsInfos)
     {
         int i = 0;
-        while (i < num)
+        // Stops early once no weighted, existing part is left that has not been drawn already.
+        while (i < num && partsProbInfos.Exists(p => p.probValue > 0 && !partsInfos.Exists(x => x.id == p.id) && LocalDataManager.Instance.GetPartsInfoById(p.id) != null))
         {
             PartsProbInfo partsProbInfo = GetPartsProbInfoByProb();
             if (partsProbInfo == null)
             {
-                // The draw repeats until num distinct, existing parts are added, so it never ends
-                // if the pool holds fewer than num usable parts or the total weight is 0.
+                // The draw repeats until num distinct, existing parts are added, or the pool has
+                // none left to give.
                 continue;
             }
             if (partsInfos.Exists(p => p.id == partsProbInfo.id))

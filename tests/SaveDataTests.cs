@@ -37,5 +37,11 @@ public class SaveDataTests : EngineTest
         var counts = Singleton<NetCacheDataManager>.Instance.getEconomy().carParts["2.Datsun"];
         Assert.Equal(4, counts.Sum());
         Assert.Equal(2, counts[parts[0].carPartIndex]);
+
+        // A pool of two parts asked for three gives its two.
+        chest.currentPartsRandomNum = 3;
+        var draw = System.Threading.Tasks.Task.Run(chest.GetPartsInfosByPartsPool);
+        Assert.True(draw.Wait(5000));
+        Assert.Equal(new[] { 1, 2, 3 }, draw.Result.Select(p => p.id).OrderBy(id => id));
     }
 }
