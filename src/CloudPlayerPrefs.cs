@@ -132,11 +132,8 @@ public class CloudPlayerPrefs : MonoBehaviour {
     jsonCache.Clear();
   }
 
-  /// <summary>
-  /// The JSON cache is not cleared, so a key set through SetJson comes back as a string on the next
-  /// CreateBytes.
-  /// </summary>
   public void DeleteKey(string key) {
+    jsonCache.Remove(key);
     floats.Remove(key);
     strings.Remove(key);
     ints.Remove(key);
@@ -158,15 +155,13 @@ public class CloudPlayerPrefs : MonoBehaviour {
   }
 
   /// <summary>
-  /// The shared store returns the cached object, so repeated reads share one instance. The personal
-  /// store parses the string again on every call and overwrites the cache, which drops any unsaved
-  /// SetJson edits for that key. A missing key parses as an empty object.
+  /// A cached object is returned as it is, so repeated reads share one instance and unsaved SetJson
+  /// edits are kept; otherwise the string is parsed and cached. A missing key parses as an empty
+  /// object.
   /// </summary>
   public JsonObject GetJson(string key) {
-    if (IsShared) {
-      if (jsonCache.ContainsKey(key)) {
-        return jsonCache[key];
-      }
+    if (jsonCache.ContainsKey(key)) {
+      return jsonCache[key];
     }
     try {
       var str = GetString(key, "{ }");
