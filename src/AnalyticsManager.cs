@@ -256,10 +256,9 @@ public class AnalyticsManager : MonoBehaviour
 
             if (trackNumber > 0)
             {
-                // Star and crown lookups take the 0-based index, so the 1-based track number is
-                // converted back.
-                data["stars"] = LevelManager.Instance.GetTrackStars(trackNumber - 1);
-                data["crowns"] = LevelManager.Instance.GetTrackCrowns(trackNumber - 1);
+                // Star and crown lookups take the track's ID, not its place in the list.
+                data["stars"] = LevelManager.Instance.GetTrackStars(GameManager.currentCupTrack.GetTrackID());
+                data["crowns"] = LevelManager.Instance.GetTrackCrowns(GameManager.currentCupTrack.GetTrackID());
 
                 SendConditionalEvent("OnboardingNew:Step05_Race" + trackNumber + ":Complete");
                 GameAnalytics.NewDesignEvent("OnboardingNew:RaceResult" + trackNumber, place);

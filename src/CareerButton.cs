@@ -74,7 +74,7 @@ public class CareerButton : MonoBehaviour
         int show = trackInfo.ShowPos;
         // A track at display position p is locked when the track shown at p-1 has no stars, unless
         // a track at any later position already has stars. If no track sits at p-1, main stays 0
-        // and track 0's stars are checked.
+        // and the stars of track ID 0 are checked.
         if (show > 0)
         {
             // 检查前一关是否有星星
@@ -83,7 +83,7 @@ public class CareerButton : MonoBehaviour
             {
                 if (cup.showPosition[i] == show - 1)
                 {
-                    main = i;
+                    main = cup.tracks[i].GetTrackID();
                     break;
                 }
             }
@@ -99,7 +99,7 @@ public class CareerButton : MonoBehaviour
                     {
                         if (cup.showPosition[i] == j)
                         {
-                            main = i;
+                            main = cup.tracks[i].GetTrackID();
                             break;
                         }
                     }

@@ -190,17 +190,15 @@ public class CareerTests : EngineTest
         UnityEngine.Object.Destroy(old.gameObject);
         Assert.Equal(new[] { 0, 2 }, levels.careerCup.tracks.Select(track => track.GetTrackID()));
 
-        // Kept on the device: three stars on the first track, three and a crown on Canyon from
-        // before, two on Harbour.
-        Singleton<LevelSaveMgr>.Instance.SaveLevel(0, 3, 0);
+        // Kept on the device: three stars and a crown on Canyon from before, none on the others.
         Singleton<LevelSaveMgr>.Instance.SaveLevel(1, 4, 1);
-        Singleton<LevelSaveMgr>.Instance.SaveLevel(2, 2, 2);
         CareerButton[] buttons = OpenCareer();
         Assert.Equal("Harbour", buttons[1].levelName.text);
+        Assert.True(buttons[1].lockedRoot.gameObject.activeSelf);
         CareerStats stats = UnityEngine.Object.FindObjectOfType<CareerStats>();
-        Assert.StartsWith("<color=yellow>5</color>", stats.text.text);
+        Assert.StartsWith("<color=yellow>0</color>", stats.text.text);
         Assert.StartsWith("<color=yellow>0</color>", stats.crownText.text);
-        Assert.Equal((5, 0), (levels.GetCollectedStars(), levels.GetCollectedCrowns()));
+        Assert.Equal((0, 0), (levels.GetCollectedStars(), levels.GetCollectedCrowns()));
     }
 
     [Fact]
