@@ -719,9 +719,9 @@ public class Backend : MonoBehaviour
                 {
                     if (suc)
                     {
-                        var HistoryAccountIDs = Profile.GetProfile().root;
-                        PlayerPrefs.SetString("backend_password", HistoryAccountIDs.GetString("id", string.Empty));
-                        Debug.Log(HistoryAccountIDs);
+                        var profileRoot = Profile.GetProfile().root;
+                        PlayerPrefs.SetString("backend_password", profileRoot.GetString("id", string.Empty));
+                        Debug.Log(profileRoot);
                     }
 
                     if (Backend.OnLogin != null)
@@ -1182,9 +1182,9 @@ public class Backend : MonoBehaviour
             int loadTimeMs = (int)(DateTime.UtcNow - start).TotalMilliseconds;
             var match = response.json.GetJson("match");
 
-            var errorRegion = match.GetString("server", string.Empty);
+            var server = match.GetString("server", string.Empty);
 
-            if (OnMatchmakingRequest != null) OnMatchmakingRequest(response.success, loadTimeMs, errorRegion);
+            if (OnMatchmakingRequest != null) OnMatchmakingRequest(response.success, loadTimeMs, server);
 
             callback(response);
 
@@ -1229,16 +1229,16 @@ public class Backend : MonoBehaviour
             if (callback != null) callback(true);
             return;
         }
-        List<int> CareerLevelInfo = Singleton<NetCacheDataManager>.Instance.getEconomy().careerLevelInfo;
-        if (CareerLevelInfo == null || Singleton<NetCacheDataManager>.Instance.playerInfo._id != MyPlayer.Me.ID)
+        List<int> serverLevelInfo = Singleton<NetCacheDataManager>.Instance.getEconomy().careerLevelInfo;
+        if (serverLevelInfo == null || Singleton<NetCacheDataManager>.Instance.playerInfo._id != MyPlayer.Me.ID)
         {
-            CareerLevelInfo = new List<int>();
+            serverLevelInfo = new List<int>();
         }
         List<TrackDef> tracks = LevelManager.Instance.OriCareerCup.tracks;
-        List<int> InfoInsert = new List<int>();
+        List<int> mergedLevelInfo = new List<int>();
         for (int i = 0; i < tracks.Count; ++i)
         {
-            InfoInsert.Add(0);
+            mergedLevelInfo.Add(0);
         }
         List<int> localSaveInfo = LevelManager.Instance.GetCareerLevelInfoList();
         int offset = tracks.Count - localSaveInfo.Count;
@@ -1251,19 +1251,19 @@ public class Backend : MonoBehaviour
         {
             int trackId = tracks[i].GetTrackID();
             int localStar = localSaveInfo[trackId];
-            int serverStar = trackId < CareerLevelInfo.Count ? CareerLevelInfo[trackId] : 0;
+            int serverStar = trackId < serverLevelInfo.Count ? serverLevelInfo[trackId] : 0;
             int tmpStar = serverStar > localStar ? serverStar : localStar;
-            InfoInsert[trackId] = tmpStar;
+            mergedLevelInfo[trackId] = tmpStar;
         }
 
         TrackDef guideTrack = LevelManager.Instance.GetTrackByName("newGuider");
 
-        if (LevelManager.Instance.GetCareerLevelInfo().Count > 0 || CareerLevelInfo.Count > 0)
+        if (LevelManager.Instance.GetCareerLevelInfo().Count > 0 || serverLevelInfo.Count > 0)
         {
-            InfoInsert[guideTrack.GetTrackID()] = 6;
+            mergedLevelInfo[guideTrack.GetTrackID()] = 6;
         }
 
-        SimpleJson.JsonArray careerLevelInfoJson = LevelManager.Instance.GetCareerLevelInfoJson(InfoInsert);
+        SimpleJson.JsonArray careerLevelInfoJson = LevelManager.Instance.GetCareerLevelInfoJson(mergedLevelInfo);
         SimpleJson.JsonObject json = new SimpleJson.JsonObject();
         json["careerLevelInfo"] = careerLevelInfoJson;
         RequestJSON("/data/syncCareerLevelInfo", json, response =>
@@ -1276,13 +1276,13 @@ public class Backend : MonoBehaviour
     }
     public void TestCareerLevelInfoLog(SimpleJson.JsonArray jArray, string head = "")
     {
-        var temp2 = "[";
+        var text = "[";
         foreach (var value in jArray)
         {
-            temp2 += value + ",";
+            text += value + ",";
         }
-        temp2 += "]";
-        Debug.LogErrorFormat(head + " TestCareerLevelInfoLog = {0}", temp2);
+        text += "]";
+        Debug.LogErrorFormat(head + " TestCareerLevelInfoLog = {0}", text);
     }
     //常规模式，完成比赛后调用
     //track-比赛的ID,stars-比赛获得的奖牌
