@@ -863,44 +863,44 @@ public class Backend : MonoBehaviour
 
     public void Social_GetFriends(int offset, int limit, Action<JsonResponse> callback)
     {
-        string format = string.Format("/friend/list?offset={0}&limit={1}", offset, limit);
-        RequestJSON(format, null, callback);
+        string path = string.Format("/friend/list?offset={0}&limit={1}", offset, limit);
+        RequestJSON(path, null, callback);
     }
     public void Social_GetFriendsFilter(int offset, int limit, string rank, bool sameloacation, Action<JsonResponse> callback)
     {
-        string format = string.Format("/friend/search?rank={0}&sameloacation={1}&offset={2}&limit={3}", rank, sameloacation, offset, limit);
-        RequestJSON(format, null, callback);
+        string path = string.Format("/friend/search?rank={0}&sameloacation={1}&offset={2}&limit={3}", rank, sameloacation, offset, limit);
+        RequestJSON(path, null, callback);
     }
     public void Social_FindFriend(int offset, int limit, string name, Action<JsonResponse> callback)
     {
-        string format = string.Format("/friend/searchByName?offset={0}&limit={1}", offset, limit);
+        string path = string.Format("/friend/searchByName?offset={0}&limit={1}", offset, limit);
         SimpleJson.JsonObject jsonObject = new SimpleJson.JsonObject();
         jsonObject["username"] = name;
-        RequestJSON(format, jsonObject, callback);
+        RequestJSON(path, jsonObject, callback);
     }
 
     public void Social_GetRecommended(int offset, int limit, Action<JsonResponse> callback)
     {
-        string format = string.Format("/friend/recommended?offset={0}&limit={1}", offset, limit);
-        RequestJSON(format, null, callback);
+        string path = string.Format("/friend/recommended?offset={0}&limit={1}", offset, limit);
+        RequestJSON(path, null, callback);
     }
 
     public void Social_GetInvite(int offset, int limit, Action<JsonResponse> callback)
     {
-        string format = string.Format("/friend/inviteList?offset={0}&limit={1}", offset, limit);
-        RequestJSON(format, null, callback);
+        string path = string.Format("/friend/inviteList?offset={0}&limit={1}", offset, limit);
+        RequestJSON(path, null, callback);
     }
 
     public void Social_RoomCurPlayers(int offset, int limit, Action<JsonResponse> callback)
     {
-        string format = string.Format("/room/recentlyPlayer/list/?offset={0}&limit={1}", offset, limit);
-        RequestJSON(format, null, callback);
+        string path = string.Format("/room/recentlyPlayer/list/?offset={0}&limit={1}", offset, limit);
+        RequestJSON(path, null, callback);
     }
 
     public void Social_RoomClanPlayers(int offset, int limit, Action<JsonResponse> callback)
     {
-        string format = string.Format("/room/clan/list?offset={0}&limit={1}", offset, limit);
-        RequestJSON(format, null, callback);
+        string path = string.Format("/room/clan/list?offset={0}&limit={1}", offset, limit);
+        RequestJSON(path, null, callback);
     }
 
     public void Social_GetPlayersInfo(Array array, Action<JsonResponse> callback)
@@ -917,8 +917,8 @@ public class Backend : MonoBehaviour
 
     public void Social_IgnoreInvite(Action<JsonResponse> callback)
     {
-        string format = "/friend/inviteClear";
-        RequestJSON(format, null, callback);
+        string path = "/friend/inviteClear";
+        RequestJSON(path, null, callback);
     }
 
     public void Save(byte[] data, int version, Action<JsonResponse> callback)
