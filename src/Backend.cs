@@ -1420,7 +1420,6 @@ public class Backend : MonoBehaviour
 
     public static string GetSocialLocalUserId(string id = null)
     {
-        string userId = id != null ? id : Social.localUser.id;
-        return userId;
+        return id != null ? id : Social.localUser.id;
     }
 }
