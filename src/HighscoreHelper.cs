@@ -275,7 +275,7 @@ public static class HighscoreHelper
         else
         {
             Debug.Log(String.Format("Fetch scores from cache because last request was {0} secs ago", cache.Age()));
-            var results = ParseHighscores((JsonObject)cache.response.json, (int)cache.userData);
+            var results = ParseHighscores(cache.response.json, (int)cache.userData);
             callback(results);
         }
     }
@@ -304,7 +304,7 @@ public static class HighscoreHelper
         else
         {
             Debug.Log(String.Format("Fetch scores from cache because last request was {0} secs ago", cache.Age()));
-            var results = ParseHighscores((JsonObject)cache.response.json, 1);
+            var results = ParseHighscores(cache.response.json, 1);
             callback(results);
         }
     }
