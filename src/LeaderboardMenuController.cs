@@ -26,8 +26,7 @@ public class LeaderboardMenuController : BaseMenuController
         foreach (Highscore score in scores)
         {
             TopPlayerItem item = Instantiate(itemPrefab, itemRoot);
-            Highscore shown = score;
-            item.SetData(new TopPlayerItem.Data { player = true, name = score.player, score = score.time.HumanTime(true, false), onClick = () => PopupController.Instance.ShowTimeTrial(shown, shown.player, shown.time.HumanTime(true, false), null) });
+            item.SetData(new TopPlayerItem.Data { player = true, name = score.player, score = score.time.HumanTime(true, false), onClick = () => PopupController.Instance.ShowTimeTrial(score, score.player, score.time.HumanTime(true, false), null) });
         }
     }
 }
