@@ -18,7 +18,7 @@ public class BackendHelper
     private Action<JsonObject> onError;
     private bool cancelled;
 
-    public void LoadingPopup(PopupSettings settings, Action<JsonObject> onComplete, Action<JsonObject> onError, string header = "LOADING", string content = "WAITING_FOR_SERVER")
+    public void LoadingPopup(PopupSettings settings, Action<JsonObject> onComplete, Action<JsonObject> onError, string header = DefaultHeader, string content = DefaultContent)
     {
         this.onComplete = onComplete;
         this.onError = onError;
@@ -65,7 +65,7 @@ public class BackendHelper
         }
     }
 
-    public static Action<Backend.JsonResponse> Create(PopupSettings settings, Action<JsonObject> onComplete, string header = "LOADING", string content = "WAITING_FOR_SERVER", Action<JsonObject> onError = null)
+    public static Action<Backend.JsonResponse> Create(PopupSettings settings, Action<JsonObject> onComplete, string header = DefaultHeader, string content = DefaultContent, Action<JsonObject> onError = null)
     {
         BackendHelper helper = new BackendHelper();
         helper.LoadingPopup(settings, onComplete, onError, header, content);
