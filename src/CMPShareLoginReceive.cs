@@ -69,12 +69,12 @@ public class CMPShareLoginReceive : MonoBehaviour
     public void OnSendShareMessage(string roomId = "", string region = "")
     {
         string language = SettingsManager.GetString("language");
-        string strExecFile = string.Format("http://share.example:9080/share/skidstorm?playerId={0}&roomId={1}&region={2}&language={3}", MyPlayer.Me.ID, roomId, region, language);
-        Debug.Log("[CMPShareLoginReceive] OnSendShareMessage : " + strExecFile);
+        string shareUrl = string.Format("http://share.example:9080/share/skidstorm?playerId={0}&roomId={1}&region={2}&language={3}", MyPlayer.Me.ID, roomId, region, language);
+        Debug.Log("[CMPShareLoginReceive] OnSendShareMessage : " + shareUrl);
         int infocId = roomId != string.Empty ? 10 : 9;
         Singleton<InfocManager>.Instance.InfocUpLoad(InfocType.Report, infocId, 2);
 
-        CMPShareUtils.Instance.ShareToSystem(1, strExecFile, string.Empty);
+        CMPShareUtils.Instance.ShareToSystem(1, shareUrl, string.Empty);
     }
 
     public void OnLoginReceive(string msg)
@@ -86,24 +86,24 @@ public class CMPShareLoginReceive : MonoBehaviour
 
         Debug.Log("[CMPShareLoginReceive] OnLoginReceive : " + msg + "   ");
         loginFormShare = true;
-        var strs = msg.Split('&');
-        for (int i = 0; i < strs.Length; i++)
+        var pairs = msg.Split('&');
+        for (int i = 0; i < pairs.Length; i++)
         {
-            Debug.Log("[CMPShareLoginReceive] OnLoginReceive i: " + strs[i]);
-            var strs2 = strs[i].Split('=');
-            if (strs2[0] == "playerId")
+            Debug.Log("[CMPShareLoginReceive] OnLoginReceive i: " + pairs[i]);
+            var pair = pairs[i].Split('=');
+            if (pair[0] == "playerId")
             {
-                _playerId = int.Parse(strs2[1]);
+                _playerId = int.Parse(pair[1]);
             }
-            else if (strs2[0] == "roomId")
+            else if (pair[0] == "roomId")
             {
-                _roomId = strs2[1];
+                _roomId = pair[1];
             }
-            else if (strs2[0] == "region")
+            else if (pair[0] == "region")
             {
-                _region = strs2[1];
+                _region = pair[1];
             }
-            else if (strs2[0] == "password")
+            else if (pair[0] == "password")
             {
             }
         }
