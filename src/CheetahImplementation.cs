@@ -228,7 +228,7 @@ public class CheetahImplementation : MonoBehaviour
     void Disconnect()
     {
         NetHandler.Instance.DisconnectWs(RoomLink);
-        NetHandler.Instance.disconnectUdp("Skidstorm_Udp");
+        NetHandler.Instance.disconnectUdp(UdpLink);
     }
 
     void JoinRoom(string room, int keyType)
