@@ -690,7 +690,7 @@ public class MultiplayerHelper : MonoBehaviour
 		Stats stats = new Stats();
 		foreach (int value in MultiplayerHelper.pingHistory)
 		{
-			stats.AddValue((double)value);
+			stats.AddValue(value);
 		}
 		return stats.Calculate();
 	}

@@ -625,7 +625,7 @@ public class ResultsScreenMulti : MonoBehaviour {
                 // DNF -1 10046179 10046179 被淘汰则直接置0   没有提交到服务器  服务器处于等待状态 告知断开  服务器会将数据设置为-1
                 if (item.TotalTime == -1f && GameManager.Instance.Settings.raceType == GameManager.RaceType.CUSTOMRACE) {
                     foreach (MyPlayer roomPlayer in GameRoom.CurrentRoom.Players) {
-                        if ((object)roomPlayer == (object)item.player) {
+                        if (roomPlayer == item.player) {
                             roomPlayer.TotalTime = 0;
                         }
                     }
