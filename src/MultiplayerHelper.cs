@@ -858,14 +858,14 @@ public class MultiplayerHelper : MonoBehaviour
 		});
 	}
 
-	public static void JoinRoom1(string room, string psssword = "")
+	public static void JoinRoom1(string room, string password = "")
 	{
 		MultiplayerHelper.Disconnect();
 		MultiplayerHelper.IsJoiningRoom = true;
 		MultiplayerHelper.JoinRoomType = 2;
 		JsonObject jsonObject = new JsonObject();
 		jsonObject["version"] = Backend.Instance.MultiplayerVersion;
-		jsonObject["password"] = psssword;
+		jsonObject["password"] = password;
 		jsonObject["roomId"] = room;
 		jsonObject["car"] = CarManager.Instance.GetSelectedCar().prefabName;
 		jsonObject["skin"] = CarManager.Instance.GetSelectedCar().GetSelectedSkin().uniqueID;
@@ -876,21 +876,21 @@ public class MultiplayerHelper : MonoBehaviour
 		Backend.Instance.JoinRoom(jsonObject, delegate(Backend.JsonResponse response)
 		{
 			Debug.Log("mp JoinRoom1 response =" + response.ToString());
-			MultiplayerHelper.refreshRoomInfo(response, psssword, room);
+			MultiplayerHelper.refreshRoomInfo(response, password, room);
 			// Stored after every response, failed or not, so CreateRoom and changeRoomState reuse
 			// the last password entered.
-			CloudPlayerPrefs.Instance.SetString("roomPassword", psssword);
+			CloudPlayerPrefs.Instance.SetString("roomPassword", password);
 		});
 	}
 
-	public static void JoinRoomFromFightEnd(string room, string psssword = "")
+	public static void JoinRoomFromFightEnd(string room, string password = "")
 	{
 		MultiplayerHelper.Disconnect();
 		MultiplayerHelper.IsJoiningRoom = true;
 		MultiplayerHelper.JoinRoomType = 2;
 		JsonObject jsonObject = new JsonObject();
 		jsonObject["version"] = Backend.Instance.MultiplayerVersion;
-		jsonObject["password"] = psssword;
+		jsonObject["password"] = password;
 		jsonObject["roomId"] = room;
 		jsonObject["car"] = CarManager.Instance.GetSelectedCar().prefabName;
 		jsonObject["skin"] = CarManager.Instance.GetSelectedCar().GetSelectedSkin().uniqueID;
@@ -901,7 +901,7 @@ public class MultiplayerHelper : MonoBehaviour
 		Backend.Instance.JoinRoom(jsonObject, delegate(Backend.JsonResponse response)
 		{
 			Debug.Log("mp JoinRoomFromFightEnd response =" + response.ToString());
-			if (!MultiplayerHelper.refreshRoomInfo(response, psssword, room))
+			if (!MultiplayerHelper.refreshRoomInfo(response, password, room))
 			{
 				// The wait is restarted so that only one wait for the join menu runs at a time.
 				if (MultiplayerHelper.Instance.waitExitRoom != null)
@@ -1377,7 +1377,7 @@ public class MultiplayerHelper : MonoBehaviour
 		});
 	}
 
-	public void InitRoomRaceInfo(string server, string room, string key, JsonArray playerinfo, int[] swanOrder)
+	public void InitRoomRaceInfo(string server, string room, string key, JsonArray playerinfo, int[] spawnOrder)
 	{
 		// Polling is cancelled before the guard, so a repeated call still stops it. isConnectFight
 		// makes the socket connect happen only once per room.
@@ -1395,15 +1395,15 @@ public class MultiplayerHelper : MonoBehaviour
 		{
 			GameRoom.CurrentRoom = new GameRoom(room);
 		}
-		GameRoom.CurrentRoom.SetMetadataItem("spawnOrder", swanOrder);
+		GameRoom.CurrentRoom.SetMetadataItem("spawnOrder", spawnOrder);
 		string text = string.Empty;
-		for (int i = 0; i < swanOrder.Length; i++)
+		for (int i = 0; i < spawnOrder.Length; i++)
 		{
-			text += swanOrder[i];
+			text += spawnOrder[i];
 			text += "  ";
 		}
 		Debug.Log("mp spawnOrder =" + text);
-		GameManager.setSwanOrder(swanOrder);
+		GameManager.setSwanOrder(spawnOrder);
 		if (playerinfo != null)
 		{
 			foreach (object obj in playerinfo)
@@ -1438,7 +1438,7 @@ public class MultiplayerHelper : MonoBehaviour
 	/// Unlike InitRoomRaceInfo, this neither cancels polling nor checks or sets isConnectFight, so
 	/// every call connects again.
 	/// </summary>
-	public void InitMarchInfo(string server, string room, string key, JsonArray playerinfo, int[] swanOrder)
+	public void InitMarchInfo(string server, string room, string key, JsonArray playerinfo, int[] spawnOrder)
 	{
 		MultiplayerHelper.pingHistory.Clear();
 		MultiplayerHelper.JoinRoomType = 1;
@@ -1446,7 +1446,7 @@ public class MultiplayerHelper : MonoBehaviour
 		{
 			GameRoom.CurrentRoom = new GameRoom(room);
 		}
-		GameRoom.CurrentRoom.SetMetadataItem("spawnOrder", swanOrder);
+		GameRoom.CurrentRoom.SetMetadataItem("spawnOrder", spawnOrder);
 		if (playerinfo != null)
 		{
 			foreach (object obj in playerinfo)
@@ -1459,7 +1459,7 @@ public class MultiplayerHelper : MonoBehaviour
 				}
 			}
 		}
-		GameManager.setSwanOrder(swanOrder);
+		GameManager.setSwanOrder(spawnOrder);
 		string text = string.Concat(new object[]
 		{
 			server,
