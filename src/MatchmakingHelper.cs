@@ -85,7 +85,7 @@ public class MatchmakingHelper
             MatchFound = true;
             JsonArray players = match.GetArray("players");
             PlayerList = players.Cast<JsonObject>().ToList();
-            MultiplayerHelper.Instance.InitMarchInfo(match.GetString("server", string.Empty), match.GetString("game_id", string.Empty), match.GetString("key", string.Empty), players, match.GetIntArray("pos"));
+            MultiplayerHelper.Instance.InitMatchInfo(match.GetString("server", string.Empty), match.GetString("game_id", string.Empty), match.GetString("key", string.Empty), players, match.GetIntArray("pos"));
             GameRoom.CurrentRoom.MasterClient = GameRoom.CurrentRoom.Players.Find(player => player.PlayerIsMaster);
             setUdpServer(match.GetString("udpServer", string.Empty));
             MultiplayerHelper.CreateRacingLeagueBots(match.GetArray("bots"));

@@ -1438,7 +1438,7 @@ public class MultiplayerHelper : MonoBehaviour
 	/// Unlike InitRoomRaceInfo, this neither cancels polling nor checks or sets isConnectFight, so
 	/// every call connects again.
 	/// </summary>
-	public void InitMarchInfo(string server, string room, string key, JsonArray playerinfo, int[] spawnOrder)
+	public void InitMatchInfo(string server, string room, string key, JsonArray playerinfo, int[] spawnOrder)
 	{
 		MultiplayerHelper.pingHistory.Clear();
 		MultiplayerHelper.JoinRoomType = 1;
