@@ -1028,42 +1028,42 @@ public class MultiplayerHelper : MonoBehaviour
 		}
 		MenuStateController.Instance.OpenMenu(MenuState.JOIN_CREATE);
 		MultiplayerHelper.Disconnect();
-		string throwcontext = string.Empty;
+		string content = string.Empty;
 		switch (failcode)
 		{
 		case -1:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_BAD_SIGNAL");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_BAD_SIGNAL");
 			break;
 		case 1:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_KICKED_OUT");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_KICKED_OUT");
 			break;
 		case 2:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_FULL");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_FULL");
 			break;
 		case 3:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_STARTED");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_STARTED");
 			break;
 		case 4:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_DISAPPEER");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_DISAPPEER");
 			break;
 		case 5:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_VERSION_FALSE");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_VERSION_FALSE");
 			break;
 		case 6:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_UNKNOWN_REASON");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_UNKNOWN_REASON");
 			break;
 		case 7:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_ALREADY");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_ALREADY");
 			break;
 		case 8:
-			throwcontext = ScriptLocalization.Get("SOCIAL_PASSWORD_FALSE");
+			content = ScriptLocalization.Get("SOCIAL_PASSWORD_FALSE");
 			break;
 		default:
 			// Codes with no mapping show the raw code text instead of a localized message.
-			throwcontext = "mp  errorcode =" + failcode;
+			content = "mp  errorcode =" + failcode;
 			break;
 		}
-		MultiplayerHelper.Instance.OnError(ScriptLocalization.Get("FRIENDS_INFO"), throwcontext);
+		MultiplayerHelper.Instance.OnError(ScriptLocalization.Get("FRIENDS_INFO"), content);
 	}
 
 	private void OnError(string title, string content)
@@ -1418,7 +1418,7 @@ public class MultiplayerHelper : MonoBehaviour
 		}
 		// The socket path is server/roomId/playerId/key/control. For example, server "srv", room
 		// 42, player 7 and key "k" give "srv/42/7/k/control". MyPlayer.Me must already be set.
-		string text2 = string.Concat(new object[]
+		string url = string.Concat(new object[]
 		{
 			server,
 			"/",
@@ -1430,8 +1430,8 @@ public class MultiplayerHelper : MonoBehaviour
 			"/",
 			"control"
 		});
-		CustomConsole.Log("ConnectOutside: " + text2, false);
-		NetHandler.Instance.ConnectWs(text2, "WS_Skidstorm_OutSide");
+		CustomConsole.Log("ConnectOutside: " + url, false);
+		NetHandler.Instance.ConnectWs(url, "WS_Skidstorm_OutSide");
 	}
 
 	/// <summary>
@@ -1460,7 +1460,7 @@ public class MultiplayerHelper : MonoBehaviour
 			}
 		}
 		GameManager.setSwanOrder(spawnOrder);
-		string text = string.Concat(new object[]
+		string url = string.Concat(new object[]
 		{
 			server,
 			"/",
@@ -1472,8 +1472,8 @@ public class MultiplayerHelper : MonoBehaviour
 			"/",
 			"control"
 		});
-		CustomConsole.Log("ConnectOutside: " + text, false);
-		NetHandler.Instance.ConnectWs(text, "WS_Skidstorm_OutSide");
+		CustomConsole.Log("ConnectOutside: " + url, false);
+		NetHandler.Instance.ConnectWs(url, "WS_Skidstorm_OutSide");
 	}
 
 	public static int JoinRoomType = 0;
