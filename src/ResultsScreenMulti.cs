@@ -349,9 +349,9 @@ public class ResultsScreenMulti : MonoBehaviour {
                 playerItem.transform.DOLocalMove(targetV3, playerChangeTime);
             }
         }
-        StartCoroutine(AnmationWaitTimeToOver());
+        StartCoroutine(AnimationWaitTimeToOver());
     }
-    IEnumerator AnmationWaitTimeToOver() {
+    IEnumerator AnimationWaitTimeToOver() {
         // Waits out the position tweens, plus a short margin, before the placements and rank
         // deltas are filled in by UpdateContentSecond.
         yield return new WaitForSeconds(playerChangeTime);
