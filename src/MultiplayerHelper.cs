@@ -690,7 +690,7 @@ public class MultiplayerHelper : MonoBehaviour
 		Stats stats = new Stats();
 		foreach (int value in MultiplayerHelper.pingHistory)
 		{
-			stats.AddValue((double)value);
+			stats.AddValue(value);
 		}
 		return stats.Calculate();
 	}
@@ -858,14 +858,14 @@ public class MultiplayerHelper : MonoBehaviour
 		});
 	}
 
-	public static void JoinRoom1(string room, string psssword = "")
+	public static void JoinRoom1(string room, string password = "")
 	{
 		MultiplayerHelper.Disconnect();
 		MultiplayerHelper.IsJoiningRoom = true;
 		MultiplayerHelper.JoinRoomType = 2;
 		JsonObject jsonObject = new JsonObject();
 		jsonObject["version"] = Backend.Instance.MultiplayerVersion;
-		jsonObject["password"] = psssword;
+		jsonObject["password"] = password;
 		jsonObject["roomId"] = room;
 		jsonObject["car"] = CarManager.Instance.GetSelectedCar().prefabName;
 		jsonObject["skin"] = CarManager.Instance.GetSelectedCar().GetSelectedSkin().uniqueID;
@@ -876,21 +876,21 @@ public class MultiplayerHelper : MonoBehaviour
 		Backend.Instance.JoinRoom(jsonObject, delegate(Backend.JsonResponse response)
 		{
 			Debug.Log("mp JoinRoom1 response =" + response.ToString());
-			MultiplayerHelper.refreshRoomInfo(response, psssword, room);
+			MultiplayerHelper.refreshRoomInfo(response, password, room);
 			// Stored after every response, failed or not, so CreateRoom and changeRoomState reuse
 			// the last password entered.
-			CloudPlayerPrefs.Instance.SetString("roomPassword", psssword);
+			CloudPlayerPrefs.Instance.SetString("roomPassword", password);
 		});
 	}
 
-	public static void JoinRoomFromFightEnd(string room, string psssword = "")
+	public static void JoinRoomFromFightEnd(string room, string password = "")
 	{
 		MultiplayerHelper.Disconnect();
 		MultiplayerHelper.IsJoiningRoom = true;
 		MultiplayerHelper.JoinRoomType = 2;
 		JsonObject jsonObject = new JsonObject();
 		jsonObject["version"] = Backend.Instance.MultiplayerVersion;
-		jsonObject["password"] = psssword;
+		jsonObject["password"] = password;
 		jsonObject["roomId"] = room;
 		jsonObject["car"] = CarManager.Instance.GetSelectedCar().prefabName;
 		jsonObject["skin"] = CarManager.Instance.GetSelectedCar().GetSelectedSkin().uniqueID;
@@ -901,7 +901,7 @@ public class MultiplayerHelper : MonoBehaviour
 		Backend.Instance.JoinRoom(jsonObject, delegate(Backend.JsonResponse response)
 		{
 			Debug.Log("mp JoinRoomFromFightEnd response =" + response.ToString());
-			if (!MultiplayerHelper.refreshRoomInfo(response, psssword, room))
+			if (!MultiplayerHelper.refreshRoomInfo(response, password, room))
 			{
 				// The wait is restarted so that only one wait for the join menu runs at a time.
 				if (MultiplayerHelper.Instance.waitExitRoom != null)
@@ -1028,42 +1028,42 @@ public class MultiplayerHelper : MonoBehaviour
 		}
 		MenuStateController.Instance.OpenMenu(MenuState.JOIN_CREATE);
 		MultiplayerHelper.Disconnect();
-		string throwcontext = string.Empty;
+		string content = string.Empty;
 		switch (failcode)
 		{
 		case -1:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_BAD_SIGNAL");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_BAD_SIGNAL");
 			break;
 		case 1:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_KICKED_OUT");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_KICKED_OUT");
 			break;
 		case 2:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_FULL");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_FULL");
 			break;
 		case 3:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_STARTED");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_STARTED");
 			break;
 		case 4:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_DISAPPEER");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_DISAPPEER");
 			break;
 		case 5:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_VERSION_FALSE");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_VERSION_FALSE");
 			break;
 		case 6:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_UNKNOWN_REASON");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_UNKNOWN_REASON");
 			break;
 		case 7:
-			throwcontext = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_ALREADY");
+			content = ScriptLocalization.Get("SOCIAL_SHAREING_ROOM_ALREADY");
 			break;
 		case 8:
-			throwcontext = ScriptLocalization.Get("SOCIAL_PASSWORD_FALSE");
+			content = ScriptLocalization.Get("SOCIAL_PASSWORD_FALSE");
 			break;
 		default:
 			// Codes with no mapping show the raw code text instead of a localized message.
-			throwcontext = "mp  errorcode =" + failcode;
+			content = "mp  errorcode =" + failcode;
 			break;
 		}
-		MultiplayerHelper.Instance.OnError(ScriptLocalization.Get("FRIENDS_INFO"), throwcontext);
+		MultiplayerHelper.Instance.OnError(ScriptLocalization.Get("FRIENDS_INFO"), content);
 	}
 
 	private void OnError(string title, string content)
@@ -1377,7 +1377,7 @@ public class MultiplayerHelper : MonoBehaviour
 		});
 	}
 
-	public void InitRoomRaceInfo(string server, string room, string key, JsonArray playerinfo, int[] swanOrder)
+	public void InitRoomRaceInfo(string server, string room, string key, JsonArray playerinfo, int[] spawnOrder)
 	{
 		// Polling is cancelled before the guard, so a repeated call still stops it. isConnectFight
 		// makes the socket connect happen only once per room.
@@ -1395,15 +1395,15 @@ public class MultiplayerHelper : MonoBehaviour
 		{
 			GameRoom.CurrentRoom = new GameRoom(room);
 		}
-		GameRoom.CurrentRoom.SetMetadataItem("spawnOrder", swanOrder);
+		GameRoom.CurrentRoom.SetMetadataItem("spawnOrder", spawnOrder);
 		string text = string.Empty;
-		for (int i = 0; i < swanOrder.Length; i++)
+		for (int i = 0; i < spawnOrder.Length; i++)
 		{
-			text += swanOrder[i];
+			text += spawnOrder[i];
 			text += "  ";
 		}
 		Debug.Log("mp spawnOrder =" + text);
-		GameManager.setSwanOrder(swanOrder);
+		GameManager.setSwanOrder(spawnOrder);
 		if (playerinfo != null)
 		{
 			foreach (object obj in playerinfo)
@@ -1418,7 +1418,7 @@ public class MultiplayerHelper : MonoBehaviour
 		}
 		// The socket path is server/roomId/playerId/key/control. For example, server "srv", room
 		// 42, player 7 and key "k" give "srv/42/7/k/control". MyPlayer.Me must already be set.
-		string text2 = string.Concat(new object[]
+		string url = string.Concat(new object[]
 		{
 			server,
 			"/",
@@ -1430,15 +1430,15 @@ public class MultiplayerHelper : MonoBehaviour
 			"/",
 			"control"
 		});
-		CustomConsole.Log("ConnectOutside: " + text2, false);
-		NetHandler.Instance.ConnectWs(text2, "WS_Skidstorm_OutSide");
+		CustomConsole.Log("ConnectOutside: " + url, false);
+		NetHandler.Instance.ConnectWs(url, "WS_Skidstorm_OutSide");
 	}
 
 	/// <summary>
 	/// Unlike InitRoomRaceInfo, this neither cancels polling nor checks or sets isConnectFight, so
 	/// every call connects again.
 	/// </summary>
-	public void InitMarchInfo(string server, string room, string key, JsonArray playerinfo, int[] swanOrder)
+	public void InitMatchInfo(string server, string room, string key, JsonArray playerinfo, int[] spawnOrder)
 	{
 		MultiplayerHelper.pingHistory.Clear();
 		MultiplayerHelper.JoinRoomType = 1;
@@ -1446,7 +1446,7 @@ public class MultiplayerHelper : MonoBehaviour
 		{
 			GameRoom.CurrentRoom = new GameRoom(room);
 		}
-		GameRoom.CurrentRoom.SetMetadataItem("spawnOrder", swanOrder);
+		GameRoom.CurrentRoom.SetMetadataItem("spawnOrder", spawnOrder);
 		if (playerinfo != null)
 		{
 			foreach (object obj in playerinfo)
@@ -1459,8 +1459,8 @@ public class MultiplayerHelper : MonoBehaviour
 				}
 			}
 		}
-		GameManager.setSwanOrder(swanOrder);
-		string text = string.Concat(new object[]
+		GameManager.setSwanOrder(spawnOrder);
+		string url = string.Concat(new object[]
 		{
 			server,
 			"/",
@@ -1472,8 +1472,8 @@ public class MultiplayerHelper : MonoBehaviour
 			"/",
 			"control"
 		});
-		CustomConsole.Log("ConnectOutside: " + text, false);
-		NetHandler.Instance.ConnectWs(text, "WS_Skidstorm_OutSide");
+		CustomConsole.Log("ConnectOutside: " + url, false);
+		NetHandler.Instance.ConnectWs(url, "WS_Skidstorm_OutSide");
 	}
 
 	public static int JoinRoomType = 0;
