@@ -155,7 +155,7 @@ public class U2Server
         {
             allServers.Clear();
         }
-        if ((UnityEngine.Object)(FakeThread.Instance) != null)
+        if (FakeThread.Instance != null)
         {
             Debug.Log("Stopped socket thread, fake threads: " + Utils.ListCounts(FakeThread.Instance.actions));
         }
