@@ -173,11 +173,11 @@ public static class ByteConversions
     {
         var result = new List<byte>();
         result.AddRange(BitConverter.GetBytes(list.Count));
-        foreach (string i in list)
+        foreach (string text in list)
         {
-            var str = System.Text.Encoding.UTF8.GetBytes(i);
-            result.AddRange(BitConverter.GetBytes(str.Length));
-            result.AddRange(str);
+            var textBytes = System.Text.Encoding.UTF8.GetBytes(text);
+            result.AddRange(BitConverter.GetBytes(textBytes.Length));
+            result.AddRange(textBytes);
         }
         return result.ToArray();
     }
