@@ -428,41 +428,41 @@ namespace CyvaVik
                 overflow = null;
             }
             var idx = 0;
-            var data1 = new SocialConfig.TagPackHeader();
-            var data2 = new SocialConfig.TagPackTailer();
+            var header = new SocialConfig.TagPackHeader();
+            var tailer = new SocialConfig.TagPackTailer();
             // Each pass consumes one whole frame. It stops at the first incomplete frame, or drops
             // the rest at a malformed one.
             while (idx < bytes.Length)
             {
-                if (TryGetPackHeader(bytes, idx, out data1))
+                if (TryGetPackHeader(bytes, idx, out header))
                 {
-                    var offset = SocialConfig.HEADER_LENTH + data1.data_len;
-                    if (TryGetPackTailer(bytes, idx + offset, out data2))
+                    var offset = SocialConfig.HEADER_LENTH + header.data_len;
+                    if (TryGetPackTailer(bytes, idx + offset, out tailer))
                     {
                         // Frames with another game id or version are still consumed and their keys
                         // still acknowledged.
-                        if (data1.gameid != 1)
+                        if (header.gameid != 1)
                         {
-                            SocialConfig.Log("游戏ID不一致 收到的游戏ID:{0}, 当前游戏ID:{1}", data1.gameid, 1);
+                            SocialConfig.Log("游戏ID不一致 收到的游戏ID:{0}, 当前游戏ID:{1}", header.gameid, 1);
                         }
-                        else if (data1.version != 1)
+                        else if (header.version != 1)
                         {
-                            SocialConfig.Log("协议版本号不一致 收到的版本号:{0}, 当前版本号:{1}", data1.version, 1);
+                            SocialConfig.Log("协议版本号不一致 收到的版本号:{0}, 当前版本号:{1}", header.version, 1);
                         }
-                        else if (HaveListener(data1.cmd))
+                        else if (HaveListener(header.cmd))
                         {
-                            var data3 = BytesUtil.ToBytes(bytes, idx + SocialConfig.HEADER_LENTH, data1.data_len);
-                            SocialConfig.Log("收到CMD指令ID:0x{0} key:{1} 内容:{2} 长度:{3}", Convert.ToString(data1.cmd, 16), data1.key, BitConverter.ToString(data3), data3.Length);
-                            Invoke(data1.cmd, data3);
+                            var payload = BytesUtil.ToBytes(bytes, idx + SocialConfig.HEADER_LENTH, header.data_len);
+                            SocialConfig.Log("收到CMD指令ID:0x{0} key:{1} 内容:{2} 长度:{3}", Convert.ToString(header.cmd, 16), header.key, BitConverter.ToString(payload), payload.Length);
+                            Invoke(header.cmd, payload);
                         }
                         else
                         {
-                            SocialConfig.Log("收到CMD指令ID:0x{0} key:{1} 但没有监听", Convert.ToString(data1.cmd, 16), data1.key);
+                            SocialConfig.Log("收到CMD指令ID:0x{0} key:{1} 但没有监听", Convert.ToString(header.cmd, 16), header.key);
                         }
                         // Receipts are queued whether or not a listener handled the command.
-                        if (data1.key != 0)
+                        if (header.key != 0)
                         {
-                            cmdList.Add(data1.key);
+                            cmdList.Add(header.key);
                         }
                         idx += offset + SocialConfig.TAILER_LENTH;
                         continue;
