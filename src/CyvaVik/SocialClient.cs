@@ -322,20 +322,20 @@ namespace CyvaVik
         /// </summary>
         public bool Send(int cmd, byte[] data, bool retry = false)
         {
-            var flag = this.IsConnect;
-            if (flag)
+            var connected = this.IsConnect;
+            if (connected)
             {
-                var cache = PackData(cmd, data);
-                connection.Write(cache);
-                totalSend += cache.Length;
+                var packet = PackData(cmd, data);
+                connection.Write(packet);
+                totalSend += packet.Length;
             }
             else if (retry)
             {
                 retryList.Add(new RetryCache(cmd, data));
                 SocialConfig.Log("发送失败缓存 cmd: 0x{0} ", Convert.ToString(cmd, 16));
             }
-            OnSendTcpData?.Invoke(cmd, flag);
-            return flag;
+            OnSendTcpData?.Invoke(cmd, connected);
+            return connected;
         }
 
         /// <summary>
@@ -508,11 +508,11 @@ namespace CyvaVik
         /// </summary>
         public void AddListener(int eventName, EventHandler handler)
         {
-            EventHandler tmp;
-            if (eventList.TryGetValue(eventName, out tmp))
+            EventHandler handlers;
+            if (eventList.TryGetValue(eventName, out handlers))
             {
-                tmp += handler;
-                eventList[eventName] = tmp;
+                handlers += handler;
+                eventList[eventName] = handlers;
             }
             else
             {
@@ -527,18 +527,18 @@ namespace CyvaVik
 
         public void RemoveListener(int eventName, EventHandler handler)
         {
-            EventHandler tmp;
-            if (eventList.TryGetValue(eventName, out tmp))
+            EventHandler handlers;
+            if (eventList.TryGetValue(eventName, out handlers))
             {
-                tmp -= handler;
+                handlers -= handler;
                 // The key is removed when its last handler goes, so HaveListener stays accurate.
-                if (tmp == null)
+                if (handlers == null)
                 {
                     eventList.Remove(eventName);
                 }
                 else
                 {
-                    eventList[eventName] = tmp;
+                    eventList[eventName] = handlers;
                 }
             }
         }
