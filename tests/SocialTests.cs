@@ -93,9 +93,9 @@ public class SocialTests : EngineTest
         {
             while (true)
             {
-                byte[] head = Read(24);
+                byte[] head = Read(SocialConfig.HEADER_LENTH);
                 byte[] payload = Read(BitConverter.ToInt32(head, 4));
-                Read(4);
+                Read(SocialConfig.TAILER_LENTH);
                 if (BitConverter.ToInt32(head, 8) == command)
                 {
                     return payload;
