@@ -125,7 +125,7 @@ namespace Servers
 
         static byte[] Ints(params int[] values) => values.SelectMany(BitConverter.GetBytes).ToArray();
 
-        static Client Join(System.Net.Sockets.TcpClient tcp)
+        static Client Join(TcpClient tcp)
         {
             var client = new Client { Stream = tcp.GetStream() };
             lock (gate)
