@@ -322,20 +322,20 @@ namespace CyvaVik
         /// </summary>
         public bool Send(int cmd, byte[] data, bool retry = false)
         {
-            var flag = this.IsConnect;
-            if (flag)
+            var connected = this.IsConnect;
+            if (connected)
             {
-                var cache = PackData(cmd, data);
-                connection.Write(cache);
-                totalSend += cache.Length;
+                var packet = PackData(cmd, data);
+                connection.Write(packet);
+                totalSend += packet.Length;
             }
             else if (retry)
             {
                 retryList.Add(new RetryCache(cmd, data));
                 SocialConfig.Log("发送失败缓存 cmd: 0x{0} ", Convert.ToString(cmd, 16));
             }
-            OnSendTcpData?.Invoke(cmd, flag);
-            return flag;
+            OnSendTcpData?.Invoke(cmd, connected);
+            return connected;
         }
 
         /// <summary>
@@ -428,41 +428,41 @@ namespace CyvaVik
                 overflow = null;
             }
             var idx = 0;
-            var data1 = new SocialConfig.TagPackHeader();
-            var data2 = new SocialConfig.TagPackTailer();
+            var header = new SocialConfig.TagPackHeader();
+            var tailer = new SocialConfig.TagPackTailer();
             // Each pass consumes one whole frame. It stops at the first incomplete frame, or drops
             // the rest at a malformed one.
             while (idx < bytes.Length)
             {
-                if (TryGetPackHeader(bytes, idx, out data1))
+                if (TryGetPackHeader(bytes, idx, out header))
                 {
-                    var offset = SocialConfig.HEADER_LENTH + data1.data_len;
-                    if (TryGetPackTailer(bytes, idx + offset, out data2))
+                    var offset = SocialConfig.HEADER_LENTH + header.data_len;
+                    if (TryGetPackTailer(bytes, idx + offset, out tailer))
                     {
                         // Frames with another game id or version are still consumed and their keys
                         // still acknowledged.
-                        if (data1.gameid != 1)
+                        if (header.gameid != 1)
                         {
-                            SocialConfig.Log("游戏ID不一致 收到的游戏ID:{0}, 当前游戏ID:{1}", data1.gameid, 1);
+                            SocialConfig.Log("游戏ID不一致 收到的游戏ID:{0}, 当前游戏ID:{1}", header.gameid, 1);
                         }
-                        else if (data1.version != 1)
+                        else if (header.version != 1)
                         {
-                            SocialConfig.Log("协议版本号不一致 收到的版本号:{0}, 当前版本号:{1}", data1.version, 1);
+                            SocialConfig.Log("协议版本号不一致 收到的版本号:{0}, 当前版本号:{1}", header.version, 1);
                         }
-                        else if (HaveListener(data1.cmd))
+                        else if (HaveListener(header.cmd))
                         {
-                            var data3 = BytesUtil.ToBytes(bytes, idx + SocialConfig.HEADER_LENTH, data1.data_len);
-                            SocialConfig.Log("收到CMD指令ID:0x{0} key:{1} 内容:{2} 长度:{3}", Convert.ToString(data1.cmd, 16), data1.key, BitConverter.ToString(data3), data3.Length);
-                            Invoke(data1.cmd, data3);
+                            var payload = BytesUtil.ToBytes(bytes, idx + SocialConfig.HEADER_LENTH, header.data_len);
+                            SocialConfig.Log("收到CMD指令ID:0x{0} key:{1} 内容:{2} 长度:{3}", Convert.ToString(header.cmd, 16), header.key, BitConverter.ToString(payload), payload.Length);
+                            Invoke(header.cmd, payload);
                         }
                         else
                         {
-                            SocialConfig.Log("收到CMD指令ID:0x{0} key:{1} 但没有监听", Convert.ToString(data1.cmd, 16), data1.key);
+                            SocialConfig.Log("收到CMD指令ID:0x{0} key:{1} 但没有监听", Convert.ToString(header.cmd, 16), header.key);
                         }
                         // Receipts are queued whether or not a listener handled the command.
-                        if (data1.key != 0)
+                        if (header.key != 0)
                         {
-                            cmdList.Add(data1.key);
+                            cmdList.Add(header.key);
                         }
                         idx += offset + SocialConfig.TAILER_LENTH;
                         continue;
@@ -508,11 +508,11 @@ namespace CyvaVik
         /// </summary>
         public void AddListener(int eventName, EventHandler handler)
         {
-            EventHandler tmp;
-            if (eventList.TryGetValue(eventName, out tmp))
+            EventHandler handlers;
+            if (eventList.TryGetValue(eventName, out handlers))
             {
-                tmp += handler;
-                eventList[eventName] = tmp;
+                handlers += handler;
+                eventList[eventName] = handlers;
             }
             else
             {
@@ -527,18 +527,18 @@ namespace CyvaVik
 
         public void RemoveListener(int eventName, EventHandler handler)
         {
-            EventHandler tmp;
-            if (eventList.TryGetValue(eventName, out tmp))
+            EventHandler handlers;
+            if (eventList.TryGetValue(eventName, out handlers))
             {
-                tmp -= handler;
+                handlers -= handler;
                 // The key is removed when its last handler goes, so HaveListener stays accurate.
-                if (tmp == null)
+                if (handlers == null)
                 {
                     eventList.Remove(eventName);
                 }
                 else
                 {
-                    eventList[eventName] = tmp;
+                    eventList[eventName] = handlers;
                 }
             }
         }
