@@ -226,7 +226,7 @@ public class AccountHelper : MonoBehaviour
     /// Logs in as this device's guest account, taking its save even when older than the local one;
     /// then closes the logout's wait popup.
     /// </summary>
-    public static void LoginGuset()
+    public static void LoginGuest()
     {
         NewLoggedInType = LoginType.GUEST;
         CurLoggedID = string.Empty;

@@ -233,7 +233,7 @@ public class CheetahImplementation : MonoBehaviour
 
     void JoinRoom(string room, int keyType)
     {
-        MultiplayerHelper.JoinRoom1(room);
+        MultiplayerHelper.JoinCustomRoom(room);
     }
 
     /// <summary>

@@ -21,6 +21,6 @@ public class JoinCreateMenuController : BaseMenuController
 
     public void OnJoinButton()
     {
-        MultiplayerHelper.JoinRoom1(roomInput.text, passwordInput.text);
+        MultiplayerHelper.JoinCustomRoom(roomInput.text, passwordInput.text);
     }
 }

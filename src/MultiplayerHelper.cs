@@ -787,7 +787,7 @@ public class MultiplayerHelper : MonoBehaviour
 		JsonObject jsonObject = new JsonObject();
 		jsonObject["version"] = Backend.Instance.MultiplayerVersion;
 		jsonObject["roomName"] = MyPlayer.Me.Username + "'s room";
-		// The password comes from cloud prefs, where JoinRoom1 last stored it. An empty map string
+		// The password comes from cloud prefs, where JoinCustomRoom last stored it. An empty map string
 		// requests a random level.
 		jsonObject["password"] = CloudPlayerPrefs.Instance.GetString("roomPassword", string.Empty).ToString();
 		jsonObject["maxPlayer"] = SettingsManager.GetInt("customRaceMaxPlayers");
@@ -858,7 +858,7 @@ public class MultiplayerHelper : MonoBehaviour
 		});
 	}
 
-	public static void JoinRoom1(string room, string password = "")
+	public static void JoinCustomRoom(string room, string password = "")
 	{
 		MultiplayerHelper.Disconnect();
 		MultiplayerHelper.IsJoiningRoom = true;
@@ -871,11 +871,11 @@ public class MultiplayerHelper : MonoBehaviour
 		jsonObject["skin"] = CarManager.Instance.GetSelectedCar().GetSelectedSkin().uniqueID;
 		jsonObject["upgrades"] = Convert.ToBase64String(CarManager.Instance.GetUpgrades(CarManager.Instance.GetSelectedCar().prefabName).Serialize());
 		MultiplayerHelper.isConnectFight = false;
-		Debug.Log("mp JoinRoom1 room =" + room);
+		Debug.Log("mp JoinCustomRoom room =" + room);
 		PopupController.Instance.ShowWaitForServer(ScriptLocalization.Get("LOADING"), ScriptLocalization.Get("WAITING_FOR_SERVER"), null);
 		Backend.Instance.JoinRoom(jsonObject, delegate(Backend.JsonResponse response)
 		{
-			Debug.Log("mp JoinRoom1 response =" + response.ToString());
+			Debug.Log("mp JoinCustomRoom response =" + response.ToString());
 			MultiplayerHelper.refreshRoomInfo(response, password, room);
 			// Stored after every response, failed or not, so CreateRoom and changeRoomState reuse
 			// the last password entered.
@@ -994,7 +994,7 @@ public class MultiplayerHelper : MonoBehaviour
 			return true;
 		}
 		int reason = response.json.GetInt("reason", 0);
-		// Reason 8 with no password asks for one and retries through JoinRoom1. If that retry
+		// Reason 8 with no password asks for one and retries through JoinCustomRoom. If that retry
 		// fails with reason 8 again, the password is not empty, so it falls through to
 		// OnExitMethod(8).
 		if (reason == 8 && password == string.Empty)
@@ -1003,7 +1003,7 @@ public class MultiplayerHelper : MonoBehaviour
 			{
 				if (ok)
 				{
-					MultiplayerHelper.JoinRoom1(room, PopupController.LastInput);
+					MultiplayerHelper.JoinCustomRoom(room, PopupController.LastInput);
 				}
 			}, false);
 			return true;

@@ -339,7 +339,7 @@ public class SplashMenuController : BaseMenuController
 				{
 					// A successful logout falls back to a guest login rather than leaving no
 					// account.
-					AccountHelper.LoginGuset();
+					AccountHelper.LoginGuest();
 				}
 				else
 				{

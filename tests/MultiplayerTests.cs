@@ -277,7 +277,7 @@ public class MultiplayerTests : EngineTest
         var peer = new Peer(backend);
         string room = PeerRoom(peer, "pw");
         OpenJoinCreate();
-        MultiplayerHelper.JoinRoom1(room);
+        MultiplayerHelper.JoinCustomRoom(room);
         FramesUntil(() => PopupController.Instance.inputRoot.activeSelf);
         PopupController.Instance.inputField.text = "pw";
         PopupController.Instance.OnYesButton();
@@ -323,7 +323,7 @@ public class MultiplayerTests : EngineTest
         Assert.Equal("SOCIAL_SHAREING_ROOM_DISAPPEER", Failure(() => MultiplayerHelper.refreshRoomState(room)));
         // A wrong password given.
         room = PeerRoom(peer, "pw");
-        Assert.Equal("SOCIAL_PASSWORD_FALSE", Failure(() => MultiplayerHelper.JoinRoom1(room, "nope")));
+        Assert.Equal("SOCIAL_PASSWORD_FALSE", Failure(() => MultiplayerHelper.JoinCustomRoom(room, "nope")));
     }
 
     [Fact]

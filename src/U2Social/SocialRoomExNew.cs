@@ -9,7 +9,7 @@ namespace U2Social
         public void JoinRoom(string region, string roomId, string password)
         {
             MultiplayerHelper.CurrentRegion = region;
-            MultiplayerHelper.JoinRoom1(roomId, password);
+            MultiplayerHelper.JoinCustomRoom(roomId, password);
         }
     }
 }
