@@ -67,9 +67,9 @@ public class LevelManager : MonoBehaviour {
         // Scans the unfiltered list, since FilterDisable has already removed disabled levels from
         // levels.
         while(_n < OriLevels.Count) {
-            string _nme = OriLevels[_n].SceneName;
+            string sceneName = OriLevels[_n].SceneName;
 
-            if(_nme == trackName && OriLevels[_n].Disable)
+            if(sceneName == trackName && OriLevels[_n].Disable)
                 return true;
 
             _n++;
@@ -86,11 +86,11 @@ public class LevelManager : MonoBehaviour {
         for(int n = 0; n < careerCup.tracks.Count; n++) {
             if(careerCup.tracks[n].trackName == mapName) {
                 careerCup.tracks.RemoveAt(n);
-                int _rm = careerCup.showPosition[n];
+                int removedPos = careerCup.showPosition[n];
                 careerCup.showPosition.RemoveAt(n);
 
                 for(int k = 0; k < careerCup.showPosition.Count; k++) {
-                    if(careerCup.showPosition[k] > _rm)
+                    if(careerCup.showPosition[k] > removedPos)
                         careerCup.showPosition[k]--;
                 }
 
@@ -246,19 +246,19 @@ public class LevelManager : MonoBehaviour {
 
 
         // Career cups are six tracks each, so cup 1 covers show positions 6 to 11.
-        for (int i_1 = index * 6; i_1 < (index + 1) * 6; i_1++) {
+        for (int showPos = index * 6; showPos < (index + 1) * 6; showPos++) {
             //find actual track ID
-            int j_1 = -1;
+            int trackID = -1;
             for (int k = 0; k < LevelManager.Instance.careerCup.tracks.Count; k++) {
-                if (LevelManager.Instance.careerCup.showPosition[k] == i_1) {
+                if (LevelManager.Instance.careerCup.showPosition[k] == showPos) {
                     // Maps a show position back to its track's ID; a position with no track counts
                     // nothing.
-                    j_1 = LevelManager.Instance.careerCup.tracks[k].GetTrackID();
+                    trackID = LevelManager.Instance.careerCup.tracks[k].GetTrackID();
                 }
             }
 
-            if (j_1 >= 0)
-                collected += GetTrackCrowns(j_1);
+            if (trackID >= 0)
+                collected += GetTrackCrowns(trackID);
         }
         return collected;
     }
@@ -286,17 +286,17 @@ public class LevelManager : MonoBehaviour {
     public int GetCollectedStars(int index) {
         int collected = 0;
         CupDef career = LevelManager.Instance.careerCup;
-        for (int i_1 = index * 6; i_1 < (index + 1) * 6; i_1++) {
+        for (int showPos = index * 6; showPos < (index + 1) * 6; showPos++) {
             //find actual track ID
-            int j_1 = -1;
+            int trackID = -1;
             for (int k = 0; k < LevelManager.Instance.careerCup.tracks.Count; k++) {
-                if (LevelManager.Instance.careerCup.showPosition[k] == i_1) {
-                    j_1 = LevelManager.Instance.careerCup.tracks[k].GetTrackID();
+                if (LevelManager.Instance.careerCup.showPosition[k] == showPos) {
+                    trackID = LevelManager.Instance.careerCup.tracks[k].GetTrackID();
                 }
             }
 
-            if (j_1 >= 0)
-                collected += GetTrackStars(j_1);
+            if (trackID >= 0)
+                collected += GetTrackStars(trackID);
         }
         return collected;
     }
@@ -386,12 +386,12 @@ public class LevelManager : MonoBehaviour {
 
     public int GetTrackCrowns(int trackID) {
         // Subtracts the 3 star slots, so a server value of 5 gives 2 crowns.
-        int serverStars = Mathf.Clamp(GetTrackLevelStarServer(trackID) - 3, 0, 3);
-        int savedStars = Singleton<LevelSaveMgr>.Instance.GetTrackCrowns(trackID);
-        if (serverStars < savedStars) {
-            serverStars = savedStars;
+        int serverCrowns = Mathf.Clamp(GetTrackLevelStarServer(trackID) - 3, 0, 3);
+        int savedCrowns = Singleton<LevelSaveMgr>.Instance.GetTrackCrowns(trackID);
+        if (serverCrowns < savedCrowns) {
+            serverCrowns = savedCrowns;
         }
-        return serverStars;
+        return serverCrowns;
     }
 
     //是否有比nID大的显示，且那张图有星
