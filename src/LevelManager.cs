@@ -242,8 +242,6 @@ public class LevelManager : MonoBehaviour {
 
     public int GetCollectedCrowns(int index) {
         int collected = 0;
-        CupDef career = LevelManager.Instance.careerCup;
-
 
         // Career cups are six tracks each, so cup 1 covers show positions 6 to 11.
         for (int showPos = index * 6; showPos < (index + 1) * 6; showPos++) {
@@ -264,8 +262,6 @@ public class LevelManager : MonoBehaviour {
     }
 
     public int GetTotalCrowns(int index) {
-        CupDef career = LevelManager.Instance.careerCup;
-
         int total = 0;
         // Always 6 × 3 = 18 regardless of how many tracks remain in the cup.
         for (int i = index * 6; i < ((index + 1) * 6); i++) {
@@ -285,7 +281,6 @@ public class LevelManager : MonoBehaviour {
 
     public int GetCollectedStars(int index) {
         int collected = 0;
-        CupDef career = LevelManager.Instance.careerCup;
         for (int showPos = index * 6; showPos < (index + 1) * 6; showPos++) {
             //find actual track ID
             int trackID = -1;
@@ -302,8 +297,6 @@ public class LevelManager : MonoBehaviour {
     }
 
     public int GetTotalStars(int index) {
-        CupDef career = LevelManager.Instance.careerCup;
-
         int total = 0;
         for (int i = index * 6; i < ((index + 1) * 6); i++) {
             total += 3;
