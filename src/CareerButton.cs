@@ -70,40 +70,39 @@ public class CareerButton : MonoBehaviour
 
         locked = false;
         CupDef cup = LevelManager.Instance.careerCup;
-        int tid = trackInfo.GetTrackID();
         int show = trackInfo.ShowPos;
         // A track at display position p is locked when the track shown at p-1 has no stars, unless
-        // a track at any later position already has stars. If no track sits at p-1, main stays 0
-        // and the stars of track ID 0 are checked.
+        // a track at any later position already has stars. If no track sits at p-1, shownTrackID
+        // stays 0 and the stars of track ID 0 are checked.
         if (show > 0)
         {
             // 检查前一关是否有星星
-            int main = 0;
+            int shownTrackID = 0;
             for (int i = 0; i < cup.tracks.Count; i++)
             {
                 if (cup.showPosition[i] == show - 1)
                 {
-                    main = cup.tracks[i].GetTrackID();
+                    shownTrackID = cup.tracks[i].GetTrackID();
                     break;
                 }
             }
-            locked = LevelManager.Instance.GetTrackStars(main) <= 0;
+            locked = LevelManager.Instance.GetTrackStars(shownTrackID) <= 0;
 
             // 检查后面的关卡是否有星星
             if (locked)
             {
                 for (int j = show; j < cup.tracks.Count; j++)
                 {
-                    main = 0;
+                    shownTrackID = 0;
                     for (int i = 0; i < cup.tracks.Count; i++)
                     {
                         if (cup.showPosition[i] == j)
                         {
-                            main = cup.tracks[i].GetTrackID();
+                            shownTrackID = cup.tracks[i].GetTrackID();
                             break;
                         }
                     }
-                    if (LevelManager.Instance.GetTrackStars(main) > 0)
+                    if (LevelManager.Instance.GetTrackStars(shownTrackID) > 0)
                     {
                         locked = false;
                         break;
@@ -134,16 +133,16 @@ public class CareerButton : MonoBehaviour
         if (locked)
         {
             // 解锁显示pat
-            int show2 = 0;
+            int trackShowPos = 0;
             // Finds this track's display position, which selects the part reward it unlocks.
             for (int i = 0; i < cup.tracks.Count; i++)
             {
                 if (track.GetTrackID() == i)
                 {
-                    show2 = cup.showPosition[i];
+                    trackShowPos = cup.showPosition[i];
                 }
             }
-            UnlockCarPart unlockPart = CareerPartRewardConfig.Instance.getUnlockPartByTrack(show2);
+            UnlockCarPart unlockPart = CareerPartRewardConfig.Instance.getUnlockPartByTrack(trackShowPos);
             if (unlockPart != null)
             {
                 if (lockSprite != null)
@@ -221,8 +220,8 @@ public class CareerButton : MonoBehaviour
     {
         if (chest != null)
         {
-            bool IsNew = LevelSaveMgr.Instance.IsNewRecord(track.GetTrackID());
-            chest.SetActive(IsNew);
+            bool isNew = LevelSaveMgr.Instance.IsNewRecord(track.GetTrackID());
+            chest.SetActive(isNew);
         }
     }
 
