@@ -118,24 +118,24 @@ public class CareerPageMenuController : BaseMenuController
 
         // Placeholders stay for any of the three slots with no ghost to fill them.
         for (int i = 0; i < 3; ++i) ghostTimes[i].text = "<color=red>ghost missing</color>";
-        var triggers = new List<Highscore>();
+        var ghosts = new List<Highscore>();
 
         for (int i = 0; i < ghostList.Count; ++i)
         {
-            triggers.Add(GhostViewer.GetGhostFromText(ghostList[i]));
+            ghosts.Add(GhostViewer.GetGhostFromText(ghostList[i]));
         }
 
         // Sorts by time descending, so the slowest ghost comes first.
-        triggers.Sort(new FuncComparer<Highscore>((a, b) =>
+        ghosts.Sort(new FuncComparer<Highscore>((a, b) =>
         {
             if (a.time < b.time) return 1;
             if (a.time > b.time) return -1;
             return 0;
         }));
 
-        for (int i = 0; i < Mathf.Min(triggers.Count, 3); ++i)
+        for (int i = 0; i < Mathf.Min(ghosts.Count, 3); ++i)
         {
-            ghostTimes[i].text = Utils.HumanTime(triggers[i].time, true, false);
+            ghostTimes[i].text = Utils.HumanTime(ghosts[i].time, true, false);
         }
     }
 
