@@ -56,10 +56,9 @@ public  class CareerShow : MonoBehaviour
       
     }
 
-    public void SetInfo(Level trackInfo,bool isSelected)
+    public void SetInfo(Level level,bool isSelected)
     {
         _isSelected = isSelected;
-        Level level = trackInfo;
         bgImage.sprite = level.Sprite;
         levelName.text = I2.Loc.ScriptLocalization.Get(level.levelID);
       
@@ -87,13 +86,13 @@ public  class CareerShow : MonoBehaviour
             this.gameObject.transform.localPosition = new Vector3(0,50,0);
             this.gameObject.transform.localScale= _mapSelectedScaleStart;
 
-            var t = this.gameObject.GetComponentsInChildren<Graphic>();
-            for (int i = 0; i < t.Length; i++)
+            var graphics = this.gameObject.GetComponentsInChildren<Graphic>();
+            for (int i = 0; i < graphics.Length; i++)
             {
-                t[i].color = new Color(1, 1, 1, 1);
+                graphics[i].color = new Color(1, 1, 1, 1);
             }
             lightImage.DOFade(0,_mapSelectedLightTime);
-            this.gameObject.transform.DOScale(_mapSelectedScaleEnd, _mapSelectedAnimationTime).OnStepComplete(OnComlete);
+            this.gameObject.transform.DOScale(_mapSelectedScaleEnd, _mapSelectedAnimationTime).OnStepComplete(OnComplete);
         }
         else
         {
@@ -104,25 +103,25 @@ public  class CareerShow : MonoBehaviour
             this.gameObject.transform.DOBlendableLocalMoveBy(new Vector3(0, _mapNormalMoveUpDistance, 0), _mapNormalMoveUpTime);
             this.gameObject.transform.localScale=new Vector3(1,1,1);
 
-            var t = this.gameObject.GetComponentsInChildren<Graphic>();
-            for (int i = 0; i < t.Length; i++)
+            var graphics = this.gameObject.GetComponentsInChildren<Graphic>();
+            for (int i = 0; i < graphics.Length; i++)
             {
-                t[i].color = new Color(1, 1, 1, 0);
+                graphics[i].color = new Color(1, 1, 1, 0);
             }
 
             // The light image stays transparent on normal maps; the other graphics fade in, hold
             // for the show time, then fade out.
-            for (int i = 0; i < t.Length; i++)
+            for (int i = 0; i < graphics.Length; i++)
             {
-                if (t[i] != lightImage)
+                if (graphics[i] != lightImage)
                 {
-                    t[i].DOFade(1, _mapNormalAppearTime).SetEase(_mapNormalAppearEase);
-                    t[i].DOFade(0, _mapNormalDisappearTime).SetDelay(_mapNormalShowTime + _mapNormalAppearTime);
+                    graphics[i].DOFade(1, _mapNormalAppearTime).SetEase(_mapNormalAppearEase);
+                    graphics[i].DOFade(0, _mapNormalDisappearTime).SetDelay(_mapNormalShowTime + _mapNormalAppearTime);
                 }
             }
             // The scale-down starts with the fade-out, and its end marks the animation as
             // finished.
-            this.gameObject.transform.DOScale(_mapNormalDisappearScale, _mapNormalDisappearTime).SetDelay(_mapNormalShowTime + _mapNormalAppearTime).OnStepComplete(OnComlete);
+            this.gameObject.transform.DOScale(_mapNormalDisappearScale, _mapNormalDisappearTime).SetDelay(_mapNormalShowTime + _mapNormalAppearTime).OnStepComplete(OnComplete);
         }
 
         // Reloads these three timings from the controller, so changes made there apply to the next
@@ -132,7 +131,7 @@ public  class CareerShow : MonoBehaviour
         _mapNormalDisappearTime = matchMakingController.mapNormalDisappearTime;
     }
 
-    private void OnComlete()
+    private void OnComplete()
     {
         animatioinFinish = true;
     }
