@@ -43,9 +43,9 @@ public class CupLevelItem : MonoBehaviour
         this.track = track;
         openRoot.SetActive(!locked);
         lockRoot.SetActive(locked);
-        var l = LevelManager.Instance.GetLevel(track.trackName);
-        LevelName.text = l.FriendlyName;
-        LevelDifficulty.text = l.Country.ToString();
+        var level = LevelManager.Instance.GetLevel(track.trackName);
+        LevelName.text = level.FriendlyName;
+        LevelDifficulty.text = level.Country.ToString();
 
         SetPriceClaimed(CupMenuController.IsTrackCompleted(track));
     }
