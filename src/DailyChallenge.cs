@@ -36,21 +36,21 @@ public class DailyChallenge:SingletonMono<DailyChallenge >
             for (int i = 0; i < groups.Length; i++)
             {
                 string[] items = groups[i].Split('|');
-                Jchallenge json = new Jchallenge();
-                json.id = int.Parse(Regex.Unescape(items[0]));
-                json.car = JsonUtility.FromJson<Jcar>(items[1]);
-                json.start = items[2];
-                json.track = items[3];
-                json.timetarget = int.Parse(items[4]);
-                json.laps = int.Parse(items[5]);
-                json.difficulty = int.Parse(items[6]);
+                Jchallenge challenge = new Jchallenge();
+                challenge.id = int.Parse(Regex.Unescape(items[0]));
+                challenge.car = JsonUtility.FromJson<Jcar>(items[1]);
+                challenge.start = items[2];
+                challenge.track = items[3];
+                challenge.timetarget = int.Parse(items[4]);
+                challenge.laps = int.Parse(items[5]);
+                challenge.difficulty = int.Parse(items[6]);
                
                 // Groups challenges by difficulty so GetRandomTask can pick from one bucket.
-                if (!metaInfo.ContainsKey(json.difficulty))
+                if (!metaInfo.ContainsKey(challenge.difficulty))
                 {
-                    metaInfo[json.difficulty] = new List<Jchallenge>();
+                    metaInfo[challenge.difficulty] = new List<Jchallenge>();
                 }
-                metaInfo[json.difficulty].Add(json);
+                metaInfo[challenge.difficulty].Add(challenge);
             }
         }
     }
@@ -80,13 +80,13 @@ public class DailyChallenge:SingletonMono<DailyChallenge >
 
     public JchallengeSave MakeNewChallenge()
     {
-        JchallengeSave Localfile = new JchallengeSave();
-        Localfile.isCompleted = false;
-        Localfile.id = GetRandomTask();
-        Localfile.resetTime = U2.TimeUtils.GetDawnTimeLong();
-        string json = JsonUtility.ToJson(Localfile);
+        JchallengeSave save = new JchallengeSave();
+        save.isCompleted = false;
+        save.id = GetRandomTask();
+        save.resetTime = U2.TimeUtils.GetDawnTimeLong();
+        string json = JsonUtility.ToJson(save);
         Singleton<NetCacheDataManager>.Instance.setDailyChallengeInfo(json);
-        return Localfile;
+        return save;
     }
 
 
@@ -102,13 +102,13 @@ public class DailyChallenge:SingletonMono<DailyChallenge >
 
     bool NeedResetTask()
     {
-        JchallengeSave json = GetCurrentDailyInfo();
-        if (json == null)
+        JchallengeSave save = GetCurrentDailyInfo();
+        if (save == null)
         {
             return true;
         }
         // A negative result means the saved reset time is before today, so a new challenge is due.
-        long pastTime = U2.TimeUtils.IsToday(json.resetTime);
+        long pastTime = U2.TimeUtils.IsToday(save.resetTime);
         if (pastTime < 0)
         {
             return true;
@@ -126,44 +126,44 @@ public class DailyChallenge:SingletonMono<DailyChallenge >
     /// </summary>
     int GetRandomTask()
     {
-        int int_id = 0;
+        int id = 0;
 
-        int difficult = 0;
+        int difficulty = 0;
         int cups = Cups;
         // Rank bands: 4000+ is 3, 2500+ is 2, 1000+ is 1, else 0. For example, 2600 gives
         // difficulty 2.
         if (cups >= 4000)
         {
-            difficult = 3;
+            difficulty = 3;
         }else if (cups >= 2500)
         {
-            difficult = 2;
+            difficulty = 2;
         }
         else if (cups >= 1000)
         {
-            difficult = 1;
+            difficulty = 1;
         }
         else
         {
-            difficult = 0;
+            difficulty = 0;
         }
 
 
-        int idNOW = 0;
-        JchallengeSave json = GetCurrentDailyInfo();
-        if (json != null)
+        int currentId = 0;
+        JchallengeSave save = GetCurrentDailyInfo();
+        if (save != null)
         {
-            idNOW = json.id;
+            currentId = save.id;
         }
 
         List<Jchallenge> list;
-        if (metaInfo.TryGetValue(difficult,out list))
+        if (metaInfo.TryGetValue(difficulty,out list))
         {
-            if (idNOW != 0)
+            if (currentId != 0)
             {
                 for(int i = 0; i < list.Count; i++)
                 {
-                  if(idNOW == list[i].id)
+                  if(currentId == list[i].id)
                   {
                     // Removes the current challenge so the same one is not drawn twice in a row.
                     // This mutates the loaded list, so the entry is gone from metaInfo and GetTask
@@ -174,12 +174,12 @@ public class DailyChallenge:SingletonMono<DailyChallenge >
                 }
             }
             
-            System.Random d = new System.Random();
+            System.Random random = new System.Random();
             // An empty bucket makes list[index] throw; a missing bucket returns id 0.
-            int index = d.Next(0, list.Count);
-            int_id = list[index].id;
+            int index = random.Next(0, list.Count);
+            id = list[index].id;
         }
-        return int_id;
+        return id;
     }
 
     JchallengeSave GetCurrentDailyInfo()
@@ -187,8 +187,7 @@ public class DailyChallenge:SingletonMono<DailyChallenge >
         var json = Singleton<NetCacheDataManager>.Instance.getDailyChallengeInfo();
         if (!string.IsNullOrEmpty(json))
         {
-            var t = JsonUtility.FromJson<JchallengeSave>(json);
-            return t;
+            return JsonUtility.FromJson<JchallengeSave>(json);
         }
         return null;
     }
