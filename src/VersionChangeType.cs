@@ -1,6 +1,5 @@
 /// <summary>
-/// The kind of a "what's new" entry (VersionChangeInfo.type); no kind is named by the game's files
-/// yet.
+/// The kind of a "what's new" entry (VersionChangeInfo.type).
 /// </summary>
 public enum VersionChangeType
 {
