@@ -8,25 +8,25 @@ using UnityEngine;
 /// </summary>
 public class ActionBehaviour : MonoBehaviour
 {
-    ActionHandler _a;
+    ActionHandler _actionHandler;
 
     public ActionHandler actionHandler
     {
         get
         {
-            if (_a == null)
+            if (_actionHandler == null)
             {
-                _a = this.gameObject.GetComponent<ActionHandler>();
+                _actionHandler = this.gameObject.GetComponent<ActionHandler>();
             }
-            if (_a == null)
+            if (_actionHandler == null)
             {
-                _a = this.gameObject.AddComponent<ActionHandler>();
+                _actionHandler = this.gameObject.AddComponent<ActionHandler>();
             }
-            return _a;
+            return _actionHandler;
         }
         set
         {
-            _a = value;
+            _actionHandler = value;
         }
     }
 }
