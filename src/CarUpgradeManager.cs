@@ -86,12 +86,12 @@ public class CarUpgradeManager : MonoBehaviour
     /// </summary>
     public int GetUpgradePrice(StoredCar car, UpgradeType upgradeType)       // 获取车辆升级所需金额
     {
-        JsonObject upgradePrices = EconomyHelper.LatestResponse.GetJson("cars");
-        JsonObject car2 = upgradePrices.GetJson(car.prefabName);
-        if (car2.ContainsKey("upgradePrices"))
+        JsonObject cars = EconomyHelper.LatestResponse.GetJson("cars");
+        JsonObject carJson = cars.GetJson(car.prefabName);
+        if (carJson.ContainsKey("upgradePrices"))
         {
             int index = (int)upgradeType;
-            JsonArray prices = (JsonArray)car2["upgradePrices"];
+            JsonArray prices = (JsonArray)carJson["upgradePrices"];
             if (prices.Count > index)
             {
                 return int.Parse(prices[index].ToString());
@@ -102,9 +102,9 @@ public class CarUpgradeManager : MonoBehaviour
 
     public int GetSkinPrice(StoredCar car, string skinName)
     {
-        JsonObject root = EconomyHelper.LatestResponse.GetJson("cars");
-        JsonObject car2 = root.GetJson(car.prefabName);
-        JsonObject skins = car2.GetJson("skinPrices");
+        JsonObject cars = EconomyHelper.LatestResponse.GetJson("cars");
+        JsonObject carJson = cars.GetJson(car.prefabName);
+        JsonObject skins = carJson.GetJson("skinPrices");
         // A skin missing from skinPrices is priced at 1.
         return skins.GetInt(skinName, 1);
     }
