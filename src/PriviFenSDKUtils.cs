@@ -73,28 +73,23 @@ public class PriviFenSDKUtils: MonoBehaviour
     public int getIntValue(int func_type, string section, string key, int defValue){
 		// Each getter passes defValue through to the native method of the same name and returns
 		// what that method returns unchanged.
-		int ret = cloud_hepler_unity.CallStatic<int>("getIntValue", func_type, section, key, defValue);
-		return ret;
+		return cloud_hepler_unity.CallStatic<int>("getIntValue", func_type, section, key, defValue);
 	}
 
 	public long getLongValue(int func_type, string section, string key, long defValue){
-		long ret = cloud_hepler_unity.CallStatic<long>("getLongValue", func_type, section, key, defValue);
-		return ret;
+		return cloud_hepler_unity.CallStatic<long>("getLongValue", func_type, section, key, defValue);
 	}
 
 	public bool getBooleanValue(int func_type, string section, string key, bool defValue){
-		bool ret = cloud_hepler_unity.CallStatic<bool>("getBooleanValue", func_type, section, key, defValue);
-		return ret;
+		return cloud_hepler_unity.CallStatic<bool>("getBooleanValue", func_type, section, key, defValue);
 	}
 
 	public double getDoubleValue(int func_type, string section, string key, double defValue){
-		double ret = cloud_hepler_unity.CallStatic<double>("getDoubleValue", func_type, section, key, defValue);
-		return ret;
+		return cloud_hepler_unity.CallStatic<double>("getDoubleValue", func_type, section, key, defValue);
 	}
 
 	public string getStringValue(int func_type, string section, string key, string defValue){
-		string ret = cloud_hepler_unity.CallStatic<string>("getStringValue", func_type, section, key, defValue);
-		return ret;
+		return cloud_hepler_unity.CallStatic<string>("getStringValue", func_type, section, key, defValue);
 	}
 
      /**room展示倒计时*/
