@@ -56,7 +56,6 @@ public class ChestController : MonoBehaviour
         {
             bIsPlayed = true;
             var chest = chests[currentChest];
-            var anim = chest.root.GetComponent<Animator>();
             chest.root.GetComponent<Animator>().speed = 1;
             chest.root.GetComponent<Animator>().Play(chest.openAnimationClip, -1, 0);
         }
@@ -92,7 +91,6 @@ public class ChestController : MonoBehaviour
         }
 
         var chest = chests[currentChest];
-        var anim = chest.root.GetComponent<Animator>();
         // Speed 0 holds the open clip on its first frame until OpenChest sets speed back to 1.
         chest.root.GetComponent<Animator>().speed = 0;
         chest.root.GetComponent<Animator>().Play(chest.openAnimationClip, -1, 0);
