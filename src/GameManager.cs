@@ -169,7 +169,7 @@ public class GameManager : MonoBehaviour
         }, LevelManager.Instance.GetSelectedLevel().SceneName);
     }
 
-    public static void setSwanOrder(int[] order)
+    public static void setSpawnOrder(int[] order)
     {
         spawnOrder = order;
     }

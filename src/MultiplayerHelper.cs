@@ -1403,7 +1403,7 @@ public class MultiplayerHelper : MonoBehaviour
 			text += "  ";
 		}
 		Debug.Log("mp spawnOrder =" + text);
-		GameManager.setSwanOrder(spawnOrder);
+		GameManager.setSpawnOrder(spawnOrder);
 		if (playerinfo != null)
 		{
 			foreach (object obj in playerinfo)
@@ -1459,7 +1459,7 @@ public class MultiplayerHelper : MonoBehaviour
 				}
 			}
 		}
-		GameManager.setSwanOrder(spawnOrder);
+		GameManager.setSpawnOrder(spawnOrder);
 		string url = string.Concat(new object[]
 		{
 			server,
