@@ -55,8 +55,8 @@ public class CarShadow : MonoBehaviour
         Sprite shadowSprite = arcadeCar.storedCar.shadowSprite;
         // The shadow sheet is read as 64-pixel cells; id counts cells row by row, e.g. a 256-wide
         // sheet with rect at (128, 64) gives 1*4+2 = 6.
-        int widthCount = ((int)shadowSprite.texture.width / 64);
-        int heightCount = ((int)shadowSprite.texture.height / 64);
+        int widthCount = (shadowSprite.texture.width / 64);
+        int heightCount = (shadowSprite.texture.height / 64);
 
         if (widthCount <= 0)
         {
@@ -98,11 +98,11 @@ public class CarShadow : MonoBehaviour
             meshShadow.meshTransform = SceneReferences.Instance.MeshTransform;
             meshShadow.meshTree = SceneReferences.Instance.MeshTree;
 
-            float wid = (float)shadowSprite.texture.width;
-            float high  = (float)shadowSprite.texture.height;
+            float textureWidth = shadowSprite.texture.width;
+            float textureHeight  = shadowSprite.texture.height;
             Rect r = shadowSprite.textureRect;
 
-            meshShadow.uvRect = new Rect(r.x / wid ,r.y/ high ,r.width / wid,r.height / high);
+            meshShadow.uvRect = new Rect(r.x / textureWidth ,r.y/ textureHeight ,r.width / textureWidth,r.height / textureHeight);
             meshShadow.uvID = id;
             meshShadow.uvWidthCount = widthCount;
             meshShadow.uvHeightCount = heightCount;
