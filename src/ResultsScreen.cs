@@ -310,11 +310,11 @@ public class ResultsScreen : MonoBehaviour
 		// Init destroys old rows first, so UpdateContent builds the list anew.
 		Init();
         ActionHandler actionHandler = GetComponent<ActionHandler>();
-		Vector3 tmp = transform.localPosition;
+		Vector3 shownPosition = transform.localPosition;
 		// Slides the screen in from 1300 units to the right, then raises the buttons after a 1 s
 		// delay.
 		transform.position += Vector3.right * 1300f;
-        actionHandler.MoveTo(gameObject, tmp);
+        actionHandler.MoveTo(gameObject, shownPosition);
 		Vector3 originalPosition = buttonRoot.GetComponent<RectTransform>().anchoredPosition3D;
         buttonRoot.position -= Vector3.up * 200f;
         actionHandler.Delay(1).MoveTo(buttonRoot.gameObject, originalPosition);
@@ -347,15 +347,15 @@ public class ResultsScreen : MonoBehaviour
 	/// </summary>
 	public void Init()
     {
-		var tmp = new List<GameObject>();
+		var rows = new List<GameObject>();
 		foreach(KeyValuePair<ResultsHelper.Item, ResultsItem> kvp in items)
         {
             if (kvp.Value != null)
             {
-                tmp.Add(kvp.Value.gameObject);
+                rows.Add(kvp.Value.gameObject);
             }
         }
-		for (int i = 0; i < tmp.Count; i++) Destroy(tmp[i]);
+		for (int i = 0; i < rows.Count; i++) Destroy(rows[i]);
 		items.Clear();
 
 		if (GameManager.currentCupTrack != null)
