@@ -81,8 +81,8 @@ public class ResultsItem : MonoBehaviour
             string strTime = TotalTime.HumanTime(true, false);
             // Keeps only the part before the first '.', so the digits after it are replaced by
             // random two-digit values.
-            string[] keys = strTime.Split('.');
-            _baseTime = keys[0] + ".";
+            string[] parts = strTime.Split('.');
+            _baseTime = parts[0] + ".";
 
             // StopCoroutine with a fresh enumerator does not match the running one, so calls here
             // and in StopRandomTime and OnDestroy do not end a running loop; the loop ends once
