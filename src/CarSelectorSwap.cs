@@ -76,8 +76,8 @@ public class CarSelectorSwap : MonoBehaviour {
     /// currentCar, so currentCar must already name that car, as SelectCar makes sure.
     /// </summary>
     public GarageCar GetGarageCarById(int carID){
-        var carToShow = cars.ContainsKey(carID);
-        if (!carToShow){
+        var isLoaded = cars.ContainsKey(carID);
+        if (!isLoaded){
             string carShowName = currentCar + "_garage";
             var garageCar = Resources.Load<GameObject>("Cars_garage/" + carShowName);
             var instance = Object.Instantiate<GameObject>(garageCar);
