@@ -140,12 +140,10 @@ public class RenderImageRaw : MonoBehaviour {
             }
         }
 
-        var result = new Rect(
+        return new Rect(
             xmin,
             ymin,
             xmax - xmin,
             ymax - ymin);
-
-        return result;
     }
 }
