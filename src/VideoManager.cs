@@ -10,7 +10,7 @@ public class VideoManager : Singleton<VideoManager>
     public VideoController CreateVideoView()
     {
         var video =
-            UnityEngine.Object.Instantiate(Resources.Load("Video/AVProVideo") as GameObject) as GameObject;
+            UnityEngine.Object.Instantiate(Resources.Load("Video/AVProVideo") as GameObject);
         // Null when instantiation gives no GameObject, so callers must check.
         return video != null ? video.GetComponent<VideoController>() : null;
     }
