@@ -60,7 +60,7 @@ public class SplashMenuController : BaseMenuController
 			AccountHelper.InitLogin();
 			isKickOut = false;
 		}
-		Singleton<SocialPlayer>.Instance.ActState = 6000;
+		Singleton<SocialPlayer>.Instance.ActState = ActState.危险区;
 	}
 
 	public void SetKickOut()

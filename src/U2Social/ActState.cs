@@ -2,7 +2,7 @@ namespace U2Social
 {
     /// <summary>
     /// The activity states the social player reports to friends, as the ints SocialPlayer.ActState
-    /// holds: in the menus (the splash sets the same 6000) or in a casual room match.
+    /// holds: in the menus (the splash sets 危险区) or in a casual room match.
     /// </summary>
     public static class ActState
     {
