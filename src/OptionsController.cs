@@ -97,10 +97,10 @@ public class OptionsController : BaseMenuController
 	{	
 		// With no stored language this falls back to "English"; the settings entry stores an ISO
 		// 639-1 code, not the language name.
-		string lastTime = PlayerPrefs.GetString ("I2 Language", "English");
+		string savedLanguage = PlayerPrefs.GetString ("I2 Language", "English");
 
-		string code = I2.Loc.LocalizationManager.GetLanguageCode (lastTime);
-		Debug.Log ("i2 language: " + lastTime + " : " + code);
+		string code = I2.Loc.LocalizationManager.GetLanguageCode (savedLanguage);
+		Debug.Log ("i2 language: " + savedLanguage + " : " + code);
 
 		SettingsManager.Setting setting = SettingsManager.Instance.Find (languageSelect.settingsKey);
 		setting.SetValue (code);
@@ -182,8 +182,8 @@ public class OptionsController : BaseMenuController
         if (IpInput != null) {
 			// Only the host is shown in the field, so scheme, port and path of the server URL are
 			// not displayed.
-			string url = new System.Uri (Backend.Instance.ServerUrl).Host;
-			IpInput.text = url;
+			string host = new System.Uri (Backend.Instance.ServerUrl).Host;
+			IpInput.text = host;
 		}
 		if(massInput)
 		 {
@@ -252,8 +252,7 @@ public class OptionsController : BaseMenuController
 
 	public void OnDeleteMyData()
 	{
-		string packageName = string.Empty;
-		packageName = "com.examplestudio.racinggame";
+		string packageName = "com.examplestudio.racinggame";
 
 		string url = "http://www.examplepublisher.example/en-us/opt-out/index.html?pkg=" + packageName;
 
