@@ -28,12 +28,12 @@ public class PageIndicator : MonoBehaviour
 
 	public void ClearItems()
 	{
-		List<Transform> transform = new List<Transform> ();
-		for (int i = 0; i < this.transform.childCount; i++) {
-			transform.Add (this.transform.GetChild (i));
+		List<Transform> children = new List<Transform> ();
+		for (int i = 0; i < transform.childCount; i++) {
+			children.Add (transform.GetChild (i));
 		}
-		for (int i = 0; i < transform.Count; i++) {
-			Destroy (transform [i].gameObject);
+		for (int i = 0; i < children.Count; i++) {
+			Destroy (children [i].gameObject);
 		}
 	}
 
