@@ -293,8 +293,8 @@ public class PopupController : MonoBehaviour {
         bool isTutorialSkipped = PlayerPrefs.GetInt("skip_tutorial", 0) > 0;
         if (isTutorialSkipped == false)
         {
-            int skinId = CarManager.Instance.GetTotalUpgradeCount(CarManager.Instance.GetSelectedCar().prefabName);
-            if (CarManager.Instance.GetSelectedCar().prefabName == CarManager.startingCar && skinId == 0 && CloudPlayerPrefs.Instance.GetInt("TUTORIAL_CONFIRM", 0) == 0)
+            int upgradeCount = CarManager.Instance.GetTotalUpgradeCount(CarManager.Instance.GetSelectedCar().prefabName);
+            if (CarManager.Instance.GetSelectedCar().prefabName == CarManager.startingCar && upgradeCount == 0 && CloudPlayerPrefs.Instance.GetInt("TUTORIAL_CONFIRM", 0) == 0)
             {
                 MenuTutorialController.Instance.HideTutorial();
                 NoButton.gameObject.SetActive(false);
