@@ -58,20 +58,20 @@ public class NoticeMenuController : BaseMenuController
         noticeDlg.SetActive(false);
 
         // animation
-        ContentAnimation ra = contentWindow.GetComponent<ContentAnimation>();
-        if (null != ra)
+        ContentAnimation contentAnimation = contentWindow.GetComponent<ContentAnimation>();
+        if (null != contentAnimation)
         {
-            ra.AnimateOut(null);
+            contentAnimation.AnimateOut(null);
         }
     }
 
     public void showDlg()
     {
         // animation
-        ContentAnimation ra = contentWindow.GetComponent<ContentAnimation>();
-        if (null != ra)
+        ContentAnimation contentAnimation = contentWindow.GetComponent<ContentAnimation>();
+        if (null != contentAnimation)
         {
-            ra.AnimateIn(null);
+            contentAnimation.AnimateIn(null);
         }
 
         // Activated after AnimateIn is started, which is the reverse of the close order.
