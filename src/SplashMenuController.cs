@@ -274,10 +274,10 @@ public class SplashMenuController : BaseMenuController
 		// OnRealLogin is set only for the duration of the login request and cleared in its
 		// callback, whatever the result.
 		AccountHelper.OnRealLogin = true;
-		AccountHelper.LoginAndBind(type, b =>
+		AccountHelper.LoginAndBind(type, success =>
 			{
 				AccountHelper.OnRealLogin = false;
-				if (b)
+				if (success)
 				{
 					if (logoutRoot != null)
 					{
