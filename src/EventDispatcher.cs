@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Sends named game events to their listeners. No file of the game listens yet, so an event is
-/// only logged.
+/// Sends named game events; none has a listener, so an event is only logged.
 /// </summary>
 public class EventDispatcher : Singleton<EventDispatcher>
 {
