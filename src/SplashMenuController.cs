@@ -60,7 +60,7 @@ public class SplashMenuController : BaseMenuController
 			AccountHelper.InitLogin();
 			isKickOut = false;
 		}
-		Singleton<SocialPlayer>.Instance.ActState = 6000;
+		Singleton<SocialPlayer>.Instance.ActState = ActState.危险区;
 	}
 
 	public void SetKickOut()
@@ -274,10 +274,10 @@ public class SplashMenuController : BaseMenuController
 		// OnRealLogin is set only for the duration of the login request and cleared in its
 		// callback, whatever the result.
 		AccountHelper.OnRealLogin = true;
-		AccountHelper.LoginAndBind(type, b =>
+		AccountHelper.LoginAndBind(type, success =>
 			{
 				AccountHelper.OnRealLogin = false;
-				if (b)
+				if (success)
 				{
 					if (logoutRoot != null)
 					{
