@@ -97,7 +97,6 @@ namespace VallaNex {
             updating = true;
             string key = "YOUR_ANALYTICS_HASH_KEY";
             JsonArray items = new JsonArray();
-            JsonArray itemsLeft = new JsonArray();
             int bytes = 0;
             for (int i = 0; i < cache.Count; i++) {
                 // The limit is checked before adding, so a batch can exceed MaxPacketBytes by one
@@ -105,8 +104,6 @@ namespace VallaNex {
                 if (bytes < MaxPacketBytes) {
                     items.Add(cache[i]);
                     bytes += ((JsonObject)cache[i]).ToString().Length;
-                } else {
-                    itemsLeft.Add(cache[i]);
                 }
             }
 
@@ -132,13 +129,9 @@ namespace VallaNex {
                     // The events sent are the cache's first ones; those not sent and those added
                     // while the request was in flight stay.
                     cache.RemoveRange(0, items.Count);
-                    itemsLeft = cache;
-                } else {
-                    // On failure the whole cache, including events added during the request, is
-                    // kept for the next try.
-                    itemsLeft = cache;
                 }
-                cache = itemsLeft;
+                // On failure the whole cache, including events added during the request, is kept
+                // for the next try.
                 SaveCache();
                 if (OnResponse != null) {
                     OnResponse(Time.realtimeSinceStartup - startTime);
